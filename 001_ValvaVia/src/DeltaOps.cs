@@ -1,0 +1,9 @@
+[SaveEnum]
+public enum DeltaOps
+{
+	None,
+	Set,
+	Add,
+	Multiply,
+	Divide
+}

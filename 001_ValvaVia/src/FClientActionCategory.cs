@@ -1,0 +1,13 @@
+public enum FClientActionCategory
+{
+	None,
+	Installation,
+	FTUEStep,
+	MetaGameEvent,
+	BattleEvent,
+	DynamicHint,
+	TechEvent,
+	PostDragError,
+	SummonCardError,
+	ShowError
+}

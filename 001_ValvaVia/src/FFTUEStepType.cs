@@ -1,0 +1,10 @@
+public enum FFTUEStepType
+{
+	None,
+	Dialog,
+	GameAction,
+	MetaGameAction,
+	LoadScreen,
+	IntroSequence,
+	FTUEAI
+}

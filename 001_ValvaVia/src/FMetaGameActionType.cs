@@ -1,0 +1,9 @@
+public enum FMetaGameActionType
+{
+	None,
+	Visit,
+	Select,
+	Tap,
+	Play,
+	Close
+}

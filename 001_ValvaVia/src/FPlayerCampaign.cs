@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no state or behavior.
+/// </summary>
+public class FPlayerCampaign
+{
+}

@@ -1,0 +1,8 @@
+[SaveVersion(0)]
+public class FUnitAIPlaceableBomb : FUnitAI
+{
+	public FUnitAIPlaceableBomb()
+	{
+		mNeedThink = false;
+	}
+}

@@ -1,0 +1,11 @@
+using System.Xml;
+using UnityEngine.Assertions;
+
+public class FVisPlayerRequirement : FRequirement<FPlayer> {
+    /// <summary>
+    /// Returns null for every element.
+    /// </summary>
+    public static FRequirement<FPlayer> AllocateRequirementForXmlElement(XmlElement element) {
+        return null;
+    }
+}

@@ -1,0 +1,10 @@
+public enum FlyoffTypes
+{
+	None,
+	Dodge,
+	Critical,
+	Damage,
+	Health,
+	Loot,
+	Error
+}

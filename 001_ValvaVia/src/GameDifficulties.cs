@@ -1,0 +1,7 @@
+[SaveEnum]
+public enum GameDifficulties
+{
+	None,
+	Normal,
+	Hard
+}

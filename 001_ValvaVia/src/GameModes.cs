@@ -1,0 +1,12 @@
+[SaveEnum]
+public enum GameModes
+{
+	None,
+	Campaign,
+	Challenge,
+	SoloSkirmish,
+	Practice,
+	Multiplayer,
+	Arena,
+	ManualServer
+}

@@ -1,0 +1,8 @@
+public enum GameTypes
+{
+	None,
+	CoOp,
+	PVP,
+	Campaign,
+	Challenge
+}

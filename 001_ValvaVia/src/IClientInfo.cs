@@ -1,0 +1,4 @@
+public interface IClientInfo
+{
+	IClientInfo DeepCopy();
+}

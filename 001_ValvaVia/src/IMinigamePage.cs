@@ -1,0 +1,8 @@
+public interface IMinigamePage
+{
+	void Pause();
+
+	void Unpause();
+
+	bool IsPaused();
+}

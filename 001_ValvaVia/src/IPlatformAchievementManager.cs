@@ -1,0 +1,8 @@
+using System.Xml;
+
+public interface IPlatformAchievementManager
+{
+	FAchievementPlatformID CreateAchievementPlatformID(XmlElement root);
+
+	void Complete(FAchievementPlatformID platformID);
+}

@@ -1,0 +1,4 @@
+public interface IRainListener
+{
+	void SetRain(float rain);
+}

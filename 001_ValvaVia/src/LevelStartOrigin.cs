@@ -1,0 +1,12 @@
+[SaveEnum]
+public enum LevelStartOrigin
+{
+	None,
+	New,
+	SavedGame,
+	WorldMap,
+	Zone,
+	BootLevel,
+	Minigame,
+	Console
+}

@@ -1,0 +1,14 @@
+public enum MetaChangeGroup
+{
+	None,
+	Player,
+	Inventory,
+	NewThings,
+	RandomSeedQueue,
+	Pack,
+	Level,
+	Reward,
+	Individual,
+	Quest,
+	CraftingStation
+}

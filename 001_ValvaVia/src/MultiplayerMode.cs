@@ -1,0 +1,6 @@
+public enum MultiplayerMode
+{
+	None,
+	Arranged,
+	MatchMade
+}

@@ -1,0 +1,10 @@
+[SaveEnum]
+public enum OverStates
+{
+	None,
+	Win,
+	LoseObjective,
+	LoseDefeat,
+	Quit,
+	Disconnected
+}

@@ -1,0 +1,8 @@
+public enum PlacementHelperMode
+{
+	None,
+	RowCenter,
+	RowFirstOnSourcePlayerSide,
+	RowLastOnSourcePlayerSide,
+	MapCenter
+}

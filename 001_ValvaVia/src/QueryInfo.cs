@@ -1,0 +1,5 @@
+public enum QueryInfo
+{
+	tile,
+	screenpos
+}

@@ -1,0 +1,7 @@
+public enum QuestEventType
+{
+	None,
+	Started,
+	Updated,
+	Completed
+}

@@ -1,0 +1,7 @@
+public enum Relationship
+{
+	None,
+	Player,
+	Ally,
+	Enemy
+}

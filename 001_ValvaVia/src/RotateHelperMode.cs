@@ -1,0 +1,7 @@
+public enum RotateHelperMode
+{
+	None,
+	KeepOnScreenByTileY,
+	FromPlayerSideKeepOnScreen,
+	FromPlayerSide
+}

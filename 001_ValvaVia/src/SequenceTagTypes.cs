@@ -1,0 +1,19 @@
+public enum SequenceTagTypes
+{
+	Unknown,
+	RunSubSequence,
+	ChangeVisuals,
+	UnitAnim,
+	SpawnProjectile,
+	CameraSettings,
+	UIEffect,
+	Spawn,
+	ImpactEffect,
+	RaiseEvent,
+	Sound,
+	UnitAnimTag,
+	UnitReaction,
+	VisBehaviourOnTarget,
+	Block,
+	PathWaypoints
+}

@@ -1,0 +1,6 @@
+public enum SpawnRotationMode
+{
+	DefaultFromProto,
+	UseEditorRotation,
+	ForceRandom
+}

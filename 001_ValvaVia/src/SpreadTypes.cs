@@ -1,0 +1,10 @@
+public enum SpreadTypes
+{
+	Unknown,
+	All,
+	Next,
+	OnEvent,
+	Random,
+	Remaining,
+	Reset
+}

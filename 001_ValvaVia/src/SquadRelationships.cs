@@ -1,0 +1,9 @@
+public enum SquadRelationships
+{
+	SelfSquad,
+	SelfBuilding,
+	AllySquad,
+	AllyBuilding,
+	EnemySquad,
+	EnemyBuilding
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+[SaveEnum]
+public enum TriggerSignalType
+{
+	None,
+	Activate,
+	Deactivate,
+	ApplyEffects
+}

@@ -1,0 +1,9 @@
+namespace ValvaVia
+{
+	[SaveEnum]
+	public enum NewThingCategory : byte
+	{
+		Generic,
+		Inventory
+	}
+}

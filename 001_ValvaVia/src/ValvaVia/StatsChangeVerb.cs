@@ -1,0 +1,9 @@
+namespace ValvaVia
+{
+	public enum StatsChangeVerb
+	{
+		None,
+		Increment,
+		Set
+	}
+}

@@ -1,0 +1,6 @@
+public enum ePromptBoolResult
+{
+	Success,
+	Failure,
+	Cancelled
+}

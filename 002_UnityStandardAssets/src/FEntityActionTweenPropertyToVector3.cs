@@ -1,0 +1,49 @@
+using UnityEngine;
+
+/// <summary>
+/// Tweens a Vector3 property from the start value to mTweenValue.
+/// </summary>
+public class FEntityActionTweenPropertyToVector3 : FEntityActionTweenProperty<Vector3>
+{
+    public FEntityActionTweenPropertyToVector3(float duration, string propertyName, Vector3 tweenValue,
+                                             GoEaseType easeType = GoEaseType.Linear)
+        :base(duration, propertyName, tweenValue, easeType)
+    {
+    }
+    
+    public FEntityActionTweenPropertyToVector3(float duration, string propertyName, Vector3 initialValue, Vector3 tweenValue,
+                                             GoEaseType easeType = GoEaseType.Linear)
+        :base(duration, propertyName, initialValue, tweenValue, easeType)
+    {
+    }
+
+    public override bool OnUpdate(float deltaTime)
+    {
+        // The lerp takes the start and the difference (target minus start), scaled by the eased
+        // progress. Being unclamped, it keeps any overshoot from the ease.
+        var value = GoTweenUtils.unclampedVector3Lerp(mInitialValue , (mTweenValue-mInitialValue), EasedT);
+
+        mPropertySetter(value);
+        
+        // The action finishes once Elapsed is within DeltaTimeThreshhold of Duration. The value is
+        // written before this check.
+        if (Elapsed < Duration - FEntityAction.DeltaTimeThreshhold)
+            return true;
+
+        return false;
+    }
+    
+    public override void SaveInternal(FSavegameWriter writer)
+    {
+        base.SaveInternal(writer);
+        writer.Write(mTweenValue);
+        writer.Write(mInitialValue);
+    }
+
+    public override void LoadInternal(FSavegameReader reader)
+    {
+        base.LoadInternal(reader);
+        mTweenValue = reader.ReadVector3();
+        mInitialValue = reader.ReadVector3();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marker component
+public class FProjectorMaterialIsUnique : MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FVelocityEntry
+{
+	public float Time;
+	public Vector2 Velocity;
+}

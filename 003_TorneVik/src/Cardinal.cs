@@ -1,0 +1,10 @@
+/// <summary>
+/// Values follow declaration order from zero; reordering changes each member's number.
+/// </summary>
+public enum Cardinal
+{
+    Left,
+    Right,
+    Front,
+    Back,
+}

@@ -1,0 +1,8 @@
+public enum FConsoleHistoryType
+{
+	Command,
+	SavedCommand,
+	Output,
+	Warning,
+	Error,
+}

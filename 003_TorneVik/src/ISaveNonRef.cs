@@ -1,0 +1,5 @@
+public interface ISaveNonRef
+{
+	void Save(FSavegameWriter writer);
+	void Load (FSavegameReader reader);
+}

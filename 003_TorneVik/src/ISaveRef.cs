@@ -1,0 +1,5 @@
+public interface ISaveRef
+{
+	void SaveInternal(FSavegameWriter writer);
+	void LoadInternal(FSavegameReader reader);
+}
