@@ -112,7 +112,7 @@ public class FDeltaFloat : IDeltaVariable<float>, ISaveRef{
 	/**
 	 * Adds a new "set" delta and calculates the modified value.
 	 */ 
-	public float AddSet(float value, int uniqueID){
+	public float AddSet(float value, int uniqueID = -1){
 		FDeltaFloatEntry entry = new FDeltaFloatEntry(DeltaOps.Set, value, uniqueID);
 		mEntries.Add(entry);
 		return CalculateValue();

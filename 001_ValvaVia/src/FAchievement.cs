@@ -204,7 +204,7 @@ public class FAchievementHacking : FAchievement
   /// </summary>
   protected void OnHackingComplete(FUnit unit, ePromptBoolResult success)
   {
-    if (success != ePromptBoolResult.True)
+    if (success != ePromptBoolResult.Success)
       return;   // did not successfully hack
 
     if (unit == null || !unit.IsTag(TagID))

@@ -1,5 +1,4 @@
 using System.Xml;
-using FMetagameStatContainers;
 
 public class FAchievementPlatformIDSteam : FAchievementPlatformID {
 

@@ -19,7 +19,7 @@ public class FAnimationController : IAnim2DTagResponder, ISaveRef
 
 	protected Dictionary<FAnimTag, GameObject> mAnimSpawnedAttachments = new Dictionary<FAnimTag, GameObject>();
 
-	protected FAnim2DEntry.AnimFacing mFacing = FAnim2DEntry.AnimFacing.BOTH;
+	protected FAnim2DEntry.AnimFacing mFacing = FAnim2DEntry.AnimFacing.Down;
 
 	public string UnitName { get; set; }
 
@@ -439,7 +439,7 @@ public class FAnimationController : IAnim2DTagResponder, ISaveRef
 	{
 		UnitName = reader.ReadNullableString();
 		// NONE is used when the stored facing cannot be read.
-		mFacing = reader.ReadEnum(FAnim2DEntry.AnimFacing.NONE);
+		mFacing = reader.ReadEnum(FAnim2DEntry.AnimFacing.None);
 		string text = reader.ReadNullableString();
 		// Animators are not rebuilt here, so GO must be set again after loading.
 		mAnimDef = FAnim2DDefManager.GetAnimDef(text);
@@ -543,7 +543,7 @@ public class FAnimationController : IAnim2DTagResponder, ISaveRef
 	/// Each section gets its own sorting order from its world position, shifted by the overall
 	/// offset and by its own entry in sortYOffset where one exists.
 	/// </summary>
-	public void UpdateSortOrder(float overallYOffset, float[] sortYOffset)
+	public void UpdateSortOrder(float overallYOffset, float[] sortYOffset = null)
 	{
 		if (Animators != null && Animators.Length != 0)
 		{

@@ -19,7 +19,6 @@ using UnityEngine.SceneManagement;
 
 using System.Threading.Tasks;
 
-using TorneVik.Extensions;
 
 public class FApp {
 	protected static FApp mInstance;
@@ -1122,7 +1121,7 @@ public class FApp {
     {
     }
 
-    public static void DestroyVisWorld(bool loadDefaultLevel)
+    public static void DestroyVisWorld(bool loadDefaultLevel = true)
     {
         if (World == null)
         {

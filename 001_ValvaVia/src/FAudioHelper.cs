@@ -206,7 +206,7 @@ public class FAudioHelper : MonoBehaviour
         mBaseVolume = volume;
     }
 
-    public void FadeOut(float fadeTime, bool releaseWhenDone, bool stopWhenDone = true)
+    public void FadeOut(float fadeTime, bool releaseWhenDone = true, bool stopWhenDone = true)
     {
         StopAllCoroutines();
         StartCoroutine(DoFadeOut(GetComponent<AudioSource>().volume, fadeTime, releaseWhenDone, stopWhenDone));

@@ -167,7 +167,7 @@ public class FBeamHelper
         }
     }
 
-    public void RemoveBeams(int actionUnitID, bool finishTargetEffects)
+    public void RemoveBeams(int actionUnitID = 0, bool finishTargetEffects = false)
     {
         for(int Beam = 0; Beam < mBeamEntries.Count; ++Beam)
         {

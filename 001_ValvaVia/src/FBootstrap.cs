@@ -1,4 +1,3 @@
-using HutongGames.PlayMaker;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -191,7 +190,7 @@ public class FBootstrap : MonoBehaviour
 
 			if(ErrorPanel != null)
 			{
-				if(FAssetBundleManager.State == FAssetBundleManager.States.Error)
+				if(FAssetBundleManager.State == FAssetBundleManager.States.ErrorDownloading)
 				{
 					ErrorPanel.SetActive(true);
 					ErrorText.text = FLoc.GetString("Downloading.Error");

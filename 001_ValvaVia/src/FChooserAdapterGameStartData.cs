@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Fabric;
 
 /// <summary>
 /// Per-player slot data for a match start; the binary save writes the fields in declaration order

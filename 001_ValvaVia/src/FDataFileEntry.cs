@@ -10,7 +10,7 @@ public class FDataFileEntry
 	public FDataFileEntry()
 	{}
 
-	public FDataFileEntry(string filename, Byte[] hash, string dataContents)
+	public FDataFileEntry(string filename, Byte[] hash, string dataContents = null)
 	{
 		Filename = filename;
 		Hash = hash;

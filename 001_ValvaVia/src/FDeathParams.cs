@@ -1,4 +1,3 @@
-using BXP.Data;
 using TorneVik;
 using System;
 using System.Xml;

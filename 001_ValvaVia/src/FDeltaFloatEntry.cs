@@ -1,19 +1,4 @@
-using BXP.Data;
 using TorneVik;
-
-/// <summary>
-/// The enum is saved through WriteEnum, so renaming or reordering members may change how saved
-/// values are read back.
-/// </summary>
-public enum DeltaOps
-{
-  None,
-  Add,
-  SubtractValue,
-  MultiplyWithNoUpperLimit,
-  PercentReduced,
-  PercentIncreased,
-}
 
 /// <summary>
 /// Version 0 layout: mode, value, unique ID.

@@ -13,7 +13,7 @@ public class FEffectActivateTrigger : FEffect<FContext>
     {
     }
 
-    public FEffectActivateTrigger(string triggerName, bool activate, bool resetInvoke) : this()
+    public FEffectActivateTrigger(string triggerName, bool activate = true, bool resetInvoke = false) : this()
     {
         Trigger = triggerName;
         Activate = activate;

@@ -1,5 +1,3 @@
-using FullInspector;
-using FullSerializer;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using FullInspector;
-using FullSerializer;
 
 public class FEffectClearCooldowns : FEffect<FContext>
 {

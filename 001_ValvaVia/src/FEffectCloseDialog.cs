@@ -1,5 +1,3 @@
-using FullInspector;
-using FullSerializer;
 using UnityEngine;
 
 public class FEffectCloseDialog : FEffect<FContext>

@@ -1,6 +1,4 @@
 using UnityEngine;
-using FullInspector;
-using FullSerializer;
 using System.Xml;
 
 public class FEffectConvertProtoUnit : FEffect<FContext>

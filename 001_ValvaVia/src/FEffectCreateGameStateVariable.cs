@@ -1,5 +1,3 @@
-using FullInspector;
-using FullSerializer;
 using System.Xml;
 using UnityEngine;
 

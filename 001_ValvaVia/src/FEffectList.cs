@@ -26,7 +26,7 @@ public class FEffectList : ISaveRef
     /// <param name="parms"></param>
     /// <param name="result">a list of targets that successfully had effects applied.  May be null if this isn't important.</param>
     /// <returns>true if all effects were applied successfully</returns>
-    public bool Apply(FContext context, FSpellTargetData parms, List <FSimID> resultTargets = null, Func<FSimID, bool> allowFunc = null)
+    public bool Apply(FContext context, FSpellTargetData parms = null, List <FSimID> resultTargets = null, Func<FSimID, bool> allowFunc = null)
     {
         // Every group runs even after one fails. The &= gives false if any group returned false.
         bool returnValue = true;

@@ -1,4 +1,3 @@
-using BXP.XmlUtil;
 using System.Xml;
 
 /// <summary>
@@ -41,12 +40,12 @@ public class FEffectShowDialog : FEffect<FContext>
         FPageWorld.DialogStyles dialogStyle = FPageWorld.DialogStyles.TextBubble;
         // An absent or unknown style name keeps the current style, TextBubble by default, instead
         // of failing the load.
-        if (FEnum.TryParse(dialogStyleStr, out dialogStyle)) { this.DialogStyle = dialogStyle; }
+        if (FEnum.TryParse(dialogStyleStr, ref dialogStyle)) { this.DialogStyle = dialogStyle; }
 
         string textBubbleDockingStr = root.GetAttrib("TextBubbleDocking", "");
         OuterDock dock = OuterDock.Max;
         // Same for docking: a value that doesn't parse keeps OuterDock.Max.
-        if (FEnum.TryParse(textBubbleDockingStr, out dock)) { this.TextBubbleDocking = dock; }
+        if (FEnum.TryParse(textBubbleDockingStr, ref dock)) { this.TextBubbleDocking = dock; }
         
         this.Duration = root.GetAttrib("Duration", this.Duration);
 

@@ -1,4 +1,3 @@
-using BXP.XmlUtil;
 using System.Xml;
 using UnityEngine;
 
@@ -45,7 +44,7 @@ public class FEffectSignal : FEffect<FContext>
         #endregion
 
         // Generate the signal. 
-        FSignalAddress toAddress = FSignalAddress.CreateFromString(Address, context.Source);
+        FSignalAddress toAddress = FSignalAddress.CreateFromString(Address, context.Source, true);
         // The address is built with context.Source passed in. A null result fails the effect
         // before any signal exists.
         if (toAddress == null) { return false; }

@@ -1,5 +1,3 @@
-using BXP;
-using BXP.XmlUtil;
 using System.Xml;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using BXP.XmlUtil;
 
 /// <summary>
 /// Starts the quest identified by its id.

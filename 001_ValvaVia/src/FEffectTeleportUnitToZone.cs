@@ -1,4 +1,3 @@
-using BXP.XmlUtil;
 using System.Xml;
 using UnityEngine;
 

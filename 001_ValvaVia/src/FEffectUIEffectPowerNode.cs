@@ -1,4 +1,3 @@
-using BXP.XmlUtil;
 using System.Xml;
 using UnityEngine;
 
@@ -42,7 +41,7 @@ public class FEffectUIEffectPowerNode : FEffect<FContext>
         #endregion
 
         // Find the indice matching the name provided.
-        if (!FEnum.TryParse(PowerNode, out mIndex)) { return false; }
+        if (!FEnum.TryParse(PowerNode, ref mIndex)) { return false; }
 
         return true;        
     }

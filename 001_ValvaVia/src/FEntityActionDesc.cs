@@ -35,7 +35,7 @@ public class FEntityActionDesc
     {
         // A finished action is left alone. Otherwise every action on the node is removed, not just
         // this one.
-        if (Action.State != FEntityActionState.Finished) {
+        if (Action.State != FEntityActionState.Stopped) {
             Node.RemoveAllActions();
         }
     }

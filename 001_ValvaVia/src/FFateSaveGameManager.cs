@@ -265,7 +265,7 @@ public class FFateSaveGameManager
         StartCurrentGame(false, false, false);
     }
 
-    public static void StartCurrentGame(bool forceNew, bool newGamePlus, bool fromContinue)
+    public static void StartCurrentGame(bool forceNew, bool newGamePlus = false, bool fromContinue = false)
     {
         if(FApp.PlayerMeta != null)
         {

@@ -44,7 +44,7 @@ public class FFateSaveGameRoom : FFateSaveGameSection, ISaveRef
         RoomName = room.Name;
         // Any state other than Hidden counts as revealed, so finer room states are not restored
         // from this flag.
-        Revealed = room.State != FRoom.States.Hidden;
+        Revealed = room.State != FRoom.RoomStates.Hidden;
         Powered = room.IsPowered();
         Flickering = room.IsFlickering();
 

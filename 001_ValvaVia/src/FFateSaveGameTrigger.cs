@@ -33,7 +33,7 @@ public class FFateSaveGameTrigger : FFateSaveGameSection, ISaveRef
     /// Records only triggers whose IsGlobal equals the flag, updating existing entries in place and
     /// adding new ones; entries for triggers no longer in the manager are left untouched.
     /// </summary>
-    public static void UpdateFromManager(FTriggerManager manager, Dictionary<string, FFateSaveGameTrigger> destination, bool global)
+    public static void UpdateFromManager(FTriggerManager manager, Dictionary<string, FFateSaveGameTrigger> destination, bool global = false)
     {
         if (manager == null || destination == null)
         {
@@ -148,7 +148,7 @@ public class FFateSaveGameTrigger : FFateSaveGameSection, ISaveRef
         switch (State)
         {
             case FTrigger.States.None:      break;
-            case FTrigger.States.Paused:    break;
+            case FTrigger.States.Inactive:  break;
             case FTrigger.States.Complete:  break;
         }
     }

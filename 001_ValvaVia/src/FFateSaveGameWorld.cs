@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using Foundation.Util;
 
 /// <summary>
 /// Section version 2; LoadInternal reads one extra enum after the triggers only when the stored

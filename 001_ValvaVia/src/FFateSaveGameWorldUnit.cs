@@ -124,7 +124,7 @@ public class FFateSaveGameWorldUnit : FFateSaveGameSection, ISaveRef
                 foreach (var chunk in unit.AI.LogicChunks)
                 {
                     // Add throws if two chunks share a name.
-                    LogicChunks.Add(chunk.Name, chunk.DeepCopy());
+                    LogicChunks.Add(chunk.Name, chunk.DeepCopy(null));
                 }
             }
             else
@@ -160,7 +160,7 @@ public class FFateSaveGameWorldUnit : FFateSaveGameSection, ISaveRef
 
         foreach (KeyValuePair<string, FLogicChunk> kvp in this.LogicChunks)
         {
-            copy.LogicChunks.Add(kvp.Key, kvp.Value.DeepCopy());
+            copy.LogicChunks.Add(kvp.Key, kvp.Value.DeepCopy(null));
         }
 
         foreach (KeyValuePair<string, FFateSaveGameTrigger> kvp in this.Triggers)

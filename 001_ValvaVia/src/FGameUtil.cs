@@ -318,7 +318,7 @@ public class FGameUtil
     /// Clock-style hours, minutes and seconds using the culture's time separator. Hours are omitted
     /// when zero, and later parts are padded to two digits, e.g. 3725 seconds gives 1:02:05.
     /// </summary>
-    public static string NewGamePlusElapsedTimeToShortString(float timeInSeconds, int numIntervals)
+    public static string NewGamePlusElapsedTimeToShortString(float timeInSeconds, int numIntervals = 3)
     {
         string timeSeparator = CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator;
         string result = "";

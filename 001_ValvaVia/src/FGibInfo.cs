@@ -122,7 +122,7 @@ public class FGibInfo
         }
     }
 
-    public void SpawnGibs(GameObject source, FPlayer player, Vector3 simpleForceDirection, Color? xform1, Color? xform2)
+    public void SpawnGibs(GameObject source, FPlayer player = null, Vector3 simpleForceDirection = default(Vector3), Color? xform1 = null, Color? xform2 = null)
     {
         Transform launchFrom = LaunchFrom;
         if (launchFrom == null)

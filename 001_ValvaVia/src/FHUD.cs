@@ -478,7 +478,7 @@ public class FHUD : MonoBehaviour
         PushPage(dialog);
         return dialog;
     }
-    public FPageOkDialog OpenYesNoDialog(string titleText, string bodyText, string yesText, System.Action yesPress, string noText, System.Action noPress, System.Action returnPress, System.Action escapePress, FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1, bool twoRows=false)
+    public FPageOkDialog OpenYesNoDialog(string titleText, string bodyText, string yesText, System.Action yesPress, string noText, System.Action noPress, System.Action returnPress = null, System.Action escapePress = null, FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1, bool twoRows=false)
     {
         System.Action callYes = () =>
         {
@@ -882,7 +882,7 @@ public class FHUD : MonoBehaviour
             // v is a fraction of the screen height. For example, 0.4 on a 1080-pixel screen gives
             // a 432-pixel console along the bottom.
             PageDebug.Console.Size = new Vector2(Futile.Screen.Width, Futile.Screen.Height*v);
-            PageDebug.Console.DockInside(PageDebug, InnerDock.BottomLeft, PageDebug.Console.Size, 0, 0);
+            PageDebug.Console.DockInside(PageDebug, FNode.InnerDock.BottomLeft, PageDebug.Console.Size, 0, 0);
         }
     }
     #endregion
@@ -1123,7 +1123,7 @@ public class FHUD : MonoBehaviour
     public void ShowToast( string text ) {
         FNodeToast toast = new FNodeToast( text );
         toast.SetParent( mUIStage );
-        toast.DockInside( mUIStage, InnerDock.Center, FNodeToast.cDialogSize, FNodeToast.cDialogOffset );
+        toast.DockInside( mUIStage, FNode.InnerDock.Center, FNodeToast.cDialogSize, FNodeToast.cDialogOffset );
         toast.Show();
     }
 

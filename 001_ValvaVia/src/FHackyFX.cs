@@ -22,7 +22,7 @@ public class FHackyFX : MonoBehaviour, IAnim2DTagResponder {
     {
         FAnim2DDef def = FAnim2DDefManager.GetAnimDef(AnimDefName);
         mAnimController = new FAnimationController(AnimDefName, def, gameObject);
-        mAnimController.SetFacing(FAnim2DEntry.AnimFacing.NoMirror, false);
+        mAnimController.SetFacing(FAnim2DEntry.AnimFacing.Down, false);
         mAnimController.TagResponder = this;
     }
 

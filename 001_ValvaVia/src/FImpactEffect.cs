@@ -320,7 +320,7 @@ public class FImpactEffect
 			{
 				simPos = target.SimPosition;
 			}
-			FApp.World.CreateUnit(protoUnit, protoUnit.DefaultPlayer, simPos, FAnim2DEntry.AnimFacing.South);
+			FApp.World.CreateUnit(protoUnit, protoUnit.DefaultPlayer, simPos, FAnim2DEntry.AnimFacing.DownLeft);
 			return null;
 		}
 		if (gameObject == null)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FBinIO;
 
 [SaveVersion(0)]
 public class FInterpVector3

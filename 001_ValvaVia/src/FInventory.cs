@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FBinIO;
 using ValvaVia;
-using FSaveIO;
 
 //! Item inventory for the player. Stores the items and allows the player to use them.
 [SaveVersion(1)]
@@ -224,7 +222,7 @@ public class FInventory : ISaveRef
 		return items;
 	}
 
-	public bool CanAddItem(FUnit unit, FProtoUnit protoUnit, int quantity, bool ignoreInventoryLimit)
+	public bool CanAddItem(FUnit unit, FProtoUnit protoUnit, int quantity, bool ignoreInventoryLimit = false)
 	{
 		if(protoUnit == null)
 		{
@@ -298,8 +296,8 @@ public class FInventory : ISaveRef
 	}
 
 	//! Add an item type to the player's inventory.
-	public bool AddItem(FUnit unit, FProtoUnit protoUnit, int quantity, bool ignoreInventoryLimit,
-		bool fromLoad)
+	public bool AddItem(FUnit unit, FProtoUnit protoUnit, int quantity, bool ignoreInventoryLimit = false,
+		bool fromLoad = false)
 	{
 		if(!CanAddItem(unit, protoUnit, quantity, ignoreInventoryLimit))
 		{
@@ -490,7 +488,7 @@ public class FInventory : ISaveRef
 		return null;
 	}
 
-	public bool RemoveItem(FUnit unit, FProtoUnit protoUnit, int quantity, int itemID)
+	public bool RemoveItem(FUnit unit, FProtoUnit protoUnit, int quantity, int itemID = -1)
 	{
 		if(!CanRemoveItem(unit, protoUnit, quantity))
 		{

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using FBinIO;
-using FSaveIO;
 
 //! Item instance that exists in the Inventory. Has a quantity that represents a stack of the item (Example: where the stack size is 5 and you ahve 3 in your inventory)
 [SaveVersion(1)]

@@ -194,7 +194,7 @@ public class FIsoGib : MonoBehaviour
 		Color lightState;
 
 		// Does the tile have a lighted light state?
-		if (actualTile.LightingState(out lightState) == FRoomData.LightStates.Lighted)
+		if (actualTile.LightingState(out lightState) == FRoom.LightingState.Hidden)
 		{
 			isLighted = true;
 		}

@@ -79,7 +79,7 @@ public class FKeymapper
                         KeyCode defaultKey = KeyCode.None;
                         // A key string that does not parse as a KeyCode drops the action silently,
                         // and success still stays true.
-                        if (FEnum.TryParse<KeyCode>(defaultKeyStr, out defaultKey))
+                        if (FEnum.TryParse<KeyCode>(defaultKeyStr, ref defaultKey))
                         {
                             mDefaultKeymapping.Add(actionName, defaultKey);            
                         }

@@ -11,7 +11,7 @@ public static class FLocUtil
         return FLoc.GetString("ProtoUnit.VisibleName." + r.Name);
     }
 
-    public static string Details(this FProtoUnit r, bool addExtra)
+    public static string Details(this FProtoUnit r, bool addExtra = false)
     {
         string s = FLoc.GetString("ProtoUnit.Details." + r.Name);
         if (addExtra == true)

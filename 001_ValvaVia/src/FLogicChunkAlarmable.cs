@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using SolroLio;
 
 /// <summary>
 /// Chunk with an alarm state set by signals, or, when RoomAlarmOn is set, mirrored from its unit's

@@ -1,7 +1,5 @@
 using System;
 
-using FSaveFile;
-using FSaveFile.Verification;
 
 using UnityEngine;
 using System.Text;

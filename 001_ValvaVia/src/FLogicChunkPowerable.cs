@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using FSaveFile;
-using FSaveFile.Verification;
 
 using UnityEngine;
 using System.Text;
@@ -128,7 +126,7 @@ public class FLogicChunkPowerable : FLogicChunk
         if (UnitAI.Unit.IsTag(FSimTagManager.DoorTagID))
         {
             powered = UnitAI.Unit.Room.IsPowered();
-            if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.NE)
+            if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Right)
             {
                 if (powered == false)
                 {
@@ -149,7 +147,7 @@ public class FLogicChunkPowerable : FLogicChunk
                     }
                 }
             }
-            else if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.NW)
+            else if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Up)
             {
                 if (powered == false)
                 {

@@ -1,5 +1,3 @@
-using FSaveFile;
-using FSaveFile.Verification;
 
 using UnityEngine;
 using System.Text;

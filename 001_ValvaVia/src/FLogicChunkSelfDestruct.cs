@@ -119,7 +119,7 @@ public class FLogicChunkSelfDestruct : FLogicChunk
                 targetData.AddTarget(UnitAI.Unit.SimID, UnitAI.Unit.World);
                 targetData.CameraID = UnitAI.Unit.PlayerID;
 
-                Spell.Apply(UnitAI.Unit.World, targetData, forceHostOnly: false);
+                Spell.Apply(UnitAI.Unit.World, targetData, false);
             }
             
             // Destroy runs whether or not the spell was applied, so a unit without the spell still

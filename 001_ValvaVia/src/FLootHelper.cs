@@ -84,7 +84,7 @@ public static class FLootHelper
     /// Spawns each rolled unit around the source unit; pickups become loot items that run a pickup
     /// action, other units are created directly.
     /// </summary>
-    public static void ApplyLootTableResultsFromUnit(FUnit sourceUnit, FWorld world, List<FProtoUnit> lootTableResults, FUnit optionalRecipientUnit, bool forceCelebrate)
+    public static void ApplyLootTableResultsFromUnit(FUnit sourceUnit, FWorld world, List<FProtoUnit> lootTableResults, FUnit optionalRecipientUnit = null, bool forceCelebrate = false)
     {
         if (sourceUnit == null || world == null || lootTableResults == null)
         {

@@ -6,5 +6,5 @@ using UnityEngine;
 public class FNodeAlignment {
 	public Vector2 Size;
 	public Vector2 Offset;
-	public InnerDock Dock;
+	public FNode.InnerDock Dock;
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FateGame;
 using ValvaVia;
 using Rewired;
 using UnityEngine;
@@ -804,7 +803,7 @@ public class FNodeCrafting : FUIButtonSelectionNode
         }
         else
         {
-            unit.FlyoffText(FlyoffTypes.Health, text);
+            unit.FlyoffText(FlyoffTypes.Health, text, -1, -1, false);
         }
     }
 

@@ -35,7 +35,7 @@ public class FNodeCraftingItem : FUIScrollListItem, IButtonSelectionInterface
 	
 	protected System.Action<FNodeCraftingItem> mOnRelease;
 	
-	public FNodeCraftingItem(FCraft craft, int index, System.Action<FNodeCraftingItem> onRelease)
+	public FNodeCraftingItem(FCraft craft, int index = -1, System.Action<FNodeCraftingItem> onRelease = null)
 		: base()
 	{
 		this.Craft = craft;
@@ -371,7 +371,7 @@ public class FNodeCraftingItem : FUIScrollListItem, IButtonSelectionInterface
 					// drop/refill the unit back
 					bool hasNoRoom = !inventory.AddItem(null, proto, ingredientItem.Ingredient.Count);
 					if (hasNoRoom && ingredientItem.ProtoUnit != null) {
-						if (!craftingUnit.Drop(null, proto, ingredientItem.Ingredient.Count)) {
+						if (!craftingUnit.Drop(null, proto, ingredientItem.Ingredient.Count, -1)) {
 							result = CraftResults.InventoryFullLost;
 						} else if (result != CraftResults.InventoryFullLost) {
 							result = CraftResults.InventoryFullDrop;

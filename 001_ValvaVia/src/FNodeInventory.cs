@@ -785,7 +785,7 @@ public class FNodeInventory : FUIButtonSelectionNode {
         // A failed Buy after a successful check still returns without any sound.
         if (mSelectedInventoryItem.Buy()) {
           string flyOffString = FLootHelper.GetLootFlyoffString(mSelectedInventoryItem.ProtoUnit, 1);
-          unit.FlyoffText(FlyoffTypes.Loot, flyOffString);
+          unit.FlyoffText(FlyoffTypes.Loot, flyOffString, -1, -1, false);
           FApp.SoundManager.PlaySoundSet("UIStore.Purchase");
           mNeedsFullUpdate = true;
         }
@@ -829,7 +829,7 @@ public class FNodeInventory : FUIButtonSelectionNode {
       int dollars = gains / 100;
       int cents = gains % 100;
       string flyOffString = "+" + FLoc.Format("Resource.MoneyFormat", dollars, cents) + ", -" + mSelectedInventoryItem.ProtoUnit.VisibleName;
-      unit.FlyoffText(FlyoffTypes.Loot, flyOffString);
+      unit.FlyoffText(FlyoffTypes.Loot, flyOffString, -1, -1, false);
       FApp.SoundManager.PlaySoundSet("UIButton");
       mNeedsFullUpdate = true;
     }

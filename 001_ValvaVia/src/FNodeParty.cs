@@ -50,7 +50,7 @@ public class FNodeParty : FUIButtonSelectionNode {
     protected FPanelInventoryInteractNode mTrinketButton = null;
     
     public FPageWorld.PanelOrder PanelOrder { get; protected set; } = FPageWorld.PanelOrder.Party;
-    public override int RequiredInputMapCategoryID { get { return FInputMapCategories.UI; } }
+    public override int RequiredInputMapCategoryID { get { return RewiredConsts.Category.GenericUI; } }
     
     
     public FNodeParty(string name) : base(name) {
@@ -109,7 +109,7 @@ public class FNodeParty : FUIButtonSelectionNode {
         mTrinketDetails.Wrap = true;
         mTrinketDetails.SetParent(mTrinketDetailNode);
 
-        mTrinketButton = new FPanelInventoryInteractNode("ChangeTrinketsButton", (int)FEquipSlot.Trinket, HandleTrinketButton);
+        mTrinketButton = new FPanelInventoryInteractNode("ChangeTrinketsButton", FInputGamepadActions.Interaction, HandleTrinketButton);
         mTrinketButton.SetParent(mTrinketDetailNode);
     }
     

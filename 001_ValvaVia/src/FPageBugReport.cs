@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Rewired;
+using Action = RewiredConsts.Action;
 
 /// <summary>
 /// Modal bug report dialog: the player name persists in player data, the details box starts empty

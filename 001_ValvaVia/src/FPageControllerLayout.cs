@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Rewired;
+using Action = RewiredConsts.Action;
 
 /// <summary>
 /// One labelled line on the controller picture: ControllerPos is where the line starts on the pad,

@@ -59,7 +59,7 @@ public class FPageCredits : FUIPage {
 
         // The glyph shows player A's binding for the same action that closes the page in
         // HandleGamepadEvent.
-        mCloseGlyph = new FSprite(Name + ".CloseGlyph", FInputManager.Instance.GetSmallGlyph(Action.PauseRespawnMenu, FInputManager.RewiredPlayerForHumanPlayerA));
+        mCloseGlyph = new FSprite(Name + ".CloseGlyph", FInputManager.Instance.GetSmallGlyph(RewiredConsts.Action.OptionsMenu, FInputManager.RewiredPlayerForHumanPlayerA));
         mCloseGlyph.SetParent(mDialog);
 
         mCloseLabel = new FLabel(Name + ".CloseLabel", "DefaultStyle", FLoc.GetString("CloseButton"), 36f, true);
@@ -221,12 +221,12 @@ public class FPageCredits : FUIPage {
             return;
         }
 
-        if (e.ConsumeMatchingGamepadEvent(this, Action.PauseRespawnMenu, true, true)) {
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.OptionsMenu, true, true)) {
             CloseDialog();
             return;
         }
 
-        if (e.ConsumeMatchingGamepadEvent(this, Action.MenuPageUp, true, false)) {
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.ScrollVert, true, false)) {
             // The axis value is flipped so that page-up moves the list upward. The distance scales
             // with frame time: for example, 1.0 held for 0.016 s moves 24 units.
             mScrollList.ScrollDown(e.Val * -1.0f * cScrollSpeed * deltaTime, false);
@@ -253,7 +253,7 @@ public class FPageCredits : FUIPage {
     }
 
     protected void OnPromptArtChanged() {
-        string glyphPath = FInputManager.Instance.GetSmallGlyph(Action.PauseRespawnMenu, FInputManager.RewiredPlayerForHumanPlayerA);
+        string glyphPath = FInputManager.Instance.GetSmallGlyph(RewiredConsts.Action.OptionsMenu, FInputManager.RewiredPlayerForHumanPlayerA);
         mCloseGlyph.SetSprite(glyphPath);
     }
 }

@@ -142,19 +142,19 @@ public class FPageGameOver : FUIPage
 	{
 		switch (deathType)
 		{
-		case FAttackInfo.DeathTypes.YouOutOfTime:
+		case FAttackInfo.DeathTypes.OutOfTime:
 			SetData(FLoc.GetString("GameOver.OutOfTime", false), FLoc.GetString("GameOver.OutOfTime.Details", false));
 			break;
-		case FAttackInfo.DeathTypes.Alarm:
+		case FAttackInfo.DeathTypes.AlarmTimer:
 			SetData(FLoc.GetString("GameOver.Alarm", false), FLoc.GetString("GameOver.Alarm.Details", false));
 			break;
-		case FAttackInfo.DeathTypes.Chase:
+		case FAttackInfo.DeathTypes.ChaseFail:
 			SetData(FLoc.GetString("GameOver.Chase", false), FLoc.GetString("GameOver.AlChasearm.Details", false));
 			break;
-		case FAttackInfo.DeathTypes.YouAlive:
+		case FAttackInfo.DeathTypes.Died:
 			SetData(FLoc.GetString("GameOver.YouDied", false), FLoc.GetString("GameOver.YouDied.Details", false));
 			break;
-		case FAttackInfo.DeathTypes.BuddyAlive:
+		case FAttackInfo.DeathTypes.BuddyDied:
 			SetData(FLoc.GetString("GameOver.BuddyDied", false), FLoc.GetString("GameOver.BuddyDied.Details", false));
 			break;
 		case FAttackInfo.DeathTypes.None:

@@ -772,11 +772,11 @@ public class FPageMainMenu : FUIPage
 		
 		// Options takes priority; the back button is checked only if no options event was
 		// consumed.
-		if (e.ConsumeMatchingGamepadEvent(this, (int)Controller.OPTIONS, true, true))
+		if (e.ConsumeMatchingGamepadEvent(this, (int)RewiredConsts.Action.OptionsMenu, true, true))
 		{
 			DoHandleOptionsButton();
 		}
-		else if (e.ConsumeMatchingGamepadEvent(this, (int)Controller.BACK, true, true))
+		else if (e.ConsumeMatchingGamepadEvent(this, (int)RewiredConsts.Action.Cancel, true, true))
 		{
 			DoHandleQuitGame(null);
 		}
@@ -817,7 +817,7 @@ public class FPageMainMenu : FUIPage
 		
 		// Check if only the coop player hit start - it could be a disconnected controller on the menu - we only want to check button down on start here, to allow for quick
 		// hits of the button.
-		if (playerA.GetButtonDown((int)Controller.START) == false && playerB.GetButtonDown((int)Controller.START) == true)
+		if (playerA.GetButtonDown((int)RewiredConsts.Action.OptionsMenu) == false && playerB.GetButtonDown((int)RewiredConsts.Action.OptionsMenu) == true)
 		{
 			FRewiredPlayer frewiredPlayerA = FInputManager.GetFRewiredPlayerFromRewiredPlayer(playerA);
 			FRewiredPlayer frewiredPlayerB = FInputManager.GetFRewiredPlayerFromRewiredPlayer(playerB);

@@ -233,7 +233,7 @@ public class FPageOptionsDebug : FUIPage
                                  FLoc.GetString("YesButton"), yesSelected, 
                                  FLoc.GetString("NoButton"), null, 
                                  null, null,
-                                 FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button1, onlyResponseButtons:false);
+                                 FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button1, false);
     }
 
     protected void HandleCrashButton()

@@ -433,8 +433,8 @@ public class FPageTabbed : FUIPage
 	{
 		if (mWaitDialog == null)
 		{
-			mWaitDialog = FApp.HUD.OpenWaitDialog(title, body, cancelPress: cancelPress, cancelButtonText: null, androidBackPress: cancelPress,
-				transitionStyle: TransitionStyles.Fade, showCancelButton: cancelPress != null ? true : false);
+			mWaitDialog = FApp.HUD.OpenWaitDialog(title, body, cancelPress: cancelPress, returnPress: null, escapePress: cancelPress,
+				transition: TransitionStyles.Fade, cancelButton: cancelPress != null ? true : false);
 		}
 	}
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FfgSettings;
-using PlayerData;
 
 /// <summary>
 /// Modal pop-up for choosing which carried trinket goes into one socket of one unit. SetData must
@@ -126,7 +124,7 @@ public class FPageTrinketPicker : FUIPage
 
         // The select button stays enabled only while the list has entries. FillEntries switches
         // it.
-        mTrinketButton = new FPanelInventoryInteractNode("SelectTrinketButton", (int)(FPanelDetailKeyList.HelpID.Select), HandleTrinketButton);
+        mTrinketButton = new FPanelInventoryInteractNode("SelectTrinketButton", (int)(eFantagridsActions.UI_PANEL_BUTTON_3), HandleTrinketButton);
         mTrinketButton.SetParent(mSelectedTrinketDetailNode);
         mTrinketButton.Enable(true);
 
@@ -192,7 +190,7 @@ public class FPageTrinketPicker : FUIPage
         }
 
         // clearSelected is false so the highlighted item survives a relayout.
-        mTrinketItemGrid.LayoutListContents(keepContentPosition: false, clearSelected: false);
+        mTrinketItemGrid.LayoutListContents();
         mTrinketItemGrid.ScrollToTop();
 
         mNoTrinkets.DockInside(mTrinketNode, FNode.InnerDock.Middle, trinketGridInternalSize, 0.0f, 0.0f);
@@ -476,7 +474,7 @@ public class FPageTrinketPicker : FUIPage
         // The nodes must be removed from the grid and the selection list as well as from
         // mTrinketItems, or stale buttons would remain.
         mTrinketItemGrid.RemoveItems(true);
-        mSelectionNode.ClearSelectableNodes(keepSelected: true, callOnCurrentSelectedSelected: false);;
+        mSelectionNode.ClearSelectableNodes(clearSelectedButton: false);;
 
         List<FInventoryItem> inventoryItems = unit.Inventory.GetInventoryItems();
         for(int i = 0; i < inventoryItems.Count; ++i)
@@ -531,7 +529,7 @@ public class FPageTrinketPicker : FUIPage
 
         // forceCallback makes the selection node sync even when the index did not change,
         // including -1 for an empty list.
-        mSelectionNode.SetSelectedButton(mSelectedNodeIndex, callOnSelected: false, forceCallback: true);
+        mSelectionNode.SetSelectedButton(mSelectedNodeIndex, force: true);
         mTrinketItemGrid.ScrollToTop();
 
         // An empty list shows the no-trinkets label and disables select. The label is parented

@@ -724,7 +724,7 @@ public partial class FPageWorld : FUIPage
         return 0;
     }
 
-    public bool AnyPopupsOnStage(int specificPlayerID)
+    public bool AnyPopupsOnStage(int specificPlayerID = -1)
     {
         if (AnyConversationsOnStage(specificPlayerID))
         {

@@ -13,7 +13,7 @@ public partial class FPageWorld : FUIPage
 
     public enum PanelOrder
     {
-        Min,
+        Null,
         DungeonMap,
         Quests,
         Party,
@@ -259,7 +259,7 @@ public partial class FPageWorld : FUIPage
         Vector3 startPosScreen = forUnit.World.GetScreenPositionUI(voidlessStart);
         Vector3 startPos = cam.ScreenToWorldPoint(startPosScreen);
 
-        FUnit quipUnit = forUnit.World.CreateUnit(vq, "World", FWorld.VisToSim(startPos), FAnim2DEntry.AnimFacing.S, true);
+        FUnit quipUnit = forUnit.World.CreateUnit(vq, "World", FWorld.VisToSim(startPos), FAnim2DEntry.AnimFacing.DownLeft, true);
 
 
         // A non-human owner turns the quip off for both solo and coop views. A human owner sees it
@@ -422,7 +422,7 @@ public partial class FPageWorld : FUIPage
     /// Player ID 1 is human A, 3 is human B, and -1 checks both. Input needs the world collider on
     /// stage after all other checks pass.
     /// </summary>
-    public bool GetWorldInputEnabled(int playerID)
+    public bool GetWorldInputEnabled(int playerID = -1)
     {
         if(!mWorldInputEnabled)
         {

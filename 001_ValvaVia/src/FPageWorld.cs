@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using TorneVik.Serialization.Xml;
-using LinqTools;
 using Rewired;
-using TorneVik.Editor;
 
 public partial class FPageWorld : FUIPage
 {
@@ -266,7 +263,7 @@ public partial class FPageWorld : FUIPage
 		// When no keyboard hotkey is bound to ShowMap, the glyph label stays empty instead of
 		// showing a localized key name.
 		string mapKeyText = "";
-		string hotkeyStr = FInputManager.Instance.GetKeyboardHotkey((int)FInputCategoryID.ShowMap);
+		string hotkeyStr = FInputManager.Instance.GetKeyboardHotkey(RewiredConsts.Action.ShowMap);
 		
 		if(!string.IsNullOrEmpty(hotkeyStr))
 		{

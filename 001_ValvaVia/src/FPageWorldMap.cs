@@ -4,12 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using FutileCorePlugin;
 
-using FateCore;
-using FateData;
 using ValvaVia;
-using FateWorldspaceClasses;
 
 public class FPageWorldMap : FUIPage
 {

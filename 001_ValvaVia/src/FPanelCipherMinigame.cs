@@ -28,7 +28,7 @@ public class FPanelCipherMinigame : FNode
         // Create the main scroll stack
         mEntryStack = new FNodeStack(name + ".EntryStack", FNodeStack.Modes.Vertical, cMargin);
         // Create the screen collider.
-        mWholeScreenCollider = new FUICollider(name + ".ScreenCollider", isWholeScreen: false);
+        mWholeScreenCollider = new FUICollider(name + ".ScreenCollider", false);
         mWholeScreenCollider.SetParent(this);
         // Create the dialog node.
         mDialog = new FNode(name + ".Dialog");

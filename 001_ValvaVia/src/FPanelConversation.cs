@@ -1,4 +1,3 @@
-using SolroLio;
 using ValvaVia;
 using System;
 using System.Collections.Generic;

@@ -353,7 +353,7 @@ public class FPanelDungeonMap : FUIButtonSelectionNode
                 }
                 else
                 {
-                    icon.Visible = marker.Unit.Room.State != RoomVisibilityState.Hidden;
+                    icon.Visible = marker.Unit.Room.State != FRoom.RoomStates.Hidden;
                 }
             }
             if (FApp.World?.ProtoWorld != null && FApp.World.ProtoWorld.BlockMap)

@@ -153,9 +153,9 @@ public class FPanelInteractable : FNode
         }
 
         int displayPlayerID = 1;
-        if ( sourceUnit.PlayerID == (int)Player.Two )
+        if ( sourceUnit.PlayerID == FWorld.cPlayerIDHumanB )
         {
-            displayPlayerID = (int)Player.Two;
+            displayPlayerID = FWorld.cPlayerIDHumanB;
         }
 
         mTextLabel.SetOwnerPlayerID( displayPlayerID );
@@ -228,9 +228,9 @@ public class FPanelInteractable : FNode
         }
 
         int displayPlayerID = 1;
-        if ( sourceUnit.PlayerID == (int)Player.Two )
+        if ( sourceUnit.PlayerID == FWorld.cPlayerIDHumanB )
         {
-            displayPlayerID = (int)Player.Two;
+            displayPlayerID = FWorld.cPlayerIDHumanB;
         }
 
         mTextLabel.SetOwnerPlayerID( displayPlayerID );

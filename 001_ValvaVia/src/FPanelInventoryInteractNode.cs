@@ -24,7 +24,7 @@ public class FPanelInventoryInteractNode : FNode
 	/// </summary>
 	protected int mGamepadActionID = -1;
 	
-	public FPanelInventoryInteractNode(string stringEntryID, int gamepadActionID, Action onInteract, bool showControllerNodeBackground) : base("InteractNode")
+	public FPanelInventoryInteractNode(string stringEntryID, int gamepadActionID, Action onInteract, bool showControllerNodeBackground = false) : base("InteractNode")
 	{
 		mGamepadActionID = gamepadActionID;
 		

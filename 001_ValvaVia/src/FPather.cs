@@ -601,8 +601,8 @@ public class FPather : ISaveRef
                     if (FTileHelper.DoesLineSegmentHitAnyImpassableTiles(sourceUnit.World, start, end, true) == false)
                     {
                         checkedUnits.Clear();
-                        FProjectionResult projResult = FApp.World.ProjectForCollisions(null, sourceUnit, end, start, 0, false, checkedUnits, null, true);
-                        if (projResult == FProjectionResult.None)
+                        FWorld.UnitCollisionResult projResult = FApp.World.ProjectForCollisions(null, sourceUnit, end, start, 0, false, checkedUnits, null, true);
+                        if (projResult == FWorld.UnitCollisionResult.None)
                         {
                             // k stays at sci + 1 while eni drops by one. Each removal shifts the
                             // list left, so this removes eni - sci - 1 waypoints in all.

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using BXP.Framework.Serialization;
 using Rewired;
-using FMetaTypes = ValvaVia.Types;
 
 /// <summary>
 /// Simulation participant: its kind, alliances keyed by other player IDs, owned units, and the
@@ -491,7 +489,7 @@ public class FPlayer : ISaveRef
 			// The tag cursor is shared, so it must be rewound for each unit because IsTags
 			// consumes tags.
 			targetTags.ResetCurrentTagIndex();
-			if(curUnit.IsTags(referencePlayer, referenceUnit, targetTags))
+			if(curUnit.IsTags(referencePlayer, referenceUnit, targetTags, null))
 				if((validateFunc == null) || validateFunc(curUnit))
 					results.Add(curUnit);
 		}

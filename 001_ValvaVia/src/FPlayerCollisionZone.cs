@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using BXP.Framework.Serialization;
 using Rewired;
 using FMeta = ValvaVia.FMeta;
-using FMetaTypes = ValvaVia.Types;
 
 
 /// <summary>

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Diagnostics;
-using RSG;
 
 public class FPlayerData
 {
@@ -1219,7 +1218,7 @@ public class FPlayerData
 		}
 	}
 
-	public void SetResolution( int width, int height, int refreshRate, bool fullScreen, bool apply )
+	public void SetResolution( int width, int height, int refreshRate, bool fullScreen, bool apply = false )
 	{
 		mResolutionWidth = width;
 		mResolutionHeight = height;

@@ -1,4 +1,3 @@
-using TorneVik2;
 using ValvaVia;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FateCode;
 using ValvaVia;
 
 [SaveVersion(0)]
@@ -657,7 +656,7 @@ public class FPlayerQuestManager : ISaveRef
         }
     }
 
-    public string Dump(string indention, string indent)
+    public string Dump(string indention, string indent = "  ")
     {
         string s = "";
         s += DumpQuestList(UnlockedQuests, "Unlocked", indention, indent);

@@ -75,7 +75,7 @@ public class FProtoQuestManager
 	/// <summary>
 	/// The case-insensitive path scans all keys and returns the first match in dictionary order.
 	/// </summary>
-	public FProtoQuest GetProtoQuest(string name, bool caseSensitive)
+	public FProtoQuest GetProtoQuest(string name, bool caseSensitive = false)
 	{
 		if (string.IsNullOrEmpty(name))
 		{

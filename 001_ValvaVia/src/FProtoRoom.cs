@@ -261,7 +261,7 @@ public class FProtoRoom : ISaveRef
 
 	public void AddTile(int x, int y)
 	{
-		mTiles.SetBit(x, y, value: true);
+		mTiles.SetBit(x, y, val: true);
 		// UniqueAdd keeps TileCoords free of duplicates when a tile is added twice.
 		TileCoords.UniqueAdd(new FPoint2(x, y));
 	}

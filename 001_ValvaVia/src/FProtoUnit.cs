@@ -1765,7 +1765,7 @@ public class FProtoUnit : ISimTagContainer
           // Each slot may appear once. Slot None, an unparsable slot and a repeated slot all abort
           // the load.
           FGearSlot.Slots slot = FGearSlot.Slots.None;
-          if (FEnum.TryParse(slotAsString, out slot))
+          if (FEnum.TryParse(slotAsString, ref slot))
           {
             if (slot == FGearSlot.Slots.None)
             {
@@ -1983,7 +1983,7 @@ public class FProtoUnit : ISimTagContainer
     {
       Triggers = new FTriggerManager();
     }
-    Triggers.LoadXml(unitTriggers, isSpaceTrigger: false);
+    Triggers.LoadXml(unitTriggers, global: false);
   }
 
   //! Load the ProtoLogicChunk contained in the given xml root element.

@@ -318,9 +318,9 @@ public class FProtoUnitStartData : ISaveRef
         Facing = reader.ReadEnum<FAnim2DEntry.AnimFacing>((FAnim2DEntry.AnimFacing)(-1));
         Width = ((FBinReader)reader).ReadFloat();
         Height = ((FBinReader)reader).ReadFloat();
-        PropertyKeys = ((FBinReader)reader).ReadStringArray(nullsToEmpty: false);
-        PropertyValues = ((FBinReader)reader).ReadStringArray(nullsToEmpty: false);
-        mPatrolPoints = ((FBinReader)reader).ReadStringList(nullsToEmpty: false);
+        PropertyKeys = ((FBinReader)reader).ReadStringArray(nullForEmpty: false);
+        PropertyValues = ((FBinReader)reader).ReadStringArray(nullForEmpty: false);
+        mPatrolPoints = ((FBinReader)reader).ReadStringList(nullForEmpty: false);
         ProtoCollectible = ((FBinReader)reader).ReadNullableString();
         PurchasePrice = ((FBinReader)reader).ReadInt();
         LootTableOverride = ((FBinReader)reader).ReadNullableString();

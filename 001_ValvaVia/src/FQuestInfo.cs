@@ -299,7 +299,7 @@ public class FProtoQuest
             trigger.SetIsGlobal(true);
             // The unlock effect is inserted after the trigger loads its XML, so data-defined
             // effects cannot replace it.
-            trigger.Effects.Insert(new FEffectUnlockQuest(DBID));
+            trigger.Effects.Insert(new FEffectUnlockQuest(DBID, false));
 
             if (AutoStart)
             {
@@ -360,7 +360,7 @@ public class FProtoQuest
             // The complete trigger always starts inactive; only an auto-complete start trigger or
             // other data activates it.
             trigger.Deactivate();
-            trigger.Effects.Insert(new FEffectCompleteQuest(DBID));
+            trigger.Effects.Insert(new FEffectCompleteQuest(DBID, false));
             CompleteTrigger = trigger;
         }
 

@@ -58,7 +58,7 @@ public class FQuestStatusNode : FNode {
 	protected const float cDisplayFadeOutButtonStart = 4.0f-0.25f;
 	protected const float cDisplayFadeOutButtonEnd = 4.0f;
 
-	public FQuestStatusNode(string nodeName, bool isActiveQuestNode) : base(nodeName){
+	public FQuestStatusNode(string nodeName, bool isActiveQuestNode = false) : base(nodeName){
 		this.mTitleColor = FColorNames.Get("UI.Title");
 		this.mDetailColor = FColorNames.Get("UI.Detail");
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Xml;
 
-using Facepunch.Steamworks;
-using Fabric;
 
 /// <summary>
 /// BinReadWrite class handling seed randomization

@@ -1,9 +1,7 @@
 using System.Xml;
-using BXP;
 using FactoryGame.FSim;
 using JetBrains.Annotations;
 using UnityEngine;
-using UX;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using FactoryGame.FSim;
 using JetBrains.Annotations;
-using UX;
 
 /// <summary>
 /// Base class for composite checks; subclasses decide how the child results are combined.

@@ -1,6 +1,5 @@
 using FactoryGame.FSim;
 using JetBrains.Annotations;
-using UX;
 
 /// <summary>
 /// Short-circuits on the first child that passes; an empty list results in Fail.

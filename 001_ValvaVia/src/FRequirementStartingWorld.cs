@@ -2,7 +2,6 @@ using System.Xml;
 using FactoryGame.FSim;
 using JetBrains.Annotations;
 using UnityEngine;
-using UX;
 
 /// <summary>
 /// Passes from the world's StartingMap flag; DBID is stored and saved but not read during

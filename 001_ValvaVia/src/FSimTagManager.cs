@@ -579,7 +579,7 @@ public class FSimTagManager
     /// is ignored and the stored flag is kept. A new tag takes id mNextTagID, which matches
     /// mTagList.Count, and this match is what keeps index lookups valid.
     /// </summary>
-    public static int GetOrCreateTagID(string name, bool unique)
+    public static int GetOrCreateTagID(string name, bool unique = false)
     {
         if (string.IsNullOrEmpty(name))
         {

@@ -306,7 +306,7 @@ public class FSpell : ISaveRef
 
     // CanApply - Checks to see if this spell can be applied to the params.
     // returns Success if so.
-    public CanApplyStatus CanApply(FWorld world, FRandom random, FSpellTargetData parms, int targetCheckLimit)
+    public CanApplyStatus CanApply(FWorld world, FRandom random, FSpellTargetData parms, int targetCheckLimit = -1)
     {
         // A parent naming this spell itself is skipped, which stops a one-step loop; longer parent
         // chains are not guarded. The parent's requirements are checked first and its failure is
@@ -385,7 +385,7 @@ public class FSpell : ISaveRef
 
     // Apply - Applies the spell effect (if all the requirements match).  Applies to targets
     // that are units only.
-    public bool Apply(FWorld world, FSpellTargetData parms, bool checkCanApply)
+    public bool Apply(FWorld world, FSpellTargetData parms, bool checkCanApply = false)
     {
         // Must have a spell target data!
         if (parms == null)

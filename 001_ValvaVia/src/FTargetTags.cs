@@ -93,12 +93,12 @@ public class FTargetTags : ISaveRef, IBinReadWrite
 
     public int Count { get { return mTags.Count; } }
 
-    public void ManualAddKeywordTag(KeyWords keyword, bool inverse)
+    public void ManualAddKeywordTag(KeyWords keyword, bool inverse = false)
     {
         ManualAddTag(FTargetTag.TagTypes.KeyWord, keyword, inverse);
     }
 
-    public void ManualAddTag(FTargetTag.TagTypes type, object value, bool inverse)
+    public void ManualAddTag(FTargetTag.TagTypes type, object value, bool inverse = false)
     {
         var newTag = new FTargetTag(type, value, inverse);
 

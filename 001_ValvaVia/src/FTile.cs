@@ -580,7 +580,7 @@ public class FTile {
 		return GetPassable( null, null, false, true );
 	}
 
-	public bool GetPassable( FUnit unit, List<int> ignoreUnits, bool includeNonObstructingUnits, bool includeUnits ) {
+	public bool GetPassable( FUnit unit, List<int> ignoreUnits = null, bool includeNonObstructingUnits = false, bool includeUnits = true ) {
 		// Terrain and wall checks come first, so unit lists are only scanned for tiles that could
 		// be passable.
 		if ( !TerrainPassable ) {

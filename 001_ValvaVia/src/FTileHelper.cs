@@ -102,7 +102,7 @@ public static class FTileHelper {
     /// preferVisibleTiles finds nothing, it retries without the visibility filter before returning
     /// null.
     /// </summary>
-    public static FTile GetRandomTileWithinTileRadius(FWorld world, FPoint2 pos, int minTileRadius, int maxTileRadius, bool requirePassableTiles, bool preferVisibleTiles) {
+    public static FTile GetRandomTileWithinTileRadius(FWorld world, FPoint2 pos, int minTileRadius, int maxTileRadius, bool requirePassableTiles = true, bool preferVisibleTiles = true) {
         List<FTile> tiles = new List<FTile>();
         if (world == null) return null;
         for (int r = minTileRadius; r <= maxTileRadius; ++r) {
@@ -141,7 +141,7 @@ public static class FTileHelper {
     /// lies closest to simPos. A tile in a farther ring is never chosen even if it is nearer in sim
     /// space. If avoidSecurityCameras leaves a ring empty, the search moves on to the next ring.
     /// </summary>
-    public static FTile GetClosestTileWithinTileRadiusToSimPos(FWorld world, Vector3 simPos, FPoint2 pos, int minTileRadius, int maxTileRadius, bool requirePassableTiles, bool avoidSecurityCameras) {
+    public static FTile GetClosestTileWithinTileRadiusToSimPos(FWorld world, Vector3 simPos, FPoint2 pos, int minTileRadius, int maxTileRadius, bool requirePassableTiles, bool avoidSecurityCameras = false) {
         if (world == null) return null;
         for (int r = minTileRadius; r <= maxTileRadius; ++r) {
             var circleTiles = GetConcentricTilesForRadius(world, pos, r, true, requirePassableTiles, false);
@@ -178,28 +178,28 @@ public static class FTileHelper {
     /// </summary>
     public static FPoint2 GetTilePosInDirection(FPoint2 tilePos, FAnim2DEntry.AnimFacing facing) {
         switch (facing) {
-            case FAnim2DEntry.AnimFacing.E:
+            case FAnim2DEntry.AnimFacing.DownRight:
                 tilePos = tilePos + new FPoint2(1, 0);
                 break;
-            case FAnim2DEntry.AnimFacing.W:
+            case FAnim2DEntry.AnimFacing.UpLeft:
                 tilePos = tilePos + new FPoint2(-1, 0);
                 break;
-            case FAnim2DEntry.AnimFacing.N:
+            case FAnim2DEntry.AnimFacing.UpRight:
                 tilePos = tilePos + new FPoint2(0, 1);
                 break;
-            case FAnim2DEntry.AnimFacing.S:
+            case FAnim2DEntry.AnimFacing.DownLeft:
                 tilePos = tilePos + new FPoint2(0, -1);
                 break;
-            case FAnim2DEntry.AnimFacing.NW:
+            case FAnim2DEntry.AnimFacing.Up:
                 tilePos = tilePos + new FPoint2(-1, 1);
                 break;
-            case FAnim2DEntry.AnimFacing.NE:
+            case FAnim2DEntry.AnimFacing.Right:
                 tilePos = tilePos + new FPoint2(1, 1);
                 break;
-            case FAnim2DEntry.AnimFacing.SE:
+            case FAnim2DEntry.AnimFacing.Down:
                 tilePos = tilePos + new FPoint2(1, -1);
                 break;
-            case FAnim2DEntry.AnimFacing.SW:
+            case FAnim2DEntry.AnimFacing.Left:
                 tilePos = tilePos + new FPoint2(-1, -1);
                 break;
         }

@@ -1,4 +1,3 @@
-using Facepunch.Steamworks;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
@@ -141,7 +140,7 @@ public class FTrigger : ISaveRef {
 	/// A bad Require element marks the result invalid but loading carries on, so the trigger still
 	/// gets every valid requirement. An unknown State value aborts at once with false.
 	/// </summary>
-	public bool LoadXml(XmlElement root, int newID) {
+	public bool LoadXml(XmlElement root, int newID = -1) {
 		bool valid = true;
 
 		ID = newID;
@@ -157,7 +156,7 @@ public class FTrigger : ISaveRef {
 
 		string initialState = root.GetAttrib("State", "Active");
 		States newState = States.None;
-		if (!FEnum.TryParse(initialState, out newState)) {
+		if (!FEnum.TryParse(initialState, ref newState)) {
 			FCoreUtil.Error("FSimTrigger::LoadXml: Error, invalid state '" + initialState + "'.");
 			return false;
 		}

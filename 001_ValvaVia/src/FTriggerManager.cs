@@ -215,7 +215,7 @@ public class FTriggerManager : ISaveRef {
 	/// Triggers may appear either directly under the root or inside Triggers elements. The OnLoad
 	/// name is accepted only if that trigger has already been loaded by this or an earlier call.
 	/// </summary>
-	public bool LoadXml(XmlElement triggersRoot, bool global) {
+	public bool LoadXml(XmlElement triggersRoot, bool global = false) {
 		if (triggersRoot == null) {
 			return false;
 		}
@@ -575,7 +575,7 @@ public class FTriggerManager : ISaveRef {
 		return true;
 	}
 
-	public int ActivateTriggerGroup(string tagName, bool silentOnFail, bool resetInvoke) {
+	public int ActivateTriggerGroup(string tagName, bool silentOnFail = true, bool resetInvoke = false) {
 		return ChangeTriggerGroupActivation(tagName, FTrigger.States.Active, silentOnFail, resetInvoke);
 	}
 

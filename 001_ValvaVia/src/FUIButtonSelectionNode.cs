@@ -457,7 +457,7 @@ public class FUIButtonSelectionNode : FNode
         mSelectableButtons.Remove(node);
     }
 
-    public void ClearSelectableNodes(bool clearSelectedButton, bool resetLabelColor = false)
+    public void ClearSelectableNodes(bool clearSelectedButton = true, bool resetLabelColor = false)
     {
         // When the highlight is kept, mSelectedButtonIndex can point past the emptied list;
         // SelectedButton then returns null.

@@ -14,7 +14,7 @@ public class FUIGlyphButton : FUIButton {
 		if(onRelease != null) {
 			button.AddHandleRelease(onRelease);
 		}
-		string text = FLoc.GetString(stringID, required : true);
+		string text = FLoc.GetString(stringID, quiet : false);
 		// Falls back to the string ID itself when localization returns nothing.
 		text = string.IsNullOrEmpty(text) ? stringID : text;
 		button.SetText(text, "DefaultStyle", 36, 8);

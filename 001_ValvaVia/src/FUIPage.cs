@@ -279,7 +279,7 @@ public class FUIPage : FNode
         // true and the in-progress state is cleared at once.
         if (DoTransition == false) {
             if (On == false) {
-                Debug.Log("TransitionIn not performed because On is false", Debug.channels.UI);
+                Debug.Log("TransitionIn not performed because On is false");
             }
             DoTransition = true;
             ForceTransitionComplete();

@@ -1,5 +1,3 @@
-using CoreUtilities;
-using TalleNex;
 using UnityEngine;
 
 // A progress bar is a visual representation of a quantity.

@@ -205,9 +205,9 @@ public abstract class FUIScrollList : FScrollNode
 		return result;
 	}
 
-	public abstract void LayoutListContents(bool layoutItems, bool layoutInColums = false);
+	public abstract void LayoutListContents(bool layoutItems = true, bool layoutInColums = false);
 
-	public abstract void ScrollToIndex(int index, bool animate);
+	public abstract void ScrollToIndex(int index, bool animate = true);
 
 	public abstract void ScrollUpButton(bool animate);
 

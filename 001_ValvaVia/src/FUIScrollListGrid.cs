@@ -58,7 +58,7 @@ public class FUIScrollListGrid : FUIScrollList
     /// Scroll axis follows orientation: vertical lists only scroll in Y, horizontal only in X; the
     /// scrollbar, if allocated, is parented to this list and sits on the matching edge.
     /// </summary>
-    public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar) : base(name, Vector2.zero, Vector2.zero)
+    public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar = true) : base(name, Vector2.zero, Vector2.zero)
     {
         Orientation = orientation;
         mPaginated = false;
@@ -270,7 +270,7 @@ public class FUIScrollListGrid : FUIScrollList
     /// <summary>
     /// Layout the items in the list and calculate their positions relative to each other.
     /// </summary>
-    public override void LayoutListContents(bool layoutItems, bool layoutInColums = false)
+    public override void LayoutListContents(bool layoutItems = true, bool layoutInColums = false)
     {
         // Computes every item's top-left offset, page assignment, the content size and
         // MaxItemsPerRow. Y offsets grow downward as negative values; page 0 always starts at
@@ -685,7 +685,7 @@ public class FUIScrollListGrid : FUIScrollList
         StopMovement();
     }
 
-    public override void ScrollToIndex(int index, bool animate)
+    public override void ScrollToIndex(int index, bool animate = true)
     {
         if (mNodeToScroll == null)
         {

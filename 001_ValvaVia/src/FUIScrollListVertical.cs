@@ -71,7 +71,7 @@ public class FUIScrollListVertical : FUIScrollList
         }
     }
 
-    public override void LayoutListContents(bool layoutItems, bool layoutInColums = false)
+    public override void LayoutListContents(bool layoutItems = true, bool layoutInColums = false)
     {
         // position collider but only use it for scrollwheel testing and menu navigation
         mCollider.ExpandToFill(this, 0, 0);
@@ -159,7 +159,7 @@ public class FUIScrollListVertical : FUIScrollList
         return Mathf.Clamp(scrollToY, GetMinScrollY(), GetMaxScrollY());
     }
 
-    public override void ScrollToIndex(int index, bool center)
+    public override void ScrollToIndex(int index, bool center = true)
     {
         if (GetItem(index) != null)
         {

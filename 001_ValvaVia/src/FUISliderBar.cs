@@ -160,7 +160,7 @@ public class FUISliderBar : FDimNode
 
         if (FInputManager.GamepadMode)
         {
-            Vector2 inputVec = FInputManager.RadialDeadzoneFilter(mNav);
+            Vector2 inputVec = FInputManager.RadialDeadzoneFilter(mNav, 0.25f);
             if (!FUtil.Approximately(inputVec, Vector2.zero))
             {
                 DateTime now = DateTime.Now;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using RSG;
 using UnityEngine;
 using JetBrains.Annotations;
 using TorneVik;
@@ -318,7 +317,7 @@ using TorneVik;
 
         FUnit source = World.SoloUnit;
         FUnit target = this;
-        context = World.CreateContext(source, target, source, null);
+        context = World.CreateContext(source, target, source);
 
         lines = FListPool<FConversationLine>.Get();
         conversation.GetNextLines(context, lines);
@@ -361,7 +360,7 @@ using TorneVik;
       mAI = FUnitAI.GetInstance(typeName, this);
       if (mAI == null)
       {
-        FDebug.LevelError("Unit " + Id + " has unknown UnitAI \"" + typeName + "\"");
+        FDebug.LevelError("Unit " + ID + " has unknown UnitAI \"" + typeName + "\"");
         return false;
       }
 
@@ -717,7 +716,7 @@ using TorneVik;
 
     // NOTE: Keywords are essentially the same thing as simtags, except they are not created on demand, so tags have to be known in advance.
     // Keywords are also case-INSENSITIVE!
-    public bool IsTags(FPlayer referencePlayer, FUnit referenceUnit, FTargetTags targetTags, List<FSimID> targetIDs)
+    public bool IsTags(FPlayer referencePlayer, FUnit referenceUnit, FTargetTags targetTags, List<FSimID> targetIDs = null)
     {
       // Takes tags from the shared sequence; IsKeyword may take more tags as the arguments of a
       // keyword.

@@ -1,10 +1,7 @@
 using UnityEngine;
-using PixelCrushers.DialogueSystem;
 using System.Collections.Generic;
-using IXTENOR.Util;
 using System;
 using System.Diagnostics;
-using RightAnalogUserInputModule;
 
 public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagResponder, IEntity, ISimTagContainer, ISaveRef
 {
@@ -635,7 +632,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 
         bool isNotVisible = false;
         Color newColor;
-        if (tile.LightingState(out newColor) == FTileLightingState.Hidden)
+        if (tile.LightingState(out newColor) == FRoom.LightingState.Hidden)
             isNotVisible = true;
         if (force == false)
         {
@@ -792,7 +789,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
             {
                 mShadowAnimator = new FAnimationController(mProtoUnit.ShadowName, treeInst.Anim2DDef, shadowGO);
                 mShadowAnimator.Facing = Facing;
-                mShadowAnimator.PlayAnim("Idle", ignoreSpeedMod: true);
+                mShadowAnimator.PlayAnim("Idle", -1);
             }
         }
 
@@ -805,7 +802,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
             {
                 mSearchAreaAnimator = new FAnimationController(mProtoUnit.SearchAreaGO, treeInst.Anim2DDef, SearchAreaGO);
                 mSearchAreaAnimator.Facing = Facing;
-                mSearchAreaAnimator.PlayAnim("Idle", ignoreSpeedMod: true);
+                mSearchAreaAnimator.PlayAnim("Idle", -1);
             }
         }
     }

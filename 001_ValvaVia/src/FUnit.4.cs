@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using FateGames.Interactable;
 using UnityEngine;
 
 public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagResponder, IEntity, ISimTagContainer, ISaveRef
 {
-	public string GetCurrentAnimName(bool decorated)
+	public string GetCurrentAnimName(bool decorated = false)
 	{
 		if (mAnimController == null)
 		{
@@ -668,8 +667,8 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 			float duration = 0.5f;
 			// The scale pulse and tint pulse run as two separate actions in parallel, each waiting
 			// 0.5s, then 0.5s up and 0.5s back.
-			FEntityActionSequence action = new FEntityActionSequence(new FEntityActionDelay(num, selfDestruct: false), new FEntityActionTweenPropertyToFloat(duration, "Scale", 2f, GoEaseType.QuadIn), new FEntityActionTweenPropertyToFloat(duration, "Scale", 1f, GoEaseType.QuadOut));
-			FEntityActionSequence action2 = new FEntityActionSequence(new FEntityActionDelay(num, selfDestruct: false), new FEntityActionTweenPropertyToColor(duration, "AdditiveTintColor", new Color(0.75f, 0.75f, 0.75f, 0f), GoEaseType.QuadIn), new FEntityActionTweenPropertyToColor(duration, "AdditiveTintColor", new Color(0f, 0f, 0f, 0f), GoEaseType.QuadOut));
+			FEntityActionSequence action = new FEntityActionSequence(new FEntityActionDelay(num, false), new FEntityActionTweenPropertyToFloat(duration, "Scale", 2f, GoEaseType.QuadIn), new FEntityActionTweenPropertyToFloat(duration, "Scale", 1f, GoEaseType.QuadOut));
+			FEntityActionSequence action2 = new FEntityActionSequence(new FEntityActionDelay(num, false), new FEntityActionTweenPropertyToColor(duration, "AdditiveTintColor", new Color(0.75f, 0.75f, 0.75f, 0f), GoEaseType.QuadIn), new FEntityActionTweenPropertyToColor(duration, "AdditiveTintColor", new Color(0f, 0f, 0f, 0f), GoEaseType.QuadOut));
 			value.AddAction(action);
 			value.AddAction(action2);
 		}
@@ -740,21 +739,21 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 		string spriteName = (isErrandQuest ? "SidequestOffScreen" : "OffScreen");
 		switch (dir)
 		{
-		case FInputManager.InputDir.DirR:
+		case FInputManager.InputDir.Right:
 			return spriteName + "ArrowRight.png";
-		case FInputManager.InputDir.DirUR:
+		case FInputManager.InputDir.UpRight:
 			return spriteName + "ArrowUpRight.png";
-		case FInputManager.InputDir.DirDR:
+		case FInputManager.InputDir.DownRight:
 			return spriteName + "ArrowDownRight.png";
-		case FInputManager.InputDir.DirL:
+		case FInputManager.InputDir.Left:
 			return spriteName + "ArrowLeft.png";
-		case FInputManager.InputDir.DirUL:
+		case FInputManager.InputDir.UpLeft:
 			return spriteName + "ArrowUpLeft.png";
-		case FInputManager.InputDir.DirDL:
+		case FInputManager.InputDir.DownLeft:
 			return spriteName + "ArrowDownLeft.png";
-		case FInputManager.InputDir.DirU:
+		case FInputManager.InputDir.Up:
 			return spriteName + "ArrowUp.png";
-		case FInputManager.InputDir.DirD:
+		case FInputManager.InputDir.Down:
 			return spriteName + "ArrowDown.png";
 		default:
 			return spriteName + "Marker.png";
@@ -776,49 +775,49 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 		// Direction is chosen from the angle to screen-right, split into 45-degree sectors centred
 		// on the eight arrows; vector.y decides upper or lower half. Unknown direction yields the
 		// plain marker sprite.
-		string text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Unknown);
+		string text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.None);
 		if (vector.y >= 0f)
 		{
 			if (num6 >= 0f && num6 < (float)Math.PI / 8f)
 			{
-				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirR);
+				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Right);
 			}
 			else if (num6 >= (float)Math.PI / 8f && num6 < 3f * (float)Math.PI / 8f)
 			{
-				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirUR);
+				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.UpRight);
 			}
 			else if (num6 >= 3f * (float)Math.PI / 8f && num6 < 5f * (float)Math.PI / 8f)
 			{
-				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirU);
+				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Up);
 			}
 			else if (num6 >= 5f * (float)Math.PI / 8f && num6 < 7f * (float)Math.PI / 8f)
 			{
-				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirUL);
+				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.UpLeft);
 			}
 			else
 			{
-				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirL);
+				text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Left);
 			}
 		}
 		else if (num6 >= 0f && num6 < (float)Math.PI / 8f)
 		{
-			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirR);
+			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Right);
 		}
 		else if (num6 >= (float)Math.PI / 8f && num6 < 3f * (float)Math.PI / 8f)
 		{
-			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirDR);
+			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DownRight);
 		}
 		else if (num6 >= 3f * (float)Math.PI / 8f && num6 < 5f * (float)Math.PI / 8f)
 		{
-			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirD);
+			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Down);
 		}
 		else if (num6 >= 5f * (float)Math.PI / 8f && num6 < 7f * (float)Math.PI / 8f)
 		{
-			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirDL);
+			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DownLeft);
 		}
 		else
 		{
-			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.DirL);
+			text = GetOffScreenSprite(isErrandQuest, FInputManager.InputDir.Left);
 		}
 		marker.SetSprite(text);
 		// The unit direction is stretched to the larger half-extent of the viewport and then

@@ -192,7 +192,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
     /// and the add is refused, if any current action cannot be interrupted. Actions that don't need
     /// control are added next to whatever is already running.
     /// </summary>
-    public bool AddAction(FUnitAction a, bool force)
+    public bool AddAction(FUnitAction a, bool force = false)
     {
         if(a == null)
         {
@@ -416,7 +416,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
     /// is its first control action. When it is false, an empty list or having no control action
     /// also counts as idle.
     /// </summary>
-    public bool GetIsIdle(bool onlyCountActualActions)
+    public bool GetIsIdle(bool onlyCountActualActions = false)
     {
         if(!onlyCountActualActions)
         {
@@ -579,7 +579,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return true;
     }
     
-    public bool DoStop(bool force)
+    public bool DoStop(bool force = false)
     {
         return RemoveControlActions(force);
     }
@@ -732,7 +732,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return true;
     }
     
-    public FUnitActionWork DoWork(int commandID, FUnit targetUnit, List<Vector3> userWaypoints)
+    public FUnitActionWork DoWork(int commandID, FUnit targetUnit, List<Vector3> userWaypoints = null)
     {
         return DoWork(commandID, "", targetUnit, true, true, null, "", userWaypoints);
     }
@@ -805,7 +805,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         }
         
         List<string> allWorkSpells = new List<string>();
-        for(FGearSlot.Slots slot = FGearSlot.Slots.Weapon; slot <= FGearSlot.Slots.Other; ++slot)
+        for(FGearSlot.Slots slot = FGearSlot.Slots.Weapon; slot <= FGearSlot.Slots.Common; ++slot)
         {
             if(mEquippedItems.ContainsKey(slot))
             {
@@ -981,7 +981,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return false;
     }
     
-    public bool DoKnockBack(int initiatingUnitID, float knockbackStrength, Vector3 direction, float distance, float velocity, float stunStrength, float stunTime)
+    public bool DoKnockBack(int initiatingUnitID, float knockbackStrength, Vector3 direction, float distance, float velocity, float stunStrength = 0.0f, float stunTime = 0.0f)
     {
         if(IsRooted || IsRooting) return false;
 

@@ -2,14 +2,12 @@ using TorneVik;
 using ValvaVia;
 using System.Collections.Generic;
 using UnityEngine;
-using inilang;
 using System;
 using Rewired;
 
-[SaveVersion(3)]
 public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagResponder, IEntity, ISimTagContainer, ISaveRef
 {
-    public bool DoPlayAnimation(string animName, bool loop)
+    public bool DoPlayAnimation(string animName, bool loop = true)
     {
         if (!IsAliveAndWell)
         {
@@ -67,9 +65,9 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         }
         if (!diedFromGib)
         {
-            foreach (FUnitAction action in mActionList)
+            foreach (FUnitAction unitAction in mActionList)
             {
-                FUnitActionKnockBack knockBack = action as FUnitActionKnockBack;
+                FUnitActionKnockBack knockBack = unitAction as FUnitActionKnockBack;
                 if (knockBack != null)
                 {
                     // Returns before death handlers and the IsDying flag, so these run only when
@@ -255,12 +253,12 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         FApp.HUD.PageGameOver.SetContinueFunc(NewGamePlusDeathContinue);
         FApp.HUD.PageGameOver.SetQuitFunc(NewGamePlusDeathQuit);
 
-        FAttackInfo.DeathTypes deathType = FAttackInfo.DeathTypes.AttackCharacterDeath;
+        FAttackInfo.DeathTypes deathType = FAttackInfo.DeathTypes.Died;
         if (attackInfo != null)
         {
             deathType = attackInfo.DeathType;
         }
-        FApp.HUD.PageGameOver.SetData(deathType);
+        FApp.HUD.PageGameOver.SetData(deathType, false);
 
         FApp.HUD.PushPage(FApp.HUD.PageGameOver, true, false);
     }
@@ -273,7 +271,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         // New game plus is turned off and the current game reset once the final page is pushed, so
         // its continue button can only quit.
         FApp.PlayerMeta.SetNewGamePlus(false);
-        FFateSaveGameManager.ResetCurrentGame();
+        FFateSaveGameManager.ResetCurrentGame(true);
     }
 
     protected bool NewGamePlusDeathContinue()
@@ -305,13 +303,13 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
                     // The dead unit is healed to full first so it can be swapped out; if the swap
                     // fails the character is not locked and nothing is saved.
                     TakeHeal(MaximumHitpoints.Value, false);
-                    if (FApp.PageWorld.HandleCharacterSwitch(this, true, unlocksToIgnore) != FPageWorld.ECharacterSwichStatus.Success)
+                    if (FApp.PageWorld.HandleCharacterSwitch(this, true, unlocksToIgnore) != FPageWorld.CharacterSwitchReturnCodes.Success)
                     {
                         return false;
                     }
                 }
                 FApp.PlayerMeta.LockPlayerCharacter(ProtoUnitName);
-                FFateSaveGameManager.SaveCurrentGame();
+                FFateSaveGameManager.SaveCurrentGame(-1);
             }
             return true;
         }
@@ -1235,7 +1233,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         SetFacing(facing);
     }
 
-    public bool PlayAnim(string animType, int actionID, bool loop = true, int? startFrame = null, bool fireTags = true)
+    public bool PlayAnim(string animType, int actionID = -1, bool loop = true, int? startFrame = null, bool fireTags = true)
     {
         if (mAI != null)
         {

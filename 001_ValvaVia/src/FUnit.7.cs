@@ -589,7 +589,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
     }
 
 
-    public void FlyoffText(FlyoffTypes type , string text, int value, int targetID, bool allowRandomPosition, float additionalY = 0)
+    public void FlyoffText(FlyoffTypes type , string text, int value = -1, int targetID = -1, bool allowRandomPosition = false, float additionalY = 0)
     {
         if (World == null)
         {
@@ -609,7 +609,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         FApp.PageWorld.QueueFlyoffStringNew(type, text, Color.white, screenPos, value, targetID);
     }
 
-    public void FlyoffText(FlyoffTypes type, string text, int value, FUnit camUnit, Vector2 margin, bool allowRandomPosition)
+    public void FlyoffText(FlyoffTypes type, string text, int value, FUnit camUnit, Vector2 margin, bool allowRandomPosition = false)
     {
         if (World == null)
         {
@@ -1134,7 +1134,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
     /// onlyLookForNonCompleteOne, completed direct moves are skipped, but a child move is returned
     /// whatever its state.
     /// </summary>
-    public FUnitActionMove GetMoveAction(bool includeChildMove, bool onlyLookForNonCompleteOne = false)
+    public FUnitActionMove GetMoveAction(bool includeChildMove = false, bool onlyLookForNonCompleteOne = false)
     {
         for (int i = 0; i < mActionList.Count; ++i)
         {
@@ -1193,7 +1193,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return true;
     }
 
-    public bool RemoveBuff(string buffName, bool all)
+    public bool RemoveBuff(string buffName, bool all = false)
     {
         if (!all)
         {
@@ -1366,7 +1366,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return false;
     }
 
-    public bool DoStun(int initiatingUnitID, float stunStrength, float duration, string animationName, string fxName, bool hold, bool isAdditive = false)
+    public bool DoStun(int initiatingUnitID, float stunStrength, float duration, string animationName = "", string fxName = "", bool hold = false, bool isAdditive = false)
     {
         if (!CanBeStunned())
         {
@@ -1556,7 +1556,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
         return true;
     }
 
-    public bool Drop(FUnit unit, FProtoUnit protoUnit, int quantity, int inventoryItemID)
+    public bool Drop(FUnit unit, FProtoUnit protoUnit, int quantity, int inventoryItemID = -1)
     {
         if (World == null)
         {
@@ -1617,7 +1617,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
             }
 
             // Create the unit.            
-            FUnit newUnit = World.CreateUnit(protoUnit, "World", dropPos, FAnim2DEntry.AnimFacing.LEFT);
+            FUnit newUnit = World.CreateUnit(protoUnit, "World", dropPos, FAnim2DEntry.AnimFacing.Left);
             if (newUnit == null)
             {
                 return false;

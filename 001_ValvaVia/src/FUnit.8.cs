@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorneVik;
-using SolroLio.BTree;
 using ValvaVia;
-using FateUtil;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
@@ -267,7 +265,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 	{
 		// Slots are walked from Weapon to Arms in enum order, so the first equipped slot whose
 		// gear has a usable animation for this state wins.
-		for (FGearSlot.Slots slots = FGearSlot.Slots.Weapon; slots <= FGearSlot.Slots.Arms; slots++)
+		for (FGearSlot.Slots slots = FGearSlot.Slots.Weapon; slots <= FGearSlot.Slots.Common; slots++)
 		{
 			if (mEquippedItems.ContainsKey(slots))
 			{
@@ -734,7 +732,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 		CreateGO();
 		SetSimPosition(zero);
 		Rotation = identity;
-		UpdateRoomColoring(forceOn: true);
+		UpdateRoomColoring(force: true);
 	}
 
 	public int GetSelectionPriority()

@@ -163,7 +163,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
       }
    }
    #endregion
-   public override void ProcessSpawnTag(FAnimTagSpawn spawnTag, FVisObject source, FVisObject target) {
+   public override void ProcessSpawnTag(FAnimTagSpawn spawnTag, FVisObject source, FVisObject target = null) {
       // Unique spawn tags need an animation controller to record what has spawned, so without one
       // the tag spawns every time.
       bool uniqueTag = spawnTag.Unique && mAnimController != null;
@@ -524,7 +524,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
       }
       return tintColor;
    }
-   public void SyncTintColor(bool force) {
+   public void SyncTintColor(bool force = false) {
       Color color = GetTintColor(false);
       // The material colour is only written when the colour changes, unless force is set, for
       // example after the material was replaced.

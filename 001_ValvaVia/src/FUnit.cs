@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BXP.Util;
 
 // FUnit - Real-world unit.
 [SaveVersion(3)]
@@ -1461,7 +1460,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, Anim2D.IAnim2DTag
 		Obstructs = ProtoUnit.Obstructs;
 		// An Invalid facing on the placement means none was set. Attackable units get a random
 		// facing and everything else faces Down.
-		if (Placement.Facing == FAnim2DEntry.AnimFacing.Invalid)
+		if (Placement.Facing == FAnim2DEntry.AnimFacing.None)
 		{
 			if (IsTag(FSimTagManager.AttackableTagID))
 			{

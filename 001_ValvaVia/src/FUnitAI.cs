@@ -982,7 +982,7 @@ public class FUnitAI : IAnim2DTagResponder, ISaveRef, IFLogicChunkHost
     /// than 1 unit farther. The pooled list is released in finally, so no reference to it may
     /// outlive this call.
     /// </summary>
-    public virtual FUnit FindTargetToAttack(FUnit avoidUnitsTargetedOnUnit, FUnit forceConsiderUnit = null)
+    public virtual FUnit FindTargetToAttack(FUnit avoidUnitsTargetedOnUnit = null, FUnit forceConsiderUnit = null)
     {
         List<FUnit> potentialTargets = FListPool<FUnit>.Get();
         try

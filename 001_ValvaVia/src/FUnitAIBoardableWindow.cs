@@ -56,7 +56,7 @@ public class FUnitAIBoardableWindow : FUnitAI {
           3, /*distance of two tiles */
           potentialBoarders,
           x => x.ProtoUnitName == "CabinAmbushTentacleHorizontal",
-          includeDead: true);
+          requireSimPositionInRange: true);
 
         // Signals only on a change of state, so the chunk is not re-enabled or re-disabled every
         // frame.
@@ -87,16 +87,16 @@ public class FUnitAIBoardableWindow : FUnitAI {
         return;
       }
 
-      if (mInteractable.PlayerState != FLogicChunk.ePlayerState.Possessed) {
+      if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable) {
         return;
       }
 
-      if (mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+      if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
         // TestReq is handled synchronously, so the state is checked again straight after to see
         // whether the player had the planks.
         CreateAndSendInternalSignal(mItemRequirement.Name, FPin.TestReq);
 
-        if (mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+        if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
           string errorString = FLoc.GetString("Quip.CabinAmbush.WindowPlankQuip");
           FLogicChunk.PresentMessageToUser(mInteractable.Initiator, Unit, errorString);
         }
@@ -105,7 +105,7 @@ public class FUnitAIBoardableWindow : FUnitAI {
       || pin == FPin.ReqPassed || pin == FPin.ReqIncomplete) {
       // Each of the four breakable and requirement combinations maps to one animation; the checks
       // are exclusive, so at most one plays.
-      if (mBreakable.State == FLogicChunkBreakable.eState.Unbroken && mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+      if (mBreakable.State == FLogicChunkBreakable.eState.Unbroken && mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
         Unit.PlayAnim("UnbrokenUnboarded");
       }
 
@@ -117,7 +117,7 @@ public class FUnitAIBoardableWindow : FUnitAI {
         Unit.PlayAnim("BrokenBoarded");
       }
 
-      if (mBreakable.State == FLogicChunkBreakable.eState.Broken && mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+      if (mBreakable.State == FLogicChunkBreakable.eState.Broken && mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
         // Glass effect only when coming from an intact-looking or boarded animation, so reloading
         // into the already broken state spawns nothing.
         if (Unit.GetCurrentAnimName() == "UnbrokenBoarded") {

@@ -40,9 +40,9 @@ public class FUnitAIBreakable2 : FUnitAI {
       // On init or load the loop count is made effectively endless so the broken pose holds
       // without replaying the break.
       if (isInitOrLoad) {
-        Unit.PlayAnim("Broken", loopBrokenAnimation: loopBrokenAnimation, loopCountOverride: int.MaxValue);
+        Unit.PlayAnim("Broken", -1, loopBrokenAnimation, int.MaxValue);
       } else {
-        Unit.PlayAnim("Broken", loopBrokenAnimation: loopBrokenAnimation);
+        Unit.PlayAnim("Broken", -1, loopBrokenAnimation);
         // Invulnerable units never die, so breaking is the only point where their death loot table
         // is rolled.
         if (Unit.ProtoUnit.Invulnerable) {
@@ -56,7 +56,7 @@ public class FUnitAIBreakable2 : FUnitAI {
           string lootTable = FLootHelper.GetDeathLootTable(Unit);
           var loot = FLootHelper.RollLootTable(Unit.CreateContextAsSource(), lootTable);
           FLootHelper.ApplyLootTableResultsFromUnit(
-              Unit, Unit.World, loot, targetingUnit, silenceChatter: false
+              Unit, Unit.World, loot, targetingUnit
             );
         } 
       }
@@ -65,7 +65,7 @@ public class FUnitAIBreakable2 : FUnitAI {
 
   protected void OnUnbroken(bool isInitOrLoad) {
     if (Unit != null) {
-      Unit.PlayAnim("Idle", loopBrokenAnimation: true);
+      Unit.PlayAnim("Idle", -1, true);
     }
   }
 

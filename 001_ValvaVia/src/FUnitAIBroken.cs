@@ -23,7 +23,7 @@ public class FUnitAIBroken : FUnitAI {
     // requirement.
     mHasItemRequirement = mItemRequirement != null;
 
-    Unit.PlayAnim("IdleBroken", loopBrokenAnimation: true);
+    Unit.PlayAnim("IdleBroken", -1, true);
   }
 
   public override void Destroy() {
@@ -49,7 +49,7 @@ public class FUnitAIBroken : FUnitAI {
         return;
       }
 
-      if (mInteractable.PlayerState != FLogicChunk.ePlayerState.Possessed) {
+      if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable) {
         return;
       }
 
@@ -62,12 +62,12 @@ public class FUnitAIBroken : FUnitAI {
         return;
       }
 
-      if (mHasItemRequirement && mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+      if (mHasItemRequirement && mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
         // TestReq runs synchronously; if the state is still pending afterwards the player lacked
         // the item and is told which one.
         CreateAndSendInternalSignal(mItemRequirement.Name, FPin.TestReq);
 
-        if (mItemRequirement.State == FLogicChunkItemRequirement.eState.ReqPending) {
+        if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete) {
           string errorString = FLoc.Format("LogicChunk.Generic.NeedsItem", mItemRequirement.GetItemRequirementString());
           FLogicChunk.PresentMessageToUser(mInteractable.Initiator, Unit, errorString);
         }

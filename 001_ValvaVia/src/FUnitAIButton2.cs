@@ -49,7 +49,7 @@ public class FUnitAIButton2 : FUnitAI {
         return;
       }
 
-      if (mInteractable.PlayerState != FLogicChunk.ePlayerState.Possessed) {
+      if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable) {
         return;
       }
 
@@ -86,9 +86,9 @@ public class FUnitAIButton2 : FUnitAI {
 
       // On init or load the pressed pose holds without sound, so restoring a save is silent.
       if (isInitOrLoad) {
-        Unit.PlayAnim("IdlePressed", loopCountOverride: int.MaxValue);
+        Unit.PlayAnim("IdlePressed", -1, false, int.MaxValue);
       } else {
-        Unit.PlayAnim("IdlePressed", loopBrokenAnimation: true);
+        Unit.PlayAnim("IdlePressed", -1, true);
         PlaySoundSet(Unit.ProtoUnit.ButtonSound);
       }
     } else if (pin == FPin.Released) {
@@ -97,9 +97,9 @@ public class FUnitAIButton2 : FUnitAI {
       }
 
       if (isInitOrLoad) {
-        Unit.PlayAnim("IdleUp", loopCountOverride: int.MaxValue);
+        Unit.PlayAnim("IdleUp", -1, false, int.MaxValue);
       } else {
-        Unit.PlayAnim("IdleUp", loopBrokenAnimation: true);
+        Unit.PlayAnim("IdleUp", -1, true);
       }
     }
   }

@@ -45,7 +45,7 @@ public class FUnitAIChest2 : FUnitAI {
         return;
       }
 
-      if (mInteractable.PlayerState != FLogicChunk.ePlayerState.Possessed) {
+      if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable) {
         return;
       }
 
@@ -68,7 +68,7 @@ public class FUnitAIChest2 : FUnitAI {
       }
     } else if (pin == FPin.Opening) {
       if (isInitOrLoad) {
-        Unit.PlayAnim("Open", loopCountOverride: int.MaxValue);
+        Unit.PlayAnim("Open", -1, false, int.MaxValue);
       } else {
         Unit.PlayAnim("Open");
         Unit.PlaySoundSet(Unit.ProtoUnit.OpenSound);
@@ -81,11 +81,11 @@ public class FUnitAIChest2 : FUnitAI {
         var loot = FLootHelper.RollLootTable(Unit.CreateContextAsSource(), lootTable);
 
         FLootHelper.ApplyLootTableResultsFromUnit(
-          Unit, Unit.World, loot, null, silenceChatter: false
+          Unit, Unit.World, loot, null
         );
       }
 
-      Unit.PlayAnim("Open", loopCountOverride: int.MaxValue);
+      Unit.PlayAnim("Open", -1, false, int.MaxValue);
 
       // only disable chest if it's one-time open
       if (mCanClose == false && mInteractable != null) {
@@ -93,12 +93,12 @@ public class FUnitAIChest2 : FUnitAI {
       }
     } else if (pin == FPin.Closing) {
       if (isInitOrLoad) {
-        Unit.PlayAnim("Idle", loopCountOverride: int.MaxValue);
+        Unit.PlayAnim("Idle", -1, false, int.MaxValue);
       } else {
-        Unit.PlayAnim("Idle", loopBrokenAnimation: false);
+        Unit.PlayAnim("Idle", -1, false);
       }
     } else if (pin == FPin.Closed) {
-      Unit.PlayAnim("Idle", loopCountOverride: int.MaxValue);
+      Unit.PlayAnim("Idle", -1, false, int.MaxValue);
 
       // only disable chest if it's one-time open
       if (mCanOpen == false && mInteractable != null) {

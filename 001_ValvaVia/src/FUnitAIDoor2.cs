@@ -176,7 +176,7 @@ public class FUnitAIDoor2 : FUnitAI
             {
                 return;
             }
-            if (mInteractable.PlayerState != FLogicChunkInteractable.eState.Active)
+            if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable)
             {
                 return;
             }
@@ -191,11 +191,11 @@ public class FUnitAIDoor2 : FUnitAI
                 // A closed requirement is first asked to re-test via TestReq, then read again. The
                 // second check sees the result of that test, so it only refuses if the initiator
                 // still fails it.
-                if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Closed)
+                if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete)
                 {
                     CreateAndSendInternalSignal(mItemRequirement.Name, FPin.TestReq);
                 }
-                if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Closed)
+                if (mItemRequirement.State == FLogicChunkItemRequirement.eState.Incomplete)
                 {
                     string itemString = FLoc.Format(
                         "LogicChunk.Door.NeedsItem",
@@ -335,7 +335,7 @@ public class FUnitAIDoor2 : FUnitAI
             bool atLeastOneRoomDiscovered = false;
             foreach (FRoom room in tile.IntermediateTileRooms)
             {
-                if (room.CurrentLightingState != FRoom.LightingState.NeverVisited)
+                if (room.CurrentLightingState != FRoom.LightingState.Hidden)
                 {
                     atLeastOneRoomDiscovered = true;
                     break;
@@ -367,7 +367,7 @@ public class FUnitAIDoor2 : FUnitAI
             CreateAndSendInternalSignal(mOpenable.Name, FPin.Open);
             return;
         }
-        bool canToggleClose = mOpenable.State == FLogicChunkOpenable.eState.Opened || 
+        bool canToggleClose = mOpenable.State == FLogicChunkOpenable.eState.Open || 
                               mOpenable.State == FLogicChunkOpenable.eState.Opening;
         if (mCanClose && canToggleClose)
         {

@@ -92,7 +92,7 @@ public class FUnitAIGooPile : FUnitAI
 						protoUnit = FProtoUnitManager.GetProtoUnit("GoreSpider2");
 					}
 
-					mUnit.World.CreateUnit(protoUnit, mUnit.Player.Name, mUnit.SimPosition, FAnim2DEntry.AnimFacing.S);
+					mUnit.World.CreateUnit(protoUnit, mUnit.Player.Name, mUnit.SimPosition, FAnim2DEntry.AnimFacing.DownLeft);
 				}
 
 				return;

@@ -58,7 +58,7 @@ public class FUnitAIMob : FUnitAI
 		}
 
 		// Closed rooms freeze their enemies.
-		if (Unit.Room != null && Unit.Room.State == FRoom.States.Closed)
+		if (Unit.Room != null && Unit.Room.State == FRoom.RoomStates.Hidden)
 		{
 			return;
 		}

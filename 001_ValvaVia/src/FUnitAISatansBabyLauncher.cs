@@ -111,7 +111,7 @@ public class FUnitAISatansBabyLauncher : FUnitAIMob
             {
                 return;
             }
-            if (mInteractable.PlayerState != FLogicChunkInteractable.eState.Active)
+            if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable)
             {
                 return;
             }

@@ -83,9 +83,9 @@ public class FUnitAISecurityCameraZone2 : FUnitAI
         for (int offset = 0; offset <= 3; offset++)
         {
             // get column position based on unit facing
-            if ((Unit.Facing == FAnim2DEntry.AnimFacing.SW) ||
-                (Unit.Facing == FAnim2DEntry.AnimFacing.S) ||
-                (Unit.Facing == FAnim2DEntry.AnimFacing.W))
+            if ((Unit.Facing == FAnim2DEntry.AnimFacing.Left) ||
+                (Unit.Facing == FAnim2DEntry.AnimFacing.DownLeft) ||
+                (Unit.Facing == FAnim2DEntry.AnimFacing.UpLeft))
             {
                 // going south
                 colLow.z = Unit.TilePosition.z - offset;

@@ -1,4 +1,3 @@
-using FSim;
 using System.Collections.Generic;
 using UnityEngine;
 

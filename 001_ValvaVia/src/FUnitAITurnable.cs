@@ -71,7 +71,7 @@ public class FUnitAITurnable : FUnitAI
                 return;
             }
             // Only the Allowed state lets the turn proceed.
-            if (mInteractable.PlayerState != FLogicChunkInteractable.eState.Allowed)
+            if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable)
             {
                 return;
             }
@@ -95,7 +95,7 @@ public class FUnitAITurnable : FUnitAI
             {
                 // When SetUnitFacingOnChange is false, the chunk's facing changes but the unit's
                 // own facing is left as it was.
-                Unit.Facing = FAnim2DEntry.AnimFacing.N;
+                Unit.Facing = FAnim2DEntry.AnimFacing.UpRight;
             }
         }
         else if (pin == FPin.FacingEast)
@@ -105,7 +105,7 @@ public class FUnitAITurnable : FUnitAI
             {
                 // Only the four cardinal facings are set from here; diagonal facings are never
                 // assigned.
-                Unit.Facing = FAnim2DEntry.AnimFacing.E;
+                Unit.Facing = FAnim2DEntry.AnimFacing.DownRight;
             }
         }
         else if (pin == FPin.FacingSouth)
@@ -113,7 +113,7 @@ public class FUnitAITurnable : FUnitAI
             // set physical facing on request
             if (mFacing.SetUnitFacingOnChange == true)
             {
-                Unit.Facing = FAnim2DEntry.AnimFacing.S;
+                Unit.Facing = FAnim2DEntry.AnimFacing.DownLeft;
             }
         }
         else if (pin == FPin.FacingWest)
@@ -121,7 +121,7 @@ public class FUnitAITurnable : FUnitAI
             // set physical facing on request
             if (mFacing.SetUnitFacingOnChange == true)
             {
-                Unit.Facing = FAnim2DEntry.AnimFacing.W;
+                Unit.Facing = FAnim2DEntry.AnimFacing.UpLeft;
             }
         }
     }

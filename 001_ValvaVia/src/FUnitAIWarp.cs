@@ -82,7 +82,7 @@ public class FUnitAIWarp : FUnitAI
             }
 
             // execute warp
-            if (mInteractable.PlayerState != FLogicChunkInteractable.eState.Allowed)
+            if (mInteractable.PlayerState != FLogicChunkInteractable.ePlayerState.PlayerInteractable)
             {
                 return;
             }
@@ -121,14 +121,14 @@ public class FUnitAIWarp : FUnitAI
             FTile destTile = null;
 
             // facing east
-            if (destUnit.Facing == FAnim2DEntry.AnimFacing.E)
+            if (destUnit.Facing == FAnim2DEntry.AnimFacing.DownRight)
             {
                 // The landing tile is one step in front of the destination: E gives x+1, S gives
                 // z-1. For example, a destination at (4,7) facing S lands at (4,6). Other facings
                 // leave destTile null.
                 destTile = Unit.World.GetTile(destPos + new FPoint2(1, 0));
             }
-            else if (destUnit.Facing == FAnim2DEntry.AnimFacing.S)
+            else if (destUnit.Facing == FAnim2DEntry.AnimFacing.DownLeft)
             {
                 destTile = Unit.World.GetTile(destPos + new FPoint2(0, -1));
             }

@@ -430,7 +430,7 @@ public class FUnitAction : ISaveRef
         switch (tag.TagType) {
             // Each tag is cast with 'as', so a tag whose type does not match its TagType reaches
             // the handler as null.
-            case AnimTagTypes.PlaySound:            return this.PlaySoundTag(tag as FAnimTagSound);
+            case AnimTagTypes.Sound:            return this.PlaySoundTag(tag as FAnimTagSound);
             case AnimTagTypes.ImpactEffect:         return this.HandleImpactEffectTag(tag as FAnimTagImpactEffect);
             case AnimTagTypes.Spawn:
                 FAnimTagSpawn spawnTag = tag as FAnimTagSpawn;                

@@ -261,7 +261,7 @@ public class FUnitActionBeam : FUnitAction
 		PlayStateAnim(name, States.Beam);
 		// The caster is vulnerable for the length of the action; ActionFinished turns
 		// invulnerability back on.
-		Unit.SetInvulnerable(value: false);
+		Unit.SetInvulnerable(false);
 	}
 
 	/// <summary>
@@ -360,7 +360,7 @@ public class FUnitActionBeam : FUnitAction
 
     public override void ActionFinished()
     {
-        Unit.SetInvulnerable(value: true);
+        Unit.SetInvulnerable(true);
     }
 
 	/// <summary>
@@ -386,7 +386,7 @@ public class FUnitActionBeam : FUnitAction
 	public static FUnit FindBeamTarget(FUnit source, FSpell spell, FUnitActionParamsBeam parms)
 	{
 		List<FUnit> list = new List<FUnit>();
-		source.World.GetUnitsByWorldPosition(onlyVisibleInFormation: false, source.Player, FPlayer.Alliances.Enemy, source.SimPosition, spell.MaximumRange, (FUnit target) => ValidateBeamTarget(source, target, spell, parms, stickyRange: false), null, list);
+		source.World.GetUnitsByWorldPosition(false, source.Player, FPlayer.Alliances.Enemy, source.SimPosition, spell.MaximumRange, (FUnit target) => ValidateBeamTarget(source, target, spell, parms, stickyRange: false), null, list);
 		if (list.Count == 0)
 		{
 			return null;

@@ -431,7 +431,7 @@ public class FUnitActionCharge : FUnitAction
 		{
 			unitFilter = FUnitAction.BasicAttackableTargetValidation;
 		}
-		unit.World.GetUnitsByWorldPosition(onlyVisibleInFormation: false, unit.Player, FPlayer.Alliances.Enemy, simPosition, radius, unitFilter, null, list);
+		unit.World.GetUnitsByWorldPosition(false, unit.Player, FPlayer.Alliances.Enemy, simPosition, radius, unitFilter, null, list);
 		FUnit result = null;
 		float num = float.MaxValue;
 		List<FUnit> list2 = new List<FUnit>();

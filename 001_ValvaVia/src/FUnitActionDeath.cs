@@ -291,7 +291,7 @@ public class FUnitActionDeath : FUnitAction
                             deathEffectSource = Unit.World.GetUnit(projectile.OwnerUnitID);
                         }
                     }
-                    Unit.FlyoffDamage(FlyoffDamage, force: false, spellHits: false, scale: 1f, source: deathEffectSource == null ? killerUnit : deathEffectSource);
+                    Unit.FlyoffDamage(FlyoffDamage, -1, false, false, 1f, deathEffectSource == null ? killerUnit : deathEffectSource);
                 }
             }
             // Death is entered before the death spell is cast, so the state side effects (hidden
@@ -474,7 +474,7 @@ public class FUnitActionDeath : FUnitAction
         string lootTable = FLootHelper.GetDeathLootTable(Unit);
         FUnit killingUnit = Unit.World.GetUnit(mKillingUnitID);
         List<FProtoUnit> lootResults = FLootHelper.RollLootTable(Unit.CreateContextAsSource(), lootTable);
-        FLootHelper.ApplyLootTableResultsFromUnit(Unit, Unit.World, lootResults, killingUnit, withLifespan: false);
+        FLootHelper.ApplyLootTableResultsFromUnit(Unit, Unit.World, lootResults, killingUnit);
         Unit.Looted = true;
     }
 }

@@ -103,7 +103,7 @@ public class FUnitActionGroupStun : FUnitAction
             return false;
         }
         // Units in a room whose state is the enum's default value are not stunned.
-        if (unit.Room != null && unit.Room.State == default(FRoomData.States))
+        if (unit.Room != null && unit.Room.State == default(FRoom.RoomStates))
         {
             return false;
         }

@@ -56,7 +56,7 @@ public class FUnitActionMedic : FUnitAction
 	{
 		if (newState == States.Medic)
 		{
-			Unit.SetFacing(FAnim2DEntry.AnimFacing.WithSprite);
+			Unit.SetFacing(FAnim2DEntry.AnimFacing.Down);
 			string text = "Medic";
 			if (!Unit.HasAnimation(text))
 			{

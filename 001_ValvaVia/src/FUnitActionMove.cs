@@ -1,10 +1,8 @@
 using TorneVik;
-using Loki;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
 using ValvaVia;
-using BehaviorTree;
 
 /// <summary>
 /// Unit action that walks or runs along a path to a position or another unit, or steers by
@@ -532,7 +530,7 @@ public class FUnitActionMove : FUnitAction
 						SetState(States.Success);
 						return;
 
-					case FPather.PathResult.Success:
+					case FPather.PathResult.Complete:
 						break;
 				}
 
@@ -592,7 +590,7 @@ public class FUnitActionMove : FUnitAction
 						SetState(States.Success);
 						return;
 
-					case FPather.PathResult.Success:
+					case FPather.PathResult.Complete:
 						break;
 				}
 

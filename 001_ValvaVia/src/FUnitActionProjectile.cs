@@ -130,7 +130,7 @@ public class FUnitActionProjectile : FUnitAction
                             }
                             if (enemyPlayer != null)
                             {
-                                dummy = Unit.World.CreateUnit(FProtoUnitManager.GetProtoUnit("BaseAttackDummy"), enemyPlayer.Name, Unit.SimPosition, FAnim2DEntry.AnimFacing.NW, true, "");
+                                dummy = Unit.World.CreateUnit(FProtoUnitManager.GetProtoUnit("BaseAttackDummy"), enemyPlayer.Name, Unit.SimPosition, FAnim2DEntry.AnimFacing.Up, true, "");
                                 if (dummy != null)
                                 {
                                     spellTargetData.AddTarget(dummy.SimID, Unit.World);
@@ -143,7 +143,7 @@ public class FUnitActionProjectile : FUnitAction
                         {
                             spellTargetData.AttackInfo = mAttackInfo;
                         }
-                        if (mSpell.CanApply(Unit.World, FRandom.Generic, spellTargetData) == FError.None)
+                        if (mSpell.CanApply(Unit.World, FRandom.Generic, spellTargetData) == FSpell.CanApplyStatus.Success)
                         {
                             spellApplySuccessful = mSpell.Apply(Unit.World, spellTargetData, false);
                         }
@@ -528,7 +528,7 @@ public class FUnitActionProjectile : FUnitAction
                 }
                 // A blocker the spell cannot affect still stops the projectile. A proxy is placed
                 // at the hit point so the spell lands there instead.
-                if (mSpell == null || mSpell.CanApply(Unit.World, FRandom.Generic, spellTargetData) == FError.None)
+                if (mSpell == null || mSpell.CanApply(Unit.World, FRandom.Generic, spellTargetData) == FSpell.CanApplyStatus.Success)
                 {
                     mTargetID = unit.ID;
                     mTargetIsProxy = false;

@@ -1013,7 +1013,7 @@ public class FUnitActionWork : FUnitAction
         targetData.AddTarget(targetUnit.SimID, Unit.World);
         targetData.AttackInfo = null;
         targetData.CameraID = Unit.PlayerID;
-        if (mSpell.CanApply(Unit.World, FRandom.Generic, targetData, -1) != FSpell.ValidityTypes.Valid)
+        if (mSpell.CanApply(Unit.World, FRandom.Generic, targetData, -1) != FSpell.CanApplyStatus.Success)
         {
             return false;
         }

@@ -39,7 +39,7 @@ public class FUnitInventory : FInventory, ISaveRef
         mSharedInventory = sharedInventory;
     }
 
-    public bool AddAndCreateItem (FProtoUnit protoUnit, int quantity, bool doPostLoad, bool ignoreInventoryLimit, bool fromLoad)
+    public bool AddAndCreateItem (FProtoUnit protoUnit, int quantity, bool doPostLoad, bool ignoreInventoryLimit = false, bool fromLoad = false)
     {
         if (protoUnit == null)
         {

@@ -23,7 +23,7 @@ public class FUnitPlacement : FSignalEndpoint, FGOTreeItemInterface, ISerializat
 
     public string PlayerName;
 
-    public FAnim2DEntry.AnimFacing Facing = FAnim2DEntry.AnimFacing.All;
+    public FAnim2DEntry.AnimFacing Facing = FAnim2DEntry.AnimFacing.None;
 
     protected FRequirementAnd mSpawnRequirements = new FRequirementAnd();
 
@@ -318,7 +318,7 @@ public class FUnitPlacement : FSignalEndpoint, FGOTreeItemInterface, ISerializat
                 aDuplicatedUnit.SetRoom(aStartRoom);
 
                 // if the room is on, turn on the unit
-                if (aStartRoom.State != FRoom.RoomStates.Off && aStartRoom.State != FRoom.RoomStates.Inactive)
+                if (aStartRoom.State != FRoom.RoomStates.Hidden && aStartRoom.State != FRoom.RoomStates.Inactive)
                 {
                     aDuplicatedUnit.TurnOn();
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FSim;
 using UnityEngine;
 
 public class FUnitSelector : ISaveRef, IBinReadWrite

@@ -104,7 +104,7 @@ public class FUserOptions {
                 if (FCoreUtil.Valid(action) && !mUserKeymapping.ContainsKey(action) && FCoreUtil.Valid(strKey)) {
                     KeyCode key = KeyCode.None;
                     // Unparseable key names are skipped without error.
-                    if (FEnum.TryParse<KeyCode>(strKey, out key)) {
+                    if (FEnum.TryParse<KeyCode>(strKey, ref key)) {
                         mUserKeymapping.Add(action, key);
                     }
                 }

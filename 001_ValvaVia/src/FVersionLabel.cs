@@ -1,5 +1,4 @@
 using System;
-using SolroLio;
 using UnityEngine;
 
 /// <summary>

@@ -134,7 +134,7 @@ public class FVisObject : FGOTreeItemInterface, IDelayedDispose, IAnim2DTagRespo
         return SimPosition;
     }
 
-    public FFadeLifespanGame BeginFadeLifespan(float delaySeconds, float fadeSeconds, float lingerSeconds) {
+    public FFadeLifespanGame BeginFadeLifespan(float delaySeconds, float fadeSeconds, float lingerSeconds = 0.0f) {
         if (GO == null) {
             return null;
         }
@@ -216,11 +216,11 @@ public class FVisObject : FGOTreeItemInterface, IDelayedDispose, IAnim2DTagRespo
         }
     }
 
-    virtual public void ProcessSpawnTag(FAnimTagSpawn spawnTag, FVisObject source, FVisObject target) {
+    virtual public void ProcessSpawnTag(FAnimTagSpawn spawnTag, FVisObject source, FVisObject target = null) {
         FImpactEffect.ProcessSpawnTagOnSource(spawnTag, source, target, Vector3.zero, Quaternion.identity);
     }
 
-    public FVisObject ProcessImpactEffectTag(FAnimTagImpactEffect tag, FVisObject source, FVisObject target) {
+    public FVisObject ProcessImpactEffectTag(FAnimTagImpactEffect tag, FVisObject source, FVisObject target = null) {
         // With OnTarget false, source and target swap places for the effect.
         if (tag.OnTarget == true) {
             return FImpactEffect.ProcessImpactEffectTag(tag, source, target);
@@ -304,7 +304,7 @@ public class FVisObject : FGOTreeItemInterface, IDelayedDispose, IAnim2DTagRespo
         // This object becomes the runner's tag responder on every fresh play.
         animRunner.TagResponder = this;
 
-        FAnimEntry animEntry = animRunner.PlayAnim(animType, -1, animSpeed, actionID, crossfade: crossfade, startAnimTimeNormalized: startAnimTimeNormalized);
+        FAnimState animEntry = animRunner.PlayAnim(animType, -1, animSpeed, actionID, crossFade: crossfade, startAnimTimeNormalized: startAnimTimeNormalized);
 
         if (animEntry == null || animRunner.AnimEntry == null) {
             return false;

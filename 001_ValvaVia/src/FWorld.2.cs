@@ -467,7 +467,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
             FInputManager.Instance.RegisterInputHandler(w);
 
             // InitComplete is set only after PostSceneLoad has finished.
-            yield return w.StartCoroutine(w.PostSceneLoad(true, startParams));
+            yield return w.StartCoroutine(w.DoPostLoadSceneA(startParams));
             w.InitComplete = true;
 
             // Flash the offscreen markers of all units
@@ -888,7 +888,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         }
     }
 
-    protected void LoadTriggers(XmlElement worldTriggers, bool globalTriggers)
+    protected void LoadTriggers(XmlElement worldTriggers, bool globalTriggers = true)
     {
         // Global triggers are imported before the world triggers are loaded. Quest triggers are
         // added next, and initialising happens before save data is applied.
@@ -920,9 +920,9 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
     {
         List<FTrigger> triggersToActivateOnStart = new List<FTrigger>();
 
-        foreach (KeyValuePair<string, ValvaVia.FProtoQuest> kvp in FMeta.QuestManager.ProtoQuests)
+        foreach (KeyValuePair<string, FProtoQuest> kvp in FMeta.QuestManager.ProtoQuests)
         {
-            ValvaVia.FProtoQuest quest = kvp.Value;
+            FProtoQuest quest = kvp.Value;
             if (quest == null)
                 continue;
 

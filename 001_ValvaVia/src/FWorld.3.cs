@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FateGames;
 
 public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterface, FInputHandlerInterface
 {
@@ -173,7 +172,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         }
     }
 
-    public void ClearCameraFocus(int cameraID)
+    public void ClearCameraFocus(int cameraID = -1)
     {
         if (CoopCamerasActive)
         {

@@ -817,7 +817,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         List<FSimID> targetIDs,
         bool includeDead,
         List<FUnit> results,
-        Func<FUnit, bool> validateFunc)
+        Func<FUnit, bool> validateFunc = null)
     {
         Dictionary<int, FUnit>.ValueCollection units = mUnits.Values;
 
@@ -1250,7 +1250,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
     /// Shake the world camera.
     /// </summary>
     /// <param name="visPosition">The position to use when shaking the camera</param>
-    public void ShakeCamera(Vector3 visPosition, float duration, float frequency, float magnitude, bool useFade)
+    public void ShakeCamera(Vector3 visPosition, float duration, float frequency, float magnitude, bool useFade = true)
     {
         if (CoopCamerasActive == false)
         {

@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Linq;
 using UnityEngine;
-using FatesList;
 using System.Xml.Linq;
-using FateEditor;
-using Fates.Operations;
 using ValvaVia;
-using Fates.Events;
 using UnityEngine.SceneManagement;
-using FateVis;
-using Fabric;
 
 public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterface, FInputHandlerInterface
 {
@@ -110,7 +104,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
     /// Projectiles take IDs from their own counter, separate from unit IDs. They get no AI, facing
     /// or unique name.
     /// </summary>
-    public FUnit CreateProjectile(string playerName, FProtoUnit protoUnit, FSpell spell, FUnit source, FUnit target, FAttackInfo attackInfo, bool doPostLoad)
+    public FUnit CreateProjectile(string playerName, FProtoUnit protoUnit, FSpell spell, FUnit source, FUnit target, FAttackInfo attackInfo, bool doPostLoad = true)
     {
         if (protoUnit == null || source == null || target == null)
         {
@@ -622,7 +616,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         targetData.AttackInfo = null;
         targetData.CameraID = unit.PlayerID;
 
-        if (spell.CanApply(unit.World, FRandom.Generic, targetData, -1) != FApplyResult.Succeeds)
+        if (spell.CanApply(unit.World, FRandom.Generic, targetData, -1) != FSpell.CanApplyStatus.Success)
         {
             return false;
         }

@@ -173,8 +173,8 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         mRooms = reader.ReadRefList<FRoom>(FRoom.Allocate);
         mPlayers = reader.ReadRefList<FPlayer>();
         mUnitUniqueNameToIDMap = reader.ReadDictValType(r=>r.ReadString(), r=>r.ReadInt());
-        mUnitsToRemove = reader.ReadIntList(returnNulIfEmpty: false);
-        mRemovedUnits = reader.ReadIntList(returnNulIfEmpty: false);
+        mUnitsToRemove = reader.ReadIntList(nullForEmpty: false);
+        mRemovedUnits = reader.ReadIntList(nullForEmpty: false);
         mSoloPlayerID = reader.ReadInt();
         mCoopPlayerID = reader.ReadInt();
         mControlPlayers = reader.ReadRefList<FPlayer>();
@@ -237,7 +237,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         mEndGameMaxTimeout = reader.ReadFloat();
         mEndGameSettleCounter = reader.ReadInt();
 
-        DebugUnitStrings = reader.ReadStringList(returnNulIfEmpty: false);
+        DebugUnitStrings = reader.ReadStringList(nullForEmpty: false);
 
         mTempUnitsToUpdate = reader.ReadRefList<FUnit>();
         mLocalTurnPlayerID = reader.ReadInt();
@@ -801,7 +801,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
             return false;
         }
         Color lightingColor;
-        if (mustBeVisible && mTileMap[yPos][xPos].LightingState(out lightingColor) == FTile.ELighting.VISIBLE_FOG)
+        if (mustBeVisible && mTileMap[yPos][xPos].LightingState(out lightingColor) == FRoom.LightingState.Hidden)
         {
             return false;
         }
@@ -890,7 +890,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
                         continue;
                     }
                     // Strict passability is used here, as summon points need the tile fully free.
-                    if (tile.GetPassable(ignoreUnit, strict: true ) )
+                    if (tile.GetPassable(ignoreUnit, includeNonObstructingUnits: true ) )
                     {
                         float tileDist = tile.Position.DistanceTo(position);
                         if (tileDist < dist)

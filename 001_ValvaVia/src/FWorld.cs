@@ -131,7 +131,6 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
 	
 	public FPageWorld PageVisWorld { get; protected set; }
 
-	public enum OverStates { NOT_OVER, OVER, ESCAPING, ESCAPED, FINISHING, FINISHED }
 	protected OverStates mOverState;
 
 	protected bool mFirstUpdate = true;
@@ -802,7 +801,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
 
 		// This maps the "no facing" sentinel to ZPos.
 		if (facing == (FAnim2DEntry.AnimFacing)(-1))
-			facing = FAnim2DEntry.AnimFacing.ZPos;
+			facing = FAnim2DEntry.AnimFacing.UpRight;
 
 		// A unit with no save entry is built fresh from its proto, and it fails when the proto
 		// name is unknown.
@@ -954,7 +953,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
 		return playerCharacterName;
 	}
 
-	public void SetControlUnit(int playerID, string unitName, bool maintainStatus)
+	public void SetControlUnit(int playerID, string unitName, bool maintainStatus = true)
 	{
 		FPlayer player = GetPlayer(playerID);
 

@@ -1007,7 +1007,7 @@ public class FWorldPlayerController
         DoAutoHintUnitSelection(FApp.World, controlUnit);
     }
 
-    public void HackRumbleTest(int id)
+    public void HackRumbleTest(int id = 0)
     {
         if (!FInputManager.GamepadMode)
             return;

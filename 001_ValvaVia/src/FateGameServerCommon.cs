@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-using Fabric;
 
 public class FateGameServerCommon
 {

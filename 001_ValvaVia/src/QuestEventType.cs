@@ -3,5 +3,6 @@ public enum QuestEventType
 	None,
 	Started,
 	Updated,
-	Completed
+	Completed,
+	Cancelled
 }

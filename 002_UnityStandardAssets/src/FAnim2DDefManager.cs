@@ -67,7 +67,7 @@ public class FAnim2DDefManager
 			return true;
 		}
 
-		XmlElement root = FUtil.LoadXmlAsset(cXmlFilename, out mCanonicalXmlHash);
+		XmlElement root = FUtil.LoadXmlAsset(cXmlFilename, ref mCanonicalXmlHash);
 
 		if (root == null)
 		{

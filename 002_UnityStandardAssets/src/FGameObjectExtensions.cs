@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using VoxCharacter;
-using VoxMesh;
 
 // Various gameobject-specific helper functions
 public static class FGameObjectExtensions

@@ -203,7 +203,7 @@ public class FGradientNode : FFacetNode
             Vector3[] transformedVertices = new Vector3[mLocalVertices.Count];
             for (int i = 0; i < mLocalVertices.Count; i++)
             {
-                mConcatenatedMatrix.ApplyVector3FromLocalVector2(out transformedVertices[i], mLocalVertices[i], 0.0f);
+                mConcatenatedMatrix.ApplyVector3FromLocalVector2(ref transformedVertices[i], mLocalVertices[i], 0.0f);
             }
 
             Vector2 centerUV = 0.5f * (mElement.uvBottomLeft + mElement.uvTopRight);

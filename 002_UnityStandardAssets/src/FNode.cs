@@ -169,6 +169,111 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		Bottom = 3,
 		CenterX = 4,
 		CenterY = 5,
+		// other names the callers use for the same sides
+		Middle = CenterY,
+		Up = Top,
+		Down = Bottom,
+		West = Left,
+		LEFT = Left,
+		RIGHT = Right,
+		TOP = Top,
+		BOTTOM = Bottom,
+	}
+
+	// Which of the four FConstraint slots a constraint fills.
+	public enum Constraint
+	{
+		Left = 0,
+		Right = 1,
+		Top = 2,
+		Bottom = 3,
+	}
+
+	// Position inside a reference node, used by DockInside. The later names are other names the
+	// callers use for the same positions.
+	public enum InnerDock
+	{
+		TopLeft = 0,
+		Top = 1,
+		TopRight = 2,
+		Left = 3,
+		Center = 4,
+		Right = 5,
+		BottomLeft = 6,
+		Bottom = 7,
+		BottomRight = 8,
+
+		NorthWest = TopLeft, TOP_LEFT = TopLeft,
+		TopCenter = Top, Top_Center = Top, MiddleTop = Top, North = Top, TOP = Top, top = Top,
+		NorthEast = TopRight, TOP_RIGHT = TopRight,
+		MiddleLeft = Left, Middle_Left = Left, CenterLeft = Left, West = Left, LEFT = Left,
+		Middle = Center, MiddleCenter = Center, Middle_Center = Center, CenterMiddle = Center, CENTER = Center, middle = Center,
+		MiddleRight = Right, Middle_Right = Right, CenterRight = Right, RightCenter = Right, East = Right, RIGHT = Right,
+		SouthWest = BottomLeft,
+		BottomCenter = Bottom, Bottom_Center = Bottom, MiddleBottom = Bottom, South = Bottom, BOTTOM = Bottom, bottom = Bottom,
+		SouthEast = BottomRight,
+	}
+
+	// Position outside a reference node, used by DockOutside. TopAlignLeft is above the node with
+	// the left edges aligned; LeftAlignTop is left of the node with the top edges aligned. The
+	// later names are other names the callers use for the same positions. Max is past the last
+	// position and docks nothing.
+	public enum OuterDock
+	{
+		TopLeft = 0,
+		Top = 1,
+		TopAlignLeft = 2,
+		TopAlignRight = 3,
+		TopRight = 4,
+		Left = 5,
+		LeftAlignTop = 6,
+		LeftAlignBottom = 7,
+		Right = 8,
+		RightAlignTop = 9,
+		RightAlignBottom = 10,
+		BottomLeft = 11,
+		Bottom = 12,
+		BottomAlignLeft = 13,
+		BottomAlignRight = 14,
+		BottomRight = 15,
+		Max = 16,
+
+		TopCenter = Top, Above = Top, Up = Top, Above_Center = Top, Center_Above = Top, Room_Above = Top,
+		Above_Left = TopAlignLeft,
+		Above_Right = TopAlignRight,
+		LeftCenter = Left, Left_Center = Left, West = Left, LEFT = Left,
+		Left_Above = LeftAlignTop,
+		Left_Below = LeftAlignBottom, LeftBottom = LeftAlignBottom,
+		RightCenter = Right, Right_Center = Right, MiddleRight = Right, East = Right,
+		Right_Above = RightAlignTop,
+		Right_Below = RightAlignBottom,
+		BottomCenter = Bottom, BottomMiddle = Bottom, Below = Bottom, Below_Center = Bottom, Center_Below = Bottom, South = Bottom,
+		Below_Left = BottomAlignLeft,
+		Below_Right = BottomAlignRight,
+	}
+
+	// A horizontal side of a reference node, used by DockCustom.
+	public enum HorizSide
+	{
+		Left = 0,
+		Right = 1,
+		CenterX = 2,
+
+		LEFT = Left, LeftOfLeft = Left,
+		RightOfRight = Right,
+		Center = CenterX,
+	}
+
+	// A vertical side of a reference node, used by DockCustom.
+	public enum VertSide
+	{
+		Top = 0,
+		Bottom = 1,
+		CenterY = 2,
+
+		TOP = Top,
+		BotOfBot = Bottom,
+		CENTER = CenterY,
 	}
 
 	public bool UseConcatenatedColor {

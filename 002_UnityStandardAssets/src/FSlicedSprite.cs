@@ -578,7 +578,7 @@ public class FSlicedSprite : FFacetNode {
 
 				// All sixteen points are transformed even when only a subset is indexed.
 				for (int i = 0; i < mLocalVertices.Length; i++) {
-					mLocalConcatenatedMatrix.ApplyVector3FromLocalVector2(out mTempTransformedVertices[i], mLocalVertices[i], 0.0f);
+					mLocalConcatenatedMatrix.ApplyVector3FromLocalVector2(ref mTempTransformedVertices[i], mLocalVertices[i], 0.0f);
 				}
 
 				Vector3 rootOffsetForRootMotion = new Vector3(0, 0, 0);

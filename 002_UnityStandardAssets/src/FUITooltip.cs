@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using OuterDock = FNode.OuterDock;
+using HorizSide = FNode.HorizSide;
 
 /// <summary>
 /// Hover tooltip for a collider. It keeps styled lines and builds its display node on first show.

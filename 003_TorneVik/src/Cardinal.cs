@@ -7,4 +7,6 @@ public enum Cardinal
     Right,
     Front,
     Back,
+    // Compass names: an incoming South hits the front
+    South = Front, North = Back, West = Left, East = Right,
 }

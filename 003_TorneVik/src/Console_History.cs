@@ -1,11 +1,3 @@
-public enum FConsoleHistoryType
-{
-    Log,
-    Warning,
-    Error,
-    Input,
-}
-
 /// <summary>
 /// A basic message used for logging history in the console
 /// </summary>

@@ -1,20 +1,3 @@
-public enum FConsoleTokenType
-{
-    /// <summary>
-    /// Error is the default value, so a token from the empty constructor reads as Error.
-    /// </summary>
-    Error,
-    Command,
-    Identifier,
-    OpenParen,
-    CloseParen,
-    Comma,
-    LiteralB,
-    LiteralI,
-    LiteralF,
-    LiteralS,
-}
-
 /// <summary>
 /// Structure containing a single unit of parsed console arguments
 /// </summary>

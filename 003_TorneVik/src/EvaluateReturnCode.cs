@@ -7,4 +7,9 @@ public enum EvaluateReturnCode
 	NA,
 	False,
 	True,
+	// Could not be evaluated (missing context or data); Evaluate reads both as false
+	Fatal,
+	WARNING,
+	// Names the game's requirements use
+	Success = True, OK = True, Failure = False, Fail = False, ERROR = Fatal,
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections;
 using System.Text;
+using TorneVik;
 using System.Security.Cryptography;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using TorneVik;
 using System.Xml.Serialization;
 using mcs = System.Xml.Serialization;
 using LZ4;

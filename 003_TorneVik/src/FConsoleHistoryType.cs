@@ -1,7 +1,7 @@
 public enum FConsoleHistoryType
 {
 	Command,
-	SavedCommand,
+	CommandFromSave,
 	Output,
 	Warning,
 	Error,

@@ -24,6 +24,7 @@ public class FPingServerClient
 	public void Stop()
 	{
 		mStopWorker = true;
+		mStopHandle.Set();
 		mThread.Join();
 	}
 

@@ -243,7 +243,7 @@ using System.Reflection;
                 return;
             }
 
-            w.WriteNullableString(callbackOwner.GetType().FullName);
+            w.WriteNullableString(callbackOwner.GetType().AssemblyQualifiedName);
             w.WriteRef(callbackOwner);
             w.WriteNullableString(callback.Method.Name);
         }

@@ -6,4 +6,6 @@ public enum FSavegameCompressionMode
 	LZMA,
 	LZ4,
 	None,
+	// Names the game uses for the same modes; INVALID (reader only) means "whatever the file says"
+	BestCompression = LZMA, GZip = LZ4, Uncompressed = None, Nothing = None, INVALID = -1,
 }

@@ -15,6 +15,8 @@ public class FSavegameWriter : IDisposable
 
         public FBinWriter BinWriter { get { return mUncompressedWriter; } }
 
+        public static explicit operator FBinWriter(FSavegameWriter writer) { return writer.BinWriter; }
+
         public FSavegameWriter(FBinWriter writer, bool disposeWriter, string fileTag, FSavegameCompressionMode compressionMode)
         {
             mOutputWriter = writer;

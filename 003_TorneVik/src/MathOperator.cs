@@ -13,4 +13,5 @@ public enum MathOperator
 	GTE,
 	BET,	//between
 	NBT,	//not between
+	Equal = EQ,
 }

@@ -67,7 +67,7 @@ namespace ValvaVia {
             {
                 foreach (ulong gdbid in catHash)
                 {
-                    if(gdbid.ExtractEntity() == entity)
+                    if(FItemGDBIDHelper.ExtractEntity(gdbid) == entity)
                     {
                         ++count;
                     }

@@ -2,7 +2,6 @@ using System.Xml;
 using FactoryGame.FSim;
 using JetBrains.Annotations;
 using UnityEngine;
-using UX;
 
 namespace FactoryGame.FSim
 {

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Helpers on Color.
+/// </summary>
+public static class ColorExtensions
+{
+	public static Color CloneWithMultipliedAlpha(this Color color, float alphaMultiplier)
+	{
+		return new Color(color.r, color.g, color.b, color.a * alphaMultiplier);
+	}
+}

@@ -1,0 +1,1 @@
+public enum FLineBreakStatus { MustBreak, AllowBreak, NoBreak, InsideAChar }

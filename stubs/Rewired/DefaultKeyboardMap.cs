@@ -1,0 +1,91 @@
+// Stand-in for the Rewired input data's default keyboard and mouse maps: the stand-in's own plain
+// table. Each row: map category | action name | keys for the button or the positive side |
+// keys for the negative side (axes only). Key names are UnityEngine.KeyCode names; Mouse0..Mouse6
+// are mouse buttons. Escape, Return and the arrow keys in menus are left out of the menu maps,
+// because the game reads those keys itself as key events (back key, pause toggle, list moves).
+namespace Rewired
+{
+	internal static class DefaultKeyboardMap
+	{
+		internal static readonly string[] Rows =
+		{
+			// In the world: move, act, spells, menus.
+			"PageWorld|WalkHoriz|D RightArrow|A LeftArrow",
+			"PageWorld|WalkVert|W UpArrow|S DownArrow",
+			"PageWorld|Interact|E Return",
+			"PageWorld|Special|Q",
+			"PageWorld|Block|Space Mouse1",
+			"PageWorld|Spell1|Alpha1",
+			"PageWorld|Spell2|Alpha2",
+			"PageWorld|Spell3|Alpha3",
+			"PageWorld|Spell4|Alpha4",
+			"PageWorld|Spell5|Alpha5",
+			"PageWorld|Spell6|Alpha6",
+			"PageWorld|Spell7|Alpha7",
+			"PageWorld|Spell8|Alpha8",
+			"PageWorld|Spell9|Alpha9",
+			"PageWorld|Spell10|Alpha0",
+			"PageWorld|UseMedkit|H",
+			"PageWorld|UseCoffee|C",
+			"PageWorld|ShowMap|M",
+			"PageWorld|ShowInventory|I",
+			"PageWorld|CharacterSwitchNext|Tab",
+			"PageWorld|CharacterSwitchPrev|R",
+			"PageWorld|LastHero|F",
+			"PageWorld|BuddySwap|G",
+			"PageWorld|BuddySpecial|V",
+			"PageWorld|BuddyStay|B",
+			"PageWorld|BuddyFollow|N",
+			"PageWorld|BuddyToggleFollow|T",
+			"PageWorld|FaceButtonTop|Y",
+			"PageWorld|OptionsMenu|P",
+			"PageWorld|Cancel|Backspace",
+			"PageWorld|TabNext|PageDown",
+			"PageWorld|TabPrev|PageUp",
+			"PageWorld|ScrollHoriz|Keypad6|Keypad4",
+			"PageWorld|ScrollVert|Keypad8|Keypad2",
+
+			// Menus and panels.
+			"GenericUI|UIHoriz|D|A",
+			"GenericUI|UIVert|W|S",
+			"GenericUI|Select|Space",
+			"GenericUI|Cancel|Backspace",
+			"GenericUI|TabNext|E PageDown",
+			"GenericUI|TabPrev|Q PageUp",
+			"GenericUI|ScrollHoriz|Keypad6|Keypad4",
+			"GenericUI|ScrollVert|Keypad8|Keypad2",
+			"GenericUI|OptionsMenu|P",
+			"GenericUI|FaceButtonTop|Y",
+			"GenericUI|ShowMap|M",
+			"GenericUI|ShowInventory|I",
+
+			"Default|UIHoriz|D|A",
+			"Default|UIVert|W|S",
+			"Default|Select|Space",
+			"Default|Cancel|Backspace",
+			"Default|TabNext|E PageDown",
+			"Default|TabPrev|Q PageUp",
+			"Default|OptionsMenu|P",
+
+			// Conversations: choose and go on.
+			"Conversation|UIHoriz|D|A",
+			"Conversation|UIVert|W|S",
+			"Conversation|Select|Space",
+			"Conversation|Interact|E",
+			"Conversation|Cancel|Backspace",
+			"Conversation|OptionsMenu|P",
+
+			// The dungeon map: pan, pages, close.
+			"DungeonMap|ScrollHoriz|D|A",
+			"DungeonMap|ScrollVert|W|S",
+			"DungeonMap|UIHoriz|D|A",
+			"DungeonMap|UIVert|W|S",
+			"DungeonMap|Select|Space",
+			"DungeonMap|Cancel|Backspace",
+			"DungeonMap|ShowMap|M",
+			"DungeonMap|TabNext|E PageDown",
+			"DungeonMap|TabPrev|Q PageUp",
+			"DungeonMap|OptionsMenu|P",
+		};
+	}
+}

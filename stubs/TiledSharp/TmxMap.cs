@@ -1,0 +1,65 @@
+// Stand-in for TiledSharp's TmxMap: reads a Tiled map (TMX XML) - its size, properties, tile
+// layers, object groups and layer groups, as direct children of <map>.
+using System.Globalization;
+using System.Xml.Linq;
+
+namespace TiledSharp
+{
+	public class TmxMap
+	{
+		public int Width { get; }
+		public int Height { get; }
+		public int TileWidth { get; }
+		public int TileHeight { get; }
+		public PropertyDict Properties { get; }
+		public TmxList<TmxLayer> Layers { get; } = new TmxList<TmxLayer>();
+		public TmxList<TmxObjectGroup> ObjectGroups { get; } = new TmxList<TmxObjectGroup>();
+		public TmxList<TmxGroup> Groups { get; } = new TmxList<TmxGroup>();
+
+		public TmxMap(XDocument doc)
+		{
+			XElement xMap = doc.Element("map");
+			Width = TmxParse.Int(xMap, "width", 0);
+			Height = TmxParse.Int(xMap, "height", 0);
+			TileWidth = TmxParse.Int(xMap, "tilewidth", 0);
+			TileHeight = TmxParse.Int(xMap, "tileheight", 0);
+			Properties = new PropertyDict(xMap.Element("properties"));
+
+			foreach (XElement e in xMap.Elements("layer"))
+				Layers.Add(new TmxLayer(e, Width, Height));
+			foreach (XElement e in xMap.Elements("objectgroup"))
+				ObjectGroups.Add(new TmxObjectGroup(e));
+			foreach (XElement e in xMap.Elements("group"))
+				Groups.Add(new TmxGroup(e, Width, Height));
+		}
+	}
+
+	internal static class TmxParse
+	{
+		public static int Int(XElement e, string name, int fallback)
+		{
+			XAttribute a = e.Attribute(name);
+			return a != null ? int.Parse(a.Value, CultureInfo.InvariantCulture) : fallback;
+		}
+
+		public static double Double(XElement e, string name, double fallback)
+		{
+			XAttribute a = e.Attribute(name);
+			return a != null ? double.Parse(a.Value, CultureInfo.InvariantCulture) : fallback;
+		}
+
+		public static string String(XElement e, string name)
+		{
+			XAttribute a = e.Attribute(name);
+			return a != null ? a.Value : null;
+		}
+
+		public static bool Bool(XElement e, string name, bool fallback)
+		{
+			XAttribute a = e.Attribute(name);
+			if (a == null)
+				return fallback;
+			return a.Value == "1" || a.Value == "true";
+		}
+	}
+}

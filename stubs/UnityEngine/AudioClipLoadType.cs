@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: AudioClipLoadType.
+namespace UnityEngine
+{
+	public enum AudioClipLoadType
+	{
+		DecompressOnLoad,
+		CompressedInMemory,
+		Streaming,
+	}
+}

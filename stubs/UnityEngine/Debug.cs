@@ -1,0 +1,45 @@
+// Stand-in for the Unity engine: Debug. Messages are written to standard output (prefixed by their
+// kind when not a plain log) and raised on Application.logMessageReceived(Threaded). Drawing does nothing.
+using System;
+
+namespace UnityEngine
+{
+	public class Debug
+	{
+		public static bool isDebugBuild { get { return false; } }
+
+		public static void Log(object message) { Application.Write(LogType.Log, ToText(message), ""); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarning(object message) { Application.Write(LogType.Warning, ToText(message), ""); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogError(object message) { Application.Write(LogType.Error, ToText(message), ""); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogAssertion(object message) { Application.Write(LogType.Assert, ToText(message), ""); }
+		public static void LogAssertion(object message, Object context) { LogAssertion(message); }
+
+		public static void LogException(Exception exception)
+		{
+			Application.Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+		}
+
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+
+		public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
+		public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
+		public static void Assert(bool condition, object message, Object context) { if (!condition) LogAssertion(message); }
+
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+
+		static string ToText(object message) { return message == null ? "Null" : message.ToString(); }
+	}
+}

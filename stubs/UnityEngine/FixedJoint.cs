@@ -1,0 +1,7 @@
+// Stand-in for the Unity engine: FixedJoint.
+namespace UnityEngine
+{
+	public class FixedJoint : Joint
+	{
+	}
+}

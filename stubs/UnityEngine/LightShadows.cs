@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: LightShadows.
+namespace UnityEngine
+{
+	public enum LightShadows
+	{
+		None,
+	}
+}

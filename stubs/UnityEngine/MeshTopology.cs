@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: MeshTopology.
+namespace UnityEngine
+{
+	public enum MeshTopology
+	{
+		Triangles = 0,
+		Lines = 3,
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: Purchasing.PurchaseProcessingResult.
+namespace UnityEngine.Purchasing
+{
+	public enum PurchaseProcessingResult
+	{
+		Complete,
+		Pending,
+	}
+}

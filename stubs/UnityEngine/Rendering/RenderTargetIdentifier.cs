@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine: Rendering.RenderTargetIdentifier, names a render target.
+using UnityEngine;
+
+namespace UnityEngine.Rendering
+{
+	public struct RenderTargetIdentifier
+	{
+		BuiltinRenderTextureType mType;
+		int mNameID;
+		Texture mTexture;
+
+		public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
+		{
+			return new RenderTargetIdentifier { mType = type, mNameID = -1 };
+		}
+
+		public static implicit operator RenderTargetIdentifier(int nameID)
+		{
+			return new RenderTargetIdentifier { mNameID = nameID };
+		}
+
+		public static implicit operator RenderTargetIdentifier(Texture texture)
+		{
+			return new RenderTargetIdentifier { mTexture = texture, mNameID = -1 };
+		}
+
+		public override string ToString()
+		{
+			return mTexture != null ? mTexture.name : mNameID >= 0 ? "ID " + mNameID : mType.ToString();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: Video.VideoRenderMode.
+namespace UnityEngine.Video
+{
+	public enum VideoRenderMode
+	{
+		CameraFarPlane,
+		CameraNearPlane,
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: WaitForSeconds, a coroutine wait in scaled time.
+namespace UnityEngine
+{
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float m_Seconds;
+
+		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+	}
+}
