@@ -15,7 +15,7 @@ public class FBeamHelper
         FinishSetup(source, beamPrefab, beamStartBone);
     }
 
-    public FBeamHelper(FUnit source, List<FUnit> targets, string beamPrefab, string beamStartBone)
+    public FBeamHelper(FUnit source, List<FUnit> targets, string beamPrefab, string beamStartBone = null)
     {
         mTargets = new List<int>();
         for(int Target = 0; Target < targets.Count; ++Target)

@@ -71,7 +71,7 @@ public class FIsoTileSliceInfo : MonoBehaviour
     /// </summary>
     public void UpdateSliceVisibility(bool show, FIsoTileInfo parent, System.Func<int, int, bool> CheckForFloorTile) {
         if (show) {
-            if (mTestDirection == FProtoTile.SliceData.TestDirection.Always) {
+            if (mTestDirection == FProtoTile.SliceData.TestDirection.None) {
                 gameObject.SetActive(true);
             }
             else if (parent != null && CheckForFloorTile != null) {

@@ -394,8 +394,8 @@ public class FLogicChunk : IAnim2DTagResponder, ISaveRef
 		int version = reader.GetVersion(typeof(FLogicChunk));
 		this.Name = reader.ReadNullableString();
 		this.Enabled = reader.ReadBool();
-		this.InputPins.Add(reader.ReadEnumList<FPin>(FPin.None));
-		this.OutputPins.Add(reader.ReadEnumList<FPin>(FPin.None));
+		this.InputPins.Add(reader.ReadEnumList<FPin>());
+		this.OutputPins.Add(reader.ReadEnumList<FPin>());
 		this.OutgoingSignals = FSaveRef.ReadRefList<FSignal>(reader, null);
 		// Saves from before version 1 hold no trigger signals; the list keeps its current
 		// contents.

@@ -367,7 +367,7 @@ public partial class FPageWorld : FUIPage
             {
                 ((FNode)mMapButtonGlyphLabel).SetParent((FNode)mMapButton);
 
-                string mapHotkeyGlyph = FInputManager.Instance.GetKeyboardHotkey(FInputManager.Hotkey.Map);
+                string mapHotkeyGlyph = FInputManager.Instance.GetKeyboardHotkey(RewiredConsts.Action.ShowMap);
                 string mapHotkey = "";
                 // Tooltip only gets text when a hotkey glyph exists and localizes to a non-empty
                 // string; otherwise no tooltip is made.

@@ -202,10 +202,9 @@ public class FProjectile : ISaveRef
         // Effects can reach the projectile unit through the context under the name "Projectile".
         context.AddNamedUnit("Projectile", projectile);
         FSpell spell = null;
-        FCard card = null;
 
         // Projectile effects run with no spell and no card.
-        effectList.Apply(context, targetData, spell, card);
+        effectList.Apply(context, targetData);
         return true;
     }
 

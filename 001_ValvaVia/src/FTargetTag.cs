@@ -90,7 +90,7 @@ public class FTargetTag : ISaveRef, IBinReadWrite
                 break;
             case TagTypes.Vector3:
                 Vector3 v = Vector3.zero;
-                if (FParseUnityTypes.TryParseVector3(tag, ref v, Vector3.zero))
+                if (FParseUnityTypes.TryParseVector3(tag, out v, Vector3.zero))
                 {
                     Data = v;
                 }

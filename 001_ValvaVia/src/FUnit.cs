@@ -5,7 +5,7 @@ using System.Linq;
 
 // FUnit - Real-world unit.
 [SaveVersion(3)]
-public partial class FUnit : FVisObject, FGOTreeItemInterface, Anim2D.IAnim2DTagResponder, IEntity, ISimTagContainer, ISaveRef {
+public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagResponder, IEntity, ISimTagContainer, ISaveRef {
 	// === Properties
 	public FSimID SimID { get { return mSimID; } }
 	public int ID { get { return mSimID.ID; } }
@@ -716,7 +716,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, Anim2D.IAnim2DTag
 			// treated as disabling.
 			if (mAnimController != null && mAnimController.Animators != null)
 			{
-				foreach (Anim2D.FAnimator animator in mAnimController.Animators)
+				foreach (FAnimator animator in mAnimController.Animators)
 				{
 					if (animator == null)
 					{
@@ -1358,7 +1358,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, Anim2D.IAnim2DTag
 
 	// === Behavior
 
-	protected List<Anim2D.FAnimationController> mAnimLayersToRemove = new List<Anim2D.FAnimationController>();
+	protected List<FAnimationController> mAnimLayersToRemove = new List<FAnimationController>();
 	protected List<FUnitAction> mActionList = new List<FUnitAction>();
 	protected List<FUnitAction> mFutureActionList = new List<FUnitAction>();
 	protected List<FUnitAction> mActionsToRemove = new List<FUnitAction>();

@@ -167,7 +167,7 @@ public class FUnitAIFlayedBillyBoss : FUnitAI
 	public override bool SetState(string newStateName)
 	{
 		States newState = States.Normal;
-		if (!FEnum.TryParse(newStateName, out newState))
+		if (!FEnum.TryParse(newStateName, ref newState))
 		{
 			return false;
 		}

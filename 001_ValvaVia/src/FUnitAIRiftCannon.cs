@@ -175,7 +175,7 @@ public class FUnitAIRiftCannon : FUnitAI
 	public override bool SetState(string newStateName)
 	{
 		States newState = States.Normal;
-		if (!FEnum.TryParse(newStateName, out newState))
+		if (!FEnum.TryParse(newStateName, ref newState))
 		{
 			return false;
 		}

@@ -861,7 +861,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
             // The count is read once because AddOutgoingSignal does not change ProtoSignals.
             for (int i = 0, e = psas.Count; i < e; ++i)
             {
-                FSignalAddress from = FSignalAddress.CreateFromString(psas[i].FromAddressString, unit);
+                FSignalAddress from = FSignalAddress.CreateFromString(psas[i].FromAddressString, unit, false);
                 FSignalAddress to = FSignalAddress.CreateFromString(psas[i].ToAddressString, unit, true);
 
                 FSignal signal = FSignal.Create(from, to, false, false, 0);

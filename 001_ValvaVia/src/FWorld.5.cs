@@ -235,7 +235,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         }
     }
 
-    public FUnit CreateUnit(FFateSaveGameUnit savedUnit, string playerName, Vector3 position, FAnim2DEntry.AnimFacing facing, bool doPostLoad, string forcedProtoUnit)
+    public FUnit CreateUnit(FFateSaveGameUnit savedUnit, string playerName, Vector3 position, FAnim2DEntry.AnimFacing facing, bool doPostLoad, string forcedProtoUnit = null)
     {
         FProtoUnit protoUnit = null;
         if (string.IsNullOrEmpty(forcedProtoUnit))
@@ -352,7 +352,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         return unit;
     }
 
-    public FUnit CreateUnit(FProtoUnit protoUnit, string playerName, Vector3 position, FAnim2DEntry.AnimFacing facing, bool doPostLoad, string uniqueName = "")
+    public FUnit CreateUnit(FProtoUnit protoUnit, string playerName, Vector3 position, FAnim2DEntry.AnimFacing facing, bool doPostLoad = true, string uniqueName = "")
     {
 
         if (protoUnit == null)

@@ -50,6 +50,22 @@ public class FWorldPlayerController
     float mCurrentControlProtoUnitTime;
     FPoint2 mCurrentControlUnitTilePosition;
 
+    /// <summary>
+    /// Starts with no hint unit and no possible targets. Melee attacks get one extra unit of reach
+    /// when hinting attackable units.
+    /// </summary>
+    public FWorldPlayerController(FPlayer player, Rewired.Player rewiredPlayer)
+    {
+        Player = player;
+        RewiredPlayer = rewiredPlayer;
+        cBonusMeleeAttackTargetRange = 1.0f;
+        mStringBuilder = new StringBuilder();
+        mHintUnitID = FSimID.Invalid;
+        mPossibleTargets = new List<PossibleTarget>();
+        mIgnoredTargets = new List<int>();
+        EquippedSpells = new List<EquippedSpellInfo>();
+    }
+
     public class PossibleTarget
     {
         /// <summary>

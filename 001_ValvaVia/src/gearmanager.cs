@@ -109,8 +109,8 @@ public class FProtoUnitGear
 
         // Attributes that are absent keep the current value, so a gear copied from a parent keeps
         // its settings unless overridden.
-        this.Priority = root.GetAttrib<int>("Priority", this.Priority);
-        this.EquippableByTag = root.GetAttrib<string>("EquippableByTag", this.EquippableByTag);
+        this.Priority = root.GetAttrib("Priority", this.Priority);
+        this.EquippableByTag = root.GetAttrib("EquippableByTag", this.EquippableByTag);
         // The tag ID is looked up again after every load so it always matches EquippableByTag.
         this.EquippableByTagID = FSimTagManager.GetTagID(this.EquippableByTag);
         foreach (XmlNode item in root.ChildNodes)
@@ -127,8 +127,8 @@ public class FProtoUnitGear
             }
             else if (xmlElement.Name == "Animation")
             {
-                string attrib2 = xmlElement.GetAttrib<string>("State", "");
-                string attrib3 = xmlElement.GetAttrib<string>("Name", "");
+                string attrib2 = xmlElement.GetAttrib("State", "");
+                string attrib3 = xmlElement.GetAttrib("Name", "");
                 // Animations with no State or Name are skipped. A State already in the table,
                 // whether from the parent copy or from an earlier element, makes Add throw.
                 if (!string.IsNullOrEmpty(attrib2) && !string.IsNullOrEmpty(attrib3))

@@ -9,4 +9,9 @@ public static class ColorExtensions
 	{
 		return new Color(color.r, color.g, color.b, color.a * alphaMultiplier);
 	}
+
+	public static Color CloneWithNewAlpha(this Color color, float alpha)
+	{
+		return new Color(color.r, color.g, color.b, alpha);
+	}
 }

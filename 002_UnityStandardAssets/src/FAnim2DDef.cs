@@ -19,6 +19,12 @@ public class FAnim2DEntry
 		DownRight = 5,
 		Down = 6,
 		DownLeft = 7,
+		// past the last facing
+		Max = 8,
+		// other names the callers use for None
+		Invalid = None,
+		NONE = None,
+		Unknown = None,
 	};
 	
 	public string Name{ get { return mName; } }
@@ -519,7 +525,7 @@ public class FAnim2DSet
 	}
 
 	//====================================================================
-	public FAnim2DEntry GetAnimEntryByFacing(FAnim2DEntry.AnimFacing facing, bool findNearest)
+	public FAnim2DEntry GetAnimEntryByFacing(FAnim2DEntry.AnimFacing facing, bool findNearest = false)
 	{
 		if(mAnimEntries == null)
 		{

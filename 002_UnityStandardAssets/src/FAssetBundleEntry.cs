@@ -46,7 +46,7 @@ public class FAssetBundleEntry
 		return mBundleRequest;
 	}
 	
-	public bool LoadBundleFromLocalFile(Dictionary<string, AssetBundle> assetPathToBundleMap, Dictionary<string, string> sceneNameMap, bool quiet, bool forceLoad = false, string otherPath = "")
+	public bool LoadBundleFromLocalFile(Dictionary<string, AssetBundle> assetPathToBundleMap, Dictionary<string, string> sceneNameMap, bool forceLoad, bool allowCache = false, string otherPath = "")
 	{
 		// DontPreload bundles are not opened. This branch only records whether the file is present
 		// and returns true with a null Bundle and no map entries.

@@ -857,14 +857,14 @@ public class FAssetBundleManager : UnityEngine.MonoBehaviour
 		{
 			if (FConfigCore.AssetJITPreload)
 			{
-				FAssetPreloader.RegisterLoaded(assetPath, val, isMultiLoad: false);
+				FAssetPreloader.RegisterLoaded(assetPath, val, preloaded: false);
 			}
 			return val;
 		}
 		T assetFromBundleOnly = GetAssetFromBundleOnly<T>(assetPath);
 		if (FConfigCore.AssetJITPreload && assetFromBundleOnly != null)
 		{
-			FAssetPreloader.RegisterLoaded(assetPath, assetFromBundleOnly, isMultiLoad: false);
+			FAssetPreloader.RegisterLoaded(assetPath, assetFromBundleOnly, preloaded: false);
 		}
 		return assetFromBundleOnly;
 	}
@@ -1024,7 +1024,7 @@ public class FAssetBundleManager : UnityEngine.MonoBehaviour
 			UnloadAssetBundle(fAssetBundleEntry, unloadAllRelatedObjectes);
 			if (FConfigCore.GCFix1)
 			{
-				Futile.QueueGCCollect(doFull: true, 10f);
+				Futile.QueueGCCollect(doubleCollect: true, 10f);
 				return;
 			}
 			FUtil.GCCollect();

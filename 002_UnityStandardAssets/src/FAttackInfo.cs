@@ -74,7 +74,7 @@ public class FAttackInfo : ISaveRef
         // None.
         string deathTypeString = root.GetAttrib("DeathType", "");
         DeathTypes deathType = DeathTypes.None;
-        if (FEnum.TryParse(deathTypeString, out deathType))
+        if (FEnum.TryParse(deathTypeString, ref deathType))
         {
             DeathType = deathType;
         }

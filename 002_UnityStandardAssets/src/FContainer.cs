@@ -1,1 +1,13 @@
-public class FContainer : FNode {}
+/// <summary>
+/// A node that only groups other nodes.
+/// </summary>
+public class FContainer : FNode
+{
+	public FContainer() : base()
+	{
+	}
+
+	public FContainer(string name) : base(name)
+	{
+	}
+}

@@ -144,7 +144,7 @@ public static class FGameObjectExtensions
 	/// Same as ResetParticleSystemsRecursive, and also empties any trail so no old streak connects
 	/// to the new position.
 	/// </summary>
-	public static void ResetParticleSystemsAndTrailsRecursive(this GameObject obj, bool includeStopped)
+	public static void ResetParticleSystemsAndTrailsRecursive(this GameObject obj, bool includeStopped = true)
 	{
 		if (obj == null)
 			return;

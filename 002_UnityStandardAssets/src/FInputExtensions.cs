@@ -47,7 +47,7 @@ public static class FInputExtensions {
 	
 	// Keys
 
-	public static bool ConsumeMatchingKeyEvent(this FKeyEvent keyEvent, FInputHandlerInterface handler, KeyCode keyCode, EventModifiers mods, bool down, bool initialOnly) {
+	public static bool ConsumeMatchingKeyEvent(this FKeyEvent keyEvent, FInputHandlerInterface handler, KeyCode keyCode, EventModifiers mods = EventModifiers.None, bool down = true, bool initialOnly = true) {
 		if(keyEvent == null) {
 			return false;
 		}
@@ -110,7 +110,7 @@ public static class FInputExtensions {
 	
 	// Gamepad
 
-    public static bool ConsumeMatchingGamepadEvent(this FGamepadEvent gamepadEvent, FInputHandlerInterface handler, int actionID, bool down, bool initialOnly) {
+    public static bool ConsumeMatchingGamepadEvent(this FGamepadEvent gamepadEvent, FInputHandlerInterface handler, int actionID, bool down = true, bool initialOnly = true) {
 		if(gamepadEvent == null) {
 			return false;
 		}

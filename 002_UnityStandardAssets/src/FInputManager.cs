@@ -13,6 +13,7 @@ public class FInputManager : MonoBehaviour
 {
 	public static FInputManager Instance = null;
 	public const float cAnalogAxisDeadzone = 0.25f;
+	public const float cDefaultGamepadMoveDeadzone = cAnalogAxisDeadzone;
 	private FSingleTouchableInterface mTheSingleTouchable;
 	private FWeakEvent<FTouch> mSingleTouchEndedAction = new FWeakEvent<FTouch>();
 	private Queue<FTouch> mPendingTouchEvents = new Queue<FTouch>();
@@ -1312,7 +1313,7 @@ public class FInputManager : MonoBehaviour
 		}
 	}
 
-	public bool TestColliderTouchAtCurrentMousePosition(FUICollider collider, bool childrenCanBlock)
+	public bool TestColliderTouchAtCurrentMousePosition(FUICollider collider, bool childrenCanBlock = false)
 	{
 		if (collider == null)
 		{

@@ -13,7 +13,7 @@ public class FMaterialPropertyHelper : MonoBehaviour
 	{
 		get
 		{
-			var lColor = gameObject.GetMaterialColorRecursive();
+			var lColor = gameObject.GetMaterialColorRecursive("_Color");
 			// An object with no material colour reports fully opaque.
 			if (lColor == null) return 1.0f;
 

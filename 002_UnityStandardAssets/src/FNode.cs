@@ -178,6 +178,8 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		RIGHT = Right,
 		TOP = Top,
 		BOTTOM = Bottom,
+		MIDDLE = CenterX,
+		CENTER = CenterY,
 	}
 
 	// Which of the four FConstraint slots a constraint fills.
@@ -377,7 +379,7 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 
 	public virtual void HandleGamepadEvent (float deltaTime, FGamepadEvent e) {
 		if (TabOrder != null && TabOrder.Count > 0) {
-			if (e.ConsumeMatchingGamepadEvent(this, GamepadInput.AnalogRightHorizontal, true, false)) {
+			if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.ScrollHoriz, true, false)) {
 				var now = Time.realtimeSinceStartup;
 				// Dead zone of 0.25. Once it fires, repeats are limited to one every
 				// cControllerTabInterval (0.2 s) of real time. A negative stick value moves
@@ -1904,7 +1906,7 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		}
 	}
 	
-	public void DisableRenderLayerSharingRecursive(bool value)
+	public void DisableRenderLayerSharingRecursive(bool value = true)
 	{
 		NoRenderLayerSharing = value;
 		

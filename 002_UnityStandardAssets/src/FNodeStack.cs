@@ -97,7 +97,7 @@ public class FNodeStack : FDimNode
 	/// <summary>
 	/// Initializes a new instance of the <see cref="FNodeStack"/> class.
 	/// </summary>
-	public FNodeStack(string name, Modes mode, float betweenItemDefaultMargin) : base(name)
+	public FNodeStack(string name, Modes mode, float betweenItemDefaultMargin = 0f) : base(name)
 	{
 		BetweenItemDefaultMargin = betweenItemDefaultMargin;
 		

@@ -690,7 +690,7 @@ public class FScrollNode : FNode
 			StopMovement();
 		}
 
-		public void ScrollUp(float amount, bool animate)
+		public void ScrollUp(float amount, bool animate = false)
 		{
 			if( mNodeToScroll == null ) return;
 
@@ -702,7 +702,7 @@ public class FScrollNode : FNode
 				SetScrollPositionInternal(GetMinScrollX(), newUp);
 		}
 
-		public void ScrollDown(float amount, bool animate)
+		public void ScrollDown(float amount, bool animate = false)
 		{
 			if( mNodeToScroll == null ) return;
 			

@@ -194,7 +194,7 @@ public static class FTextBuilder {
                         }
                         charInfo = baseFont.GetCharInfo(unityCharInfo, dynamicFontSize, requestSize);
                     } else {
-                        charInfo = FDictionaryExtensions.Get<FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, letter, null);
+                        charInfo = FDictionaryExtensions.Get<char, FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, letter, null);
                         if (charInfo == null) {
                             if (char.IsWhiteSpace(letter)) {
                                 continue;
@@ -203,7 +203,7 @@ public static class FTextBuilder {
                                 fontFailed = true;
                                 return null;
                             }
-                            charInfo = FDictionaryExtensions.Get<FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, '?', null);
+                            charInfo = FDictionaryExtensions.Get<char, FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, '?', null);
                             if (charInfo == null) {
                                 continue;
                             }
@@ -343,7 +343,7 @@ public static class FTextBuilder {
                                 // This uses the space glyph from the font's static table. It is
                                 // widened and advanced by WrapAddSpaces to indent continuation
                                 // lines.
-                                charInfo = FDictionaryExtensions.Get<FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, ' ', null);
+                                charInfo = FDictionaryExtensions.Get<char, FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, ' ', null);
                                 FLetterQuad spaceQuad = FTextBuilderPools.FLetterQuadPool.Get();
                                 spaceQuad.charInfo = charInfo;
                                 spaceQuad.uvTopLeft = charInfo.uvTopLeft;
@@ -375,9 +375,9 @@ public static class FTextBuilder {
                                 }
                                 charInfo = baseFont.GetCharInfo(dotInfo, dynamicFontSize, requestSize);
                             } else {
-                                charInfo = FDictionaryExtensions.Get<FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, dot, null);
+                                charInfo = FDictionaryExtensions.Get<char, FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, dot, null);
                                 if (charInfo == null) {
-                                    charInfo = FDictionaryExtensions.Get<FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, '?', null);
+                                    charInfo = FDictionaryExtensions.Get<char, FCharInfo>((IDictionary<char, FCharInfo>)font.CharInfosByID, '?', null);
                                 }
                             }
                             float dotAdvance = charInfo.xadvance * font.mDynamicSpacingMult * spacingScale;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class FTextSpan
 {
-    public static readonly Color32 Clear = Color.clear;
+    public static readonly Color32 Clear = UnityEngine.Color.clear;
 
     /// <summary>
     /// The font color of the span is this value tinted by its FFont color value (and probably the document FTextStyle).

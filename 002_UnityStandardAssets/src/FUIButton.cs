@@ -479,7 +479,7 @@ public class FUIButton : FDimNode
         CheckHandleCancel();
     }
 
-    public virtual void Enable(bool v, bool force = false)
+    public virtual void Enable(bool v = true, bool force = false)
     {
         // Skips redundant recoloring unless forced.
         if ((!force) && mEnabled == v)
@@ -495,7 +495,7 @@ public class FUIButton : FDimNode
     /// <summary>
     /// Unlike Enable(false), this can keep the current color.
     /// </summary>
-    public virtual void Disable(bool changeColor, bool force)
+    public virtual void Disable(bool changeColor = true, bool force = false)
     {
         if (!force && !mEnabled)
         {

@@ -252,6 +252,30 @@ public static class FUtil
 	}
 
 	/// <summary>
+	/// The first transform named name, searching root and then its children depth first, or null.
+	/// </summary>
+	public static Transform FindBoneRecursive(string name, Transform root)
+	{
+		if (root == null)
+		{
+			return null;
+		}
+		if (root.name == name)
+		{
+			return root;
+		}
+		for (int i = 0; i < root.childCount; i++)
+		{
+			Transform found = FindBoneRecursive(name, root.GetChild(i));
+			if (found != null)
+			{
+				return found;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
 	/// Sets the colour only on a material that has that property.
 	/// </summary>
 	public static void SafeSetColor(Material material, string name, Color color)
@@ -360,7 +384,7 @@ public static class FUtil
 
 	#region Vectors
 
-	public static bool Approximately(Vector2 a, Vector2 b)
+	public static bool Approximately(this Vector2 a, Vector2 b)
 	{
 		return Mathf.Approximately(a.x, b.x) && Mathf.Approximately(a.y, b.y);
 	}

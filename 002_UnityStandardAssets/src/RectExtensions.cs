@@ -17,4 +17,22 @@ public static class RectExtensions
 		float yMax = Mathf.Max(yMin, Mathf.Min(a.yMax, b.yMax));
 		return Rect.MinMaxRect(xMin, yMin, xMax, yMax);
 	}
+
+	/// <summary>
+	/// A copy with position and size multiplied by scale.
+	/// </summary>
+	public static Rect CloneAndMultiply(this Rect rect, float scale)
+	{
+		return new Rect(rect.x * scale, rect.y * scale, rect.width * scale, rect.height * scale);
+	}
+
+	/// <summary>
+	/// How far the point is from the rect; 0 for a point inside it or on its edge.
+	/// </summary>
+	public static float DistanceToPoint(this Rect rect, Vector2 point)
+	{
+		float dx = Mathf.Max(rect.xMin - point.x, 0f, point.x - rect.xMax);
+		float dy = Mathf.Max(rect.yMin - point.y, 0f, point.y - rect.yMax);
+		return Mathf.Sqrt(dx * dx + dy * dy);
+	}
 }

@@ -65,28 +65,6 @@ public abstract class AbstractGoTween
 		return state == GoTweenState.Complete;
 	}
 
-	public void play()
-	{
-		if (state == GoTweenState.Paused)
-			state = GoTweenState.Running;
-	}
-
-	public void pause()
-	{
-		if (state == GoTweenState.Running)
-			state = GoTweenState.Paused;
-	}
-
-	/// <summary>Jumps to the end: the last values are set and the complete handler fires.</summary>
-	public void complete()
-	{
-		if (state == GoTweenState.Destroyed || mDidComplete)
-			return;
-		update(float.IsInfinity(totalDuration) ? 0f : totalDuration - totalElapsedTime);
-		if (!float.IsInfinity(totalDuration))
-			FinishIfComplete();
-	}
-
 	/// <summary>Stops the tween for good; no handler fires.</summary>
 	public void destroy()
 	{

@@ -19,14 +19,12 @@ public class GoTween : AbstractGoTween
 	{
 		this.target = target;
 		this.duration = duration;
-		id = config.id;
 		delay = config.delay;
 		iterations = config.iterations;
 		loopType = config.loopType;
-		timeScale = config.timeScale;
 		easeType = config.easeType;
 		easeFunction = GoTweenUtils.easeFunctionForType(config.easeType);
-		state = config.isPaused ? GoTweenState.Paused : GoTweenState.Running;
+		state = GoTweenState.Running;
 		mOnBegin = config.onBeginHandler;
 		mOnUpdate = config.onUpdateHandler;
 		mOnComplete = onComplete ?? config.onCompleteHandler;

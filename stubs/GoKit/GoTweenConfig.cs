@@ -7,13 +7,10 @@ using UnityEngine;
 public class GoTweenConfig
 {
 	public List<AbstractTweenProperty> tweenProperties = new List<AbstractTweenProperty>();
-	public int id;
 	public float delay;
 	public int iterations = 1;
-	public float timeScale = 1f;
 	public GoLoopType loopType = GoLoopType.RestartFromBeginning;
 	public GoEaseType easeType = Go.defaultEaseType;
-	public bool isPaused;
 	public Action<AbstractGoTween> onBeginHandler;
 	public Action<AbstractGoTween> onUpdateHandler;
 	public Action<AbstractGoTween> onCompleteHandler;
@@ -61,24 +58,6 @@ public class GoTweenConfig
 	public GoTweenConfig setEaseType(GoEaseType easeType)
 	{
 		this.easeType = easeType;
-		return this;
-	}
-
-	public GoTweenConfig setTimeScale(float timeScale)
-	{
-		this.timeScale = timeScale;
-		return this;
-	}
-
-	public GoTweenConfig setId(int id)
-	{
-		this.id = id;
-		return this;
-	}
-
-	public GoTweenConfig startPaused()
-	{
-		isPaused = true;
 		return this;
 	}
 

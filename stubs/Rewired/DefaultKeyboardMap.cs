@@ -1,8 +1,8 @@
 // Stand-in for the Rewired input data's default keyboard and mouse maps: the stand-in's own plain
 // table. Each row: map category | action name | keys for the button or the positive side |
 // keys for the negative side (axes only). Key names are UnityEngine.KeyCode names; Mouse0..Mouse6
-// are mouse buttons. Escape, Return and the arrow keys in menus are left out of the menu maps,
-// because the game reads those keys itself as key events (back key, pause toggle, list moves).
+// are mouse buttons. Escape is never bound: the game reads it itself as its back and pause key
+// (binding it too would toggle the pause menu twice).
 namespace Rewired
 {
 	internal static class DefaultKeyboardMap
@@ -45,27 +45,21 @@ namespace Rewired
 			"PageWorld|ScrollHoriz|Keypad6|Keypad4",
 			"PageWorld|ScrollVert|Keypad8|Keypad2",
 
-			// Menus and panels.
+			// Menus and panels. Escape (back), Return and the arrows are the game's own keys here,
+			// and Backspace edits text, so Cancel is not bound in these maps.
 			"GenericUI|UIHoriz|D|A",
 			"GenericUI|UIVert|W|S",
 			"GenericUI|Select|Space",
-			"GenericUI|Cancel|Backspace",
 			"GenericUI|TabNext|E PageDown",
 			"GenericUI|TabPrev|Q PageUp",
 			"GenericUI|ScrollHoriz|Keypad6|Keypad4",
 			"GenericUI|ScrollVert|Keypad8|Keypad2",
-			"GenericUI|OptionsMenu|P",
-			"GenericUI|FaceButtonTop|Y",
-			"GenericUI|ShowMap|M",
-			"GenericUI|ShowInventory|I",
 
 			"Default|UIHoriz|D|A",
 			"Default|UIVert|W|S",
 			"Default|Select|Space",
-			"Default|Cancel|Backspace",
 			"Default|TabNext|E PageDown",
 			"Default|TabPrev|Q PageUp",
-			"Default|OptionsMenu|P",
 
 			// Conversations: choose and go on.
 			"Conversation|UIHoriz|D|A",
@@ -73,7 +67,6 @@ namespace Rewired
 			"Conversation|Select|Space",
 			"Conversation|Interact|E",
 			"Conversation|Cancel|Backspace",
-			"Conversation|OptionsMenu|P",
 
 			// The dungeon map: pan, pages, close.
 			"DungeonMap|ScrollHoriz|D|A",
@@ -81,11 +74,9 @@ namespace Rewired
 			"DungeonMap|UIHoriz|D|A",
 			"DungeonMap|UIVert|W|S",
 			"DungeonMap|Select|Space",
-			"DungeonMap|Cancel|Backspace",
 			"DungeonMap|ShowMap|M",
 			"DungeonMap|TabNext|E PageDown",
 			"DungeonMap|TabPrev|Q PageUp",
-			"DungeonMap|OptionsMenu|P",
 		};
 	}
 }

@@ -272,17 +272,6 @@ namespace UnityEngine
 				if (!sObjects[i].mDestroyed) yield return sObjects[i];
 		}
 
-		internal static int RootIndex(GameObject go)
-		{
-			int index = 0;
-			foreach (GameObject g in SceneObjects())
-			{
-				if (g == go) return index;
-				if (g.mTransform.mParent == null) index++;
-			}
-			return 0;
-		}
-
 		internal static void RegisterBehaviour(MonoBehaviour mb)
 		{
 			Dictionary<string, MethodInfo> found = FindMessages(mb.GetType());
@@ -300,6 +289,7 @@ namespace UnityEngine
 			m.OnApplicationFocus = MakeBoolAction(found, "OnApplicationFocus", mb);
 			found.TryGetValue("Start", out m.Start);
 			mb.mMessages = m;
+			if (!mb.mGameObject.mInScene) return;
 			sBehaviours.Add(mb);
 			Refresh(mb);
 		}
@@ -369,6 +359,12 @@ namespace UnityEngine
 			if (obj is Transform)
 			{
 				Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+				return;
+			}
+			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).mGameObject : null);
+			if (go != null && !go.mInScene)
+			{
+				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
 				return;
 			}
 			sDestroyQueue.Add(new KeyValuePair<Object, float>(obj, delay > 0f ? Time.time + delay : float.NegativeInfinity));

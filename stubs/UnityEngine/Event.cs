@@ -14,7 +14,6 @@ namespace UnityEngine
 		public Vector2 mousePosition { get; set; }
 		public Vector2 delta { get; set; }
 		public int button { get; set; }
-		public int clickCount { get; set; }
 
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
 		public bool isMouse

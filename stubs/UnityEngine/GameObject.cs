@@ -233,27 +233,9 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			for (Transform t = mTransform; t != null; t = t.mParent)
-			{
-				if (!includeInactive && !t.mGameObject.activeInHierarchy) continue;
-				foreach (Component c in t.mGameObject.mComponents)
-					if (!c.mDestroyed && c is T) list.Add(c);
-			}
-			return Cast<T>(list);
-		}
-
 		// Messages by name
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
 			foreach (Component c in mComponents.ToArray())
@@ -308,21 +290,5 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in EngineLoop.SceneObjects())
-				if (go.mTag == tag && go.activeInHierarchy) return go;
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> result = new List<GameObject>();
-			foreach (GameObject go in EngineLoop.SceneObjects())
-				if (go.mTag == tag && go.activeInHierarchy) result.Add(go);
-			return result.ToArray();
-		}
 	}
 }

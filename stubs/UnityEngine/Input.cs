@@ -39,7 +39,6 @@ namespace UnityEngine
 
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool mousePresent { get { return true; } }
-		public static bool touchSupported { get { return false; } }
 		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
 
 		public static bool GetKey(KeyCode key) { return sHeld.Contains(key); }
@@ -49,7 +48,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 		public static bool anyKey { get { return sHeld.Count > 0; } }
-		public static bool anyKeyDown { get { return sDown.Count > 0; } }
 		public static string inputString { get { return sInputString; } }
 		public static Vector3 mousePosition { get { return sMousePosition; } }
 		public static Vector2 mouseScrollDelta { get { return sScroll; } }
@@ -162,7 +160,7 @@ namespace UnityEngine
 
 		static void AddMouseEvent(EventType type, int button)
 		{
-			AddEvent(new Event { type = type, button = button, clickCount = 1, mousePosition = GuiMousePosition(), modifiers = Modifiers(KeyCode.None) });
+			AddEvent(new Event { type = type, button = button, mousePosition = GuiMousePosition(), modifiers = Modifiers(KeyCode.None) });
 		}
 
 		static void AddEvent(Event e) { sFrameEvents.Add(e); }

@@ -131,9 +131,13 @@ namespace UnityEngine
 			object result = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
 				? Activator.CreateInstance(type, true)
 				: RuntimeHelpers.GetUninitializedObject(type);
+			ISerializationCallbackReceiver before = value as ISerializationCallbackReceiver;
+			if (before != null) before.OnBeforeSerialize();
 			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(cFields))
 					if (IsSerialized(f)) f.SetValue(result, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
+			ISerializationCallbackReceiver after = result as ISerializationCallbackReceiver;
+			if (after != null) after.OnAfterDeserialize();
 			return result;
 		}
 	}

@@ -51,7 +51,7 @@ namespace UnityEngine
 			sCache.Clear();
 		}
 
-		static IEnumerable<string> Roots()
+		internal static IEnumerable<string> Roots()
 		{
 			string env = Environment.GetEnvironmentVariable("VALVAVIA_RESOURCES");
 			if (!string.IsNullOrEmpty(env))

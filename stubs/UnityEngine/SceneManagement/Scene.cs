@@ -13,10 +13,6 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return mHandle; } }
 		public string name { get { SceneManager.SceneData d = Data; return d != null ? d.Name : null; } }
-		public string path { get { SceneManager.SceneData d = Data; return d != null ? "Assets/Scenes/" + d.Name + ".unity" : ""; } }
-		public int buildIndex { get { SceneManager.SceneData d = Data; return d != null ? d.BuildIndex : -1; } }
-		public bool isLoaded { get { SceneManager.SceneData d = Data; return d != null && d.Loaded; } }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public bool IsValid() { return Data != null; }
 
 		public GameObject[] GetRootGameObjects()

@@ -1,0 +1,13 @@
+// Stand-in for the Unity engine: Serialization.FormerlySerializedAsAttribute (an older field name; not read).
+using System;
+
+namespace UnityEngine.Serialization
+{
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
+	public class FormerlySerializedAsAttribute : Attribute
+	{
+		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+
+		public string oldName { get; private set; }
+	}
+}
