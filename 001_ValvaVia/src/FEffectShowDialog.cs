@@ -1,4 +1,5 @@
 using System.Xml;
+using OuterDock = FNode.OuterDock;
 
 /// <summary>
 /// Shows a line or a conversation from a unit, in the chosen style and docking.

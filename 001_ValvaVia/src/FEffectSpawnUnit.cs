@@ -43,12 +43,12 @@ public class FEffectSpawnUnit : FEffect<FContext>
         string animFacingString = root.GetAttrib("Facing");
         if (string.IsNullOrEmpty(animFacingString))
         {
-            Facing = FAnim2DEntry.AnimFacing.FacingRandom;
+            Facing = (FAnim2DEntry.AnimFacing)FRandom.Generic.RangeInt(0, 7);
         }
         else
         {
-            Facing = FEnum.Parse(animFacingString, FAnim2DEntry.AnimFacing.Max);
-            if (Facing == FAnim2DEntry.AnimFacing.Max)
+            Facing = FEnum.Parse(animFacingString, FAnim2DEntry.AnimFacing.None);
+            if (Facing == FAnim2DEntry.AnimFacing.None)
             {                  
                 root.Fail("Missing or incorrect facing: " + animFacingString);
             }

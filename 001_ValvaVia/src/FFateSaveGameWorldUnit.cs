@@ -193,7 +193,7 @@ public class FFateSaveGameWorldUnit : FFateSaveGameSection, ISaveRef
             UniqueName = reader.ReadNullableString();
         }
         Hitpoints = reader.ReadFloat();
-        Facing = reader.ReadEnum(FAnim2DEntry.AnimFacing.Unknown);
+        Facing = reader.ReadEnum(FAnim2DEntry.AnimFacing.None);
 
         LogicChunks = reader.ReadDict(r => r.ReadString(), r => FSaveRef.ReadRef<FLogicChunk>(r));
 

@@ -128,14 +128,14 @@ public static class FLootHelper
 
                 if (protoUnit.SpawnAtLootSourcePosition == true)
                 {
-                    world.CreateUnit(protoUnit, owner, sourcePos, FAnim2DEntry.AnimFacing.Blank);
+                    world.CreateUnit(protoUnit, owner, sourcePos, FAnim2DEntry.AnimFacing.Down);
                 }
                 else if (protoUnit.SpawnAtLootSourceGroundPosition == true)
                 {
                     // Zeroes the Y component while keeping X and Z, putting the unit at ground
                     // height below the source.
                     Vector3 groundPos = Vector3.Scale(sourcePos, new Vector3(1, 0, 1));
-                    world.CreateUnit(protoUnit, owner, groundPos, FAnim2DEntry.AnimFacing.Blank);
+                    world.CreateUnit(protoUnit, owner, groundPos, FAnim2DEntry.AnimFacing.Down);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ public static class FLootHelper
                     if (cell != null)
                     {
                         Vector3 location = FWorld.TileCenterToSim(cell.Position.x, cell.Position.z);
-                        world.CreateUnit(protoUnit, owner, location, FAnim2DEntry.AnimFacing.Blank);
+                        world.CreateUnit(protoUnit, owner, location, FAnim2DEntry.AnimFacing.Down);
                     }
                 }
             }
@@ -212,7 +212,7 @@ public static class FLootHelper
                     {
                         owner = "Player2";
                     }
-                    world.CreateUnit(unit, owner, location, FAnim2DEntry.AnimFacing.Blank);
+                    world.CreateUnit(unit, owner, location, FAnim2DEntry.AnimFacing.Down);
                 }
             }
         }

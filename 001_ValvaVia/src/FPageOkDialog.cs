@@ -200,7 +200,7 @@ public class FPageOkDialog : FUIPage {
 		if (FInputManager.GamepadMode) {
 			// The confirm glyph only exists in gamepad mode. Layout checks for null before docking
 			// it.
-			mButton0Controller =	new FSprite(Name + ".Button0Controller", FInputManager.Instance.GetGlyph(FInputManager.Action.GUIConfirm, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
+			mButton0Controller =	new FSprite(Name + ".Button0Controller", FInputManager.Instance.GetGlyph(RewiredConsts.Action.Select, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
 			mButton0Controller.SetParent(mButton0);
 		}
 
@@ -239,7 +239,7 @@ public class FPageOkDialog : FUIPage {
 		mButton0Size =	buttonSize0;
 		
 		if (FInputManager.GamepadMode) {
-			mButton0Controller =	new FSprite(Name + ".Button0Controller", FInputManager.Instance.GetGlyph(FInputManager.Action.GUIConfirm, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
+			mButton0Controller =	new FSprite(Name + ".Button0Controller", FInputManager.Instance.GetGlyph(RewiredConsts.Action.Select, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
 			mButton0Controller.SetParent(mButton0);
 		}
 		
@@ -260,7 +260,7 @@ public class FPageOkDialog : FUIPage {
 		if (FInputManager.GamepadMode) {
 			// Button1 shows the cancel glyph, which matches the gamepad cancel action routed to
 			// HandleButton1Release.
-			mButton1Controller =	new FSprite(Name + ".Button1Controller", FInputManager.Instance.GetGlyph(FInputManager.Action.GUICancel, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
+			mButton1Controller =	new FSprite(Name + ".Button1Controller", FInputManager.Instance.GetGlyph(RewiredConsts.Action.Cancel, FInputManager.RewiredPlayerForHumanPlayerA, RequiredInputMapCategoryID));
 			mButton1Controller.SetParent(mButton1);
 		}
 		
@@ -529,13 +529,13 @@ public class FPageOkDialog : FUIPage {
 		
 		// Confirm always triggers Button0, even in a dialog without buttons, because
 		// HandleButton0Release does not check that the button exists.
-		if (e.ConsumeMatchingGamepadEvent(this, (int)FInputManager.Action.GUIConfirm, repeating: true, respondIfAlreadyHandled: true)) {
+		if (e.ConsumeMatchingGamepadEvent(this, (int)RewiredConsts.Action.Select, down: true, initialOnly: false)) {
 			HandleButton0Release(null);
 
 			return;
 		}
 
-		if (e.ConsumeMatchingGamepadEvent(this, (int)FInputManager.Action.GUICancel, repeating: true, respondIfAlreadyHandled: true)) {
+		if (e.ConsumeMatchingGamepadEvent(this, (int)RewiredConsts.Action.Cancel, down: true, initialOnly: false)) {
 			if (mButton1 != null) {
 				HandleButton1Release(null);
 			} else {
@@ -551,13 +551,13 @@ public class FPageOkDialog : FUIPage {
 			return;
 		}
 		
-		if (e.ConsumeMatchingKeyEvent(this, KeyCode.Return, EventModifiers.None, repeating: true, respondIfAlreadyHandled: true)) {
+		if (e.ConsumeMatchingKeyEvent(this, KeyCode.Return, EventModifiers.None, down: true, initialOnly: false)) {
 			HandleReturnKeyPress();
 			
 			return;
 		}
 			
-		if (e.ConsumeMatchingKeyEvent(this, KeyCode.Escape, EventModifiers.None, repeating: true, respondIfAlreadyHandled: true)) {
+		if (e.ConsumeMatchingKeyEvent(this, KeyCode.Escape, EventModifiers.None, down: true, initialOnly: false)) {
 			HandleEscapeKeyPress();
 
 			return;

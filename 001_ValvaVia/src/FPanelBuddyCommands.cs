@@ -84,7 +84,7 @@ public class FPanelBuddyCommands : FNode
         mAbilityHotkeyLabel = new FLabel(Name + ".AbilityHotkeyLabel", "DefaultStyle", abilityHotkey, 20, true, true, false);
         mAbilityHotkeyLabel.Color = FColorNames.Get("UI.Hotkey");
         mAbilityHotkeyLabel.SetParent(mAbilityButton);
-        mAbilityHotkeyLabel.Justify(FNode.Sides.A, FNode.Sides.N);
+        mAbilityHotkeyLabel.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
 
         string stateHotkey = FInputManager.Instance.GetKeyboardHotkey(cStateAction);
         if (!String.IsNullOrEmpty(stateHotkey))
@@ -108,7 +108,7 @@ public class FPanelBuddyCommands : FNode
         mStateHotkeyLabel = new FLabel(Name + ".StateHotkeyLabel", "DefaultStyle", stateHotkey, 20, true, true, false);
         mStateHotkeyLabel.Color = FColorNames.Get("UI.Hotkey");
         mStateHotkeyLabel.SetParent(mStateButton);
-        mStateHotkeyLabel.Justify(FNode.Sides.A, FNode.Sides.N);
+        mStateHotkeyLabel.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
     }
 
     public void SetData(FUnit unit)

@@ -27,7 +27,7 @@ public class FPanelChapterProgress : FNode
         mDialogNode.SetParent(this);
 
         // Initialize the lists.
-        mCollectableStack = new FNodeStack(Name + ".CollectableStack", FNodeStack.Modes.Grid, mMargin);
+        mCollectableStack = new FNodeStack(Name + ".CollectableStack", FNodeStack.Modes.Row, mMargin);
         mCollectableStack.SetParent(mDialogNode);
 
         // Labels.

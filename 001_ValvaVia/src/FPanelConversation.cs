@@ -94,7 +94,7 @@ public class FPanelConversation : FNode
         mSingleChoiceButton.Data = 0;
         mSingleChoiceButton.AddHandleRelease(HandleSelectionButton);
         mSingleChoiceButton.SetParent(mDialog);
-        mSingleChoiceButton.AddPromptText(FLoc.GetString("PanelConversation.Next"), "DefaultStyle", 36, FNode.Sides.Both);
+        mSingleChoiceButton.AddPromptText(FLoc.GetString("PanelConversation.Next"), "DefaultStyle", 36, FNode.Sides.Center);
 
         mSingleChoiceNextButton = FUI.Buttons.AllocateStandardButton(Name + ".SingleChoiceNextButton", FLoc.GetString("PanelConversation.Next"), HandleSingleChoiceNextButton);
         mSingleChoiceNextButton.SetBackground("Button003.png");

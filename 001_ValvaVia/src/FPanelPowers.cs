@@ -56,7 +56,7 @@ public class FPanelPowers : FNode
         mMouseNode = new FNode(Name + ".MouseNode");
         mMouseNode.SetParent(this);
 
-        mButtonStack = new FNodeStack(Name + ".ButtonStack", FNodeStack.Modes.Compass, 8f);
+        mButtonStack = new FNodeStack(Name + ".ButtonStack", FNodeStack.Modes.HorizCenter, 8f);
         mButtonStack.SetParent(mMouseNode);
 
         mAttackButton = new FUIButton(Name + ".AttackButton");
@@ -90,7 +90,7 @@ public class FPanelPowers : FNode
         mBlockButtonGlyphLabel.SetParent(mBlockButton);
         mBlockButtonGlyphLabel.Justify(FNode.Sides.Left, FNode.Sides.Bottom);
 
-        mBlockButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FUITooltip.OuterDock.Top, FUITooltip.HorizSide.Left, FLoc.Format("Hover.Block", FLoc.GetString("Alias.Hotkey.Block")));
+        mBlockButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FNode.OuterDock.Top, FNode.HorizSide.Left, FLoc.Format("Hover.Block", FLoc.GetString("Alias.Hotkey.Block")));
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ public class FPanelPowers : FNode
             if (string.IsNullOrEmpty(special) == false)
             {
                 mPowerNodes[1].SetData(unit, 29, PowerIndex.Special, "ButtonPowerBorder.png", special, true);
-                mAbilityButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FUITooltip.OuterDock.Top, FUITooltip.HorizSide.Left, FLoc.Format("Hover.Ability", special, FLoc.GetString("Alias.Hotkey.Special")));
+                mAbilityButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FNode.OuterDock.Top, FNode.HorizSide.Left, FLoc.Format("Hover.Ability", special, FLoc.GetString("Alias.Hotkey.Special")));
             }
             else
             {
@@ -201,7 +201,7 @@ public class FPanelPowers : FNode
             if (string.IsNullOrEmpty(attack) == false)
             {
                 mPowerNodes[0].SetData(unit, 8, PowerIndex.Attack, "ButtonPowerBorder.png", attack, true);
-                mAttackButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FUITooltip.OuterDock.Top, FUITooltip.HorizSide.Left, FLoc.Format("Hover.Attack", attack, FLoc.GetString("Alias.Hotkey.Interact")));
+                mAttackButton.Collider.AllocateTooltip(FUITooltip.TooltipStyle.Dark, FNode.OuterDock.Top, FNode.HorizSide.Left, FLoc.Format("Hover.Attack", attack, FLoc.GetString("Alias.Hotkey.Interact")));
             }
             else
             {

@@ -413,7 +413,7 @@ public class FPlayer : ISaveRef
 
 		// The dummy is named after the enemy player and created at the origin. UpdateAttackDummies
 		// moves it into place each tick.
-		this.mAttackDummy = this.World.CreateUnit(protoUnit, enemyPlayer.Name, Vector3.zero, FAnim2DEntry.AnimFacing.W, true);
+		this.mAttackDummy = this.World.CreateUnit(protoUnit, enemyPlayer.Name, Vector3.zero, FAnim2DEntry.AnimFacing.UpLeft, true);
 	}
 
 	public void UpdateAttackDummies()

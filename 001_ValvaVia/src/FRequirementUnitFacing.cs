@@ -17,7 +17,7 @@ public class FRequirementUnitFacing : FContextRequirement
     /// <summary>
     /// NONE means the facing is unset; evaluation returns WARNING until a facing is configured.
     /// </summary>
-    public FAnim2DEntry.AnimFacing Facing { get; protected set; } = FAnim2DEntry.AnimFacing.NONE;
+    public FAnim2DEntry.AnimFacing Facing { get; protected set; } = FAnim2DEntry.AnimFacing.None;
     public bool ValidOnAny { get; protected set; } = true;
 
     public override bool DeepCopy(FRequirement<FContext> otherRequirement)
@@ -59,7 +59,7 @@ public class FRequirementUnitFacing : FContextRequirement
         // An unknown or missing string falls back to NONE, which makes evaluation always return
         // WARNING.
         string facingString = root.GetAttrib("Facing", "None");
-        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>(facingString, FAnim2DEntry.AnimFacing.NONE);
+        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>(facingString, FAnim2DEntry.AnimFacing.None);
         ValidOnAny = root.GetAttrib("ValidOnAny", ValidOnAny);
         return true;
     }
@@ -80,7 +80,7 @@ public class FRequirementUnitFacing : FContextRequirement
             return EvaluateReturnCode.ERROR;
         }
         // This check runs before a pooled list is taken, so the early return needs no release.
-        if (Facing == FAnim2DEntry.AnimFacing.NONE)
+        if (Facing == FAnim2DEntry.AnimFacing.None)
         {
             return EvaluateReturnCode.WARNING;
         }

@@ -268,7 +268,7 @@ public class FSignalAddress : ISaveRef
     /// Accepts "Unit.Alias" (resolved through the unit's input pin aliases), "Unit.Chunk.Pin" or
     /// "Rooms.RoomName.Pin".
     /// </summary>
-    public static FSignalAddress CreateFromString(string addressString, FUnit sourceUnit, bool isInput)
+    public static FSignalAddress CreateFromString(string addressString, FUnit sourceUnit, bool isInput = true)
     {
         if (string.IsNullOrEmpty(addressString))
         {

@@ -73,7 +73,7 @@ public class FSignalBoolean : FSignalEndpoint, ISerializationCallbackReceiver
         // The editor's transform position is converted from visual to simulation space before the
         // unit is created.
         Vector3 simPosition = FWorld.VisToSim(transform.position);
-        FUnit newUnit = world.CreateUnit(newProtoUnit, this, "World", simPosition, FAnim2DEntry.AnimFacing.Default, doPostLoad);
+        FUnit newUnit = world.CreateUnit(newProtoUnit, this, "World", simPosition, FAnim2DEntry.AnimFacing.Down, doPostLoad);
         if (newUnit == null)
         {
             return null;

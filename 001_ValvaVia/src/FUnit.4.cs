@@ -858,7 +858,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 				leftMargin = FApp.PageWorld.TopMarginNotchLeft;
 			}
 		}
-		marker.DockInside(FApp.HUD.UIStage, InnerDock.TopLeft, cOffScreenMarkerSize, cOffScreenMarkerSize, x, vector.y + num2 - cOffScreenMarkerSize * 0.5f + num4 - leftMargin);
+		marker.DockInside(FApp.HUD.UIStage, FNode.InnerDock.TopLeft, cOffScreenMarkerSize, cOffScreenMarkerSize, x, vector.y + num2 - cOffScreenMarkerSize * 0.5f + num4 - leftMargin);
 	}
 
 	public void ClearAllOffScreenMarkers()

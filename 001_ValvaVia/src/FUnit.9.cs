@@ -204,7 +204,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
    protected FSprite CreateOffScreenMarker() {
       FSprite spr = new FSprite("OffScreenMarker", "OffScreenMarker.png");
       spr.SetParent(FApp.HUD.UIStage);
-      spr.DockInside(FApp.HUD.UIStage, InnerDock.Center, cOffScreenMarkerSize, cOffScreenMarkerSize, 0, 0);
+      spr.DockInside(FApp.HUD.UIStage, FNode.InnerDock.Center, cOffScreenMarkerSize, cOffScreenMarkerSize, 0, 0);
       spr.MoveToBottom();
       return spr;
    }

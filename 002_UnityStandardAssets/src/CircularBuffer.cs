@@ -24,8 +24,6 @@ public class CircularBuffer<T> : IEnumerable<T>
 		mAllowOverflow = allowOverflow;
 	}
 
-	public int Capacity { get { return mItems.Length; } }
-
 	public int Size { get { return mSize; } }
 
 	public int Count { get { return mSize; } }

@@ -19,12 +19,6 @@ public class FAnim2DEntry
 		DownRight = 5,
 		Down = 6,
 		DownLeft = 7,
-		// past the last facing
-		Max = 8,
-		// other names the callers use for None
-		Invalid = None,
-		NONE = None,
-		Unknown = None,
 	};
 	
 	public string Name{ get { return mName; } }

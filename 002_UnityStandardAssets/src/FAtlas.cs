@@ -41,7 +41,6 @@ public class FAtlas
 	protected Vector2 mTextureSize;
 	protected FilterMode mFilterMode;
 	protected List<FAtlasElement> mElements = new List<FAtlasElement>();
-	protected Dictionary<string, FAtlasElement> mElementsByName = new Dictionary<string, FAtlasElement>();
 	protected int mUseCount;
 	protected int mUseCount3D;
 
@@ -49,19 +48,11 @@ public class FAtlas
 
 	public string Name { get { return mName; } }
 
-	public int Index { get { return mIndex; } }
-
 	public Texture Texture { get { return mTexture; } }
 
 	public Vector2 TextureSize { get { return mTextureSize; } }
 
 	public List<FAtlasElement> Elements { get { return mElements; } }
-
-	public bool IsLoaded { get { return mTexture != null; } }
-
-	// Counts of 2D nodes and of baked 3D copies drawing from this atlas.
-	public int UseCount { get { return mUseCount; } }
-	public int UseCount3D { get { return mUseCount3D; } }
 
 	/// <summary>
 	/// An atlas whose texture can be loaded again from imagePath after it was dropped.
@@ -87,13 +78,6 @@ public class FAtlas
 				mTextureSize = new Vector2(mTexture.width, mTexture.height);
 			}
 		}
-	}
-
-	public FAtlasElement GetElementWithName(string name)
-	{
-		FAtlasElement element;
-		mElementsByName.TryGetValue(name, out element);
-		return element;
 	}
 
 	/// <summary>
@@ -197,7 +181,6 @@ public class FAtlas
 		element.IndexInAtlas = mElements.Count;
 		element.Calculate();
 		mElements.Add(element);
-		mElementsByName[element.Name] = element;
 	}
 
 	protected static void SetUVs(FAtlasElement element, Rect uvRect)

@@ -50,7 +50,7 @@ public class FAtlasManager
 		return mAtlasesByName.ContainsKey(name);
 	}
 
-	public FAtlas GetAtlasWithName(string name)
+	protected FAtlas GetAtlasWithName(string name)
 	{
 		FAtlas atlas;
 		mAtlasesByName.TryGetValue(name, out atlas);

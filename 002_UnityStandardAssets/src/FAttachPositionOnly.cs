@@ -66,7 +66,10 @@ public class FAttachPositionOnly : MonoBehaviour
         None,
         AlignToCameraInitial,
         AlignToCameraConstant,
-        ProjectToGround
+        ProjectToGround,
+        Outsider,
+        Victim,
+        Perpetrator
     }
 
     /// <summary>

@@ -134,7 +134,7 @@ public static class FInputExtensions {
     /// <summary>
     /// actionIDs must be non-null; Contains on a null array throws.
     /// </summary>
-    public static bool ConsumeMatchingGamepadEvent(this FGamepadEvent gamepadEvent, FInputHandlerInterface handler, int[] actionIDs, bool down, bool initialOnly) {
+    public static bool ConsumeMatchingGamepadEvent(this FGamepadEvent gamepadEvent, FInputHandlerInterface handler, int[] actionIDs, bool down = true, bool initialOnly = true) {
 		if(gamepadEvent == null) {
 			return false;
 		}

@@ -1142,7 +1142,7 @@ public class FLabel : FNode
         {
             offsetX = 0.5f * this.Extents.width + Mathf.Round(-lineWidth * 1);
         }
-        else if (this.mJustificationX == FNode.Sides.CenterX) //center
+        else if (this.mJustificationX == FNode.Sides.CenterX || this.mJustificationX == FNode.Sides.Center) //center
         {
             offsetX = Mathf.Round(-lineWidth * 0.5f);
         }
@@ -1170,7 +1170,7 @@ public class FLabel : FNode
                 (minY + (maxY - minY) * 0) +
                 0 * mBaseFont.VerticalCenteringOffset);
         }
-        else if (this.mJustificationY == FNode.Sides.CenterY)//center
+        else if (this.mJustificationY == FNode.Sides.CenterY || this.mJustificationY == FNode.Sides.Center)//center
         {
             offsetY = Mathf.Round(-(minY + (maxY - minY) * 0.5f) +
                 0.5f * mBaseFont.VerticalCenteringOffset);

@@ -169,6 +169,8 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		Bottom = 3,
 		CenterX = 4,
 		CenterY = 5,
+		// the centre on whichever axis the side is used for (a label's justification)
+		Center = 6,
 		// other names the callers use for the same sides
 		Middle = CenterY,
 		Up = Top,

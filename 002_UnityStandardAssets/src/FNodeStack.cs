@@ -91,7 +91,17 @@ public class FNodeStack : FDimNode
 		FromRight,
 		CenteredX,
 		FannedX,
-		FannedXInverted
+		FannedXInverted,
+		// other names the callers use for the same modes
+		Vertical = FromTop,
+		TopToBottom = FromTop,
+		UpwardsBehindLast = FromBottom,
+		Center = CenteredY,
+		Horizontal = FromLeft,
+		LeftToRight = FromLeft,
+		Row = FromLeft,
+		RightAligned = FromRight,
+		HorizCenter = CenteredX,
 	}
 
 	/// <summary>

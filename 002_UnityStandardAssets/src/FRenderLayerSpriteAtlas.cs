@@ -59,10 +59,6 @@ public class FRenderLayerSpriteAtlas : FRenderLayer
 
 	public FAtlas Atlas { get { return mAtlas; } }
 
-	public FShader Shader { get { return mShader; } }
-
-	public bool SecondUVs { get { return mSecondUVs; } }
-
 	// Number of triangle indices so far (three per triangle).
 	public int indexCount { get { return mTriangles.Count; } }
 
@@ -359,6 +355,11 @@ public class FRenderLayerSpriteAtlas : FRenderLayer
 		{
 			mUniqueMaterial.mainTexture = null;
 		}
+	}
+
+	public override string ToString()
+	{
+		return base.ToString() + " vertices:" + vertices.Count + " indices:" + mTriangles.Count;
 	}
 
 	public override void Destroy()

@@ -226,8 +226,9 @@ public class FRenderer
 	}
 
 	/// <summary>
-	/// After a frame: layers not drawn in it are hidden, and sprite layers no node is bound to go
-	/// back to the pool.
+	/// After a frame: layers not drawn in it are hidden, and sprite layers whose bound nodes have
+	/// all left the stage (or that have none) go back to the pool; such nodes write their geometry
+	/// anew when they come back.
 	/// </summary>
 	public void CleanUnRenderedLayers()
 	{
@@ -242,11 +243,23 @@ public class FRenderer
 			{
 				layer.RemoveFromWorld();
 			}
-			if (layer is FRenderLayerSpriteAtlas && layer.mBoundNodes.Count == 0)
+			if (layer is FRenderLayerSpriteAtlas && !HasBoundNodeOnStage(layer))
 			{
 				ReleaseLiveLayer(layer, false, true);
 			}
 		}
+	}
+
+	protected static bool HasBoundNodeOnStage(FRenderLayer layer)
+	{
+		for (int i = 0; i < layer.mBoundNodes.Count; i++)
+		{
+			if (layer.mBoundNodes[i].OnStage)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	/// <summary>

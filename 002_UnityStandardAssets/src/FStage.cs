@@ -7,7 +7,8 @@ using System.Collections.Generic;
 /// and its screen matrix is its own.
 ///
 /// Depths are handed out again (and the layers rebuilt) in the first redraw after the node tree
-/// under the stage changed (HandleFacetsChanged).
+/// under the stage changed (HandleFacetsChanged). The stage's extents are the screen, so nodes can
+/// dock inside it; they follow the screen size.
 /// </summary>
 public class FStage : FContainer
 {
@@ -71,15 +72,24 @@ public class FStage : FContainer
 	{
 		mStage = this;
 		mNeedsDepthUpdate = true;
+		SetExtentsToScreen();
+		Futile.Screen.AddSignalResize(HandleScreenResize);
 		HandleAddedToStage();
 	}
 
 	public void HandleRemovedFromFutile()
 	{
+		Futile.Screen.RemoveSignalResize(HandleScreenResize);
 		HandleRemovedFromStage();
 		mStage = this;
 		mDeferredNodes.Clear();
 		mRenderer.Clear();
+	}
+
+	protected void HandleScreenResize()
+	{
+		SetExtentsToScreen();
+		MarkDirtyRecursive();
 	}
 
 	/// <summary>

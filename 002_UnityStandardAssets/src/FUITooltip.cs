@@ -242,7 +242,12 @@ public class FUITooltip
 	{
 		TitleAndBody,
 		BodyOnly,
-		TitleOnly
+		TitleOnly,
+		Dark = BodyOnly,
+		TooltipOnly = BodyOnly,
+		SimpleWindow = BodyOnly,
+		Panel = BodyOnly,
+		Floating = BodyOnly
 	}
 
 	public const float cTooltipPressDuration = 0.5f;

@@ -541,16 +541,30 @@ public static class FUtil
 		public int Bottom;
 	}
 
-	[DllImport("user32.dll")]
-	[return: MarshalAs(UnmanagedType.Bool)]
-	public static extern bool ClipCursor(ref RECT rect);
+	// The window system's cursor clip. This build has no window system to ask, so the clip is
+	// kept here: it starts as the whole screen and holds what was last set.
+	private static RECT sCursorClip = new RECT { Right = Screen.width, Bottom = Screen.height };
 
-	[DllImport("user32.dll")]
-	[return: MarshalAs(UnmanagedType.Bool)]
-	public static extern bool GetClipCursor(ref RECT rect);
+	public static bool ClipCursor(ref RECT rect)
+	{
+		sCursorClip = rect;
+		return true;
+	}
 
-	[DllImport("BXPCorePlugin")]
-	public static extern void BXP_GetClientRect(ref int left, ref int right, ref int bottom, ref int top);
+	public static bool GetClipCursor(ref RECT rect)
+	{
+		rect = sCursorClip;
+		return true;
+	}
+
+	// The client area of the game's window, which here is the screen.
+	public static void BXP_GetClientRect(ref int left, ref int right, ref int bottom, ref int top)
+	{
+		left = 0;
+		top = 0;
+		right = Screen.width;
+		bottom = Screen.height;
+	}
 
 	#endregion
 }

@@ -10,8 +10,10 @@
 // One frame, in the engine's order: Time advances by 1/60 s; input of the frame is applied; pending
 // scene loads complete; Start for scripts not yet started; FixedUpdate (every fixedDeltaTime of
 // scaled time); Update; coroutines resumed (null, WaitForSeconds, AsyncOperation, nested coroutines);
-// LateUpdate; OnGUI (once per input event of the frame with Event.current, then Repaint);
-// WaitForEndOfFrame coroutines; then the Destroy calls of the frame take effect.
+// LateUpdate; rendering (each active camera by depth sends OnPreCull, OnPreRender and OnPostRender to
+// the scripts on its object; nothing is drawn); OnGUI (once per input event of the frame with
+// Event.current, then Repaint); WaitForEndOfFrame coroutines; then the Destroy calls of the frame
+// take effect.
 // Awake and OnEnable are sent when a script is added to an active object or its object becomes
 // active; OnDisable when it is disabled or its object deactivated. An exception in a message is
 // logged (Debug.LogException) and the frame goes on, as in the engine.
@@ -86,6 +88,7 @@ namespace UnityEngine
 				SendToAll(m => m.Update);
 				ResumeCoroutines(false);
 				SendToAll(m => m.LateUpdate);
+				RenderCameras();
 				SendGuiEvents();
 				ResumeCoroutines(true);
 				ProcessDestroys();
@@ -130,6 +133,23 @@ namespace UnityEngine
 				if (mb.mDestroyed || !mb.mStarted || !mb.mOnEnableSent) continue;
 				Action a = pick(mb.mMessages);
 				if (a != null) Call(a);
+			}
+		}
+
+		// The camera messages, in the order the engine sends them for each camera it renders.
+		static void RenderCameras()
+		{
+			foreach (Camera cam in Camera.allCameras)
+			{
+				if (!cam.mGameObject.mInScene) continue;
+				MonoBehaviour[] scripts = sBehaviours.FindAll(mb => mb.mGameObject == cam.mGameObject).ToArray();
+				foreach (Func<Messages, Action> pick in new Func<Messages, Action>[] { m => m.OnPreCull, m => m.OnPreRender, m => m.OnPostRender })
+					foreach (MonoBehaviour mb in scripts)
+					{
+						if (mb.mDestroyed || !mb.mStarted || !mb.mOnEnableSent) continue;
+						Action a = pick(mb.mMessages);
+						if (a != null) Call(a);
+					}
 			}
 		}
 
@@ -214,13 +234,13 @@ namespace UnityEngine
 
 		internal sealed class Messages
 		{
-			public Action Awake, OnEnable, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit;
+			public Action Awake, OnEnable, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit, OnPreCull, OnPreRender, OnPostRender;
 			public Action<bool> OnApplicationPause, OnApplicationFocus;
 			public MethodInfo Start;
 		}
 
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> sMessageCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
-		static readonly string[] sMessageNames = { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "FixedUpdate", "OnGUI", "OnDisable", "OnDestroy", "OnApplicationQuit", "OnApplicationPause", "OnApplicationFocus" };
+		static readonly string[] sMessageNames = { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "FixedUpdate", "OnGUI", "OnDisable", "OnDestroy", "OnApplicationQuit", "OnApplicationPause", "OnApplicationFocus", "OnPreCull", "OnPreRender", "OnPostRender" };
 
 		static Dictionary<string, MethodInfo> FindMessages(Type type)
 		{
@@ -285,6 +305,9 @@ namespace UnityEngine
 			m.OnDisable = MakeAction(found, "OnDisable", mb);
 			m.OnDestroy = MakeAction(found, "OnDestroy", mb);
 			m.OnApplicationQuit = MakeAction(found, "OnApplicationQuit", mb);
+			m.OnPreCull = MakeAction(found, "OnPreCull", mb);
+			m.OnPreRender = MakeAction(found, "OnPreRender", mb);
+			m.OnPostRender = MakeAction(found, "OnPostRender", mb);
 			m.OnApplicationPause = MakeBoolAction(found, "OnApplicationPause", mb);
 			m.OnApplicationFocus = MakeBoolAction(found, "OnApplicationFocus", mb);
 			found.TryGetValue("Start", out m.Start);

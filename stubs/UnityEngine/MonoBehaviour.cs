@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: MonoBehaviour, the base of scripts.
 // Its messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy,
-// OnApplicationQuit/Pause/Focus) are found by reflection, private ones too, and sent by EngineLoop.
+// OnApplicationQuit/Pause/Focus, and OnPreCull/OnPreRender/OnPostRender on a camera's object) are found
+// by reflection, private ones too, and sent by EngineLoop.
 using System;
 using System.Collections;
 using System.Reflection;

@@ -1,0 +1,33 @@
+using UnityEngine;
+using Xunit;
+
+public class NodeTreeTests : FutileFixture
+{
+	// A sprite docked in a moved and scaled container: its stage position, the way back, the quad
+	// the renderer is given, and the quad going away while the container is hidden.
+	[Fact]
+	public void ChildIsPlacedAndDrawnThroughItsContainer()
+	{
+		FContainer box = new FContainer("Box");
+		mStage.AddChild(box);
+		FSprite sprite = new FSprite("Box.png");
+		box.AddChild(sprite);
+		sprite.DockInside(box, FNode.InnerDock.Center, 32, 32, 10, 5);
+		EngineLoop.Step();
+
+		box.Position = new Vector2(100, 50);
+		box.Scale = 2f;
+		EngineLoop.Step();
+
+		Assert.Equal(new Vector2(120, 60), sprite.LocalToGlobal(Vector2.zero));
+		Assert.Equal(new Vector2(10, 5), box.GlobalToLocal(new Vector2(120, 60)));
+		FNode.RLTracking quad = Assert.Single(sprite.mRenderLayerTracking);
+		FRenderLayerSpriteAtlas layer = (FRenderLayerSpriteAtlas)quad.mLayer;
+		Assert.Equal(new Vector3(88, 92, 0), layer.vertices[quad.mStartingVert]);
+		Assert.Equal(new Vector3(152, 28, 0), layer.vertices[quad.mStartingVert + 2]);
+
+		box.Visible = false;
+		EngineLoop.Step();
+		Assert.Empty(sprite.mRenderLayerTracking);
+	}
+}
