@@ -137,7 +137,7 @@ public class FEmail
         };
 
         if (blockTilDone) {
-            while (op.isDone) { 
+            while (!op.isDone) { 
             }
         }
 

@@ -114,8 +114,10 @@ public class FHUD : MonoBehaviour
     //Awake gets called when the GO gets created, Start gets called when we're actually in scene
     void Start()
     {
-        // PageDebug is not created yet at this point, so this call does nothing. CreateDebugPages
-        // also runs only when mDebugStage has been set.
+        // The debug page (console and FPS display) goes on the Debug stage that FApp.Init adds,
+        // with the FPS display hidden at first.
+        mDebugStage = Futile.GetStage("Debug");
+        CreateDebugPages();
         ShowFPS(false);
 
         mUIStage = Futile.GetStage("UI");
@@ -178,6 +180,12 @@ public class FHUD : MonoBehaviour
             PageDebug = new FPageDebug( "Debug" );
             PageDebug.SetParent(mDebugStage);
             PageDebug.LayoutPage();
+
+            // The backquote key (console) and the U key (hide HUD) are read by these root handlers.
+            FApp.HighPriorityDebugInputHandler = new FHighPriorityDebugInputHandler();
+            FInputManager.Instance.RegisterInputHandler(FApp.HighPriorityDebugInputHandler);
+            FApp.LowPriorityDebugInputHandler = new FLowPriorityDebugInputHandler();
+            FInputManager.Instance.RegisterInputHandler(FApp.LowPriorityDebugInputHandler);
         }
     }
 

@@ -535,4 +535,34 @@ public partial class FPageWorld : FUIPage
         }
     }
     #endregion
+
+    #region Input
+    /// <summary>
+    /// The menu key (Escape, or the Options action) opens the pause page; once it is up, the pause
+    /// page takes the same keys to close it.
+    /// </summary>
+    public override void HandleKeyEvent(float deltaTime, FKeyEvent e)
+    {
+        if (e == null)
+        {
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, KeyCode.Escape, EventModifiers.None))
+        {
+            DoHandleMenuButton();
+        }
+    }
+
+    public override void HandleGamepadEvent(float deltaTime, FGamepadEvent e)
+    {
+        if (e == null)
+        {
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.OptionsMenu, true, true))
+        {
+            DoHandleMenuButton();
+        }
+    }
+    #endregion
 }

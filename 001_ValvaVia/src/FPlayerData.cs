@@ -560,7 +560,7 @@ public class FPlayerData
 		}
 		else
 		{
-			FSaveFile saveFile = new FSaveFile( toBackupFilename, false, false, false, false );
+			FSaveFile saveFile = new FSaveFile( toBackupFilename, false, false, false, false, false );
 			string strXmlData = root.ConvertDocToString( true );
 			saveFile.Save( strXmlData );
 			do {} while ( saveFile.SaveInProgess );

@@ -237,6 +237,21 @@ public class FProtoWorld
 						ProcessLayers(tmxMap.Layers);
 						ProcessObjectGroups(tmxMap.ObjectGroups);
 						ProcessGroups(tmxMap.Groups);
+
+						// The tilesets give the proto tile of each global tile id in the layers.
+						mTilesetInfo = new Dictionary<string, int>();
+						foreach (TmxTileset tileset in tmxMap.Tilesets)
+						{
+							mTilesetInfo[tileset.Name] = tileset.FirstGid;
+							Dictionary<int, FProtoTile> tiles = new Dictionary<int, FProtoTile>();
+							foreach (TmxTilesetTile tile in tileset.Tiles.Values)
+							{
+								FProtoTile protoTile = new FProtoTile(tile.Id);
+								protoTile.LoadProperties(tile.Properties);
+								tiles[tile.Id] = protoTile;
+							}
+							FTilesetManager.Tilesets[tileset.Name] = tiles;
+						}
 					}
 				}
 				else if (childElement.Name == "Scene")
@@ -805,6 +820,11 @@ public class FProtoWorld
 
 	public void OnWorldDestroy()
 	{
+		// Map file rooms are read once in Init; only scene rooms are rebuilt, by PostSceneLoad.
+		if (!IsFromScene)
+		{
+			return;
+		}
 		mProtoRooms.Clear();
 		OverallRoom = null;
 	}

@@ -1,5 +1,5 @@
 // Stand-in for TiledSharp's TmxMap: reads a Tiled map (TMX XML) - its size, properties, tile
-// layers, object groups and layer groups, as direct children of <map>.
+// layers, object groups, layer groups and embedded tilesets, as direct children of <map>.
 using System.Globalization;
 using System.Xml.Linq;
 
@@ -15,6 +15,7 @@ namespace TiledSharp
 		public TmxList<TmxLayer> Layers { get; } = new TmxList<TmxLayer>();
 		public TmxList<TmxObjectGroup> ObjectGroups { get; } = new TmxList<TmxObjectGroup>();
 		public TmxList<TmxGroup> Groups { get; } = new TmxList<TmxGroup>();
+		public TmxList<TmxTileset> Tilesets { get; } = new TmxList<TmxTileset>();
 
 		public TmxMap(XDocument doc)
 		{
@@ -31,6 +32,8 @@ namespace TiledSharp
 				ObjectGroups.Add(new TmxObjectGroup(e));
 			foreach (XElement e in xMap.Elements("group"))
 				Groups.Add(new TmxGroup(e, Width, Height));
+			foreach (XElement e in xMap.Elements("tileset"))
+				Tilesets.Add(new TmxTileset(e));
 		}
 	}
 

@@ -7,6 +7,8 @@
 // - EngineLoop.Reset(): a clean slate (drops every object without messages; resets Time, Input,
 //   scenes, Screen, Resources cache and the quit request).
 // - EngineLoop.SendApplicationPause(bool) / SendApplicationFocus(bool): send those messages.
+// - EngineLoop.ClearQuitRequest(): forgets a quit asked for with Application.Quit(), so a test that
+//   drives a quitting path (the Steam licence check) leaves the shared game running.
 // One frame, in the engine's order: Time advances by 1/60 s; input of the frame is applied; pending
 // scene loads complete; Start for scripts not yet started; FixedUpdate (every fixedDeltaTime of
 // scaled time); Update; coroutines resumed (null, WaitForSeconds, AsyncOperation, nested coroutines);
@@ -37,6 +39,11 @@ namespace UnityEngine
 		static bool sInStep;
 
 		public static bool QuitRequested { get { return sQuitRequested; } }
+
+		public static void ClearQuitRequest()
+		{
+			sQuitRequested = false;
+		}
 
 		// The loop
 

@@ -9,6 +9,8 @@
 //   Input.SimulateScroll(Vector2)         mouseScrollDelta for one frame (y > 0 is up)
 //   Input.SimulateTouches(params Touch[]) the touches of the next frame only
 // Keys, buttons, moves and scrolls also become GUI Events (Event.current) sent with OnGUI in that frame.
+// A key pressed while Control or Command is held types no character (a shortcut such as Ctrl+A), and
+// Backspace's GUI event carries no '\b' character (the engine strips it; inputString keeps it).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -125,8 +127,11 @@ namespace UnityEngine
 					if (button >= 0 && button <= 6) AddMouseEvent(EventType.MouseDown, button);
 					else
 					{
-						if (p.character != '\0') sInputString += p.character;
-						AddEvent(new Event { type = EventType.KeyDown, keyCode = p.key, character = p.character, modifiers = Modifiers(p.key) });
+						// A key pressed with Control or Command held is a shortcut and types nothing; as in
+						// the engine, Backspace's GUI event is the key alone ('\b' only in inputString).
+						char character = (Modifiers(p.key) & (EventModifiers.Control | EventModifiers.Command)) != 0 ? '\0' : p.character;
+						if (character != '\0') sInputString += character;
+						AddEvent(new Event { type = EventType.KeyDown, keyCode = p.key, character = character == '\b' ? '\0' : character, modifiers = Modifiers(p.key) });
 					}
 					break;
 				}

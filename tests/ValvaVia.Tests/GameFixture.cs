@@ -51,6 +51,8 @@ public class GameFixture : IDisposable
 
 	public void Dispose()
 	{
+		// Save files are written on their own threads: let the last ones finish.
+		System.Threading.Thread.Sleep(1000);
 		try { Directory.Delete(DataPath, true); } catch (IOException) { }
 	}
 

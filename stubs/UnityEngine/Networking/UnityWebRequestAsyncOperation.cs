@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Networking.UnityWebRequestAsyncOperation. It is done, and its
-// completed callbacks run, at the first frame after the request finishes.
+// Stand-in for the Unity engine: Networking.UnityWebRequestAsyncOperation. Its completed callbacks
+// run at the first frame after the request finishes; isDone follows the request at once, as the
+// engine's does (so a loop waiting on it ends without a frame).
 namespace UnityEngine.Networking
 {
 	public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -11,6 +12,8 @@ namespace UnityEngine.Networking
 		}
 
 		UnityWebRequest mRequest;
+
+		public new bool isDone { get { return mRequest.isDone; } }
 
 		void Poll()
 		{

@@ -1,0 +1,62 @@
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class WorldSaveTests
+{
+	// Jobs 11, 12 and 6: the autosave (its interval shortened through the config value) writes the
+	// game; after quitting, the main menu's Continue loads the slot and puts the player's unit back
+	// where it was saved.
+	[Fact]
+	public void AutosaveThenContinueRestoresThePlayersPosition()
+	{
+		float autoSaveTime = FConfig.AutoSaveGameMinTime;
+		FConfig.AutoSaveGameMinTime = 2f;
+		try
+		{
+			WorldTestHelpers.StartNewGame(FWorld.GameDifficultyLevel.Standard);
+			FUnit unit = WorldTestHelpers.PlayerUnit();
+			WorldTestHelpers.HoldKey(KeyCode.D, 15);
+			Vector3 saved = unit.SimPosition;
+			FNode autosave = WorldTestHelpers.Field<FNode>(FApp.PageWorld, "mAutosave");
+			Assert.True(EngineLoop.RunUntil(() => autosave.OnStage, 300), "no autosave");
+			WorldTestHelpers.QuitToMainMenu();
+
+			FPageMainMenu menu = FApp.HUD.PageMainMenu;
+			FUIButton continueButton = WorldTestHelpers.Field<FUIButton>(menu, "mContinueButton");
+			Assert.True(continueButton.OnStage, "no Continue button after a save");
+			WorldTestHelpers.Click(continueButton);
+			WorldTestHelpers.WaitForWorld();
+			Vector3 loaded = WorldTestHelpers.PlayerUnit().SimPosition;
+			Assert.True(Vector3.Distance(saved, loaded) < 0.01f, "continued at " + loaded + ", saved at " + saved);
+		}
+		finally
+		{
+			FConfig.AutoSaveGameMinTime = autoSaveTime;
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// Job 11: the autosave clock stands still while the game is paused, so no autosave happens
+	// under the pause page; after Resume it comes.
+	[Fact]
+	public void NoAutosaveWhilePaused()
+	{
+		float autoSaveTime = FConfig.AutoSaveGameMinTime;
+		FConfig.AutoSaveGameMinTime = 3f;
+		try
+		{
+			WorldTestHelpers.StartNewGame(FWorld.GameDifficultyLevel.Standard);
+			FNode autosave = WorldTestHelpers.Field<FNode>(FApp.PageWorld, "mAutosave");
+			WorldTestHelpers.OpenPause();
+			Assert.False(EngineLoop.RunUntil(() => autosave.OnStage, 400), "autosaved while paused");
+			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(FApp.HUD.PagePause, "mResumeButton"));
+			Assert.True(EngineLoop.RunUntil(() => autosave.OnStage, 400), "no autosave after resuming");
+		}
+		finally
+		{
+			FConfig.AutoSaveGameMinTime = autoSaveTime;
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+}
