@@ -403,8 +403,10 @@ public class FFateSaveGameManager
     public static FSaveFile SaveGame(FFateSaveGame saveGame, string filename, bool debug = false)
     {
         // The slot's ngp suffix follows the campaign's own flag, so saveGame.Campaign must not be
-        // null.
-        return SaveGameInSlot(saveGame, filename, saveGame.Campaign.IsNewGamePlus, debug);
+        // null. A New Game+ game whose first save this is has not collated that flag yet; the
+        // player meta already holds it.
+        bool ngp = saveGame.Campaign.IsNewGamePlus || (FApp.PlayerMeta != null && FApp.PlayerMeta.IsNewGamePlus);
+        return SaveGameInSlot(saveGame, filename, ngp, debug);
     }
 
     public static FSaveFile SaveGameInSlot(FFateSaveGame saveGame, string filename, bool ngp, bool debug)
@@ -640,6 +642,10 @@ public class FFateSaveGameManager
     // (a previous chapter could point to a state we took prior to an update, so we need to make sure our most recent chapter doesn't have larps)
     public static async Task FixupGameSlotsAsync()
     {
+        // The title screen's cache of which slots hold a game is brought up to date also when
+        // there is nothing to fix.
+        RefreshSaveDataState();
+
         // Fixup for bugged NGP game slots
         if (!LoadCurrentGame(-1, false))
         {

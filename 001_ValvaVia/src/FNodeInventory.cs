@@ -266,7 +266,7 @@ public class FNodeInventory : FUIButtonSelectionNode {
   public override void HandleAddedToStage() {
     if (FApp.PageWorld != null) {
       // The carousel is hidden while a store or fence is open.
-      FApp.PageWorld.ShowCarousel(mMode == Mode.Store || mMode == Mode.Fence ? false : true);
+      FApp.PageWorld.ShowCarousel(mMode == Mode.Store || mMode == Mode.Fence);
     }
 
     MoveToTop();

@@ -98,7 +98,7 @@ public class FPageGameOver : FUIPage
 		Futile.Instance.AddSignalUpdate(new Action(HandleUpdate));
 		if (FApp.World != null)
 		{
-			FApp.World.RequestPauseGame();
+			FApp.World.RequestPauseGame(false);
 		}
 	}
 

@@ -45,6 +45,13 @@ public partial class FPageWorld : FUIPage
             mPlayerPanels[2].SetData(null, coop.EscortUnit, null, false);
         }
 
+        // The panels of players with a unit are shown, the others taken down.
+        for (int i = 0; i < mPlayerPanels.Count; i++)
+        {
+            if (mPlayerPanels[i].UnitID == -1) mPlayerPanels[i].Unparent();
+            else if (!mPlayerPanels[i].OnStage) mPlayerPanels[i].SetParent(mHUDContainer);
+        }
+
         if (FApp.World.SoloUnit != null)
         {
             if (!string.IsNullOrEmpty(FApp.World.SoloUnit.ProtoUnit.AbilityIcon))

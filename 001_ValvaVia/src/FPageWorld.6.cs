@@ -192,22 +192,22 @@ public partial class FPageWorld : FUIPage
 
     /// <summary>
     /// Puts the carousel (the modal tab bar that pauses the game) under the open panel. Its tabs
-    /// and close controls are shown only with showButtons; a store or fence hides them.
+    /// and close controls are hidden with hideButtons: a store or fence hides them.
     /// </summary>
-    public void ShowCarousel(bool showButtons)
+    public void ShowCarousel(bool hideButtons)
     {
         if (!mCarousel.OnStage)
         {
             mCarousel.SetParent(mHUDContainer);
         }
 
-        if (showButtons)
+        if (hideButtons)
         {
-            mCarousel.ShowButtons();
+            mCarousel.HideButtons();
         }
         else
         {
-            mCarousel.HideButtons();
+            mCarousel.ShowButtons();
         }
         mCarousel.RefreshButtons();
     }
@@ -550,6 +550,39 @@ public partial class FPageWorld : FUIPage
         if (e.ConsumeMatchingKeyEvent(this, KeyCode.Escape, EventModifiers.None))
         {
             DoHandleMenuButton();
+            return;
+        }
+
+        // The menu tab keys of the keymapper: the journal opens the last panel shown.
+        Player rewiredPlayer = FInputManager.RewiredPlayerForHumanPlayerA;
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("Journal"), EventModifiers.FunctionKey, true, true))
+        {
+            UpdatePanels(PanelOrder.Null, CurrentPanel, true);
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("ShowMap"), EventModifiers.FunctionKey, true, true))
+        {
+            ShowDungeonMap(rewiredPlayer, true);
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("ShowInventory"), EventModifiers.FunctionKey, true, true))
+        {
+            ShowInventory(rewiredPlayer, true);
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("ShowQuests"), EventModifiers.FunctionKey, true, true))
+        {
+            ShowQuests(rewiredPlayer, true);
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("ShowCrafting"), EventModifiers.FunctionKey, true, true))
+        {
+            ShowCrafting(rewiredPlayer, false, true);
+            return;
+        }
+        if (e.ConsumeMatchingKeyEvent(this, FApp.Keymapper.GetKey("ShowParty"), EventModifiers.FunctionKey, true, true))
+        {
+            ShowParty(rewiredPlayer, true);
         }
     }
 
@@ -562,7 +595,99 @@ public partial class FPageWorld : FUIPage
         if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.OptionsMenu, true, true))
         {
             DoHandleMenuButton();
+            return;
         }
+
+        // The map, inventory and character keys act for the player whose controller sent them. A
+        // keymapper key held down opens its panel through the key event that follows this action
+        // (a frame later), so the action leaves that press to it.
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.ShowMap, true, true))
+        {
+            if (!Input.GetKey(FApp.Keymapper.GetKey("ShowMap"))) ShowDungeonMap(e.RewiredPlayer, true);
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.ShowInventory, true, true))
+        {
+            if (!Input.GetKey(FApp.Keymapper.GetKey("ShowInventory"))) ShowInventory(e.RewiredPlayer, true);
+            return;
+        }
+        int playerID = FInputManager.GetPlayerIDFromRewiredPlayer(e.RewiredPlayer);
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.CharacterSwitchNext, true, true))
+        {
+            if (CharactersCanSwitch(playerID))
+            {
+                HandleCharacterSwitch(e.RewiredPlayer, true);
+            }
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.CharacterSwitchPrev, true, true))
+        {
+            if (CharactersCanSwitch(playerID))
+            {
+                HandleCharacterSwitch(e.RewiredPlayer, false);
+            }
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.LastHero, true, true))
+        {
+            if (CharactersCanSwitch(playerID))
+            {
+                HandleCharacterRecall(e.RewiredPlayer);
+            }
+            return;
+        }
+
+        // Consumables and buddy commands, as the player panel's and buddy panel's buttons do them.
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.UseMedkit, true, true))
+        {
+            FApp.SoundManager.PlaySoundSet(TryUseMedkit(e.RewiredPlayer) ? "UISuccess" : "UIFail");
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.UseCoffee, true, true))
+        {
+            FApp.SoundManager.PlaySoundSet(TryUseCoffee(e.RewiredPlayer) ? "UISuccess" : "UIFail");
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.BuddySpecial, true, true))
+        {
+            HandleButtonBuddyAbility(null);
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.BuddyToggleFollow, true, true))
+        {
+            HandleButtonBuddyState(null);
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.BuddyStay, true, true))
+        {
+            SetBuddyModeFromInput(FWorld.BuddyModes.Stay);
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.BuddyFollow, true, true))
+        {
+            SetBuddyModeFromInput(FWorld.BuddyModes.Follow);
+            return;
+        }
+        if (e.ConsumeMatchingGamepadEvent(this, RewiredConsts.Action.BuddySwap, true, true))
+        {
+            if (CharactersCanSwitch(playerID, true))
+            {
+                HandleSoulSwap();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The buddy stays only where the world allows it (not on encounter maps).
+    /// </summary>
+    protected void SetBuddyModeFromInput(FWorld.BuddyModes mode)
+    {
+        if (FApp.World == null || (mode == FWorld.BuddyModes.Stay && !FApp.World.IsBuddyModeStayAllowed()))
+        {
+            return;
+        }
+        FApp.World.SetBuddyMode(mode);
+        SyncBuddyStateButtonArt();
     }
     #endregion
 }

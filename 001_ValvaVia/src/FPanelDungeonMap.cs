@@ -179,7 +179,7 @@ public class FPanelDungeonMap : FUIButtonSelectionNode
 
         if (FApp.PageWorld != null)
         {
-            FApp.PageWorld.HideHudElements();
+            FApp.PageWorld.HideHudElements(false);
         }
     }
 

@@ -509,9 +509,9 @@ public class FPanelMinigameHacking : FNode
 
 		MarkDirtyRecursive();
 
-		// This path sets Fail directly without the None check, so it runs again on every frame
-		// after time runs out while the panel stays on the stage.
-		if (mTimeLeft < 0.0f)
+		// Like FailHack, only the first result counts: the panel stays on the stage until the next
+		// frame, and a second timeout would deal the fail damage again.
+		if (mTimeLeft < 0.0f && Result == Results.None)
 		{
 			Result = Results.Fail;
 			

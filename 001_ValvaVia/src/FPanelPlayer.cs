@@ -656,7 +656,7 @@ public class FPanelPlayer : FNode
             // The tint is reset to the base colour before the repeat starts, so a pulse never
             // begins from a half-flashed colour left by an earlier action.
             mHealthBar.Foreground.AdditiveTintColor = mFlashBase;
-            var tween = new FEntityActionSequence(null);
+            var tween = new FEntityActionSequence();
 
             var upPulse = new FEntityActionTweenPropertyToColor(cHealthUpPulseDuration, "AdditiveTintColor", mFlashColor, GoEaseType.SineIn);
             var downPulse = new FEntityActionTweenPropertyToColor(cHealthUpPulseDuration, "AdditiveTintColor", mFlashBase, GoEaseType.SineIn);
@@ -691,7 +691,7 @@ public class FPanelPlayer : FNode
         float duration = -0.8f * percentage + 6.8f;
         
         mHealthBar.Foreground.AdditiveTintColor = mFlashBase;
-        var tween = new FEntityActionSequence(null);
+        var tween = new FEntityActionSequence();
 
         var upPulse = new FEntityActionTweenPropertyToColor(cHealthPulseDuration/duration, "AdditiveTintColor", mFlashColor, GoEaseType.SineIn);
         var downPulse = new FEntityActionTweenPropertyToColor(cHealthPulseDuration/duration, "AdditiveTintColor", mFlashBase, GoEaseType.SineIn);

@@ -96,6 +96,7 @@ public class FProtoRoom : ISaveRef
 		Bounds = new Rect(0f, 0f, ProtoWorld.Width, ProtoWorld.Height);
 		HiddenUntilVisited = FUtil.Get(layer.Properties, "HiddenUntilVisited", val: true);
 		FlickerLightsOn = FUtil.Get(layer.Properties, "FlickerLightsOn", FlickerLightsOn);
+		AlarmDuration = layer.Properties.Get<string, string>("AlarmDuration", null).ParseFloat(AlarmDuration);
 		foreach (TmxLayerTile tile in layer.Tiles)
 		{
 			if (tile.Gid > 0)

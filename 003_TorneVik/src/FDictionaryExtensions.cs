@@ -8,7 +8,8 @@ public static class FDictionaryExtensions
 	public static V Get<K, V>(this Dictionary<K, V> dict, K key, V defaultValue = default(V))
 	{
 		V value;
-		return dict.TryGetValue(key, out value) ? value : defaultValue;
+		// A null key is missing too (FWorld.GetUnitByUniqueName is asked for null names).
+		return key != null && dict.TryGetValue(key, out value) ? value : defaultValue;
 	}
 
 	public static V Get<K, V>(this IDictionary<K, V> dict, K key, V defaultValue = default(V))

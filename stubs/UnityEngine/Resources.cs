@@ -9,6 +9,7 @@
 // - Art and other assets (Texture2D, Sprite, AudioClip, Font, Material, VideoClip...): a blank
 //   placeholder of the asked type, only when a file of that name exists (e.g. X.png); a Texture2D
 //   (and a Sprite's texture) takes its size from a PNG/JPEG header.
+// - Timeline.TimelineAsset: read from its .playable text (see Timeline/TimelineAsset.cs).
 // - Otherwise null, as the engine returns null for a missing asset.
 // The same path and type give the same object each time.
 using System;
@@ -148,6 +149,7 @@ namespace UnityEngine
 			if (type == typeof(GameObject)) return PrefabReader.LoadPrefab(file);
 			if (type == typeof(TextAsset)) asset = new TextAsset(File.ReadAllBytes(file));
 			else if (type == typeof(Texture2D)) asset = LoadTexture(file);
+			else if (type == typeof(Timeline.TimelineAsset)) asset = Timeline.TimelineAsset.Load(file);
 			else if (type == typeof(Sprite))
 			{
 				Texture2D tex = LoadTexture(file);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,6 +22,23 @@ public class GameFixture : IDisposable
 	public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "valvavia-tests-" + Guid.NewGuid().ToString("N"));
 
 	static readonly Type sApp = typeof(FApp);
+
+	/// <summary>
+	/// The tests' own Resources folder (the level scene they play) is one more Resources folder of
+	/// the engine stand-in, set before the game reads any resource.
+	/// </summary>
+	[ModuleInitializer]
+	internal static void AddTestResources()
+	{
+		string mine = Path.Combine(SourceFolder(), "Resources");
+		string others = Environment.GetEnvironmentVariable("VALVAVIA_RESOURCES");
+		Environment.SetEnvironmentVariable("VALVAVIA_RESOURCES", string.IsNullOrEmpty(others) ? mine : others + ":" + mine);
+	}
+
+	static string SourceFolder([CallerFilePath] string path = "")
+	{
+		return Path.GetDirectoryName(path);
+	}
 
 	public GameFixture()
 	{

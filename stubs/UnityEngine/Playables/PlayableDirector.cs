@@ -1,7 +1,11 @@
 // Stand-in for the Unity engine: Playables.PlayableDirector, plays a playable asset on the game
-// clock. Nothing is shown; the asset runs for its duration and then stops, as in the engine.
+// clock. Nothing is shown; the asset runs for its duration and then stops, as in the engine. For a
+// timeline, each clip's behaviour gets OnBehaviourPlay when the clip comes on and PrepareFrame on
+// every frame while it is on.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Timeline;
 
 namespace UnityEngine.Playables
 {
@@ -10,6 +14,7 @@ namespace UnityEngine.Playables
 		bool mPlaying;
 		bool mPaused;
 		double mTime;
+		readonly Dictionary<TimelineClip, PlayableBehaviour> mClipsOn = new Dictionary<TimelineClip, PlayableBehaviour>();
 
 		public event Action<PlayableDirector> played;
 		public event Action<PlayableDirector> paused;
@@ -54,6 +59,7 @@ namespace UnityEngine.Playables
 			mPlaying = false;
 			mPaused = false;
 			mTime = 0.0;
+			mClipsOn.Clear();
 			PlayerLoopHooks.Frame -= Advance;
 			stopped?.Invoke(this);
 		}
@@ -68,8 +74,38 @@ namespace UnityEngine.Playables
 			if (!mPlaying || mPaused || !isActiveAndEnabled)
 				return;
 			mTime += Time.deltaTime;
+			TimelineAsset timeline = playableAsset as TimelineAsset;
+			if (timeline != null)
+				RunClips(timeline);
 			if (playableAsset == null || mTime >= playableAsset.duration)
 				Stop();
+		}
+
+		void RunClips(TimelineAsset timeline)
+		{
+			foreach (TrackAsset track in timeline.Tracks)
+			{
+				foreach (TimelineClip clip in track.GetClips())
+				{
+					PlayableBehaviour behaviour;
+					bool on = mTime >= clip.start && mTime < clip.start + clip.duration;
+					if (!on)
+					{
+						mClipsOn.Remove(clip);
+						continue;
+					}
+					if (!mClipsOn.TryGetValue(clip, out behaviour))
+					{
+						Playable playable = ((PlayableAsset)clip.asset).CreatePlayable(new PlayableGraph(), gameObject);
+						behaviour = playable.mBehaviour as PlayableBehaviour;
+						mClipsOn[clip] = behaviour;
+						if (behaviour != null)
+							behaviour.OnBehaviourPlay(playable, new FrameData());
+					}
+					if (behaviour != null)
+						behaviour.PrepareFrame(new Playable { mBehaviour = behaviour }, new FrameData());
+				}
+			}
 		}
 	}
 }

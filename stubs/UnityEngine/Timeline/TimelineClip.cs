@@ -6,6 +6,7 @@ namespace UnityEngine.Timeline
 	public class TimelineClip
 	{
 		public double start { get; set; }
+		public double duration { get; set; }
 		public Object asset { get; set; }
 	}
 }

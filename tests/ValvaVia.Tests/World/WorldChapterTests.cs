@@ -18,6 +18,7 @@ public class WorldChapterTests
 			WorldTestHelpers.HoldKey(KeyCode.S, 60);
 			Assert.Equal(new FPoint2(4, 1), unit.TilePosition);
 			Assert.True(EngineLoop.RunUntil(() => FApp.PlayerData.LastChapterStarted == 1, 120), "the chapter trigger did not fire");
+			Assert.True(EngineLoop.RunUntil(() => !FPageWorld.ChapterTitleCamera.activeSelf, 400), "the chapter title did not clear");
 			WorldTestHelpers.HoldKey(KeyCode.W, 60);
 			Assert.NotEqual(new FPoint2(4, 1), unit.TilePosition);
 			WorldTestHelpers.QuitToMainMenu();
@@ -32,6 +33,7 @@ public class WorldChapterTests
 			WorldTestHelpers.AnswerTopDialog(true);
 			WorldTestHelpers.WaitForWorld();
 			Assert.Equal(new FPoint2(4, 1), WorldTestHelpers.PlayerUnit().TilePosition);
+			Assert.True(EngineLoop.RunUntil(() => !FPageWorld.ChapterTitleCamera.activeSelf, 400), "the chapter title did not clear");
 		}
 		finally
 		{

@@ -1,0 +1,115 @@
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class CombatAttackTests
+{
+	// Job 33: the Interact key (E) aims at the thug within reach and punches it for the player's
+	// base damage; the second punch knocks it out (20 hitpoints) and it leaves the world.
+	[Fact]
+	public void InteractKeyPunchesTheThugOut()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			FUnit thug = CombatTestUtil.Unit("Thug1");
+			Assert.True(CombatTestUtil.WalkTo(thug.SimPosition, 1.2f), "could not walk up to the thug");
+
+			CombatTestUtil.Press(KeyCode.E, 30);
+			Assert.Equal(10f, thug.Hitpoints);
+			CombatTestUtil.Press(KeyCode.E, 30);
+			Assert.Equal(0f, thug.Hitpoints);
+			Assert.True(EngineLoop.RunUntil(() => FApp.World.GetUnit(thug.ID) == null, 600), "the knocked-out thug stayed in the world");
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// Job 33: holding the Block key (Space) while the thug closes in puts up a block: its cut does
+	// no harm and is answered with a punch (the block spell); once the key is let go, cuts hurt
+	// again.
+	[Fact]
+	public void BlockKeyTurnsACutIntoACounterPunch()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			FUnit thug = CombatTestUtil.Unit("Thug1");
+			Assert.True(CombatTestUtil.WalkTo(thug.SimPosition, 2.6f), "could not walk near the thug");
+
+			Input.SimulateKeyDown(KeyCode.Space);
+			EngineLoop.Step(3);
+			Assert.IsType<FUnitActionBlock>(player.GetFirstControlAction());
+			Assert.True(EngineLoop.RunUntil(() => thug.Hitpoints < 20f, 100), "no counter punch while blocking");
+			Assert.Equal(10f, thug.Hitpoints);
+			Assert.Equal(100f, player.Hitpoints);
+
+			Input.SimulateKeyUp(KeyCode.Space);
+			EngineLoop.Step(5);
+			Assert.Null(player.GetFirstControlAction() as FUnitActionBlock);
+			Assert.True(EngineLoop.RunUntil(() => player.Hitpoints < 100f, 200), "the thug's cut did not hurt after the block");
+		}
+		finally
+		{
+			Input.SimulateKeyUp(KeyCode.Space);
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// A block held past its duration (the unit's BlockDuration, 2 s) leaves the blocker stunned for
+	// the proto's BlockFailStunDuration (3 s).
+	[Fact]
+	public void BlockHeldTooLongStunsTheBlocker()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			Input.SimulateKeyDown(KeyCode.Space);
+			CombatTestUtil.RunSeconds(1.5f);
+			Assert.False(player.IsStunned);
+			CombatTestUtil.RunSeconds(1f);
+			Assert.True(player.IsStunned, "not stunned after holding the block too long");
+			Input.SimulateKeyUp(KeyCode.Space);
+			Assert.True(EngineLoop.RunUntil(() => !player.IsStunned, 400), "the stun did not wear off");
+			Vector3 start = player.SimPosition;
+			WorldTestHelpers.HoldKey(KeyCode.D, 20);
+			Assert.True(Vector3.Distance(start, player.SimPosition) > 0.1f, "cannot walk after the stun");
+		}
+		finally
+		{
+			Input.SimulateKeyUp(KeyCode.Space);
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// Job 33: the Special key (Q) lands a haymaker of one and a half punches on the thug for one
+	// energy; with no energy left a second Q does nothing.
+	[Fact]
+	public void SpecialKeyLandsAHaymakerForOneEnergy()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			FUnit thug = CombatTestUtil.Unit("Thug1");
+			Assert.Equal(1, player.Energy);
+			Assert.True(CombatTestUtil.WalkTo(thug.SimPosition, 1.2f), "could not walk up to the thug");
+
+			CombatTestUtil.Press(KeyCode.Q, 30);
+			Assert.Equal(5f, thug.Hitpoints);
+			Assert.Equal(0, player.Energy);
+
+			CombatTestUtil.Press(KeyCode.Q, 30);
+			Assert.Equal(5f, thug.Hitpoints);
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+}

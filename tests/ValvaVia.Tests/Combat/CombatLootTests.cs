@@ -1,0 +1,33 @@
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class CombatLootTests
+{
+	// Job 36: the knocked-out thug drops its loot table (two medkits and a cup of coffee), which
+	// goes into the inventory of the player who knocked it out.
+	[Fact]
+	public void KnockedOutThugsLootGoesIntoTheInventory()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			FUnit thug = CombatTestUtil.Unit("Thug1");
+			Assert.Equal(0, player.Inventory.GetQuantity("Medkit"));
+			Assert.True(CombatTestUtil.WalkTo(thug.SimPosition, 1.2f), "could not walk up to the thug");
+			CombatTestUtil.Press(KeyCode.E, 30);
+			CombatTestUtil.Press(KeyCode.E, 30);
+			Assert.False(thug.IsAliveAndWell);
+
+			Assert.True(EngineLoop.RunUntil(() => player.Inventory.GetQuantity("CupOfCoffee") == 1 && player.Inventory.GetQuantity("Medkit") == 2, 300), "the loot did not reach the inventory");
+			CombatTestUtil.RunSeconds(1f);
+			Assert.Equal(2, player.Inventory.GetQuantity("Medkit"));
+			Assert.Equal(0, FApp.World.CoopUnit.Inventory.GetQuantity("Medkit"));
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+}

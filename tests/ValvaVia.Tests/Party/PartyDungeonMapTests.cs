@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class PartyDungeonMapTests
+{
+	static FSprite TreasureIcon(FPanelDungeonMap map)
+	{
+		foreach (KeyValuePair<FDungeonMapMarker, FSprite> entry in WorldTestHelpers.Field<Dictionary<FDungeonMapMarker, FSprite>>(map, "mMarkerIcons"))
+		{
+			if (entry.Key.Unit != null && entry.Key.Unit.UniqueName == "Treasure")
+			{
+				return entry.Value;
+			}
+		}
+		return null;
+	}
+
+	// Job 64: M shows the dungeon map. The treasure's marker is hidden as the world starts
+	// (FEffectMapMarkerHide) and its vault room is unexplored; walking onto the lookout reveals
+	// the vault (FEffectRevealRoom) and shows the marker (FEffectMapMarkerShow), and the map then
+	// draws the treasure's icon.
+	[Fact]
+	public void MapShowsMarkersAndRoomsTheTriggersReveal()
+	{
+		PartyTestUtil.LoadPartyWorld();
+		try
+		{
+			FPanelDungeonMap map = PartyTestUtil.PageWorldField<FPanelDungeonMap>("mPlayerOneDungeonMap");
+			FRoom vault = FApp.World.GetRoomByName("Vault");
+			Assert.Equal(FRoom.RoomStates.Hidden, vault.State);
+
+			PartyTestUtil.Press(KeyCode.M, 10);
+			Assert.True(map.OnStage, "M did not open the map");
+			Assert.Null(TreasureIcon(map));
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.False(map.OnStage);
+
+			// Right on screen and down on screen together walk +x, onto the lookout.
+			Input.SimulateKeyDown(KeyCode.D);
+			Input.SimulateKeyDown(KeyCode.S);
+			bool revealed = EngineLoop.RunUntil(() => vault.State != FRoom.RoomStates.Hidden, 300);
+			Input.SimulateKeyUp(KeyCode.D);
+			Input.SimulateKeyUp(KeyCode.S);
+			EngineLoop.Step(10);
+			Assert.True(revealed, "the lookout did not reveal the vault: player on " + WorldTestHelpers.PlayerUnit().TilePosition);
+
+			PartyTestUtil.Press(KeyCode.M, 10);
+			Assert.True(map.OnStage);
+			FSprite icon = TreasureIcon(map);
+			Assert.NotNull(icon);
+			Assert.True(icon.Visible, "the treasure's icon is hidden");
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.False(map.OnStage);
+		}
+		finally
+		{
+			PartyTestUtil.Cleanup();
+		}
+	}
+}

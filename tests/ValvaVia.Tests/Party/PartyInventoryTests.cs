@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class PartyInventoryTests
+{
+	// Job 60: I opens the inventory of the player's unit; a bandage is used (consumed) from it and
+	// heals, the bat is equipped in the weapon slot, and the filter button switches to the gnomes
+	// view and back. A bandage cannot be used while the party is at full health.
+	[Fact]
+	public void InventoryConsumesEquipsAndFilters()
+	{
+		PartyTestUtil.LoadPartyWorld();
+		try
+		{
+			FUnit hopper = WorldTestHelpers.PlayerUnit();
+			FNodeInventory inventory = PartyTestUtil.Inventory();
+			PartyTestUtil.Press(KeyCode.I, 10);
+			Assert.True(inventory.OnStage, "I did not open the inventory");
+			Assert.NotNull(PartyTestUtil.InventoryEntry("Bat"));
+			Assert.Null(PartyTestUtil.InventoryEntry("GardenGnome1"));
+			Assert.Null(PartyTestUtil.InventoryEntry("Money"));
+
+			// Full health: the use button does nothing.
+			PartyTestUtil.ClickEntryThen("Bandage", "mConsumeItemNode");
+			Assert.Equal(2, hopper.Inventory.GetQuantity("Bandage"));
+			Assert.Equal(hopper.MaximumHitpoints.Value, hopper.Hitpoints);
+
+			hopper.SetHitpoints(40);
+			PartyTestUtil.ClickEntryThen("Bandage", "mConsumeItemNode");
+			Assert.Equal(1, hopper.Inventory.GetQuantity("Bandage"));
+			Assert.Equal(65, hopper.Hitpoints, 3);
+
+			FUnit bat = hopper.Inventory.GetUnitsOfType("Bat")[0];
+			Assert.False(hopper.IsEquipped(bat));
+			PartyTestUtil.ClickEntryThen("Bat", "mEquipItemNode");
+			Assert.True(hopper.IsEquipped(bat), "the bat was not equipped");
+
+			// The filter shows the gnomes only, then the items again.
+			WorldTestHelpers.Click(WorldTestHelpers.Field<FNode>(inventory, "mFilterButton"));
+			EngineLoop.Step(3);
+			Assert.NotNull(PartyTestUtil.InventoryEntry("GardenGnome1"));
+			Assert.Null(PartyTestUtil.InventoryEntry("Bat"));
+			WorldTestHelpers.Click(WorldTestHelpers.Field<FNode>(inventory, "mFilterButton"));
+			EngineLoop.Step(3);
+			Assert.Null(PartyTestUtil.InventoryEntry("GardenGnome1"));
+			Assert.NotNull(PartyTestUtil.InventoryEntry("Bat"));
+
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.False(inventory.OnStage);
+		}
+		finally
+		{
+			PartyTestUtil.Cleanup();
+		}
+	}
+}

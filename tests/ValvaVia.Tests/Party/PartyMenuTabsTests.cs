@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class PartyMenuTabsTests
+{
+	static FNode Panel(string field)
+	{
+		return WorldTestHelpers.Field<FNode>(FApp.PageWorld, field);
+	}
+
+	static void AssertOpen(FPageWorld.PanelOrder panel, string field)
+	{
+		Assert.Equal(panel, FPageWorld.CurrentPanel);
+		Assert.True(Panel(field).OnStage, field + " is not on stage");
+		Assert.True(Panel("mCarousel").OnStage, "the carousel is not on stage");
+		Assert.True(FApp.World.Paused, "the open menu does not pause the game");
+	}
+
+	// Job 59: M (ShowMap) opens the dungeon map in the carousel; the keymapper's tab keys (L
+	// quests, M map, I inventory, K crafting, J journal), a click on a carousel tab and PageDown
+	// (TabNext) switch between the panels; J closes the carousel and opens it again on the last
+	// panel; O opens the party panel and Escape closes it.
+	[Fact]
+	public void TabKeysAndTabButtonsSwitchTheMenuPanels()
+	{
+		WorldTestHelpers.StartNewGame(FWorld.GameDifficultyLevel.Standard);
+		try
+		{
+			PartyTestUtil.Press(KeyCode.M);
+			AssertOpen(FPageWorld.PanelOrder.DungeonMap, "mPlayerOneDungeonMap");
+
+			PartyTestUtil.Press(KeyCode.L);
+			AssertOpen(FPageWorld.PanelOrder.Quests, "mPlayerOneQuest");
+			Assert.False(Panel("mPlayerOneDungeonMap").OnStage);
+
+			List<FUIButton> tabs = WorldTestHelpers.Field<List<FUIButton>>(Panel("mCarousel"), "mTabs");
+			WorldTestHelpers.Click(tabs.Find(tab => (FPageWorld.PanelOrder)tab.Data == FPageWorld.PanelOrder.Party));
+			AssertOpen(FPageWorld.PanelOrder.Party, "mPlayerOneParty");
+			Assert.False(Panel("mPlayerOneQuest").OnStage);
+
+			PartyTestUtil.Press(KeyCode.PageDown);
+			AssertOpen(FPageWorld.PanelOrder.Inventory, "mPlayerOneInventory");
+
+			PartyTestUtil.Press(KeyCode.M);
+			AssertOpen(FPageWorld.PanelOrder.DungeonMap, "mPlayerOneDungeonMap");
+			PartyTestUtil.Press(KeyCode.I);
+			AssertOpen(FPageWorld.PanelOrder.Inventory, "mPlayerOneInventory");
+			PartyTestUtil.Press(KeyCode.K);
+			AssertOpen(FPageWorld.PanelOrder.Crafting, "mPlayerOneCrafting");
+
+			PartyTestUtil.Press(KeyCode.J);
+			Assert.False(Panel("mCarousel").OnStage);
+			Assert.False(Panel("mPlayerOneCrafting").OnStage);
+			EngineLoop.Step(5);
+			Assert.False(FApp.World.Paused);
+
+			PartyTestUtil.Press(KeyCode.J);
+			AssertOpen(FPageWorld.PanelOrder.Crafting, "mPlayerOneCrafting");
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.False(Panel("mCarousel").OnStage);
+
+			PartyTestUtil.Press(KeyCode.O);
+			AssertOpen(FPageWorld.PanelOrder.Party, "mPlayerOneParty");
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.False(Panel("mCarousel").OnStage);
+			Assert.False(Panel("mPlayerOneParty").OnStage);
+			Assert.False(FApp.HUD.PagePause.OnStage);
+		}
+		finally
+		{
+			PartyTestUtil.Cleanup();
+		}
+	}
+}
