@@ -8,6 +8,18 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		CreateSceneObjects();
+		new GameObject("Bootstrap").AddComponent<FBootstrap>();
+
+		EngineLoop.Run();
+		return 0;
+	}
+
+	/// <summary>
+	/// The boot scene's named objects that the code looks up.
+	/// </summary>
+	public static void CreateSceneObjects()
+	{
 		// FCinematicManager finds its director by this name.
 		new GameObject("TimelineManager").AddComponent<PlayableDirector>();
 
@@ -18,10 +30,5 @@ public static class Program
 		FPregameSceneManager pregameSceneManager = pregameScene.AddComponent<FPregameSceneManager>();
 		pregameSceneManager.Scene = pregameScene;
 		pregameSceneManager.AreaRoots.Add(backgroundScene);
-
-		new GameObject("Bootstrap").AddComponent<FBootstrap>();
-
-		EngineLoop.Run();
-		return 0;
 	}
 }

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Playables;
 using Xunit;
 
 /// <summary>
@@ -47,13 +46,7 @@ public class GameFixture : IDisposable
 		EngineLoop.Reset();
 
 		// The boot scene's named objects, as the start makes them.
-		new GameObject("TimelineManager").AddComponent<PlayableDirector>();
-		GameObject pregameScene = new GameObject("PregameScene");
-		GameObject backgroundScene = new GameObject("BackgroundScene");
-		backgroundScene.transform.SetParent(pregameScene.transform);
-		FPregameSceneManager pregameSceneManager = pregameScene.AddComponent<FPregameSceneManager>();
-		pregameSceneManager.Scene = pregameScene;
-		pregameSceneManager.AreaRoots.Add(backgroundScene);
+		Program.CreateSceneObjects();
 
 		Runner runner = new GameObject("TestBoot").AddComponent<Runner>();
 		runner.StartCoroutine(InitBehindLicenceCheck());
