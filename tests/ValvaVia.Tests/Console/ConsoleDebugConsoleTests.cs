@@ -23,7 +23,7 @@ public class ConsoleDebugConsoleTests
 			Assert.Equal("Set AutoSaveGameMinTime 90", FApp.PlayerData.ConsoleCommands[FApp.PlayerData.ConsoleCommands.Count - 1]);
 
 			// The up arrow brings the last command back from the kept history.
-			FTextEntry entry = ConsoleTestUtil.Field<FTextEntry>(console, "mCommandLineEntry");
+			FTextEntry entry = WorldTestHelpers.Field<FTextEntry>(console, "mCommandLineEntry");
 			Assert.Equal("", entry.Text);
 			Input.SimulateKeyPress(KeyCode.UpArrow);
 			EngineLoop.Step(3);
@@ -75,7 +75,7 @@ public class ConsoleDebugConsoleTests
 		FPanelConsole console = hud.PageDebug.Console;
 		try
 		{
-			ConsoleTestUtil.Click(ConsoleTestUtil.Field<FUIButtonSelection>(hud.PageMainMenu, "mOptionsButton"));
+			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButtonSelection>(hud.PageMainMenu, "mOptionsButton"));
 			Assert.True(EngineLoop.RunUntil(() => hud.PagePregameOptions.OnStage, 120));
 
 			ConsoleTestUtil.PressBackquote();

@@ -1,37 +1,10 @@
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// Shared helpers of the console-area tests: clicks on a node's screen position and reads protected
-/// fields of the pages.
+/// Shared helpers of the console-area tests (clicks and field reads are WorldTestHelpers').
 /// </summary>
 public static class ConsoleTestUtil
 {
-	public static T Field<T>(object owner, string name)
-	{
-		for (System.Type type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				return (T)field.GetValue(owner);
-			}
-		}
-		throw new System.ArgumentException("No field " + name);
-	}
-
-	/// <summary>
-	/// Moves the mouse to the node's centre on screen and clicks the left button there.
-	/// </summary>
-	public static void Click(FNode node)
-	{
-		Vector2 screen = node.LocalToScreen(Vector2.zero);
-		Input.SimulateMousePosition(new Vector3(screen.x, screen.y, 0f));
-		EngineLoop.Step(2);
-		Input.SimulateClick(0);
-		EngineLoop.Step(3);
-	}
-
 	/// <summary>
 	/// Types the line into the focused text entry and presses Return.
 	/// </summary>
@@ -58,7 +31,7 @@ public static class ConsoleTestUtil
 	public static System.Collections.Generic.List<string> ConsoleLines(FPanelConsole console)
 	{
 		System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
-		foreach (FUIScrollListItem item in Field<FUIScrollListGrid>(console, "mHistoryList").ListItems)
+		foreach (FUIScrollListItem item in WorldTestHelpers.Field<FUIScrollListGrid>(console, "mHistoryList").ListItems)
 		{
 			lines.Add(((FConsoleHistoryItem)item).Text);
 		}
@@ -87,7 +60,7 @@ public static class ConsoleTestUtil
 	/// </summary>
 	public static void WaitForPlayerDataSaved()
 	{
-		FSaveFile saveFile = Field<FSaveFile>(FApp.PlayerData, "mSaveFile");
+		FSaveFile saveFile = WorldTestHelpers.Field<FSaveFile>(FApp.PlayerData, "mSaveFile");
 		EngineLoop.RunUntil(() => !FApp.PlayerData.NeedSave && !saveFile.SaveInProgess, 600);
 	}
 }
