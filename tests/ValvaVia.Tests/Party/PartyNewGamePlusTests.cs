@@ -57,7 +57,10 @@ public class PartyNewGamePlusTests
 			Assert.True(EngineLoop.RunUntil(() => FApp.World == null && FApp.HUD.TopPage == FApp.HUD.PageMainMenu, 1200), "did not quit to the main menu");
 			EngineLoop.Step(30);
 
-			// An NG+ save exists: Continue asks which slot to play.
+			// An NG+ save exists (saves are written on their own threads): Continue asks which slot
+			// to play.
+			Assert.True(MenusTestUtil.WaitReal(() => FFateSaveGameManager.CurrentGameExists(true)), "no NG+ save");
+			FFateSaveGameManager.RefreshSaveDataState();
 			WorldTestHelpers.Click(MenuButton("mContinueButton"));
 			FPageSaveSlotChooser slots = FApp.HUD.PageSaveSlotChooser;
 			Assert.True(EngineLoop.RunUntil(() => slots.OnStage, 120), "no save slot chooser");
