@@ -136,13 +136,19 @@ public static class WorldTestHelpers
 	}
 
 	/// <summary>
-	/// For a finally block: quits to the main menu if a world is still up.
+	/// For a finally block: quits to the main menu if a world is still up, and closes pages left
+	/// open above the main menu.
 	/// </summary>
 	public static void EnsureMainMenu()
 	{
 		if (FApp.World != null)
 		{
 			QuitToMainMenu();
+		}
+		for (int i = 0; i < 10 && FApp.HUD.TopPage != null && FApp.HUD.TopPage != FApp.HUD.PageMainMenu; i++)
+		{
+			FApp.HUD.PopPage(FApp.HUD.TopPage);
+			EngineLoop.Step(30);
 		}
 	}
 }
