@@ -6,8 +6,8 @@ public class CombatGameOverTests
 {
 	// Job 27: the brute in the pit knocks the player out; his death ends in the game over page.
 	// Continue loads the current game (saved as the player entered the pit) and starts it again,
-	// with the player back on his feet; after the next knock-out, Quit (and Yes) goes to the main
-	// menu.
+	// with the player back on his feet and the brute there once; after the next knock-out, Quit
+	// (and Yes) goes to the main menu.
 	[Fact]
 	public void PlayersDeathShowsGameOverThenContinueOrQuit()
 	{
@@ -24,6 +24,7 @@ public class CombatGameOverTests
 			Assert.True(player.IsAliveAndWell);
 			Assert.Equal(100f, player.Hitpoints);
 			Assert.Equal(500f, CombatTestUtil.Unit("Brute1").Hitpoints);
+			Assert.Single(FApp.World.Units.Values, u => u.ProtoUnitName == "CombatBrute");
 
 			DieToTheBrute();
 			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButtonSelection>(gameOver, "mQuitButton"));

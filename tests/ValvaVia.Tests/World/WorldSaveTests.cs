@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +7,8 @@ public class WorldSaveTests
 {
 	// Jobs 11, 12 and 6: the autosave (its interval shortened through the config value) writes the
 	// game; after quitting, the main menu's Continue loads the slot and puts the player's unit back
-	// where it was saved.
+	// where it was saved. Twice over, each unit comes back once: the count of each proto, and of
+	// those held in inventories (the characters' hands and fists), stays as it was.
 	[Fact]
 	public void AutosaveThenContinueRestoresThePlayersPosition()
 	{
@@ -15,20 +17,25 @@ public class WorldSaveTests
 		try
 		{
 			WorldTestHelpers.StartNewGame(FWorld.GameDifficultyLevel.Standard);
-			FUnit unit = WorldTestHelpers.PlayerUnit();
-			WorldTestHelpers.HoldKey(KeyCode.D, 15);
-			Vector3 saved = unit.SimPosition;
-			FNode autosave = WorldTestHelpers.Field<FNode>(FApp.PageWorld, "mAutosave");
-			Assert.True(EngineLoop.RunUntil(() => autosave.OnStage, 300), "no autosave");
-			WorldTestHelpers.QuitToMainMenu();
+			string units = UnitCounts();
+			for (int i = 0; i < 2; i++)
+			{
+				FUnit unit = WorldTestHelpers.PlayerUnit();
+				WorldTestHelpers.HoldKey(KeyCode.D, 15);
+				Vector3 saved = unit.SimPosition;
+				FNode autosave = WorldTestHelpers.Field<FNode>(FApp.PageWorld, "mAutosave");
+				Assert.True(EngineLoop.RunUntil(() => autosave.OnStage, 300), "no autosave");
+				WorldTestHelpers.QuitToMainMenu();
 
-			FPageMainMenu menu = FApp.HUD.PageMainMenu;
-			FUIButton continueButton = WorldTestHelpers.Field<FUIButton>(menu, "mContinueButton");
-			Assert.True(continueButton.OnStage, "no Continue button after a save");
-			WorldTestHelpers.Click(continueButton);
-			WorldTestHelpers.WaitForWorld();
-			Vector3 loaded = WorldTestHelpers.PlayerUnit().SimPosition;
-			Assert.True(Vector3.Distance(saved, loaded) < 0.01f, "continued at " + loaded + ", saved at " + saved);
+				FPageMainMenu menu = FApp.HUD.PageMainMenu;
+				FUIButton continueButton = WorldTestHelpers.Field<FUIButton>(menu, "mContinueButton");
+				Assert.True(continueButton.OnStage, "no Continue button after a save");
+				WorldTestHelpers.Click(continueButton);
+				WorldTestHelpers.WaitForWorld();
+				Vector3 loaded = WorldTestHelpers.PlayerUnit().SimPosition;
+				Assert.True(Vector3.Distance(saved, loaded) < 0.01f, "continued at " + loaded + ", saved at " + saved);
+				Assert.Equal(units, UnitCounts());
+			}
 		}
 		finally
 		{
@@ -58,5 +65,12 @@ public class WorldSaveTests
 			FConfig.AutoSaveGameMinTime = autoSaveTime;
 			WorldTestHelpers.EnsureMainMenu();
 		}
+	}
+
+	// Per proto of the world's units: how many there are, and how many of them are held.
+	static string UnitCounts()
+	{
+		return string.Join(" ", FApp.World.Units.Values.GroupBy(u => u.ProtoUnitName).OrderBy(g => g.Key)
+			.Select(g => g.Key + "=" + g.Count() + "/" + g.Count(u => u.IsInInventory)));
 	}
 }
