@@ -149,7 +149,7 @@ public class FPageGameOver : FUIPage
 			SetData(FLoc.GetString("GameOver.Alarm", false), FLoc.GetString("GameOver.Alarm.Details", false));
 			break;
 		case FAttackInfo.DeathTypes.ChaseFail:
-			SetData(FLoc.GetString("GameOver.Chase", false), FLoc.GetString("GameOver.AlChasearm.Details", false));
+			SetData(FLoc.GetString("GameOver.Chase", false), FLoc.GetString("GameOver.Chase.Details", false));
 			break;
 		case FAttackInfo.DeathTypes.Died:
 			SetData(FLoc.GetString("GameOver.YouDied", false), FLoc.GetString("GameOver.YouDied.Details", false));

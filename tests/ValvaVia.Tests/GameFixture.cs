@@ -13,8 +13,10 @@ using Xunit;
 /// <summary>
 /// Boots the game behind the licence check. It sets up what FApp.Init sets up after
 /// PlatformSpecificInit, by calling the game's own init steps in FApp.Init's order (reflection where
-/// a step is not public); FApp.Platform stays null, as FApp leaves it when the platform fails. Then
-/// it runs frames until the HUD is up and pushes the main menu, as FBootstrap does.
+/// a step is not public), and sets FAchievementManager.PlatformManager as PlatformSpecificInit does
+/// on the line after Platform.Init(). FApp.Platform is left unset: in forced mode FPlatformSteam.Init
+/// quits and the game ends there. Then it runs frames until the HUD is up and pushes the main menu,
+/// as FBootstrap does.
 /// </summary>
 public class GameFixture : IDisposable
 {
@@ -94,6 +96,7 @@ public class GameFixture : IDisposable
 		FConfigSystem.AddClass(typeof(FConfig));
 		FApp.CommandLineParameters = FCommandLineParser.Parse(new string[0], false);
 		FApp.ParseConfigs();
+		FAchievementManager.PlatformManager = new FPlatformAchievementManagerSteam();
 
 		FUserManager.PreInit();
 		Task hTask = FUserManager.ObtainInitialUserAsync();

@@ -10,7 +10,7 @@ public class PartyCraftingTests
 		return FApp.PlayerMeta.SharedInventory.GetQuantity(item);
 	}
 
-	static void CraftFirstRecipe(FNodeCrafting crafting)
+	internal static void CraftFirstRecipe(FNodeCrafting crafting)
 	{
 		List<FNodeCraftingItemSmall> recipes = WorldTestHelpers.Field<List<FNodeCraftingItemSmall>>(crafting, "mCraftingItems");
 		Assert.NotEmpty(recipes);

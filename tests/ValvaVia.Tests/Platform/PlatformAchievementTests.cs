@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Xml;
 using Xunit;
@@ -62,6 +63,37 @@ public class PlatformAchievementTests
 				MethodInfo hook = craft.GetType().GetMethod("OnCraftedItem", BindingFlags.Instance | BindingFlags.NonPublic);
 				FCraftingManager.OnCraftedAction -= (Action<FProtoUnit>)Delegate.CreateDelegate(typeof(Action<FProtoUnit>), craft, hook);
 			}
+		}
+	}
+
+	/// <summary>
+	/// The shipped achievements (Data/Achievements.xml, loaded by FAchievementManager.Init behind the
+	/// licence check) complete from the game's events: Nancy joins as the party world starts (with
+	/// one lucky charm held), and crafting a second lucky charm at the bench completes the crafting
+	/// and the two-trinkets achievements.
+	/// </summary>
+	[Fact]
+	public void GameEventsCompleteShippedAchievements()
+	{
+		IPlatformAchievementManager before = FAchievementManager.PlatformManager;
+		Assert.IsType<FPlatformAchievementManagerSteam>(before);
+		RecordingSteamAchievements steam = new RecordingSteamAchievements();
+		FAchievementManager.PlatformManager = steam;
+		try
+		{
+			PartyTestUtil.LoadPartyWorld();
+			Assert.Equal(new[] { "ACH_UNLOCK_NANCY" }, steam.Completed);
+
+			PartyTestUtil.InteractToward(UnityEngine.KeyCode.W);
+			PartyCraftingTests.CraftFirstRecipe(PartyTestUtil.PageWorldField<FNodeCrafting>("mPlayerOneCrafting"));
+			Assert.Equal(2, FApp.PlayerMeta.SharedInventory.GetQuantity("LuckyCharm"));
+			Assert.Equal(new[] { "ACH_CRAFT_TRINKET", "ACH_TWO_TRINKETS", "ACH_UNLOCK_NANCY" }, steam.Completed.OrderBy(id => id));
+			WorldTestHelpers.AnswerTopDialog(true);
+		}
+		finally
+		{
+			FAchievementManager.PlatformManager = before;
+			PartyTestUtil.Cleanup();
 		}
 	}
 }

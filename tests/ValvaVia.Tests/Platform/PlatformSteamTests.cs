@@ -49,7 +49,8 @@ public class PlatformHostTests
 {
 	/// <summary>
 	/// The built start (host) boots, stops at the Steam licence check with the failure in its
-	/// output, and exits by itself.
+	/// output, and exits by itself with no exception: the game's log file is written and closed and
+	/// no crash report is left.
 	/// </summary>
 	[Fact]
 	public void HostStopsAtSteamLicenceCheck()
@@ -78,7 +79,10 @@ public class PlatformHostTests
 				}
 				Assert.True(exited, "the host did not exit");
 				Assert.Contains("Steam failure", output.Result + errorOutput.Result);
+				Assert.DoesNotContain("[Exception]", output.Result + errorOutput.Result);
 				Assert.Equal(0, host.ExitCode);
+				Assert.Contains("Steam failure", File.ReadAllText(Path.Combine(dataPath, "Fate.txt")));
+				Assert.False(File.Exists(Path.Combine(dataPath, "CrashReport.txt")), "the start left a crash report");
 			}
 		}
 		finally

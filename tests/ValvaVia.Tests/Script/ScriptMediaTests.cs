@@ -14,7 +14,7 @@ public class ScriptMediaTests
 
 	// Job 57: the talker's "music" answer sets the music (SetMusic, Data/SoundSets.xml) and plays a
 	// sound set (PlaySoundSet): pooled audio helpers (the AudioHelper prefab) play the sets' clips,
-	// the music looping at the music volume.
+	// the music looping at the music volume, until the main menu plays its own.
 	[Fact]
 	public void MusicAnswerPlaysMusicAndSoundSet()
 	{
@@ -37,6 +37,10 @@ public class ScriptMediaTests
 			Assert.Empty(PlayingSources("ScriptCheer"));
 			Assert.True(music.isPlaying);
 			Assert.Equal("ScriptTune", music.clip.name);
+
+			// Back at the main menu its own music takes over.
+			WorldTestHelpers.QuitToMainMenu();
+			Assert.Equal("MainMenuLoop", FApp.SoundManager.CurrentMusic);
 		}
 		finally
 		{
