@@ -1,17 +1,29 @@
-// Stand-in for the Unity engine: AssetBundle. The stand-in reads no bundle files, so nothing is
-// ever in a bundle: loading gives null, as the engine does for a missing or unreadable bundle.
+// Stand-in for the Unity engine: AssetBundle. The stand-in reads no engine asset format: a bundle
+// file that exists and can be read opens as a bundle that holds no assets; a missing or unreadable
+// one gives null, as the engine does.
+using System;
+using System.IO;
+
 namespace UnityEngine
 {
 	public class AssetBundle : Object
 	{
 		public static AssetBundle LoadFromFile(string path)
 		{
-			return null;
+			try
+			{
+				using (File.OpenRead(path)) { }
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+			return new AssetBundle { name = Path.GetFileName(path) };
 		}
 
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
 		{
-			return new AssetBundleCreateRequest(null);
+			return new AssetBundleCreateRequest(LoadFromFile(path));
 		}
 
 		public string[] GetAllAssetNames()

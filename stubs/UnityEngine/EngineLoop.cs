@@ -535,6 +535,13 @@ namespace UnityEngine
 			dst.tag = src.tag;
 			dst.layer = src.layer;
 			dst.hideFlags = src.hideFlags;
+			RectTransform srcRect = src.mTransform as RectTransform;
+			if (srcRect != null)
+			{
+				RectTransform rect = dst.AddComponent<RectTransform>();
+				rect.anchorMin = srcRect.anchorMin;
+				rect.anchorMax = srcRect.anchorMax;
+			}
 			map[src] = dst;
 			map[src.mTransform] = dst.mTransform;
 			dst.mTransform.localPosition = src.mTransform.localPosition;

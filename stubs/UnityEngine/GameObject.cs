@@ -85,7 +85,16 @@ namespace UnityEngine
 				Debug.LogError("AddComponent with a type that is not a component: " + componentType);
 				return null;
 			}
-			if (componentType == typeof(Transform)) return mTransform;
+			if (componentType == typeof(Transform) || componentType == typeof(RectTransform) && mTransform is RectTransform) return mTransform;
+			if (componentType == typeof(RectTransform))
+			{
+				// As in the engine, the RectTransform takes the Transform's place.
+				RectTransform rect = new RectTransform();
+				mTransform.MoveTo(rect);
+				mComponents[mComponents.IndexOf(mTransform)] = rect;
+				mTransform = rect;
+				return rect;
+			}
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })

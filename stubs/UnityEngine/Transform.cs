@@ -168,5 +168,21 @@ namespace UnityEngine
 		{
 			for (int i = 0; i < mChildren.Count; i++) yield return mChildren[i];
 		}
+
+		// Hands this transform's place in the hierarchy and its values to the one that replaces it
+		// (a RectTransform, see GameObject.AddComponent).
+		internal void MoveTo(Transform other)
+		{
+			other.mGameObject = mGameObject;
+			other.mLocalPosition = mLocalPosition;
+			other.mLocalRotation = mLocalRotation;
+			other.mLocalScale = mLocalScale;
+			other.mParent = mParent;
+			if (mParent != null) mParent.mChildren[mParent.mChildren.IndexOf(this)] = other;
+			foreach (Transform child in mChildren) child.mParent = other;
+			other.mChildren.AddRange(mChildren);
+			mChildren.Clear();
+			mParent = null;
+		}
 	}
 }

@@ -13,14 +13,18 @@ using Xunit;
 /// <summary>
 /// Boots the game behind the licence check. It sets up what FApp.Init sets up after
 /// PlatformSpecificInit, by calling the game's own init steps in FApp.Init's order (reflection where
-/// a step is not public); FApp.Platform stays null, as FApp leaves it when the platform fails. Then
-/// it runs frames until the HUD is up and pushes the main menu, as FBootstrap does.
+/// a step is not public); FApp.Platform stays null, as FApp leaves it when the platform fails. The
+/// boot scene's FBootstrap, made as the start makes it, shows its loading screen meanwhile, and
+/// brings up the main menu once the HUD is up.
 /// </summary>
 public class GameFixture : IDisposable
 {
 	public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "valvavia-tests-" + Guid.NewGuid().ToString("N"));
 
 	static readonly Type sApp = typeof(FApp);
+
+	/// <summary>The loading screen's percentage and tip texts in each frame of the boot.</summary>
+	public static readonly List<string[]> LoadingScreenFrames = new List<string[]>();
 
 	/// <summary>
 	/// The tests' own Resources folder (the level scene they play) is one more Resources folder of
@@ -48,15 +52,17 @@ public class GameFixture : IDisposable
 		// The boot scene's named objects, as the start makes them.
 		Program.CreateSceneObjects();
 
+		// FBootstrap's own call of FApp.Init (from its Start, a frame on) returns at once, as the app
+		// is under way already.
+		FBootstrap bootstrap = Program.CreateBootstrap();
 		Runner runner = new GameObject("TestBoot").AddComponent<Runner>();
 		runner.StartCoroutine(InitBehindLicenceCheck());
-		Assert.True(EngineLoop.RunUntil(() => FApp.InitComplete, 2000), "FApp init did not complete");
-		Assert.True(EngineLoop.RunUntil(() => FApp.HUD != null && FApp.HUD.Initialized, 600), "HUD did not come up");
-
-		FFateSaveGameManager.RefreshSaveDataState();
-		FApp.HUD.PushPage(FApp.HUD.PageMainMenu);
-		EngineLoop.Step();
-		FApp.BootstrapComplete();
+		Assert.True(EngineLoop.RunUntil(() =>
+		{
+			LoadingScreenFrames.Add(new[] { bootstrap.PercentInitializedText.text, bootstrap.GameTipText.text });
+			return FApp.InitComplete;
+		}, 2000), "FApp init did not complete");
+		Assert.True(EngineLoop.RunUntil(() => bootstrap == null, 600), "the bootstrap did not bring up the main menu");
 		EngineLoop.Step(30);
 	}
 
@@ -121,6 +127,7 @@ public class GameFixture : IDisposable
 		FApp.PlayerData = new FPlayerData();
 		FApp.PlayerData.PreLoad();
 		FApp.PlayerMeta = new FPlayerMeta();
+		Set("mInitPercentage", 10f);
 		QualitySettings.GetQualityLevel();
 		FPerformanceManager.SafetyUpadeMipLevel();
 		FUtil.GetClipCursor(ref FApp.OriginalCursorLimits);
@@ -142,7 +149,9 @@ public class GameFixture : IDisposable
 		FTipManager.Init();
 		ValvaVia.FMeta.PreLoadData();
 		Call("LogInstallation");
+		Set("mInitPercentage", 20f);
 		yield return FGameUtil.StartCoroutine(FAssetBundleManager.Init("Data/AssetBundles", null));
+		Set("mInitPercentage", 30f);
 
 		FColorNames.AddColorsXml("Data/ColorNames");
 		FColorNames.Set("Magenta", "FF00FF");
@@ -173,9 +182,11 @@ public class GameFixture : IDisposable
 		yield return new WaitForEndOfFrame();
 		Futile.AtlasManager.LoadAtlas("Atlases/UIAtlas");
 		Futile.AtlasManager.LoadAtlas("Atlases/Pregame1Atlas");
+		Set("mInitPercentage", 40f);
 		Futile.AtlasManager.LoadAtlas("Atlases/Backgrounds2Atlas", FAtlas.eUnloadStrategy.Unload, FilterMode.Bilinear);
 		Futile.AtlasManager.LoadAtlas("Atlases/Ingame1Atlas", FAtlas.eUnloadStrategy.NoUnload, FilterMode.Bilinear);
 		Futile.AtlasManager.LoadAtlas("Atlases/TerrainMask", FAtlas.eUnloadStrategy.Unload, FilterMode.Bilinear);
+		Set("mInitPercentage", 50f);
 		Futile.AtlasManager.LoadFonts();
 		if (FConfigCore.DynamicFonts)
 		{
@@ -187,6 +198,7 @@ public class GameFixture : IDisposable
 
 		FImpactEffectManager.AddImpactEffects("Data/ImpactEffects");
 		FUIEffectManager.AddUIEffects("Data/UIEffects");
+		Set("mInitPercentage", 60f);
 		FDeathParamsManager.AddDeathParams("DeathParams");
 		FUnitActionParamsManager.AddUnitActionParams("Data/UnitActionParams");
 		FApp.AddDataFileManager(typeof(FDeathParamsManager));
@@ -198,12 +210,14 @@ public class GameFixture : IDisposable
 		FApp.GlobalTriggers.LoadXml("Data/GlobalTriggers", FUtil.LoadXmlAsset, true);
 		FAchievementManager.Init();
 		FApp.PrefabPool = FLazyPrefabPool.CreateFromXmlFile("Data/PrefabPool");
+		Set("mInitPercentage", 70f);
 		FAnim2DDefManager.Init(false);
 		FProjectileManager.AddProjectiles("Projectiles.xml");
 		FSpellManager.AddNamedSpells("Spells.xml");
 		FBuffManager.LoadXml("Data/Buffs");
 		FVisSequenceDefManager.AddSequenceDefs("Data/SequenceDefs");
 		FVisSequenceDefManager.LoadSequenceDefs();
+		Set("mInitPercentage", 80f);
 		FApp.UnityObjectTracker = new FUnityObjectTracker();
 		FApp.ResourceManager = FResourceManager.CreateFromXmlFile("Data/Resources");
 		FApp.NameGenerator = FNameGenerator.CreateFromXmlFile("Data/RandomNames");
@@ -219,6 +233,7 @@ public class GameFixture : IDisposable
 		FApp.ConversationManager.LoadConversationsFromFile("Data/Conversations");
 		FApp.ConversationManager.LoadSaveData();
 		FApp.ConversationManager.LoadSpeakers("Data/ConversationSpeakers");
+		Set("mInitPercentage", 90f);
 		FApp.CinematicManager = FCinematicManager.CreateFromFolder("Data/Cinematic");
 		FApp.CinematicManager.LoadCinematicScenesPlayed();
 		FApp.PlayerData.Load();

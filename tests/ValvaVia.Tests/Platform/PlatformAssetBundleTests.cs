@@ -1,10 +1,6 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using UnityEngine;
 using Xunit;
 using static PlatformTestUtil;
 
@@ -13,71 +9,29 @@ using static PlatformTestUtil;
 public class PlatformAssetBundleTests
 {
 	const string cList = "PlatformTests/AssetBundles";
-	const string cBundleUrlPath = "/StandaloneWindows64/3c5d162625021ddaa52dfef6b09f92ba052477ba/platformtestbundle";
+	const string cSha1 = "3c5d162625021ddaa52dfef6b09f92ba052477ba";
+	const string cBundleUrlPath = "/StandaloneWindows64/" + cSha1 + "/platformtestbundle";
 
 	/// <summary>
 	/// The manager downloads the listed bundle from the configured root URL; the download checks
-	/// out but the bundle does not load (the engine stand-in loads none), so the manager ends in
-	/// its error state. RetryDownload starts the download again, which fails the same way.
+	/// out and the bundle opens, so the manager keeps it, marks the cached copy verified and finishes
+	/// its download phases.
 	/// </summary>
 	[Fact]
-	public void BundleThatDoesNotLoadEndsInErrorAndRetryDownloadsAgain()
+	public void ListedBundleDownloadsAndOpens()
 	{
-		FieldInfo[] fields = typeof(FAssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-		Dictionary<FieldInfo, object> before = fields.ToDictionary(f => f, f => f.GetValue(null));
-		Dictionary<FieldInfo, Hashtable> tablesBefore = fields.Where(f => f.GetValue(null) is IDictionary).ToDictionary(f => f, f => new Hashtable((IDictionary)f.GetValue(null)));
-		string rootUrlBefore = FConfigCore.AssetBundleRootURL;
-		string cache = Path.Combine(FUtil.PersistentDataPath, "AssetBundleCache");
 		List<string> events = new List<string>();
-		GameObject runner = new GameObject("PlatformTestBundleRunner");
-		using (LoopbackHttpServer server = new LoopbackHttpServer())
+		using (BundleDownload download = new BundleDownload())
 		{
-			try
-			{
-				server.Serve(cBundleUrlPath, File.ReadAllBytes(Path.Combine(Folder, "Data", "platformtestbundle")));
-				FConfigCore.AssetBundleRootURL = server.RootUrl;
-				FAssetBundleManager.LogAssetBundleEventDelegate log = (name, phase, isBackground, phaseBytes, elapsedSec, bytesDownloaded, transferRate, bundleName, bundleSha1String, bundleBytes, phasePercentComplete, requestURL, requestResponseCode, requestErrorMessage) => events.Add(name);
-				// The manager's state at the game's start, before its one Init.
-				SetStatic(typeof(FAssetBundleManager), "mState", FAssetBundleManager.States.NeedToDownload);
-				SetStatic(typeof(FAssetBundleManager), "mLoadPhase", 0);
-				runner.AddComponent<GameFixture.Runner>().StartCoroutine(FAssetBundleManager.Init(cList, log));
+			download.Server.Serve(cBundleUrlPath, File.ReadAllBytes(Path.Combine(Folder, "Data", "platformtestbundle")));
+			download.Start(cList, (name, phase, isBackground, phaseBytes, elapsedSec, bytesDownloaded, transferRate, bundleName, bundleSha1String, bundleBytes, phasePercentComplete, requestURL, requestResponseCode, requestErrorMessage) => events.Add(name));
 
-				Assert.True(StepUntil(() => events.Contains("ABDownloadError")), "no download error: " + string.Join(",", events));
-				Assert.True(FAssetBundleManager.IsDownloadError);
-				Assert.Contains("ABDownloadRequestIsDone", events);
-				Assert.Equal(new[] { cBundleUrlPath.ToLowerInvariant() }, server.Requests.Select(r => r.ToLowerInvariant()));
-				Assert.True(File.Exists(Path.Combine(cache, "platformtestbundle")));
-
-				FAssetBundleManager.RetryDownload();
-				Assert.True(StepUntil(() => events.Count(e => e == "ABDownloadError") == 2), "no second download: " + string.Join(",", events));
-				Assert.Equal(2, server.Requests.Count);
-				Assert.True(FAssetBundleManager.IsDownloadError);
-				Assert.False(FAssetBundleManager.IsFinishedDownloading);
-			}
-			finally
-			{
-				UnityEngine.Object.Destroy(runner);
-				UnityEngine.Object.Destroy(((FAssetBundleManager)GetStatic(typeof(FAssetBundleManager), "mInstance")).gameObject);
-				EngineLoop.Step();
-				foreach (FieldInfo field in fields)
-				{
-					IDictionary table = before[field] as IDictionary;
-					if (table != null)
-					{
-						table.Clear();
-						foreach (DictionaryEntry entry in tablesBefore[field])
-						{
-							table.Add(entry.Key, entry.Value);
-						}
-					}
-					else if (!field.IsInitOnly && !field.IsLiteral)
-					{
-						field.SetValue(null, before[field]);
-					}
-				}
-				FConfigCore.AssetBundleRootURL = rootUrlBefore;
-				try { Directory.Delete(cache, true); } catch (IOException) { }
-			}
+			Assert.True(StepUntil(() => FAssetBundleManager.IsFinishedDownloading), "download did not finish: " + string.Join(",", events));
+			Assert.Contains("ABDownloadRequestIsDone", events);
+			Assert.DoesNotContain("ABDownloadError", events);
+			Assert.Equal(new[] { cBundleUrlPath.ToLowerInvariant() }, download.Server.Requests.Select(r => r.ToLowerInvariant()));
+			Assert.NotNull(FAssetBundleManager.GetBundle("platformtestbundle"));
+			Assert.Equal(FCoreUtil.BytesFromHexString(cSha1), File.ReadAllBytes(Path.Combine(download.Cache, "platformtestbundle.hash")));
 		}
 	}
 }

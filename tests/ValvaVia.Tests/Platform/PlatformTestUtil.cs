@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -13,7 +14,8 @@ using System.Xml;
 
 /// <summary>
 /// Shared helpers of the platform tests: the test data folder, reads and writes of non-public
-/// statics, waiting on worker threads, XML elements from text, and a loopback HTTP server.
+/// statics, waiting on worker threads, XML elements from text, a loopback HTTP server, and a bundle
+/// download from it.
 /// </summary>
 public static class PlatformTestUtil
 {
@@ -175,6 +177,68 @@ public static class PlatformTestUtil
 		public void Dispose()
 		{
 			mListener.Stop();
+		}
+	}
+
+	/// <summary>
+	/// A download of a test bundle list's bundles from a loopback server, started as FApp.Init
+	/// starts it (FAssetBundleManager.Init, from the manager's state at the game's start). Dispose
+	/// stops it and puts the manager's statics, the root URL and the bundle cache back.
+	/// </summary>
+	public sealed class BundleDownload : IDisposable
+	{
+		public readonly LoopbackHttpServer Server = new LoopbackHttpServer();
+		public readonly string Cache = Path.Combine(FUtil.PersistentDataPath, "AssetBundleCache");
+		readonly Dictionary<FieldInfo, object> mStatics = new Dictionary<FieldInfo, object>();
+		readonly Dictionary<FieldInfo, Hashtable> mTables = new Dictionary<FieldInfo, Hashtable>();
+		readonly string mRootUrl = FConfigCore.AssetBundleRootURL;
+		UnityEngine.GameObject mRunner;
+
+		public BundleDownload()
+		{
+			foreach (FieldInfo field in typeof(FAssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				mStatics[field] = field.GetValue(null);
+				if (field.GetValue(null) is IDictionary table)
+				{
+					mTables[field] = new Hashtable(table);
+				}
+			}
+		}
+
+		public void Start(string list, FAssetBundleManager.LogAssetBundleEventDelegate log)
+		{
+			FConfigCore.AssetBundleRootURL = Server.RootUrl;
+			SetStatic(typeof(FAssetBundleManager), "mState", FAssetBundleManager.States.NeedToDownload);
+			SetStatic(typeof(FAssetBundleManager), "mLoadPhase", 0);
+			mRunner = new UnityEngine.GameObject("BundleDownloadRunner");
+			mRunner.AddComponent<GameFixture.Runner>().StartCoroutine(FAssetBundleManager.Init(list, log));
+		}
+
+		public void Dispose()
+		{
+			UnityEngine.Object.Destroy(mRunner);
+			UnityEngine.Object.Destroy(((FAssetBundleManager)GetStatic(typeof(FAssetBundleManager), "mInstance")).gameObject);
+			UnityEngine.EngineLoop.Step();
+			foreach (KeyValuePair<FieldInfo, object> kept in mStatics)
+			{
+				if (mTables.TryGetValue(kept.Key, out Hashtable table))
+				{
+					IDictionary now = (IDictionary)kept.Value;
+					now.Clear();
+					foreach (DictionaryEntry entry in table)
+					{
+						now.Add(entry.Key, entry.Value);
+					}
+				}
+				else if (!kept.Key.IsInitOnly && !kept.Key.IsLiteral)
+				{
+					kept.Key.SetValue(null, kept.Value);
+				}
+			}
+			FConfigCore.AssetBundleRootURL = mRootUrl;
+			try { Directory.Delete(Cache, true); } catch (IOException) { }
+			Server.Dispose();
 		}
 	}
 }
