@@ -28,7 +28,7 @@ public class FEffectPlayAnim : FEffect<FContext>
     {
 		get;
 		protected set;
-	} = FAnim2DEntry.AnimFacing.None;
+	} = FAnim2DEntry.AnimFacing.Invalid;
 
     public FEffectPlayAnim()
     {
@@ -36,7 +36,7 @@ public class FEffectPlayAnim : FEffect<FContext>
         Speed = 1.0f;
         // A Time of -1 leaves the animation's time alone. Any value of 0 or more seeks to it.
         Time = -1.0f;
-        Facing = FAnim2DEntry.AnimFacing.None;
+        Facing = FAnim2DEntry.AnimFacing.Invalid;
     }
 
     public override bool LoadXml(XmlElement root)
@@ -52,8 +52,8 @@ public class FEffectPlayAnim : FEffect<FContext>
         // Without a Facing attribute, "None" is parsed. Any text that parses to Invalid fails
         // loading.
         string facingStr = root.GetAttrib( "Facing", "None" );
-        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>( facingStr, FAnim2DEntry.AnimFacing.None );
-        if (Facing == FAnim2DEntry.AnimFacing.None) { return false; }
+        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>( facingStr, FAnim2DEntry.AnimFacing.Invalid );
+        if (Facing == FAnim2DEntry.AnimFacing.Invalid) { return false; }
 
         return true;
     }
@@ -82,7 +82,7 @@ public class FEffectPlayAnim : FEffect<FContext>
             context.Target.SetAnimTime( Time, Speed );
         }
 
-        if(Facing != FAnim2DEntry.AnimFacing.None)
+        if(Facing != FAnim2DEntry.AnimFacing.Invalid)
         {
             context.Target.SetFacing( Facing );
         }

@@ -10,7 +10,7 @@ public class FEffectSetFacing : FEffect<FContext>
     {
 		get;
 		protected set;
-	} = FAnim2DEntry.AnimFacing.None;
+	} = FAnim2DEntry.AnimFacing.Invalid;
 
     public FEffectSetFacing()
     {
@@ -23,8 +23,8 @@ public class FEffectSetFacing : FEffect<FContext>
         // Without a Facing attribute, "None" is parsed. Any text that parses to Invalid fails
         // loading.
         string facingStr = root.GetAttrib( "Facing", "None" );
-        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>( facingStr, FAnim2DEntry.AnimFacing.None );
-        if (Facing == FAnim2DEntry.AnimFacing.None) { return false; }
+        Facing = FEnum.Parse<FAnim2DEntry.AnimFacing>( facingStr, FAnim2DEntry.AnimFacing.Invalid );
+        if (Facing == FAnim2DEntry.AnimFacing.Invalid) { return false; }
 
         return true;
     }

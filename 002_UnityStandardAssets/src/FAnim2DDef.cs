@@ -10,6 +10,7 @@ public class FAnim2DEntry
 	[SaveEnum]
 		public enum AnimFacing
 	{
+		Invalid = -2,
 		None = -1,			// Invalid choice
 		Left = 0,
 		UpLeft = 1,
