@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// A bit array that grows as bits are set; bits never set read as clear.
+/// A bit array of any length; bits never set read as clear.
 /// </summary>
 public class FDynamicBitArray
 {
@@ -20,28 +20,5 @@ public class FDynamicBitArray
 			return false;
 		}
 		return (mWords[word] & (1u << (index & 31))) != 0;
-	}
-
-	public void SetBit(int index, bool value)
-	{
-		if (index < 0)
-		{
-			return;
-		}
-
-		int word = index >> 5;
-		while (word >= mWords.Count)
-		{
-			mWords.Add(0);
-		}
-
-		if (value)
-		{
-			mWords[word] |= 1u << (index & 31);
-		}
-		else
-		{
-			mWords[word] &= ~(1u << (index & 31));
-		}
 	}
 }

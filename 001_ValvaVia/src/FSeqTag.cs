@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Xml;
 
 /// <summary>
-/// One step of a visual sequence. The element name gives the kind (a SequenceTagTypes name such as
-/// UnitAnim or Sound) and its attributes, with defines resolved, are kept by name.
+/// One step of a visual sequence, read from an element named for a SequenceTagTypes kind (such as
+/// UnitAnim or Sound). Its attributes, with defines resolved, are kept by name.
 /// </summary>
 public class FSeqTag : GenericData
 {
-    protected SequenceTagTypes mTagType = SequenceTagTypes.Unknown;
     protected Dictionary<string, string> mProperties = new Dictionary<string, string>();
 
     /// <summary>
@@ -48,9 +47,7 @@ public class FSeqTag : GenericData
         {
             return null;
         }
-        FSeqTag tag = new FSeqTag();
-        tag.mTagType = tagType;
-        return tag;
+        return new FSeqTag();
     }
 
     public override bool SetProperty(string propName, string value)

@@ -3,10 +3,6 @@
 /// </summary>
 public class FContainer : FNode
 {
-	public FContainer() : base()
-	{
-	}
-
 	public FContainer(string name) : base(name)
 	{
 	}

@@ -21,7 +21,6 @@ public abstract class FRenderLayer
 	// render queue of depth 0
 	public const int cBaseRenderQueue = 3000;
 
-	protected FStage mStage;
 	protected GameObject mGameObject;
 	protected int mDepth = -1;
 	protected int mCameraLayer = Futile.cInactiveCameraLayer;
@@ -37,17 +36,7 @@ public abstract class FRenderLayer
 	public int LastFrameRendered = -1;
 	public int VirtualCloseFrame = -1;
 
-	// where the baked geometry's root was, and its scale and rotation (radians), when baked
-	public Vector3 BakedCentering { get; protected set; }
-	public Vector2 BakedScale { get; protected set; } = Vector2.one;
-	public float BakedRotation { get; protected set; }
-
 	public Vector3 RootMotionPosition { get; protected set; }
-
-	protected FRenderLayer(FStage stage)
-	{
-		mStage = stage;
-	}
 
 	/// <summary>
 	/// Draw order within the stage's camera pass; a higher depth is drawn later (on top).
@@ -140,11 +129,12 @@ public abstract class FRenderLayer
 
 	#region Root motion
 
+	/// <summary>
+	/// Told where the root was when the geometry was baked; the layer reads none of it (the node
+	/// keeps its own copy).
+	/// </summary>
 	public void SetBakedOffsets(Vector3 centeringOffset, Vector2 scale, float rotation)
 	{
-		BakedCentering = centeringOffset;
-		BakedScale = scale;
-		BakedRotation = rotation;
 	}
 
 	/// <summary>

@@ -13,10 +13,6 @@ public class FRenderLayerGameObjects : FRenderLayer
 
 	public int HackDepthOffset;
 
-	public FRenderLayerGameObjects(FStage stage) : base(stage)
-	{
-	}
-
 	public int RenderQueue
 	{
 		get { return cBaseRenderQueue + mDepth + HackDepthOffset; }

@@ -37,7 +37,7 @@ public class FRenderLayerSpriteAtlas : FRenderLayer
 	public bool AllowSharing;
 	public bool UsesRootMotion;
 
-	public FRenderLayerSpriteAtlas(FStage stage, FAtlas atlas, FShader shader, bool secondUVs, Transform parent) : base(stage)
+	public FRenderLayerSpriteAtlas(FAtlas atlas, FShader shader, bool secondUVs, Transform parent)
 	{
 		mAtlas = atlas;
 		mShader = shader;

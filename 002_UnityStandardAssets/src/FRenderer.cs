@@ -108,7 +108,7 @@ public class FRenderer
 			layer.Clear();
 			return;
 		}
-		layer = new FRenderLayerSpriteAtlas(mStage, atlas, shader, secondUVs, null);
+		layer = new FRenderLayerSpriteAtlas(atlas, shader, secondUVs, null);
 		layer.AllowSharing = false;
 	}
 
@@ -125,7 +125,7 @@ public class FRenderer
 			}
 			else
 			{
-				layer = new FRenderLayerGameObjects(mStage);
+				layer = new FRenderLayerGameObjects();
 			}
 			MakeLive(layer);
 		}
@@ -170,7 +170,7 @@ public class FRenderer
 		}
 		if (layer == null)
 		{
-			return new FRenderLayerSpriteAtlas(mStage, atlas, shader, secondUVs, LayerParent);
+			return new FRenderLayerSpriteAtlas(atlas, shader, secondUVs, LayerParent);
 		}
 		layer.Clear();
 		return layer;

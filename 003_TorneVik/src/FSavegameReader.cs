@@ -181,20 +181,6 @@ public class FSavegameReader : FBinReader
 		return list;
 	}
 
-	public LinkedList<T> ReadLinkedList<T>(Func<FSavegameReader, T> loadFunc) where T : class
-	{
-		if (!ReadBool())
-			return null;
-
-		int count = ReadInt();
-		LinkedList<T> list = new LinkedList<T>();
-		for (int i = 0; i < count; i++)
-		{
-			list.AddLast(ReadBool() ? loadFunc(this) : null);
-		}
-		return list;
-	}
-
 	public Queue<T> ReadQueue<T>(Func<FSavegameReader, T> loadFunc) where T : class
 	{
 		if (!ReadBool())

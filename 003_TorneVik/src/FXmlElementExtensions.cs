@@ -49,11 +49,6 @@ public static class FXmlElementExtensions
 		return FParse.ParseInt(element.GetAttrib(attribName), defaultResult);
 	}
 
-	public static uint GetAttrib(this XmlElement element, string attribName, uint defaultResult)
-	{
-		return FParse.ParseUint(element.GetAttrib(attribName), defaultResult);
-	}
-
 	public static long GetAttrib(this XmlElement element, string attribName, long defaultResult)
 	{
 		return FParse.ParseLong(element.GetAttrib(attribName), defaultResult);
@@ -62,11 +57,6 @@ public static class FXmlElementExtensions
 	public static float GetAttrib(this XmlElement element, string attribName, float defaultResult)
 	{
 		return FParse.ParseFloat(element.GetAttrib(attribName), defaultResult);
-	}
-
-	public static double GetAttrib(this XmlElement element, string attribName, double defaultResult)
-	{
-		return FParse.ParseDouble(element.GetAttrib(attribName), defaultResult);
 	}
 
 	public static bool GetAttrib(this XmlElement element, string attribName, bool defaultResult)
@@ -82,15 +72,6 @@ public static class FXmlElementExtensions
 	/// <summary>
 	/// The ref forms leave result untouched unless the attribute parses, and tell whether it did.
 	/// </summary>
-	public static bool GetAttrib(this XmlElement element, string attribName, ref string result)
-	{
-		string value = element.GetAttrib(attribName);
-		if (value == null)
-			return false;
-		result = value;
-		return true;
-	}
-
 	public static bool GetAttrib(this XmlElement element, string attribName, ref int result)
 	{
 		int temp;
@@ -218,11 +199,6 @@ public static class FXmlElementExtensions
 	public static float GetChildValue(this XmlNode node, string name, float defaultResult)
 	{
 		return FParse.ParseFloat(node.GetChildValue(name, null), defaultResult);
-	}
-
-	public static double GetChildValue(this XmlNode node, string name, double defaultResult)
-	{
-		return FParse.ParseDouble(node.GetChildValue(name, null), defaultResult);
 	}
 
 	public static bool GetChildValue(this XmlNode node, string name, bool defaultResult)
