@@ -11,7 +11,7 @@ public class FConsole : FConsoleCore
 	public static void Init()
 	{
 		mDerivedType = typeof(FConsole);
-		mHistory = new CircularBuffer<FConsoleHistoryEntry>(cDefaultHistorySize, true);
+		mHistory = new CircularBuffer<FConsoleHistoryEntry>(cDefaultHistorySize);
 
 		FLog.WarningEvent += WarningFromLog;
 		FLog.ErrorEvent += ErrorFromLog;

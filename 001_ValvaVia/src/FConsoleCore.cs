@@ -47,7 +47,7 @@ public class FConsoleCore
 
 		if (mHistory == null)
 		{
-			mHistory = new CircularBuffer<FConsoleHistoryEntry>(cDefaultCoreHistorySize, true);
+			mHistory = new CircularBuffer<FConsoleHistoryEntry>(cDefaultCoreHistorySize);
 		}
 
 		if (mDerivedType != null)

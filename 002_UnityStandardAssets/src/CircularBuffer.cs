@@ -4,40 +4,30 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Fixed-capacity ring of the most recent items. Peek(1) is the newest item put, Peek(2) the one
-/// before, up to Peek(Size). With allowOverflow a Put on a full buffer drops the oldest item;
-/// without it that Put throws. Enumeration runs from the oldest item to the newest.
+/// before, up to Peek(Size). A Put on a full buffer drops the oldest item. Enumeration runs from
+/// the oldest item to the newest. The second argument that FPerf and FFPSGraph pass (true) is
+/// taken and not read.
 /// </summary>
 public class CircularBuffer<T> : IEnumerable<T>
 {
 	protected T[] mItems;
 	protected int mHead; // index the next Put writes to
 	protected int mSize;
-	protected bool mAllowOverflow;
 
-	public CircularBuffer(int capacity, bool allowOverflow = false)
+	public CircularBuffer(int capacity, bool allowOverflow = true)
 	{
 		if (capacity <= 0)
 		{
 			throw new ArgumentOutOfRangeException("capacity");
 		}
 		mItems = new T[capacity];
-		mAllowOverflow = allowOverflow;
 	}
 
 	public int Size { get { return mSize; } }
 
-	public int Count { get { return mSize; } }
-
 	public void Put(T item)
 	{
-		if (mSize == mItems.Length)
-		{
-			if (!mAllowOverflow)
-			{
-				throw new InvalidOperationException("CircularBuffer is full");
-			}
-		}
-		else
+		if (mSize < mItems.Length)
 		{
 			mSize++;
 		}
