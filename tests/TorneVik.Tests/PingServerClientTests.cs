@@ -15,7 +15,8 @@ public class PingServerClientTests
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		// Echoes each 8-byte packet back, as a ping server returns its time
+		// Echoes each 8-byte packet back after cDelayMs, as a ping server returns its time
+		const int cDelayMs = 150;
 		Task server = Task.Run(() =>
 		{
 			using (TcpClient client = listener.AcceptTcpClient())
@@ -24,7 +25,10 @@ public class PingServerClientTests
 				byte[] packet = new byte[8];
 				int read;
 				while ((read = stream.Read(packet, 0, packet.Length)) > 0)
+				{
+					Thread.Sleep(cDelayMs);
 					stream.Write(packet, 0, read);
+				}
 			}
 		});
 
@@ -48,7 +52,10 @@ public class PingServerClientTests
 			listener.Stop();
 		}
 
+		// The logged latency is the round trip, so at least the server's delay
+		double latency;
 		lock (logs)
-			Assert.Contains(logs, m => m.StartsWith("External ping ms"));
+			latency = double.Parse(logs.Find(m => m.StartsWith("External ping ms: ")).Substring("External ping ms: ".Length));
+		Assert.InRange(latency, cDelayMs, cDelayMs + 1000);
 	}
 }

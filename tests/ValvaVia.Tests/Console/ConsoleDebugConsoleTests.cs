@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -97,6 +98,42 @@ public class ConsoleDebugConsoleTests
 		}
 		// The main menu's save-slot check runs behind a wait dialog when the page is pushed.
 		Assert.True(EngineLoop.RunUntil(() => hud.TopPage == hud.PageMainMenu && hud.PageStack.Count == 1, 300));
+	}
+
+	// The console's parser: brackets or spaces around the arguments, quoted text with escapes, ';'
+	// between statements, a comment at the line end, a '\' joining the next line, and a stray quote.
+	[Fact]
+	public void CommandLineSplitsIntoStatements()
+	{
+		string saved = FConfig.DemoName;
+		try
+		{
+			Assert.True(FConsoleCore.Execute("Set(DemoName, \"Say \\\"hi\\\"\"); Get DemoName // Set DemoName x\nSet DemoName \\\n Joined", true));
+			List<string> output = ConsoleTestUtil.History(FConsoleHistoryType.Output);
+			Assert.Equal(new[] { "DemoName = Say \"hi\"", "DemoName = Say \"hi\"", "DemoName = Joined" }, output.GetRange(output.Count - 3, 3));
+			List<string> commands = ConsoleTestUtil.History(FConsoleHistoryType.Command);
+			Assert.Equal("Get DemoName", commands[commands.Count - 2]);
+
+			Assert.False(FConsoleCore.Execute("Get \"DemoName", true));
+			Assert.Contains("Unexpected character '\"'", ConsoleTestUtil.History(FConsoleHistoryType.Error));
+		}
+		finally
+		{
+			FConfig.DemoName = saved;
+		}
+	}
+
+	// The console keeps its last cDefaultHistorySize entries: a full history drops the oldest.
+	[Fact]
+	public void FullHistoryDropsTheOldest()
+	{
+		for (int i = 0; i <= FConsole.cDefaultHistorySize; i++)
+		{
+			FConsoleCore.Output("Line " + i);
+		}
+		Assert.Equal(FConsole.cDefaultHistorySize, FConsoleCore.History.Size);
+		Assert.Equal("Line 1", FConsoleCore.History.Peek(FConsole.cDefaultHistorySize).Text);
+		Assert.Equal("Line " + FConsole.cDefaultHistorySize, FConsoleCore.History.Peek(1).Text);
 	}
 
 	[Fact]
