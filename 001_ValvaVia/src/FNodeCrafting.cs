@@ -365,13 +365,13 @@ public class FNodeCrafting : FUIButtonSelectionNode
 
         if (e.ConsumeMatchingGamepadEvent(this, (int)FButtonID.PreviousCarousel, true, true))
         {
-            FApp.PageWorld.NextPanel();
+            FApp.PageWorld.PreviousPanel();
             return;
         }
         
         if (e.ConsumeMatchingGamepadEvent(this, (int)FButtonID.NextCarousel, true, true))
         {
-            FApp.PageWorld.PreviousPanel();
+            FApp.PageWorld.NextPanel();
             return;
         }
 

@@ -266,15 +266,13 @@ public class FPanelDungeonMap : FUIButtonSelectionNode
             return;
         }
 
-        // PrevPage advances to the next panel and NextPage goes to the previous one. The mapping
-        // is crossed as the code stands.
         if ( e.ConsumeMatchingGamepadEvent( this, FInput.PrevPage ) ) {
-            FApp.PageWorld.NextPanel();
+            FApp.PageWorld.PreviousPanel();
             return;
         }
 
         if ( e.ConsumeMatchingGamepadEvent( this, FInput.NextPage ) ) {
-            FApp.PageWorld.PreviousPanel();
+            FApp.PageWorld.NextPanel();
             return;
         }
 

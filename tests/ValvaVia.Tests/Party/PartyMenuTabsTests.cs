@@ -18,10 +18,11 @@ public class PartyMenuTabsTests
 		Assert.True(FApp.World.Paused, "the open menu does not pause the game");
 	}
 
-	// Job 59: M (ShowMap) opens the dungeon map in the carousel; the keymapper's tab keys (L
-	// quests, M map, I inventory, K crafting, J journal), a click on a carousel tab and PageDown
-	// (TabNext) switch between the panels; J closes the carousel and opens it again on the last
-	// panel; O opens the party panel and Escape closes it.
+	// Job 59: M (ShowMap) opens the dungeon map in the carousel; PageDown (TabNext) steps from
+	// every panel to the next and round, PageUp (TabPrev) back; the keymapper's tab keys (L
+	// quests, M map, I inventory, K crafting, J journal) and a click on a carousel tab switch
+	// between the panels; J closes the carousel and opens it again on the last panel; O opens the
+	// party panel and Escape closes it.
 	[Fact]
 	public void TabKeysAndTabButtonsSwitchTheMenuPanels()
 	{
@@ -30,6 +31,17 @@ public class PartyMenuTabsTests
 		{
 			PartyTestUtil.Press(KeyCode.M);
 			AssertOpen(FPageWorld.PanelOrder.DungeonMap, "mPlayerOneDungeonMap");
+
+			for (int i = 1; i <= 5; i++)
+			{
+				PartyTestUtil.Press(KeyCode.PageDown);
+				Assert.Equal((FPageWorld.PanelOrder)(i % 5 + 1), FPageWorld.CurrentPanel);
+			}
+			for (int i = 4; i >= 0; i--)
+			{
+				PartyTestUtil.Press(KeyCode.PageUp);
+				Assert.Equal((FPageWorld.PanelOrder)(i + 1), FPageWorld.CurrentPanel);
+			}
 
 			PartyTestUtil.Press(KeyCode.L);
 			AssertOpen(FPageWorld.PanelOrder.Quests, "mPlayerOneQuest");
