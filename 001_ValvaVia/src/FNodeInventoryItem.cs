@@ -427,7 +427,7 @@ public class FNodeInventoryItem : FUIScrollListItem, IButtonSelectionInterface
 		}
 
 		// Money is taken from the shared inventory before the item is granted, so every failure
-		// after this point has to return the money. The AddItem branch below does this.
+		// after this point has to return the money. The AddAndCreateItem branch below does this.
 		if (!FApp.PlayerMeta.SharedInventory.RemoveItem(null, money, mProtoUnit.Cost))
 		{
 			return false;
@@ -437,7 +437,7 @@ public class FNodeInventoryItem : FUIScrollListItem, IButtonSelectionInterface
 		{
 			unit.DoSpellOn(ProtoUnit.CollectSpell,unit);
 		}
-		else 	if (!unit.Inventory.AddItem(unit, ProtoUnit, 1, false, false))
+		else 	if (!unit.Inventory.AddAndCreateItem(ProtoUnit, 1, true, false, false))
 		{
 			// This refund puts back exactly the Cost that was just removed, so a failed add leaves
 			// the shared money balance unchanged.

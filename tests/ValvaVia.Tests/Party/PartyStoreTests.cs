@@ -12,7 +12,7 @@ public class PartyStoreTests
 	// Job 61: interacting with the shopkeeper opens his store (FEffectOpenStore) without the menu
 	// tabs; a bandage is bought for $1.50 from the party's $2.00; the bat ($5.00) cannot be bought,
 	// neither by its disabled button nor by the confirm key. The fence crate (FEffectOpenFence) buys
-	// a bandage back for $0.50.
+	// a bandage back for $0.50. With $5.00 more the bat is bought: a new bat is made and held.
 	[Fact]
 	public void StoreSellsAndFenceBuysForMoney()
 	{
@@ -58,6 +58,15 @@ public class PartyStoreTests
 			Assert.Equal(2, hopper.Inventory.GetQuantity("Bandage"));
 			PartyTestUtil.Press(KeyCode.Escape);
 			Assert.False(store.OnStage);
+
+			FApp.PlayerMeta.SharedInventory.AddItem(null, FProtoUnitManager.GetProtoUnit("Money"), 500);
+			FUnit oldBat = hopper.Inventory.GetUnitsOfType("Bat")[0];
+			PartyTestUtil.InteractToward(KeyCode.D);
+			PartyTestUtil.ClickEntryThen("Bat", "mBuyItemNode");
+			Assert.Equal(100, Money());
+			FUnit newBat = Assert.Single(hopper.Inventory.GetUnitsOfType("Bat"), bat => bat != oldBat);
+			Assert.Equal(hopper.ID, newBat.InInventoryOfUnitID);
+			PartyTestUtil.Press(KeyCode.Escape);
 		}
 		finally
 		{
