@@ -20,7 +20,8 @@ public class PartyDungeonMapTests
 	// Job 64: M shows the dungeon map. The treasure's marker is hidden as the world starts
 	// (FEffectMapMarkerHide) and its vault room is unexplored; walking onto the lookout reveals
 	// the vault (FEffectRevealRoom) and shows the marker (FEffectMapMarkerShow), and the map then
-	// draws the treasure's icon.
+	// draws the treasure's icon. The map camera and the icon sit at finite places and move with
+	// the arrow keys: the camera left and up, the icon right and down on the map.
 	[Fact]
 	public void MapShowsMarkersAndRoomsTheTriggersReveal()
 	{
@@ -51,6 +52,14 @@ public class PartyDungeonMapTests
 			FSprite icon = TreasureIcon(map);
 			Assert.NotNull(icon);
 			Assert.True(icon.Visible, "the treasure's icon is hidden");
+			Transform camera = WorldTestHelpers.Field<FNodeDungeonView>(map, "mMap").Camera.transform;
+			Vector3 cameraAt = camera.position;
+			Vector2 iconAt = icon.Position;
+			Assert.True(float.IsFinite(cameraAt.x + cameraAt.y + iconAt.x + iconAt.y), "the map is at " + cameraAt + ", the icon at " + iconAt);
+			WorldTestHelpers.HoldKey(KeyCode.LeftArrow, 30);
+			WorldTestHelpers.HoldKey(KeyCode.UpArrow, 30);
+			Assert.True(camera.position.x < cameraAt.x - 1f && camera.position.y > cameraAt.y + 1f, "the map camera is at " + camera.position);
+			Assert.True(icon.x > iconAt.x + 10f && icon.y < iconAt.y - 10f, "the icon is at " + icon.Position);
 			PartyTestUtil.Press(KeyCode.Escape);
 			Assert.False(map.OnStage);
 		}
