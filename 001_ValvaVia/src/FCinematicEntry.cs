@@ -32,7 +32,7 @@ public class FCinematicEntry
             if (element != null && element.Name == "Require")
             {
                 FRequirement<FContext> requirement = FRequirement<FContext>.CreateFromXml(element);
-                if (requirement != null)
+                if (requirement != null && requirement.LoadXml(element))
                 {
                     // The list stays null when no requirement parses, and CheckRequirements then
                     // treats the entry as always allowed.

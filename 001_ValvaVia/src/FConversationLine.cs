@@ -91,7 +91,7 @@ public class FConversationLine
             if (element.Name == "Require")
             {
                 FRequirement<FContext> condition = FRequirement<FContext>.CreateFromXml(element);
-                if (condition != null)
+                if (condition != null && condition.LoadXml(element))
                 {
                     // Requirements stays null when there is no Require child, and
                     // CheckRequirements treats null as a pass.

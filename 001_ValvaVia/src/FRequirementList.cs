@@ -36,7 +36,7 @@ public abstract class FRequirementList : FRequirement<FContext>
 		{
 			// Elements that cannot be parsed are skipped quietly, and loading still succeeds.
 			var req = CreateFromXml(element);
-			if (req != null) 
+			if (req != null && req.LoadXml(element))
 				mRequirements.Add(req);
 		}
 

@@ -27,8 +27,8 @@ public class FRequirement<ContextType> : ISaveRef
 	public string DetailString { get; protected set; }
 
 	/// <summary>
-	/// Allocates the subclass named by the element's Type attribute, then runs Init and LoadXml.
-	/// Null for an unknown type or a failed load.
+	/// Allocates the subclass named by the element's Type attribute and runs Init; the caller
+	/// loads it (LoadXml), once. Null for an unknown type.
 	/// </summary>
 	public static FRequirement<ContextType> CreateFromXml(XmlElement element)
 	{
@@ -42,11 +42,6 @@ public class FRequirement<ContextType> : ISaveRef
 
 		FRequirement<ContextType> requirement = (FRequirement<ContextType>)Activator.CreateInstance(type);
 		requirement.Init();
-		if (!requirement.LoadXml(element))
-		{
-			FCoreUtil.Error("Failed to load requirement of type '{0}'", typeName);
-			return null;
-		}
 		return requirement;
 	}
 

@@ -29,7 +29,10 @@ public class PlatformPurchaseTests
 
 	static bool Requirement(string xml)
 	{
-		return FRequirement<FContext>.CreateFromXml(Xml(xml)).Evaluate(null);
+		System.Xml.XmlElement element = Xml(xml);
+		FRequirement<FContext> requirement = FRequirement<FContext>.CreateFromXml(element);
+		Assert.True(requirement.LoadXml(element));
+		return requirement.Evaluate(null);
 	}
 
 	/// <summary>

@@ -52,6 +52,8 @@ public class ScriptTalkTests
 
 	// Job 54: in the East room a trigger makes the talker quip (Quip), shows a subtitle for it
 	// (ShowDialog, subtitle style) and opens an OK dialog (OpenOkDialog), answered with its button.
+	// Stepping out into the south row fires a trigger whose Or (north or south row) loads its two
+	// rooms once, and its CloseDialog closes the subtitle before the subtitle's own two seconds.
 	[Fact]
 	public void EastRoomQuipSubtitleAndDialog()
 	{
@@ -75,8 +77,13 @@ public class ScriptTalkTests
 
 			WorldTestHelpers.AnswerTopDialog(true);
 			Assert.Same(FApp.PageWorld, FApp.HUD.TopPage);
-			// The subtitle closes itself after two seconds.
-			Assert.True(EngineLoop.RunUntil(() => !subtitle.OnStage, 180), "the subtitle stayed");
+			FTrigger left = FApp.World.Triggers.GetTrigger("ScriptEastLeft");
+			Assert.Equal(2, WorldTestHelpers.Field<List<FRequirement<FContext>>>(Assert.Single(left.Requirements), "mRequirements").Count);
+			// Shown for well under its two seconds, so only CloseDialog can close it during the step.
+			Assert.True(subtitle.OnStage && WorldTestHelpers.Field<float>(subtitle, "mSecondsDisplayed") < 1.5f);
+			WorldTestHelpers.HoldKey(KeyCode.A, 20);
+			Assert.Equal("South", FApp.World.GetRoomForTile(WorldTestHelpers.PlayerUnit().TilePosition).Name);
+			Assert.False(subtitle.OnStage, "CloseDialog did not close the subtitle");
 		}
 		finally
 		{
