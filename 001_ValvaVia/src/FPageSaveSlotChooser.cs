@@ -399,6 +399,15 @@ public class FPageSaveSlotChooser : FUIPage {
 		return;
 	}
 
+	/// <summary>
+	/// The back key (Escape) closes the chooser as its close button does.
+	/// </summary>
+	public override bool HandleBackKey()
+	{
+		HandleCloseButton( null );
+		return true;
+	}
+
 	#endregion Input
 
 	protected void HandleCloseButton( FUIButton button )

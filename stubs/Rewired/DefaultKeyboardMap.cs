@@ -52,6 +52,7 @@ namespace Rewired
 			"GenericUI|Select|Space",
 			"GenericUI|TabNext|E PageDown",
 			"GenericUI|TabPrev|Q PageUp",
+			"GenericUI|FaceButtonTop|Y",
 			"GenericUI|ScrollHoriz|Keypad6|Keypad4",
 			"GenericUI|ScrollVert|Keypad8|Keypad2",
 

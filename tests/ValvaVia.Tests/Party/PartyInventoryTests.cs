@@ -7,7 +7,8 @@ public class PartyInventoryTests
 {
 	// Job 60: I opens the inventory of the player's unit; a bandage is used (consumed) from it and
 	// heals, the bat is equipped in the weapon slot, and the filter button switches to the gnomes
-	// view and back. A bandage cannot be used while the party is at full health.
+	// view and the filter key (Y, FaceButtonTop) back. A bandage cannot be used while the party is
+	// at full health.
 	[Fact]
 	public void InventoryConsumesEquipsAndFilters()
 	{
@@ -42,8 +43,7 @@ public class PartyInventoryTests
 			EngineLoop.Step(3);
 			Assert.NotNull(PartyTestUtil.InventoryEntry("GardenGnome1"));
 			Assert.Null(PartyTestUtil.InventoryEntry("Bat"));
-			WorldTestHelpers.Click(WorldTestHelpers.Field<FNode>(inventory, "mFilterButton"));
-			EngineLoop.Step(3);
+			PartyTestUtil.Press(KeyCode.Y);
 			Assert.Null(PartyTestUtil.InventoryEntry("GardenGnome1"));
 			Assert.NotNull(PartyTestUtil.InventoryEntry("Bat"));
 

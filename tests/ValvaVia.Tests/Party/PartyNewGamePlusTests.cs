@@ -12,8 +12,8 @@ public class PartyNewGamePlusTests
 	// Job 8: the New Game+ ("Eliminator") button is locked until the story's end (world PartyEnd,
 	// FEffectUnlockNewGamePlus) unlocks it; an NG+ game starts with every character. When Hopper
 	// dies there, the game-over page's Quit locks him for good (per-character permadeath) and
-	// saves with the next character; Continue then offers the save slots (FPageSaveSlotChooser)
-	// and the NG+ slot goes on without Hopper.
+	// saves with the next character; Continue then offers the save slots (FPageSaveSlotChooser),
+	// which Escape closes again, and the NG+ slot goes on without Hopper.
 	[Fact]
 	public void NewGamePlusUnlocksAndLocksDeadCharacters()
 	{
@@ -63,6 +63,12 @@ public class PartyNewGamePlusTests
 			FFateSaveGameManager.RefreshSaveDataState();
 			WorldTestHelpers.Click(MenuButton("mContinueButton"));
 			FPageSaveSlotChooser slots = FApp.HUD.PageSaveSlotChooser;
+			Assert.True(EngineLoop.RunUntil(() => slots.OnStage, 120), "no save slot chooser");
+			EngineLoop.Step(30);
+			PartyTestUtil.Press(KeyCode.Escape);
+			Assert.True(EngineLoop.RunUntil(() => !slots.OnStage, 120), "Escape did not close the save slot chooser");
+			Assert.Null(FApp.World);
+			WorldTestHelpers.Click(MenuButton("mContinueButton"));
 			Assert.True(EngineLoop.RunUntil(() => slots.OnStage, 120), "no save slot chooser");
 			EngineLoop.Step(30);
 			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(slots, "mNewGamePlusButton"));
