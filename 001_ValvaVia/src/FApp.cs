@@ -1530,6 +1530,7 @@ public class FApp {
             FGameUtil.StopCoroutine(updateCoroutine);
         }, FLoc.GetString("Resolution.Revert", false), () =>
         {
+            FGameUtil.StopCoroutine(updateCoroutine);
             Screen.SetResolution(oldWidth, oldHeight, oldFullScreen, oldRefreshRate);
             PlayerData.SetResolution(oldWidth, oldHeight, oldRefreshRate, oldFullScreen, false);
             PlayerData.Save();

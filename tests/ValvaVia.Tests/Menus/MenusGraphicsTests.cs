@@ -25,8 +25,9 @@ public class MenusGraphicsTests
 	}
 
 	// Job 17: the full-screen toggle applies at once and asks to keep the mode; left alone, the
-	// dialog counts down and after 15 s reverts the mode in the screen and the profile. Kept, the
-	// mode stays, and OK stores it and closes the page.
+	// dialog counts down and after 15 s reverts the mode in the screen and the profile. Reverted,
+	// then toggled again and kept, the mode stays past the first countdown, and OK stores it and
+	// closes the page.
 	[Fact]
 	public void FullScreenToggleKeepOrRevert()
 	{
@@ -52,6 +53,11 @@ public class MenusGraphicsTests
 
 			Click(fullScreen);
 			dialog = KeepDialog();
+			Click(Field<FUIButton>(dialog, "mButton1"));
+			Assert.True(WaitGone(dialog));
+			Assert.True(Screen.fullScreen);
+			Click(fullScreen);
+			dialog = KeepDialog();
 			Click(Field<FUIButton>(dialog, "mButton0"));
 			Assert.True(WaitGone(dialog));
 			EngineLoop.Step(60 * 16);
@@ -74,8 +80,8 @@ public class MenusGraphicsTests
 		}
 	}
 
-	// Job 18: Change Resolution lists the display's modes, largest first; picking one sets it in
-	// the profile and on the screen, and once kept the graphics page shows it.
+	// Job 18: Change Resolution lists the display's modes, the last one first; picking one sets it
+	// in the profile and on the screen, and once kept the graphics page shows it.
 	[Fact]
 	public void ResolutionPickerSetsAndKeepsResolution()
 	{
@@ -86,7 +92,7 @@ public class MenusGraphicsTests
 			FPageResolutionPicker picker = FApp.HUD.PageResolutionPicker;
 			Assert.True(WaitOnTop(picker));
 			FUIScrollListItem[] items = Field<FUIScrollListGrid>(picker, "mItemList").ListItems.ToArray();
-			Assert.Equal(new[] { 1920, 1600, 1366, 1280 }, items.Select(i => Field<Resolution>(i, "mResolution").width));
+			Assert.Equal(Screen.resolutions.Reverse(), items.Select(i => Field<Resolution>(i, "mResolution")));
 
 			FUIScrollListItem item720 = items.Single(i => Field<Resolution>(i, "mResolution").height == 720);
 			Click(Field<FUIButtonSelection>(item720, "mButton"));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Video;
@@ -45,8 +46,10 @@ public class ScriptMediaTests
 	}
 
 	// Job 56: the talker's "film" answer plays a video (PlayVideo, Resources/Videos): a VideoPlayer
-	// on the world camera plays the clip while the HUD is hidden and the world paused; at the clip's
-	// end the game comes back. A clip that does not exist gives the game back at once.
+	// on the world camera plays the clip (given a length of one second here) while the HUD's menu
+	// and character panels are hidden (the film pauses the world, and the conversation's end
+	// resumes it); at the clip's end the HUD comes back. A clip that does not exist gives the game
+	// back at once.
 	[Fact]
 	public void FilmAnswerPlaysVideoThenGameResumes()
 	{
@@ -54,6 +57,10 @@ public class ScriptMediaTests
 		{
 			ScriptTestUtil.LoadMap("Script");
 			ScriptTestUtil.WalkToTalker();
+			Resources.Load<VideoClip>("Videos/ScriptFilm").length = 1.0;
+			FNode menu = WorldTestHelpers.Field<FNode>(FApp.PageWorld, "mMenuNode");
+			FNode panel = WorldTestHelpers.Field<List<FPanelPlayer>>(FApp.PageWorld, "mPlayerPanels")[0];
+			Assert.True(menu.Visible && panel.Visible);
 			ScriptTestUtil.Talk();
 			ScriptTestUtil.NextLine();
 			ScriptTestUtil.Choose(0);
@@ -62,8 +69,9 @@ public class ScriptMediaTests
 			Assert.NotNull(player);
 			Assert.Equal("ScriptFilm", player.clip.name);
 			Assert.False(player.isLooping);
-			// The placeholder clip is empty, so it ends on the next frame and the game comes back.
-			Assert.True(EngineLoop.RunUntil(() => !player.isPlaying && !FApp.World.Paused && FApp.PageWorld.HUDContainer.Visible, 30), "the game did not come back after the film");
+			Assert.True(player.isPlaying, "the film is not playing");
+			Assert.False(menu.Visible || panel.Visible, "the film does not hide the HUD");
+			Assert.True(EngineLoop.RunUntil(() => !player.isPlaying && !FApp.World.Paused && menu.Visible && panel.Visible, 90), "the game did not come back after the film");
 
 			FApp.World.RequestPauseGame(false);
 			FVideoPlayer.Play("Videos/NoSuchFilm");
