@@ -1,4 +1,3 @@
-using UnityEngine.Assertions;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using ValvaVia;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 
 #pragma warning disable 1591

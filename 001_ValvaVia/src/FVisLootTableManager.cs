@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Holds loot tables keyed by name and builds their nodes and requirements from XML. Results are

@@ -1,5 +1,4 @@
 using System.Xml;
-using UnityEngine.Assertions;
 
 public class FVisPlayerRequirement : FRequirement<FPlayer> {
     /// <summary>

@@ -6,13 +6,9 @@ using System;
 
 public abstract class AbstractGoTween
 {
-	protected Action<AbstractGoTween> mOnBegin;
-	protected Action<AbstractGoTween> mOnUpdate;
 	protected Action<AbstractGoTween> mOnComplete;
-	protected bool mDidBegin;
 	protected bool mDidComplete;
 
-	public int id { get; set; }
 	public GoTweenState state { get; protected set; }
 	public float duration { get; protected set; }
 	public int iterations { get; protected set; } = 1;
@@ -24,12 +20,9 @@ public abstract class AbstractGoTween
 	public float elapsedTime { get; protected set; }
 	public int completedIterations { get; protected set; }
 	public bool isLoopingBackOnPingPong { get; protected set; }
-	public bool didComplete { get { return mDidComplete; } }
 	/// <summary>The whole running time over all iterations; infinite when it repeats for ever.</summary>
 	public float totalDuration { get { return iterations < 0 ? float.PositiveInfinity : duration * iterations; } }
 
-	public void setOnBeginHandler(Action<AbstractGoTween> onBegin) { mOnBegin = onBegin; }
-	public void setOnUpdateHandler(Action<AbstractGoTween> onUpdate) { mOnUpdate = onUpdate; }
 	public void setOnCompleteHandler(Action<AbstractGoTween> onComplete) { mOnComplete = onComplete; }
 
 	/// <summary>
@@ -70,21 +63,6 @@ public abstract class AbstractGoTween
 	{
 		state = GoTweenState.Destroyed;
 		Go.removeTween(this);
-	}
-
-	protected void FireBegin()
-	{
-		if (mDidBegin)
-			return;
-		mDidBegin = true;
-		if (mOnBegin != null)
-			mOnBegin(this);
-	}
-
-	protected void FireUpdate()
-	{
-		if (mOnUpdate != null)
-			mOnUpdate(this);
 	}
 
 	/// <summary>Fires the complete handler once, after the state has become Complete.</summary>

@@ -11,7 +11,6 @@ public abstract class AbstractTweenProperty
 
 	public string propertyName { get; protected set; }
 	public bool isRelative { get; protected set; }
-	public bool isInitialized { get { return mOwnerTween != null; } }
 
 	public virtual void init(GoTween owner)
 	{
@@ -41,23 +40,21 @@ public abstract class AbstractTweenProperty
 	}
 }
 
-/// <summary>A property of type T with its own add, subtract and unclamped lerp.</summary>
+/// <summary>A property of type T with its own subtract and unclamped lerp.</summary>
 public class ReflectedTweenProperty<T> : AbstractTweenProperty
 {
 	readonly T mEndValue;
-	readonly Func<T, T, T> mAdd;
 	readonly Func<T, T, T> mSubtract;
 	readonly Func<T, T, float, T> mLerp;
 	Action<T> mSetter;
 	T mStartValue;
 	T mDiffValue;
 
-	public ReflectedTweenProperty(string propertyName, T endValue, bool isRelative, Func<T, T, T> add, Func<T, T, T> subtract, Func<T, T, float, T> lerp)
+	public ReflectedTweenProperty(string propertyName, T endValue, bool isRelative, Func<T, T, T> subtract, Func<T, T, float, T> lerp)
 	{
 		this.propertyName = propertyName;
 		this.isRelative = isRelative;
 		mEndValue = endValue;
-		mAdd = add;
 		mSubtract = subtract;
 		mLerp = lerp;
 	}
@@ -82,31 +79,21 @@ internal static class TweenProperties
 {
 	public static AbstractTweenProperty Float(string name, float end, bool relative)
 	{
-		return new ReflectedTweenProperty<float>(name, end, relative, (a, b) => a + b, (a, b) => a - b, (from, diff, t) => from + diff * t);
-	}
-
-	public static AbstractTweenProperty Int(string name, int end, bool relative)
-	{
-		return new ReflectedTweenProperty<int>(name, end, relative, (a, b) => a + b, (a, b) => a - b, (from, diff, t) => (int)Math.Round(from + diff * t));
+		return new ReflectedTweenProperty<float>(name, end, relative, (a, b) => a - b, (from, diff, t) => from + diff * t);
 	}
 
 	public static AbstractTweenProperty Vector2(string name, Vector2 end, bool relative)
 	{
-		return new ReflectedTweenProperty<Vector2>(name, end, relative, (a, b) => a + b, (a, b) => a - b, GoTweenUtils.unclampedVector2Lerp);
+		return new ReflectedTweenProperty<Vector2>(name, end, relative, (a, b) => a - b, GoTweenUtils.unclampedVector2Lerp);
 	}
 
 	public static AbstractTweenProperty Vector3(string name, Vector3 end, bool relative)
 	{
-		return new ReflectedTweenProperty<Vector3>(name, end, relative, (a, b) => a + b, (a, b) => a - b, GoTweenUtils.unclampedVector3Lerp);
-	}
-
-	public static AbstractTweenProperty Vector4(string name, Vector4 end, bool relative)
-	{
-		return new ReflectedTweenProperty<Vector4>(name, end, relative, (a, b) => a + b, (a, b) => a - b, GoTweenUtils.unclampedVector4Lerp);
+		return new ReflectedTweenProperty<Vector3>(name, end, relative, (a, b) => a - b, GoTweenUtils.unclampedVector3Lerp);
 	}
 
 	public static AbstractTweenProperty Color(string name, Color end, bool relative)
 	{
-		return new ReflectedTweenProperty<Color>(name, end, relative, (a, b) => a + b, (a, b) => a - b, GoTweenUtils.unclampedColorLerp);
+		return new ReflectedTweenProperty<Color>(name, end, relative, (a, b) => a - b, GoTweenUtils.unclampedColorLerp);
 	}
 }

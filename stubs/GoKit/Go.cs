@@ -57,8 +57,7 @@ public class Go : MonoBehaviour
 
 	/// <summary>
 	/// Starts the tween. Under RemoveRunningProperty, running tweens of the same target give up
-	/// the properties the new tween drives (they still run out their time and complete); under
-	/// DontAddCurrentProperty the new tween is not added when one of its properties is taken.
+	/// the properties the new tween drives (they still run out their time and complete).
 	/// </summary>
 	public static void addTween(AbstractGoTween tween)
 	{
@@ -75,8 +74,6 @@ public class Go : MonoBehaviour
 				{
 					if (!running.containsTweenProperty(prop))
 						continue;
-					if (duplicatePropertyRule == GoDuplicatePropertyRuleType.DontAddCurrentProperty)
-						return;
 					foreach (AbstractTweenProperty old in running.allTweenProperties())
 					{
 						if (old.drivesSameProperty(prop))

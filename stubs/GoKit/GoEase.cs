@@ -11,7 +11,6 @@ public static class GoEaseSinusoidal
 {
 	public static float EaseIn(float t, float b, float c, float d) { return -c * (float)Math.Cos(t / d * (Math.PI / 2)) + c + b; }
 	public static float EaseOut(float t, float b, float c, float d) { return c * (float)Math.Sin(t / d * (Math.PI / 2)) + b; }
-	public static float EaseInOut(float t, float b, float c, float d) { return -c / 2 * ((float)Math.Cos(Math.PI * t / d) - 1) + b; }
 }
 
 public static class GoEaseQuadratic
@@ -32,76 +31,23 @@ public static class GoEaseQuadratic
 
 public static class GoEaseCubic
 {
-	public static float EaseIn(float t, float b, float c, float d) { t /= d; return c * t * t * t + b; }
 	public static float EaseOut(float t, float b, float c, float d) { t = t / d - 1; return c * (t * t * t + 1) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		t /= d / 2;
-		if (t < 1)
-			return c / 2 * t * t * t + b;
-		t -= 2;
-		return c / 2 * (t * t * t + 2) + b;
-	}
-}
-
-public static class GoEaseQuartic
-{
-	public static float EaseIn(float t, float b, float c, float d) { t /= d; return c * t * t * t * t + b; }
-	public static float EaseOut(float t, float b, float c, float d) { t = t / d - 1; return -c * (t * t * t * t - 1) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		t /= d / 2;
-		if (t < 1)
-			return c / 2 * t * t * t * t + b;
-		t -= 2;
-		return -c / 2 * (t * t * t * t - 2) + b;
-	}
 }
 
 public static class GoEaseQuintic
 {
 	public static float EaseIn(float t, float b, float c, float d) { t /= d; return c * t * t * t * t * t + b; }
 	public static float EaseOut(float t, float b, float c, float d) { t = t / d - 1; return c * (t * t * t * t * t + 1) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		t /= d / 2;
-		if (t < 1)
-			return c / 2 * t * t * t * t * t + b;
-		t -= 2;
-		return c / 2 * (t * t * t * t * t + 2) + b;
-	}
 }
 
 public static class GoEaseExponential
 {
-	public static float EaseIn(float t, float b, float c, float d) { return t == 0 ? b : c * (float)Math.Pow(2, 10 * (t / d - 1)) + b; }
 	public static float EaseOut(float t, float b, float c, float d) { return t == d ? b + c : c * (float)(-Math.Pow(2, -10 * t / d) + 1) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		if (t == 0)
-			return b;
-		if (t == d)
-			return b + c;
-		t /= d / 2;
-		if (t < 1)
-			return c / 2 * (float)Math.Pow(2, 10 * (t - 1)) + b;
-		t--;
-		return c / 2 * (float)(-Math.Pow(2, -10 * t) + 2) + b;
-	}
 }
 
 public static class GoEaseCircular
 {
 	public static float EaseIn(float t, float b, float c, float d) { t /= d; return -c * ((float)Math.Sqrt(1 - t * t) - 1) + b; }
-	public static float EaseOut(float t, float b, float c, float d) { t = t / d - 1; return c * (float)Math.Sqrt(1 - t * t) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		t /= d / 2;
-		if (t < 1)
-			return -c / 2 * ((float)Math.Sqrt(1 - t * t) - 1) + b;
-		t -= 2;
-		return c / 2 * ((float)Math.Sqrt(1 - t * t) + 1) + b;
-	}
 }
 
 public static class GoEaseBack
@@ -110,15 +56,6 @@ public static class GoEaseBack
 
 	public static float EaseIn(float t, float b, float c, float d) { t /= d; return c * t * t * ((cOvershoot + 1) * t - cOvershoot) + b; }
 	public static float EaseOut(float t, float b, float c, float d) { t = t / d - 1; return c * (t * t * ((cOvershoot + 1) * t + cOvershoot) + 1) + b; }
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		float s = cOvershoot * 1.525f;
-		t /= d / 2;
-		if (t < 1)
-			return c / 2 * (t * t * ((s + 1) * t - s)) + b;
-		t -= 2;
-		return c / 2 * (t * t * ((s + 1) * t + s) + 2) + b;
-	}
 }
 
 public static class GoEaseBounce
@@ -141,32 +78,10 @@ public static class GoEaseBounce
 		t -= 2.625f / 2.75f;
 		return c * (7.5625f * t * t + 0.984375f) + b;
 	}
-
-	public static float EaseIn(float t, float b, float c, float d) { return c - EaseOut(d - t, 0, c, d) + b; }
-
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		if (t < d / 2)
-			return EaseIn(t * 2, 0, c, d) * 0.5f + b;
-		return EaseOut(t * 2 - d, 0, c, d) * 0.5f + c * 0.5f + b;
-	}
 }
 
 public static class GoEaseElastic
 {
-	public static float EaseIn(float t, float b, float c, float d)
-	{
-		if (t == 0)
-			return b;
-		t /= d;
-		if (t == 1)
-			return b + c;
-		float p = d * 0.3f;
-		float s = p / 4;
-		t -= 1;
-		return -(c * (float)Math.Pow(2, 10 * t) * (float)Math.Sin((t * d - s) * (2 * Math.PI) / p)) + b;
-	}
-
 	public static float EaseOut(float t, float b, float c, float d)
 	{
 		if (t == 0)
@@ -177,23 +92,5 @@ public static class GoEaseElastic
 		float p = d * 0.3f;
 		float s = p / 4;
 		return c * (float)Math.Pow(2, -10 * t) * (float)Math.Sin((t * d - s) * (2 * Math.PI) / p) + c + b;
-	}
-
-	public static float EaseInOut(float t, float b, float c, float d)
-	{
-		if (t == 0)
-			return b;
-		t /= d / 2;
-		if (t == 2)
-			return b + c;
-		float p = d * (0.3f * 1.5f);
-		float s = p / 4;
-		if (t < 1)
-		{
-			t -= 1;
-			return -0.5f * (c * (float)Math.Pow(2, 10 * t) * (float)Math.Sin((t * d - s) * (2 * Math.PI) / p)) + b;
-		}
-		t -= 1;
-		return c * (float)Math.Pow(2, -10 * t) * (float)Math.Sin((t * d - s) * (2 * Math.PI) / p) * 0.5f + c + b;
 	}
 }

@@ -6,34 +6,18 @@ public enum GoEaseType
 	Linear,
 	SineIn,
 	SineOut,
-	SineInOut,
 	QuadIn,
 	QuadOut,
 	QuadInOut,
-	CubicIn,
 	CubicOut,
-	CubicInOut,
-	QuartIn,
-	QuartOut,
-	QuartInOut,
 	QuintIn,
 	QuintOut,
-	QuintInOut,
-	ExpoIn,
 	ExpoOut,
-	ExpoInOut,
 	CircIn,
-	CircOut,
-	CircInOut,
-	ElasticIn,
 	ElasticOut,
-	ElasticInOut,
 	BackIn,
 	BackOut,
-	BackInOut,
-	BounceIn,
 	BounceOut,
-	BounceInOut,
 
 	QuinticOut = QuintOut,
 	BackEaseIn = BackIn,
@@ -49,7 +33,6 @@ public enum GoLoopType
 public enum GoTweenState
 {
 	Running,
-	Paused,
 	Complete,
 	Destroyed,
 }
@@ -57,6 +40,5 @@ public enum GoTweenState
 public enum GoDuplicatePropertyRuleType
 {
 	None,
-	DontAddCurrentProperty,
 	RemoveRunningProperty,
 }

@@ -1,6 +1,6 @@
 // Stand-in for GoKit's GoTween: tweens the properties of one target. Start values are read on the
 // first update; the delay runs before the time starts; each update sets every property for the
-// current time (run backwards on PingPong's return legs) and fires the update handler.
+// current time (run backwards on PingPong's return legs).
 using System;
 using System.Collections.Generic;
 
@@ -25,8 +25,6 @@ public class GoTween : AbstractGoTween
 		easeType = config.easeType;
 		easeFunction = GoTweenUtils.easeFunctionForType(config.easeType);
 		state = GoTweenState.Running;
-		mOnBegin = config.onBeginHandler;
-		mOnUpdate = config.onUpdateHandler;
 		mOnComplete = onComplete ?? config.onCompleteHandler;
 
 		foreach (AbstractTweenProperty prop in config.tweenProperties)
@@ -76,14 +74,12 @@ public class GoTween : AbstractGoTween
 			deltaTime = mElapsedDelay - delay;
 		}
 
-		FireBegin();
 		bool finished = base.update(deltaTime);
 
 		float time = isLoopingBackOnPingPong ? duration - elapsedTime : elapsedTime;
 		foreach (AbstractTweenProperty prop in mProperties.ToArray())
 			prop.tick(time);
 
-		FireUpdate();
 		FinishIfComplete();
 		return finished && autoRemoveOnComplete;
 	}

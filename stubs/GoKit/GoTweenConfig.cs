@@ -11,8 +11,6 @@ public class GoTweenConfig
 	public int iterations = 1;
 	public GoLoopType loopType = GoLoopType.RestartFromBeginning;
 	public GoEaseType easeType = Go.defaultEaseType;
-	public Action<AbstractGoTween> onBeginHandler;
-	public Action<AbstractGoTween> onUpdateHandler;
 	public Action<AbstractGoTween> onCompleteHandler;
 
 	GoTweenConfig Add(AbstractTweenProperty prop)
@@ -22,15 +20,9 @@ public class GoTweenConfig
 	}
 
 	public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative = false) { return Add(TweenProperties.Float(propertyName, endValue, isRelative)); }
-	public GoTweenConfig intProp(string propertyName, int endValue, bool isRelative = false) { return Add(TweenProperties.Int(propertyName, endValue, isRelative)); }
 	public GoTweenConfig vector2Prop(string propertyName, Vector2 endValue, bool isRelative = false) { return Add(TweenProperties.Vector2(propertyName, endValue, isRelative)); }
-	public GoTweenConfig vector3Prop(string propertyName, Vector3 endValue, bool isRelative = false) { return Add(TweenProperties.Vector3(propertyName, endValue, isRelative)); }
-	public GoTweenConfig vector4Prop(string propertyName, Vector4 endValue, bool isRelative = false) { return Add(TweenProperties.Vector4(propertyName, endValue, isRelative)); }
 	public GoTweenConfig colorProp(string propertyName, Color endValue, bool isRelative = false) { return Add(TweenProperties.Color(propertyName, endValue, isRelative)); }
 
-	/// <summary>Transform targets: their position (localPosition when useLocalPosition).</summary>
-	public GoTweenConfig position(Vector3 endValue, bool isRelative = false, bool useLocalPosition = false) { return Add(TweenProperties.Vector3(useLocalPosition ? "localPosition" : "position", endValue, isRelative)); }
-	public GoTweenConfig localPosition(Vector3 endValue, bool isRelative = false) { return position(endValue, isRelative, true); }
 	/// <summary>Transform targets: their localScale.</summary>
 	public GoTweenConfig scale(Vector3 endValue, bool isRelative = false) { return Add(TweenProperties.Vector3("localScale", endValue, isRelative)); }
 	public GoTweenConfig scale(float endValue, bool isRelative = false) { return scale(new Vector3(endValue, endValue, endValue), isRelative); }
@@ -38,13 +30,6 @@ public class GoTweenConfig
 	public GoTweenConfig setDelay(float seconds)
 	{
 		delay = seconds;
-		return this;
-	}
-
-	/// <summary>-1 repeats for ever.</summary>
-	public GoTweenConfig setIterations(int iterations)
-	{
-		this.iterations = iterations;
 		return this;
 	}
 
@@ -58,18 +43,6 @@ public class GoTweenConfig
 	public GoTweenConfig setEaseType(GoEaseType easeType)
 	{
 		this.easeType = easeType;
-		return this;
-	}
-
-	public GoTweenConfig onBegin(Action<AbstractGoTween> onBegin)
-	{
-		onBeginHandler = onBegin;
-		return this;
-	}
-
-	public GoTweenConfig onUpdate(Action<AbstractGoTween> onUpdate)
-	{
-		onUpdateHandler = onUpdate;
 		return this;
 	}
 

@@ -12,34 +12,18 @@ public static class GoTweenUtils
 		{
 			case GoEaseType.SineIn: return GoEaseSinusoidal.EaseIn;
 			case GoEaseType.SineOut: return GoEaseSinusoidal.EaseOut;
-			case GoEaseType.SineInOut: return GoEaseSinusoidal.EaseInOut;
 			case GoEaseType.QuadIn: return GoEaseQuadratic.EaseIn;
 			case GoEaseType.QuadOut: return GoEaseQuadratic.EaseOut;
 			case GoEaseType.QuadInOut: return GoEaseQuadratic.EaseInOut;
-			case GoEaseType.CubicIn: return GoEaseCubic.EaseIn;
 			case GoEaseType.CubicOut: return GoEaseCubic.EaseOut;
-			case GoEaseType.CubicInOut: return GoEaseCubic.EaseInOut;
-			case GoEaseType.QuartIn: return GoEaseQuartic.EaseIn;
-			case GoEaseType.QuartOut: return GoEaseQuartic.EaseOut;
-			case GoEaseType.QuartInOut: return GoEaseQuartic.EaseInOut;
 			case GoEaseType.QuintIn: return GoEaseQuintic.EaseIn;
 			case GoEaseType.QuintOut: return GoEaseQuintic.EaseOut;
-			case GoEaseType.QuintInOut: return GoEaseQuintic.EaseInOut;
-			case GoEaseType.ExpoIn: return GoEaseExponential.EaseIn;
 			case GoEaseType.ExpoOut: return GoEaseExponential.EaseOut;
-			case GoEaseType.ExpoInOut: return GoEaseExponential.EaseInOut;
 			case GoEaseType.CircIn: return GoEaseCircular.EaseIn;
-			case GoEaseType.CircOut: return GoEaseCircular.EaseOut;
-			case GoEaseType.CircInOut: return GoEaseCircular.EaseInOut;
-			case GoEaseType.ElasticIn: return GoEaseElastic.EaseIn;
 			case GoEaseType.ElasticOut: return GoEaseElastic.EaseOut;
-			case GoEaseType.ElasticInOut: return GoEaseElastic.EaseInOut;
 			case GoEaseType.BackIn: return GoEaseBack.EaseIn;
 			case GoEaseType.BackOut: return GoEaseBack.EaseOut;
-			case GoEaseType.BackInOut: return GoEaseBack.EaseInOut;
-			case GoEaseType.BounceIn: return GoEaseBounce.EaseIn;
 			case GoEaseType.BounceOut: return GoEaseBounce.EaseOut;
-			case GoEaseType.BounceInOut: return GoEaseBounce.EaseInOut;
 			default: return GoEaseLinear.EaseNone;
 		}
 	}

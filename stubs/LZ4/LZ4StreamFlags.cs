@@ -6,7 +6,6 @@ namespace LZ4
 	[Flags]
 	public enum LZ4StreamFlags
 	{
-		None = 0,
 		// The inner stream stays open when the LZ4 stream is closed
 		IsolateInnerStream = 4,
 	}

@@ -9,7 +9,6 @@ namespace Rewired
 	{
 		public int id { get; internal set; }
 		public int actionId { get; internal set; }
-		public string actionDescriptiveName { get { InputAction a = ReInput.mapping.GetAction(actionId); return a != null ? a.descriptiveName : null; } }
 		public int elementIdentifierId { get; internal set; }
 		public string elementIdentifierName { get; internal set; }
 		public ControllerElementType elementType { get; internal set; }
@@ -32,7 +31,6 @@ namespace Rewired
 		public ControllerType controllerType { get; internal set; }
 		public int controllerId { get; internal set; }
 		public Controller controller { get; internal set; }
-		public IList<ActionElementMap> AllMaps { get { return mElementMaps.AsReadOnly(); } }
 
 		internal ControllerMap()
 		{

@@ -9,12 +9,5 @@ namespace Rewired
 		public string name { get; }
 		public int controllerId { get; }
 		public ControllerType controllerType { get; }
-
-		public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-		{
-			this.name = name;
-			this.controllerId = controllerId;
-			this.controllerType = controllerType;
-		}
 	}
 }

@@ -27,11 +27,6 @@ namespace Rewired
 					return mMaps.ToArray();
 				}
 
-				public IEnumerable<ControllerMap> GetAllMaps(ControllerType controllerType)
-				{
-					return mMaps.FindAll(m => m.controllerType == controllerType);
-				}
-
 				/// <summary>Removes the maps of this controller type (userAssignableOnly: only those in user-assignable categories).</summary>
 				public void ClearMaps(ControllerType controllerType, bool userAssignableOnly)
 				{
@@ -79,11 +74,9 @@ namespace Rewired
 			public int joystickCount { get { return mJoysticks.Count; } }
 			public IList<Joystick> Joysticks { get { return mJoysticks.AsReadOnly(); } }
 			public int customControllerCount { get { return mCustomControllers.Count; } }
-			public IList<CustomController> CustomControllers { get { return mCustomControllers.AsReadOnly(); } }
 			public bool hasKeyboard { get { return mHasKeyboard; } }
 			public bool hasMouse { get { return mHasMouse; } }
 			public Keyboard Keyboard { get { return mHasKeyboard ? ReInput.KeyboardController : null; } }
-			public Mouse Mouse { get { return mHasMouse ? ReInput.MouseController : null; } }
 
 			internal ControllerHelper(Player player)
 			{
@@ -227,24 +220,13 @@ namespace Rewired
 			return state;
 		}
 
-		static int IdOf(string actionName)
-		{
-			return ReInput.mapping.GetActionId(actionName);
-		}
-
 		public float GetAxis(int actionId) { SampleAll(); return ActionValue(actionId, false); }
-		public float GetAxis(string actionName) { return GetAxis(IdOf(actionName)); }
 		public float GetAxisPrev(int actionId) { SampleAll(); return ActionValue(actionId, true); }
-		public float GetAxisPrev(string actionName) { return GetAxisPrev(IdOf(actionName)); }
 
 		public bool GetButton(int actionId) { SampleAll(); return ActionValue(actionId, false) != 0f; }
-		public bool GetButton(string actionName) { return GetButton(IdOf(actionName)); }
 		public bool GetButtonPrev(int actionId) { SampleAll(); return ActionValue(actionId, true) != 0f; }
-		public bool GetButtonPrev(string actionName) { return GetButtonPrev(IdOf(actionName)); }
 		public bool GetButtonDown(int actionId) { return GetButton(actionId) && !GetButtonPrev(actionId); }
-		public bool GetButtonDown(string actionName) { return GetButtonDown(IdOf(actionName)); }
 		public bool GetButtonUp(int actionId) { return !GetButton(actionId) && GetButtonPrev(actionId); }
-		public bool GetButtonUp(string actionName) { return GetButtonUp(IdOf(actionName)); }
 
 		/// <summary>Seconds the action has been held, 0 while it is up.</summary>
 		public float GetButtonTimePressed(int actionId) { SampleAll(); return StateOf(actionId).TimePressed; }

@@ -16,10 +16,6 @@ namespace Rewired
 	{
 		public class PlayerHelper
 		{
-			public int playerCount { get { return sPlayers.Count; } }
-			public IList<Player> Players { get { return sPlayers.AsReadOnly(); } }
-			public Player SystemPlayer { get { return sSystemPlayer; } }
-
 			/// <summary>Null when no player has this id.</summary>
 			public Player GetPlayer(int playerId)
 			{
@@ -32,27 +28,10 @@ namespace Rewired
 				}
 				return null;
 			}
-
-			public Player GetPlayer(string name)
-			{
-				if (sSystemPlayer != null && sSystemPlayer.name == name)
-					return sSystemPlayer;
-				foreach (Player p in sPlayers)
-				{
-					if (p.name == name)
-						return p;
-				}
-				return null;
-			}
 		}
 
 		public class ControllerHelper
 		{
-			public int joystickCount { get { return sJoysticks.Count; } }
-			public IList<Joystick> Joysticks { get { return sJoysticks.AsReadOnly(); } }
-			public Keyboard Keyboard { get { return sKeyboard; } }
-			public Mouse Mouse { get { return sMouse; } }
-
 			/// <summary>Gives each unassigned joystick to a player; the stand-in has none.</summary>
 			public void AutoAssignJoysticks()
 			{
@@ -105,7 +84,6 @@ namespace Rewired
 		public class MappingHelper
 		{
 			public IList<InputAction> Actions { get { return sActions.AsReadOnly(); } }
-			public IList<InputMapCategory> MapCategories { get { return sCategories.AsReadOnly(); } }
 
 			public InputAction GetAction(int actionId)
 			{
@@ -183,7 +161,6 @@ namespace Rewired
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
 
-		public static bool isReady { get { Initialize(); return true; } }
 		public static PlayerHelper players { get { Initialize(); return sPlayerHelper; } }
 		public static ControllerHelper controllers { get { Initialize(); return sControllerHelper; } }
 		public static MappingHelper mapping { get { Initialize(); return sMappingHelper; } }

@@ -8,8 +8,6 @@ namespace Steamworks
 	public static class SteamClient
 	{
 		public static bool IsValid { get { return false; } }
-		public static bool IsLoggedOn { get { return false; } }
-		public static uint AppId { get; private set; }
 
 		public static SteamId SteamId { get { throw NotRunning(); } }
 		public static string Name { get { throw NotRunning(); } }

@@ -19,17 +19,11 @@ namespace TiledSharp
 		public int Gid { get; }
 		public int X { get; }
 		public int Y { get; }
-		public bool HorizontalFlip { get; }
-		public bool VerticalFlip { get; }
-		public bool DiagonalFlip { get; }
 
 		public TmxLayerTile(uint id, int x, int y)
 		{
 			X = x;
 			Y = y;
-			HorizontalFlip = (id & cFlippedHorizontally) != 0;
-			VerticalFlip = (id & cFlippedVertically) != 0;
-			DiagonalFlip = (id & cFlippedDiagonally) != 0;
 			Gid = (int)(id & ~(cFlippedHorizontally | cFlippedVertically | cFlippedDiagonally));
 		}
 	}
@@ -37,20 +31,12 @@ namespace TiledSharp
 	public class TmxLayer : ITmxElement
 	{
 		public string Name { get; }
-		public double Opacity { get; }
-		public bool Visible { get; }
-		public double OffsetX { get; }
-		public double OffsetY { get; }
 		public PropertyDict Properties { get; }
 		public Collection<TmxLayerTile> Tiles { get; } = new Collection<TmxLayerTile>();
 
 		public TmxLayer(XElement xLayer, int width, int height)
 		{
 			Name = TmxParse.String(xLayer, "name");
-			Opacity = TmxParse.Double(xLayer, "opacity", 1.0);
-			Visible = TmxParse.Bool(xLayer, "visible", true);
-			OffsetX = TmxParse.Double(xLayer, "offsetx", 0.0);
-			OffsetY = TmxParse.Double(xLayer, "offsety", 0.0);
 			Properties = new PropertyDict(xLayer.Element("properties"));
 
 			XElement xData = xLayer.Element("data");

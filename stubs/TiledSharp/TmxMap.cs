@@ -1,4 +1,4 @@
-// Stand-in for TiledSharp's TmxMap: reads a Tiled map (TMX XML) - its size, properties, tile
+// Stand-in for TiledSharp's TmxMap: reads a Tiled map (TMX XML) - its size, tile
 // layers, object groups, layer groups and embedded tilesets, as direct children of <map>.
 using System.Globalization;
 using System.Xml.Linq;
@@ -9,9 +9,6 @@ namespace TiledSharp
 	{
 		public int Width { get; }
 		public int Height { get; }
-		public int TileWidth { get; }
-		public int TileHeight { get; }
-		public PropertyDict Properties { get; }
 		public TmxList<TmxLayer> Layers { get; } = new TmxList<TmxLayer>();
 		public TmxList<TmxObjectGroup> ObjectGroups { get; } = new TmxList<TmxObjectGroup>();
 		public TmxList<TmxGroup> Groups { get; } = new TmxList<TmxGroup>();
@@ -22,9 +19,6 @@ namespace TiledSharp
 			XElement xMap = doc.Element("map");
 			Width = TmxParse.Int(xMap, "width", 0);
 			Height = TmxParse.Int(xMap, "height", 0);
-			TileWidth = TmxParse.Int(xMap, "tilewidth", 0);
-			TileHeight = TmxParse.Int(xMap, "tileheight", 0);
-			Properties = new PropertyDict(xMap.Element("properties"));
 
 			foreach (XElement e in xMap.Elements("layer"))
 				Layers.Add(new TmxLayer(e, Width, Height));
@@ -55,14 +49,6 @@ namespace TiledSharp
 		{
 			XAttribute a = e.Attribute(name);
 			return a != null ? a.Value : null;
-		}
-
-		public static bool Bool(XElement e, string name, bool fallback)
-		{
-			XAttribute a = e.Attribute(name);
-			if (a == null)
-				return fallback;
-			return a.Value == "1" || a.Value == "true";
 		}
 	}
 }

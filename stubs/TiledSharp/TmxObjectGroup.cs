@@ -33,7 +33,6 @@ namespace TiledSharp
 
 	public class TmxObject : ITmxElement
 	{
-		public int Id { get; }
 		public string Name { get; }
 		/// <summary>The object's type (Tiled 1.9 and later write it as "class").</summary>
 		public string Type { get; }
@@ -42,31 +41,22 @@ namespace TiledSharp
 		public double Y { get; }
 		public double Width { get; }
 		public double Height { get; }
-		public double Rotation { get; }
-		public bool Visible { get; }
-		public TmxLayerTile Tile { get; }
 		public Collection<TmxObjectPoint> Points { get; }
 		public PropertyDict Properties { get; }
 
 		public TmxObject(XElement xObject)
 		{
-			Id = TmxParse.Int(xObject, "id", 0);
 			Name = TmxParse.String(xObject, "name") ?? "";
 			Type = TmxParse.String(xObject, "type") ?? TmxParse.String(xObject, "class") ?? "";
 			X = TmxParse.Double(xObject, "x", 0.0);
 			Y = TmxParse.Double(xObject, "y", 0.0);
 			Width = TmxParse.Double(xObject, "width", 0.0);
 			Height = TmxParse.Double(xObject, "height", 0.0);
-			Rotation = TmxParse.Double(xObject, "rotation", 0.0);
-			Visible = TmxParse.Bool(xObject, "visible", true);
 			Properties = new PropertyDict(xObject.Element("properties"));
 
 			XAttribute gid = xObject.Attribute("gid");
 			if (gid != null)
-			{
 				ObjectType = TmxObjectType.Tile;
-				Tile = new TmxLayerTile(uint.Parse(gid.Value), (int)X, (int)Y);
-			}
 			else if (xObject.Element("ellipse") != null)
 				ObjectType = TmxObjectType.Ellipse;
 			else if (xObject.Element("point") != null)
@@ -106,21 +96,11 @@ namespace TiledSharp
 	public class TmxObjectGroup : ITmxElement
 	{
 		public string Name { get; }
-		public double Opacity { get; }
-		public bool Visible { get; }
-		public double OffsetX { get; }
-		public double OffsetY { get; }
-		public PropertyDict Properties { get; }
 		public TmxList<TmxObject> Objects { get; } = new TmxList<TmxObject>();
 
 		public TmxObjectGroup(XElement xObjectGroup)
 		{
 			Name = TmxParse.String(xObjectGroup, "name") ?? "";
-			Opacity = TmxParse.Double(xObjectGroup, "opacity", 1.0);
-			Visible = TmxParse.Bool(xObjectGroup, "visible", true);
-			OffsetX = TmxParse.Double(xObjectGroup, "offsetx", 0.0);
-			OffsetY = TmxParse.Double(xObjectGroup, "offsety", 0.0);
-			Properties = new PropertyDict(xObjectGroup.Element("properties"));
 
 			foreach (XElement e in xObjectGroup.Elements("object"))
 				Objects.Add(new TmxObject(e));
@@ -130,7 +110,6 @@ namespace TiledSharp
 	public class TmxGroup : ITmxElement
 	{
 		public string Name { get; }
-		public PropertyDict Properties { get; }
 		public TmxList<TmxLayer> Layers { get; } = new TmxList<TmxLayer>();
 		public TmxList<TmxObjectGroup> ObjectGroups { get; } = new TmxList<TmxObjectGroup>();
 		public TmxList<TmxGroup> Groups { get; } = new TmxList<TmxGroup>();
@@ -138,7 +117,6 @@ namespace TiledSharp
 		public TmxGroup(XElement xGroup, int width, int height)
 		{
 			Name = TmxParse.String(xGroup, "name") ?? "";
-			Properties = new PropertyDict(xGroup.Element("properties"));
 
 			foreach (XElement e in xGroup.Elements("layer"))
 				Layers.Add(new TmxLayer(e, width, height));

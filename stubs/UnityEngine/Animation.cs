@@ -32,12 +32,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			States.RemoveAll(s => s.name == newName);
-			mStates.Add(new AnimationState(this, clip, newName));
-		}
-
 		public bool Play(string animation)
 		{
 			return PlayState(animation);

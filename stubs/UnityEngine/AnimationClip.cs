@@ -1,9 +1,8 @@
-// Stand-in for the Unity engine: AnimationClip, a holder of its length and wrap mode.
+// Stand-in for the Unity engine: AnimationClip, a holder of its length.
 namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public WrapMode wrapMode { get; set; }
 	}
 }

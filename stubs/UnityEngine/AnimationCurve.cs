@@ -29,7 +29,6 @@ namespace UnityEngine
 		}
 
 		public int length { get { return m_Keys.Length; } }
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
 		[SerializeField] WrapMode m_PreInfinity;
 		[SerializeField] WrapMode m_PostInfinity;
 

@@ -5,14 +5,6 @@ namespace UnityEngine
 	{
 		internal Animation mOwner;
 
-		internal AnimationState(Animation owner, AnimationClip clip, string name)
-		{
-			mOwner = owner;
-			this.clip = clip;
-			this.name = name;
-			wrapMode = clip.wrapMode;
-		}
-
 		internal AnimationState(Animation owner, AnimationState source)
 		{
 			mOwner = owner;

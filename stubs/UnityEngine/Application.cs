@@ -36,7 +36,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string version { get { return "1.0"; } }
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 
@@ -65,7 +64,6 @@ namespace UnityEngine
 		}
 
 		public static void Quit() { EngineLoop.sQuitRequested = true; }
-		public static void Quit(int exitCode) { EngineLoop.sQuitRequested = true; }
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return mIsDone; } }
 		public float progress { get { return mIsDone ? 1f : (allowSceneActivation ? 0f : 0.9f); } }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
 
 		public event Action<AsyncOperation> completed

@@ -4,7 +4,6 @@ namespace UnityEngine
 	public enum AudioClipLoadType
 	{
 		DecompressOnLoad,
-		CompressedInMemory,
 		Streaming,
 	}
 }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum CapsuleDirection2D
 	{
-		Vertical,
 		Horizontal,
 	}
 }

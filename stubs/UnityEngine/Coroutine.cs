@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour mOwner;
 		internal IEnumerator mRoutine;
-		internal string mMethodName;
 		internal bool mDone;
 		internal object mWait;            // what the routine last yielded
 		internal int mYieldFrame;         // frame of that yield

@@ -5,8 +5,6 @@ namespace UnityEngine
 	{
 		public static bool visible { get; set; } = true;
 
-		static Texture2D sTexture;
-
-		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { sTexture = texture; }
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
 	}
 }

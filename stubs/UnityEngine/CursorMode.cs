@@ -4,6 +4,5 @@ namespace UnityEngine
 	public enum CursorMode
 	{
 		Auto = 0,
-		ForceSoftware = 1
 	}
 }

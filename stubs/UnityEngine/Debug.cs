@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Debug. Messages are written to standard output (prefixed by their
-// kind when not a plain log) and raised on Application.logMessageReceived(Threaded). Drawing does nothing.
+// kind when not a plain log) and raised on Application.logMessageReceived(Threaded).
 using System;
 
 namespace UnityEngine
@@ -14,25 +14,11 @@ namespace UnityEngine
 		public static void LogError(object message) { Application.Write(LogType.Error, ToText(message), ""); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogAssertion(object message) { Application.Write(LogType.Assert, ToText(message), ""); }
-		public static void LogAssertion(object message, Object context) { LogAssertion(message); }
 
 		public static void LogException(Exception exception)
 		{
 			Application.Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
 		}
-
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-		public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-		public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
-		public static void Assert(bool condition, object message, Object context) { if (!condition) LogAssertion(message); }
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 
 		static string ToText(object message) { return message == null ? "Null" : message.ToString(); }
 	}

@@ -8,7 +8,5 @@ namespace UnityEngine
 		PortraitUpsideDown = 2,
 		LandscapeLeft = 3,
 		LandscapeRight = 4,
-		FaceUp = 5,
-		FaceDown = 6
 	}
 }

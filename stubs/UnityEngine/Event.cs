@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Event, a GUI event. Event.current is set while OnGUI is sent (see
-// EngineLoop and Input: each simulated key, mouse button, drag and scroll gives one event); else null.
+// EngineLoop and Input: each simulated key, mouse button and drag gives one event); else null.
 // mousePosition is in GUI coordinates (origin top-left, y down), as in the engine.
 namespace UnityEngine
 {
@@ -25,10 +25,5 @@ namespace UnityEngine
 			}
 		}
 		public bool isScrollWheel { get { return type == EventType.ScrollWheel; } }
-		public bool shift { get { return (modifiers & EventModifiers.Shift) != 0; } }
-		public bool control { get { return (modifiers & EventModifiers.Control) != 0; } }
-		public bool alt { get { return (modifiers & EventModifiers.Alt) != 0; } }
-
-		public void Use() { type = EventType.Used; }
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		Alt = 4,
 		Command = 8,
 		Numeric = 16,
-		CapsLock = 32,
 		FunctionKey = 64
 	}
 }

@@ -11,9 +11,6 @@ namespace UnityEngine
 		KeyUp = 5,
 		ScrollWheel = 6,
 		Repaint = 7,
-		Layout = 8,
-		Ignore = 11,
-		Used = 12,
 		MouseEnterWindow = 20,
 		MouseLeaveWindow = 21
 	}

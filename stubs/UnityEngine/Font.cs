@@ -19,11 +19,6 @@ namespace UnityEngine
 			material.mainTexture = texture;
 		}
 
-		public Font(string name) : this()
-		{
-			this.name = name;
-		}
-
 		public Material material { get; set; }
 		public int fontSize { get; set; } = 16;
 		public int lineHeight { get { return (int)Math.Ceiling(fontSize * 1.15); } }

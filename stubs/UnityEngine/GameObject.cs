@@ -39,8 +39,6 @@ namespace UnityEngine
 		internal override void SetName(string value) { mName = value; }
 
 		public Transform transform { get { return mTransform; } }
-		public GameObject gameObject { get { return this; } }
-		public SceneManagement.Scene scene { get { return mTransform.root.mGameObject.mScene; } }
 
 		public string tag { get { return mTag; } set { mTag = value ?? "Untagged"; } }
 		public bool CompareTag(string tag) { return mTag == tag; }
@@ -118,13 +116,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in mComponents)
-				if (!c.mDestroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> result = new List<T>();
@@ -137,14 +128,6 @@ namespace UnityEngine
 			results.Clear();
 			foreach (Component c in mComponents)
 				if (!c.mDestroyed && c is T) results.Add((T)(object)c);
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> result = new List<Component>();
-			foreach (Component c in mComponents)
-				if (!c.mDestroyed && type.IsInstanceOfType(c)) result.Add(c);
-			return result.ToArray();
 		}
 
 		// Self first, then children depth first; inactive objects only when asked for.
@@ -181,8 +164,6 @@ namespace UnityEngine
 			return c == null ? default(T) : (T)(object)c;
 		}
 
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
@@ -205,15 +186,6 @@ namespace UnityEngine
 		{
 			results.Clear();
 			results.AddRange(GetComponentsInChildren<T>(includeInactive));
-		}
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			CollectInChildren(type, includeInactive, list, false);
-			return list.ToArray();
 		}
 
 		public T GetComponentInParent<T>()
@@ -254,7 +226,6 @@ namespace UnityEngine
 
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{

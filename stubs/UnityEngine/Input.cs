@@ -3,21 +3,19 @@
 // (EngineLoop.Step), in the order given, and GetKeyDown/GetKeyUp are true for exactly that frame:
 //   Input.SimulateKeyDown(KeyCode) / SimulateKeyUp(KeyCode)
 //   Input.SimulateKeyPress(KeyCode)       down at the next frame, up at the one after
-//   Input.SimulateString(string)          per character: key down + up with that character (inputString)
+//   Input.SimulateString(string)          per character: key down + up with that character
 //   Input.SimulateMouseButtonDown(int) / SimulateMouseButtonUp(int) / SimulateClick(int)
 //   Input.SimulateMousePosition(Vector3)  pixels, origin bottom-left
-//   Input.SimulateScroll(Vector2)         mouseScrollDelta for one frame (y > 0 is up)
-//   Input.SimulateTouches(params Touch[]) the touches of the next frame only
-// Keys, buttons, moves and scrolls also become GUI Events (Event.current) sent with OnGUI in that frame.
+// Keys, buttons and moves also become GUI Events (Event.current) sent with OnGUI in that frame.
 // A key pressed while Control or Command is held types no character (a shortcut such as Ctrl+A), and
-// Backspace's GUI event carries no '\b' character (the engine strips it; inputString keeps it).
+// Backspace's GUI event carries no '\b' character (the engine strips it).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Input
 	{
-		enum Kind { KeyDown, KeyUp, MouseMove, Scroll, Touches }
+		enum Kind { KeyDown, KeyUp, MouseMove }
 
 		sealed class Pending
 		{
@@ -25,7 +23,6 @@ namespace UnityEngine
 			public KeyCode key;
 			public char character;
 			public Vector3 position;
-			public Touch[] touches;
 			public int delay;
 		}
 
@@ -34,8 +31,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> sDown = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> sUp = new HashSet<KeyCode>();
 		static Vector3 sMousePosition;
-		static Vector2 sScroll;
-		static string sInputString = "";
 		static Touch[] sTouches = new Touch[0];
 		internal static readonly List<Event> sFrameEvents = new List<Event>();
 
@@ -49,12 +44,8 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool anyKey { get { return sHeld.Count > 0; } }
-		public static string inputString { get { return sInputString; } }
 		public static Vector3 mousePosition { get { return sMousePosition; } }
-		public static Vector2 mouseScrollDelta { get { return sScroll; } }
 		public static int touchCount { get { return sTouches.Length; } }
-		public static Touch[] touches { get { return (Touch[])sTouches.Clone(); } }
 		public static Touch GetTouch(int index) { return sTouches[index]; }
 
 		// Stand-in hooks
@@ -88,8 +79,6 @@ namespace UnityEngine
 		}
 
 		public static void SimulateMousePosition(Vector3 position) { Add(new Pending { kind = Kind.MouseMove, position = position }); }
-		public static void SimulateScroll(Vector2 delta) { Add(new Pending { kind = Kind.Scroll, position = delta }); }
-		public static void SimulateTouches(params Touch[] touches) { Add(new Pending { kind = Kind.Touches, touches = touches }); }
 
 		static void Add(Pending p) { lock (sPending) sPending.Add(p); }
 
@@ -98,8 +87,6 @@ namespace UnityEngine
 		{
 			sDown.Clear();
 			sUp.Clear();
-			sScroll = Vector2.zero;
-			sInputString = "";
 			sTouches = new Touch[0];
 			sFrameEvents.Clear();
 			List<Pending> now = new List<Pending>();
@@ -128,9 +115,8 @@ namespace UnityEngine
 					else
 					{
 						// A key pressed with Control or Command held is a shortcut and types nothing; as in
-						// the engine, Backspace's GUI event is the key alone ('\b' only in inputString).
+						// the engine, Backspace's GUI event is the key alone.
 						char character = (Modifiers(p.key) & (EventModifiers.Control | EventModifiers.Command)) != 0 ? '\0' : p.character;
-						if (character != '\0') sInputString += character;
 						AddEvent(new Event { type = EventType.KeyDown, keyCode = p.key, character = character == '\b' ? '\0' : character, modifiers = Modifiers(p.key) });
 					}
 					break;
@@ -153,13 +139,6 @@ namespace UnityEngine
 					}
 					break;
 				}
-				case Kind.Scroll:
-					sScroll = new Vector2(p.position.x, p.position.y);
-					AddEvent(new Event { type = EventType.ScrollWheel, delta = new Vector2(p.position.x, -p.position.y * 3f), mousePosition = GuiMousePosition(), modifiers = Modifiers(KeyCode.None) });
-					break;
-				case Kind.Touches:
-					sTouches = p.touches ?? new Touch[0];
-					break;
 			}
 		}
 
@@ -224,8 +203,6 @@ namespace UnityEngine
 			sDown.Clear();
 			sUp.Clear();
 			sMousePosition = Vector3.zero;
-			sScroll = Vector2.zero;
-			sInputString = "";
 			sTouches = new Touch[0];
 			sFrameEvents.Clear();
 			multiTouchEnabled = true;

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
 	public enum LightShadows
 	{
-		None,
 	}
 }

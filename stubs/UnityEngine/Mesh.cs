@@ -6,8 +6,6 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		int[] mTriangles = new int[0];
-		Vector4[] mUV3 = new Vector4[0];
-		Vector4[] mUV4 = new Vector4[0];
 
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Vector3[] normals { get; set; } = new Vector3[0];
@@ -22,7 +20,7 @@ namespace UnityEngine
 			set { mTriangles = value != null ? (int[])value.Clone() : new int[0]; }
 		}
 
-		// Channels 0 and 1 are uv and uv2; 2 and 3 keep all four components.
+		// Channels 0 and 1 are uv and uv2.
 		public void SetUVs(int channel, List<Vector2> uvs)
 		{
 			SetUVs(channel, uvs.ConvertAll(v => new Vector4(v.x, v.y, 0f, 0f)));
@@ -35,8 +33,6 @@ namespace UnityEngine
 			{
 				case 0: uv = uv2D; break;
 				case 1: uv2 = uv2D; break;
-				case 2: mUV3 = uvs.ToArray(); break;
-				case 3: mUV4 = uvs.ToArray(); break;
 			}
 		}
 
@@ -59,8 +55,6 @@ namespace UnityEngine
 			uv2 = new Vector2[0];
 			colors = new Color[0];
 			mTriangles = new int[0];
-			mUV3 = new Vector4[0];
-			mUV4 = new Vector4[0];
 		}
 
 		public void MarkDynamic()

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum MeshTopology
 	{
-		Triangles = 0,
 		Lines = 3,
 	}
 }

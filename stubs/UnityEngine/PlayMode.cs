@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum PlayMode
 	{
-		StopSameLayer = 0,
 		StopAll = 4,
 	}
 }

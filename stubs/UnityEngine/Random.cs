@@ -26,14 +26,6 @@ namespace UnityEngine
 			return s3;
 		}
 
-		// In [0, 1], both ends included.
-		public static float value { get { return (Next() & 0x7FFFFF) / 8388607f; } }
-
-		public static float Range(float minInclusive, float maxInclusive)
-		{
-			return minInclusive + (maxInclusive - minInclusive) * value;
-		}
-
 		public static int Range(int minInclusive, int maxExclusive)
 		{
 			if (minInclusive < maxExclusive) return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));

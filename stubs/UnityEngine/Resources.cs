@@ -204,8 +204,6 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance) { return LoadPath(path, systemTypeInstance); }
 		public static T Load<T>(string path) where T : Object { return (T)LoadPath(path, typeof(T)); }
 
-		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest(Load(path)); }
-		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest(Load(path, type)); }
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest(Load<T>(path)); }
 
 		// Every asset of the type at the path: the file itself, or all files in the folder and below.
@@ -228,7 +226,6 @@ namespace UnityEngine
 			return (Object[])result;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 		public static T[] LoadAll<T>(string path) where T : Object { return (T[])LoadAll(path, typeof(T)); }
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }

@@ -8,8 +8,6 @@ namespace UnityEngine
 	{
 		byte[] mBytes;
 
-		public TextAsset() : this("") { }
-		public TextAsset(string text) { mBytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { mBytes = bytes; }
 
 		public byte[] bytes { get { return (byte[])mBytes.Clone(); } }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: TouchScreenKeyboard. No on-screen keyboard is shown: Open returns a
 // keyboard that keeps its text until a test finishes it. Stand-in hooks: TouchScreenKeyboard.Current
-// (the last one opened), SimulateDone() and SimulateCancel(); its text can be set.
+// (the last one opened); its text can be set.
 namespace UnityEngine
 {
 	public class TouchScreenKeyboard
@@ -25,8 +25,5 @@ namespace UnityEngine
 			Current = new TouchScreenKeyboard(text, keyboardType);
 			return Current;
 		}
-
-		public void SimulateDone() { done = true; active = false; }
-		public void SimulateCancel() { wasCanceled = true; active = false; }
 	}
 }

@@ -9,7 +9,6 @@ public class ZipStorer : IDisposable
 	public enum Compression : ushort
 	{
 		Store = 0,
-		Deflate = 8,
 	}
 
 	readonly ZipArchive mArchive;

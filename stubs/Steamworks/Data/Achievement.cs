@@ -7,12 +7,6 @@ namespace Steamworks.Data
 		public string Identifier { get; }
 		public bool State { get; }
 
-		public Achievement(string identifier, bool state)
-		{
-			Identifier = identifier;
-			State = state;
-		}
-
 		public bool Trigger(bool apply = true)
 		{
 			return false;

@@ -3,8 +3,6 @@ namespace UnityEngine.AI
 {
 	public enum NavMeshPathStatus
 	{
-		PathComplete,
-		PathPartial,
 		PathInvalid,
 	}
 }

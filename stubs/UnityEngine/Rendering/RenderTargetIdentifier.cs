@@ -7,7 +7,6 @@ namespace UnityEngine.Rendering
 	{
 		BuiltinRenderTextureType mType;
 		int mNameID;
-		Texture mTexture;
 
 		public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
 		{
@@ -19,14 +18,9 @@ namespace UnityEngine.Rendering
 			return new RenderTargetIdentifier { mNameID = nameID };
 		}
 
-		public static implicit operator RenderTargetIdentifier(Texture texture)
-		{
-			return new RenderTargetIdentifier { mTexture = texture, mNameID = -1 };
-		}
-
 		public override string ToString()
 		{
-			return mTexture != null ? mTexture.name : mNameID >= 0 ? "ID " + mNameID : mType.ToString();
+			return mNameID >= 0 ? "ID " + mNameID : mType.ToString();
 		}
 	}
 }

@@ -11,10 +11,6 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneManager.SceneData Data { get { return SceneManager.GetData(mHandle); } }
 
-		public int handle { get { return mHandle; } }
-		public string name { get { SceneManager.SceneData d = Data; return d != null ? d.Name : null; } }
-		public bool IsValid() { return Data != null; }
-
 		public GameObject[] GetRootGameObjects()
 		{
 			List<GameObject> roots = new List<GameObject>();
@@ -29,8 +25,6 @@ namespace UnityEngine.SceneManagement
 				if (go.transform.parent == null && go.mScene.mHandle == mHandle) rootGameObjects.Add(go);
 		}
 
-		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.mHandle == rhs.mHandle; }
-		public static bool operator !=(Scene lhs, Scene rhs) { return lhs.mHandle != rhs.mHandle; }
 		public override bool Equals(object other) { return other is Scene && ((Scene)other).mHandle == mHandle; }
 		public override int GetHashCode() { return mHandle; }
 	}

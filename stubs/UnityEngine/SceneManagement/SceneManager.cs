@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine: SceneManagement.SceneManager. The run starts in an empty scene named
-// "Boot" (build index 0) where the host puts its objects. Loading a scene (LoadScene or
+// "Boot" where the host puts its objects. Loading a scene (LoadScene or
 // LoadSceneAsync) takes effect at the start of the next frame: in Single mode every object not kept
 // by DontDestroyOnLoad is destroyed; the new scene is filled from the text file
 // Resources/Scenes/<name>.scene if there is one (<Scene> holding <GameObject> elements in the prefab
-// form of Resources), and is empty otherwise; then sceneLoaded is raised. UnloadSceneAsync destroys
+// form of Resources), and is empty otherwise. UnloadSceneAsync destroys
 // the objects of that scene at the next frame.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
@@ -16,21 +15,14 @@ namespace UnityEngine.SceneManagement
 		{
 			public int Handle;
 			public string Name;
-			public int BuildIndex;
-			public bool Loaded;
 		}
 
 		static readonly List<SceneData> sScenes = new List<SceneData>();
 		static readonly Dictionary<int, SceneData> sByHandle = new Dictionary<int, SceneData>();
-		static readonly Dictionary<string, int> sBuildIndices = new Dictionary<string, int>();
 		static readonly List<AsyncOperation> sPending = new List<AsyncOperation>();
 		static int sNextHandle;
 		static SceneData sActive;
 		internal static Scene sDontDestroyOnLoadScene;
-
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
 		static SceneManager() { Reset(); }
 
@@ -38,7 +30,6 @@ namespace UnityEngine.SceneManagement
 		{
 			sScenes.Clear();
 			sByHandle.Clear();
-			sBuildIndices.Clear();
 			sPending.Clear();
 			sNextHandle = 0;
 			sDontDestroyOnLoadScene = new Scene(NewScene("DontDestroyOnLoad", false).Handle);
@@ -47,15 +38,7 @@ namespace UnityEngine.SceneManagement
 
 		static SceneData NewScene(string name, bool listed)
 		{
-			SceneData d = new SceneData { Handle = ++sNextHandle, Name = name, Loaded = true };
-			int index;
-			if (!listed) index = -1;
-			else if (!sBuildIndices.TryGetValue(name, out index))
-			{
-				index = sBuildIndices.Count;
-				sBuildIndices[name] = index;
-			}
-			d.BuildIndex = index;
+			SceneData d = new SceneData { Handle = ++sNextHandle, Name = name };
 			sByHandle[d.Handle] = d;
 			if (listed) sScenes.Add(d);
 			return d;
@@ -83,26 +66,11 @@ namespace UnityEngine.SceneManagement
 		{
 			SceneData d = scene.Data;
 			if (d == null || !sScenes.Contains(d)) return false;
-			Scene previous = GetActiveScene();
 			sActive = d;
-			if (activeSceneChanged != null) activeSceneChanged(previous, scene);
 			return true;
 		}
 
-		public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-		public static void LoadScene(int sceneBuildIndex) { LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
-
-		static string NameOf(int buildIndex)
-		{
-			foreach (KeyValuePair<string, int> p in sBuildIndices)
-				if (p.Value == buildIndex) return p.Key;
-			return "Scene" + buildIndex;
-		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
@@ -144,12 +112,10 @@ namespace UnityEngine.SceneManagement
 				foreach (SceneData old in sScenes.ToArray()) DoUnload(old, true);
 			}
 			SceneData d = NewScene(name, true);
-			Scene scene = new Scene(d.Handle);
 			SceneData previousActive = sActive;
 			sActive = d;
 			try { PrefabReader.LoadScene(name); }
 			finally { if (mode == LoadSceneMode.Additive) sActive = previousActive; }
-			if (sceneLoaded != null) sceneLoaded(scene, mode);
 		}
 
 		static void DoUnload(SceneData d) { DoUnload(d, false); }
@@ -159,10 +125,8 @@ namespace UnityEngine.SceneManagement
 			if (!force && sScenes.Count <= 1) return;
 			Scene scene = new Scene(d.Handle);
 			foreach (GameObject root in scene.GetRootGameObjects()) EngineLoop.DestroyNow(root);
-			d.Loaded = false;
 			sScenes.Remove(d);
 			if (sActive == d && sScenes.Count > 0) sActive = sScenes[0];
-			if (sceneUnloaded != null) sceneUnloaded(scene);
 		}
 	}
 }

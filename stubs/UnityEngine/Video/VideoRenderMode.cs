@@ -3,7 +3,6 @@ namespace UnityEngine.Video
 {
 	public enum VideoRenderMode
 	{
-		CameraFarPlane,
 		CameraNearPlane,
 	}
 }
