@@ -19,7 +19,5 @@ namespace UnityEngine
 				return wait;
 			}
 		}
-
-		public override void Reset() { mWaitUntil = -1f; }
 	}
 }
