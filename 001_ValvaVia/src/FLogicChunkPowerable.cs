@@ -121,12 +121,12 @@ public class FLogicChunkPowerable : FLogicChunk
 
         bool powered = false;
         // A door sits between rooms. If its own room is unpowered, it also checks the two tiles on
-        // either side of it along its facing axis: y±1 for NE and x±1 for NW. For example, a NE
-        // door at (5,5) checks (5,4) and (5,6).
+        // either side of it along the axis it is crossed on: z±1 for Left and x±1 for Right. For
+        // example, a Left door at (5,5) checks (5,4) and (5,6).
         if (UnitAI.Unit.IsTag(FSimTagManager.DoorTagID))
         {
             powered = UnitAI.Unit.Room.IsPowered();
-            if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Right)
+            if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Left)
             {
                 if (powered == false)
                 {
@@ -147,7 +147,7 @@ public class FLogicChunkPowerable : FLogicChunk
                     }
                 }
             }
-            else if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Up)
+            else if (UnitAI.Unit.Facing == FAnim2DEntry.AnimFacing.Right)
             {
                 if (powered == false)
                 {

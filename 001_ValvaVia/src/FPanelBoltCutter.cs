@@ -554,7 +554,8 @@ public class FPanelBoltCutter : FNode
 
     /// <summary>
     /// Activating disables the world collider and moves this collider under the HUD, to the bottom
-    /// of it. Deactivating re-enables it unconditionally and assumes FApp.PageWorld is non-null.
+    /// of it. Deactivating re-enables it; when the world is already gone (quitting to the main menu
+    /// mid-cut takes the panel down with the page after the world), there is no page to re-enable.
     /// </summary>
     protected void SetWholeScreenCollider(bool active)
     {
@@ -571,7 +572,7 @@ public class FPanelBoltCutter : FNode
         }
         else
         {
-            FApp.PageWorld.EnableWorldCollider(true);
+            FApp.PageWorld?.EnableWorldCollider(true);
             mWholeScreenCollider.Unparent();
             mWholeScreenCollider.RemoveSignalPress(HandleColliderPress);
         }

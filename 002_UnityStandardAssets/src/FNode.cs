@@ -3399,7 +3399,7 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
     }
 	
 	public virtual void Dispose(bool disposing) {
-		if(this.mChildNodes != null)
+		if(disposing && this.mChildNodes != null)
 		{
 			for (int i = 0; i < this.mChildNodes.Count; i++) {
 				if(this.mChildNodes[i] != null)
@@ -3409,8 +3409,10 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 			}
 		}
 		
-		// Children are disposed first. The actual unhooking is queued for later, so DelayedDispose
-		// may run after other code has touched the node.
+		// Dispose() disposes the children first. The finalizer leaves them to their own finalizers:
+		// it runs on its own thread while the main thread's queue may be unparenting them from this
+		// list. The actual unhooking is queued for later, so DelayedDispose may run after other
+		// code has touched the node.
 		FDelayedDestroyQueue.RequestDelayedDispose(this);
 	}
 	

@@ -229,4 +229,59 @@ public class LogicMinigameTests
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
+
+	// Job 49 (cancel): the cutter's cancel keys, Backspace (the world's Cancel action) and Escape
+	// (the keymapper's Cancel key, the key the pages cancel with), each call a cut off; the panel
+	// reports it as a fail, so the gate stays shut and Joyce takes the FailDamage.
+	[Fact]
+	public void BoltCutterCancelsFromTheKeyboard()
+	{
+		LogicTestHelpers.LoadWorld("Logic");
+		try
+		{
+			LogicTestHelpers.StandOn(20, 2);
+			foreach (KeyCode key in new[] { KeyCode.Backspace, KeyCode.Escape })
+			{
+				LogicTestHelpers.Interact(5);
+				FUnit cutter = WorldTestHelpers.PlayerUnit();
+				float hitpoints = cutter.Hitpoints;
+				Assert.Single(CutterPanels());
+				FPanelBoltCutter panel = CutterPanels()[0];
+				Input.SimulateKeyPress(key);
+				EngineLoop.Step(5);
+				Assert.Equal(FPanelBoltCutter.Results.Fail, panel.Result);
+				Assert.Empty(CutterPanels());
+				Assert.False(FApp.HUD.PagePause.OnStage, key + " opened the pause page");
+				Assert.Equal(hitpoints - 10f, cutter.Hitpoints, 2);
+				Assert.Equal(FLogicChunkOpenable.eState.Closed, LogicTestHelpers.Chunk<FLogicChunkOpenable>("BoltGate").State);
+				EngineLoop.Step(30);
+			}
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// Job 49 (quit): Pause → Main Menu → Yes in the middle of a cut ends the world with the
+	// cutter's panel on it and leaves the main menu on top.
+	[Fact]
+	public void QuittingMidCutLeavesTheMainMenuOnTop()
+	{
+		LogicTestHelpers.LoadWorld("Logic");
+		try
+		{
+			LogicTestHelpers.StandOn(20, 2);
+			LogicTestHelpers.Interact(5);
+			Assert.Single(CutterPanels());
+			FPanelBoltCutter panel = CutterPanels()[0];
+			WorldTestHelpers.QuitToMainMenu();
+			Assert.False(panel.OnStage);
+			MenusTestUtil.AssertMainMenuOnTop();
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
 }

@@ -7,9 +7,11 @@ public class LogicPowerTests
 	// Job 43: the breaker's proto signals (Activated -> Rooms.Lab.PowerOn) power the room "Lab";
 	// its room-powered devices follow (FLogicChunkPowerable): the laser (FUnitAILaser2) lays a beam
 	// over the free tiles in front of it, the camera zone (FUnitAISecurityCameraZone2) starts
-	// throwing the player back out with a bubble, and the map trigger that waits for the powered
-	// room (FRequirementIsRoomPowered, FEffectSignal) opens the lab door. Switching the breaker off
-	// takes it all down again. Without power the camera lets the player through.
+	// throwing the player back out with a bubble, the gate in the doorway (a door outside the room,
+	// crossed along x, so it takes power from the room beside it) powers on, and the map trigger
+	// that waits for the powered room (FRequirementIsRoomPowered, FEffectSignal) opens the lab door.
+	// Switching the breaker off takes it all down again. Without power the camera lets the player
+	// through.
 	[Fact]
 	public void BreakerPowersTheLabsLaserCameraAndDoor()
 	{
@@ -18,7 +20,9 @@ public class LogicPowerTests
 		{
 			FUnit player = WorldTestHelpers.PlayerUnit();
 			FRoom lab = FApp.World.GetRoomByName("Lab");
+			FLogicChunkPowerable gate = LogicTestHelpers.Chunk<FLogicChunkPowerable>("LabGate");
 			Assert.False(lab.IsPowered());
+			Assert.Equal(FLogicChunkPowerable.eState.PoweredOff, gate.State);
 			Assert.Equal(0, LogicTestHelpers.CountUnits("LaserBeam"));
 			Assert.Equal(FLogicChunkOpenable.eState.Closed, LogicTestHelpers.Chunk<FLogicChunkOpenable>("LabDoor").State);
 			LogicTestHelpers.StandOn(9, 2);
@@ -29,6 +33,7 @@ public class LogicPowerTests
 			EngineLoop.Step(5);
 			Assert.True(lab.IsPowered());
 			Assert.Equal(FLogicChunkPowerable.eState.PoweredOn, LogicTestHelpers.Chunk<FLogicChunkPowerable>("LabLaser").State);
+			Assert.Equal(FLogicChunkPowerable.eState.PoweredOn, gate.State);
 			Assert.Equal(5, LogicTestHelpers.CountUnits("LaserBeam"));
 			foreach (FUnit unit in FApp.World.Units.Values)
 			{
@@ -49,6 +54,7 @@ public class LogicPowerTests
 			Assert.False(lab.IsPowered());
 			Assert.Equal(0, LogicTestHelpers.CountUnits("LaserBeam"));
 			Assert.Equal(FLogicChunkPowerable.eState.PoweredOff, LogicTestHelpers.Chunk<FLogicChunkPowerable>("LabCamera").State);
+			Assert.Equal(FLogicChunkPowerable.eState.PoweredOff, gate.State);
 		}
 		finally
 		{

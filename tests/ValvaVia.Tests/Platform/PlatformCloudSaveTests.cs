@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static PlatformTestUtil;
@@ -14,14 +13,6 @@ public class PlatformCloudSaveTests
 		return file.Load() && file.DataAsUTF8String.Contains(text);
 	}
 
-	/// <summary>Lets a pending autosave of the player data start and waits until it is written.</summary>
-	static void FinishPlayerDataSave()
-	{
-		EngineLoop.Step();
-		FSaveFile file = (FSaveFile)typeof(FPlayerData).GetField("mSaveFile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(FApp.PlayerData);
-		Assert.True(WaitFor(() => !file.SaveInProgess), "player data save did not finish");
-	}
-
 	/// <summary>
 	/// A Steam user's storage is Steam Remote Storage; with the cloud refusing, the player data is
 	/// saved to and reloaded from the local file. Signed out, saves go nowhere.
@@ -31,14 +22,14 @@ public class PlatformCloudSaveTests
 	{
 		int tipBefore = FApp.PlayerData.TipIndex;
 		int tip = tipBefore + 7;
-		FinishPlayerDataSave();
+		MenusTestUtil.WaitPlayerDataSaved();
 		try
 		{
 			FUserManager.RegisterSingleUser(new FPlatformSteamUser(1));
 			Assert.False(FSaveFile.PlatformSave.IsAvailable);
 			FApp.PlayerData.TipIndex = tip;
 			FApp.PlayerData.RealSave();
-			Assert.True(WaitFor(() => LocalPlayerDataHas("<TipIndex>" + tip + "</TipIndex>")), "player data not in the local file");
+			Assert.True(MenusTestUtil.WaitReal(() => LocalPlayerDataHas("<TipIndex>" + tip + "</TipIndex>")), "player data not in the local file");
 
 			FApp.PlayerData.TipIndex = tipBefore;
 			FUserManager.RegisterSingleUser(new FPlatformSteamUser(2));
@@ -59,7 +50,7 @@ public class PlatformCloudSaveTests
 			FSaveFile.PlatformSave = null;
 			FApp.PlayerData.TipIndex = tipBefore;
 			FApp.PlayerData.RealSave();
-			Assert.True(WaitFor(() => LocalPlayerDataHas("<TipIndex>" + tipBefore + "</TipIndex>")));
+			Assert.True(MenusTestUtil.WaitReal(() => LocalPlayerDataHas("<TipIndex>" + tipBefore + "</TipIndex>")));
 		}
 	}
 }
