@@ -1,5 +1,4 @@
 using System.IO;
-using UnityEngine;
 using Xunit;
 using static PlatformTestUtil;
 
@@ -29,7 +28,8 @@ public class PlatformCloudSaveTests
 			Assert.False(FSaveFile.PlatformSave.IsAvailable);
 			FApp.PlayerData.TipIndex = tip;
 			FApp.PlayerData.RealSave();
-			Assert.True(MenusTestUtil.WaitReal(() => LocalPlayerDataHas("<TipIndex>" + tip + "</TipIndex>")), "player data not in the local file");
+			MenusTestUtil.WaitPlayerDataSaved();
+			Assert.True(LocalPlayerDataHas("<TipIndex>" + tip + "</TipIndex>"), "player data not in the local file");
 
 			FApp.PlayerData.TipIndex = tipBefore;
 			FUserManager.RegisterSingleUser(new FPlatformSteamUser(2));
@@ -50,7 +50,8 @@ public class PlatformCloudSaveTests
 			FSaveFile.PlatformSave = null;
 			FApp.PlayerData.TipIndex = tipBefore;
 			FApp.PlayerData.RealSave();
-			Assert.True(MenusTestUtil.WaitReal(() => LocalPlayerDataHas("<TipIndex>" + tipBefore + "</TipIndex>")));
+			MenusTestUtil.WaitPlayerDataSaved();
+			Assert.True(LocalPlayerDataHas("<TipIndex>" + tipBefore + "</TipIndex>"));
 		}
 	}
 }
