@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -60,7 +61,7 @@ public class PartyNewGamePlusTests
 			// An NG+ save exists (saves are written on their own threads, so the main menu may have
 			// checked the slots before it was there: the check is made again): Continue asks which
 			// slot to play.
-			Assert.True(MenusTestUtil.WaitReal(() => FFateSaveGameManager.CurrentGameExists(true)), "no NG+ save");
+			Assert.True(MenusTestUtil.WaitReal(() => FFateSaveGameManager.mSaveFiles.Values.All(f => !f.SaveInProgess) && FFateSaveGameManager.CurrentGameExists(true)), "no NG+ save");
 			FFateSaveGameManager.RefreshSaveDataState();
 			FApp.HUD.PageMainMenu.CheckPlayButtonState();
 			WorldTestHelpers.Click(MenuButton("mContinueButton"));
