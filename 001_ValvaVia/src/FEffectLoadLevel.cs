@@ -18,15 +18,15 @@ public class FEffectLoadLevel : FEffect<FContext>
     public override bool LoadXml(XmlElement root)
     {
 	    Level = root.GetAttrib("Level", Level);
-        // The map check's result is discarded. A missing map does not fail the load.
+        bool levelExists = true;
         if (string.IsNullOrEmpty(Level) == false)
         {
-            FSim.DoesSimMapExist(Level);
+            levelExists = FSim.DoesSimMapExist(Level);
         }
         SpawnZone = root.GetAttrib("SpawnZone", SpawnZone);
         AllowSaveAfterLoad = root.GetAttrib("AllowSaveAfterLoad", AllowSaveAfterLoad);
 
-        return true;
+        return levelExists;
     }
 
     protected override void DeepCopyData(FEffect<FContext> effect)

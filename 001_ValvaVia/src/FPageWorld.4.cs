@@ -481,11 +481,11 @@ public partial class FPageWorld : FUIPage
 
         mDragStartedOnEnemyID = -1;
 
-        // Mouse button state is read straight from Unity's Input rather than from the touch. A
-        // touch with no mouse button down this frame skips the whole combat and ground-command
-        // block and ends at StopTap.
-        bool rightClick = Input.GetMouseButtonDown(1);
-        bool leftClick = Input.GetMouseButtonDown(0);
+        // The mouse button is read from the touch, which is routed a frame after its press. A
+        // touch with no mouse button skips the whole combat and ground-command block and ends at
+        // StopTap.
+        bool rightClick = touch.ButtonID == 1;
+        bool leftClick = touch.ButtonID == 0;
 
         Vector3 position = touch.RawPosition;
         // These three fields are written again by StartTap just below. StartTap also increments

@@ -997,7 +997,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 
     public override void SetSimPosition(Vector3 p)
     {
-        base.SetSimPosition(p);
+        SetSimPosition(p, false);
     }
 
     public void SetSimPosition(Vector3 p, bool setLeashPosition, bool force=false)

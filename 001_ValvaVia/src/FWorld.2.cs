@@ -462,7 +462,7 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
                 FApp.PlayerMeta.UnlockAllPlayerCharacters(w.CreateContext());
             }
             w.mFirstUpdate = true;
-            w.WorldName = worldName;
+            w.WorldName = worldToUse.Name;
             w.MapFile = worldToUse.MapFile;
             FInputManager.Instance.RegisterInputHandler(w);
 

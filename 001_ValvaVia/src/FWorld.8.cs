@@ -97,7 +97,9 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
 
 	/// <summary>
 	/// The tile must be open terrain with no obstructing unit on it. The unit itself, the target
-	/// unit and units matching ignoreUnitPredicate never block.
+	/// unit and units matching ignoreUnitPredicate never block; nor, as in the unit's path search
+	/// (FUnitActionMove.GetIgnoreUnits), do the main units, unless the unit is a mob or an escort
+	/// outside the player's control.
 	/// </summary>
 	public bool CheckTilePassability(FPoint2 tilePos, FUnit unit, FUnit targetUnit, Predicate<FUnit> ignoreUnitPredicate)
 	{
@@ -106,10 +108,11 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
 			return false;
 		}
 
+		bool ignoreMainUnits = unit != null && !unit.IsTag(FSimTagManager.MobTagID) && (unit.IsAPlayerControlUnit() || !unit.IsTag(FSimTagManager.EscortUnitTagID));
 		List<FUnit> units = GetTile(tilePos).Units;
 		for (int i = 0; i < units.Count; i++)
 		{
-			if (IsUnitBlockingFor(units[i], unit, targetUnit, ignoreUnitPredicate))
+			if (IsUnitBlockingFor(units[i], unit, targetUnit, ignoreUnitPredicate) && !(ignoreMainUnits && mMainUnits.Contains(units[i])))
 			{
 				return false;
 			}

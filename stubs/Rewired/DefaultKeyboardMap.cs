@@ -14,7 +14,7 @@ namespace Rewired
 			"PageWorld|WalkVert|W UpArrow|S DownArrow",
 			"PageWorld|Interact|E Return",
 			"PageWorld|Special|Q",
-			"PageWorld|Block|Space Mouse1",
+			"PageWorld|Block|Space",
 			"PageWorld|Spell1|Alpha1",
 			"PageWorld|Spell2|Alpha2",
 			"PageWorld|Spell3|Alpha3",

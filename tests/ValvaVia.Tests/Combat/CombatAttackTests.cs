@@ -29,8 +29,8 @@ public class CombatAttackTests
 	}
 
 	// Job 33: holding the Block key (Space) while the thug closes in puts up a block: its cut does
-	// no harm and is answered with a punch (the block spell); once the key is let go, cuts hurt
-	// again.
+	// no harm and is answered with a punch (the block spell); once the key is let go, a cut lands
+	// its full damage again (5 and 4 of bleeding at once).
 	[Fact]
 	public void BlockKeyTurnsACutIntoACounterPunch()
 	{
@@ -51,7 +51,8 @@ public class CombatAttackTests
 			Input.SimulateKeyUp(KeyCode.Space);
 			EngineLoop.Step(5);
 			Assert.Null(player.GetFirstControlAction() as FUnitActionBlock);
-			Assert.True(EngineLoop.RunUntil(() => player.Hitpoints < 100f, 200), "the thug's cut did not hurt after the block");
+			float before = player.Hitpoints;
+			Assert.True(EngineLoop.RunUntil(() => { float cut = before - player.Hitpoints; before = player.Hitpoints; return cut >= 9f; }, 200), "no full cut after the block: " + player.Hitpoints);
 		}
 		finally
 		{

@@ -6,8 +6,8 @@ public class CombatBuddyTests
 {
 	// Job 32: the buddy (Joyce, FUnitAIBuddy) follows the player; after the BuddyStay key (B) she
 	// stays where she is, after BuddyFollow (N) she catches up again. The BuddySpecial key (V)
-	// sends her to land her haymaker on the nearest mob, for one of her energy; BuddySwap (G)
-	// trades places with her.
+	// sends her to land her haymaker on the nearest mob, for one of her energy, past the player
+	// standing in her way on the row z = 2; BuddySwap (G) trades places with her.
 	[Fact]
 	public void BuddyFollowsStaysSwingsAndSwapsOnCommand()
 	{
@@ -22,7 +22,7 @@ public class CombatBuddyTests
 			CombatTestUtil.Press(KeyCode.B);
 			Assert.Equal(FWorld.BuddyModes.Stay, FApp.World.BuddyMode);
 			Vector3 stayed = buddy.SimPosition;
-			Assert.True(CombatTestUtil.WalkTo(new Vector3(6f, 0f, 1f), 0.3f), "could not walk away");
+			Assert.True(CombatTestUtil.WalkTo(new Vector3(6.5f, 0f, 2.5f), 0.3f), "could not walk away");
 			CombatTestUtil.RunSeconds(2f);
 			Assert.True(Vector3.Distance(stayed, buddy.SimPosition) < 0.1f, "the buddy did not stay: " + buddy.SimPosition);
 
@@ -32,6 +32,7 @@ public class CombatBuddyTests
 
 			FUnit thug = CombatTestUtil.Unit("Thug1");
 			Assert.Equal(1, buddy.Energy);
+			Assert.True(buddy.TilePosition.z == 2 && buddy.TilePosition.x < player.TilePosition.x, "the player is not in the buddy's way: " + buddy.TilePosition);
 			CombatTestUtil.Press(KeyCode.V);
 			Assert.True(EngineLoop.RunUntil(() => thug.Hitpoints < 20f, 600), "the buddy did not swing at the thug");
 			Assert.Equal(0, buddy.Energy);

@@ -4,8 +4,9 @@ using Xunit;
 [Collection("Game")]
 public class ScriptLoadTests
 {
-	// Job J (console Load): typed in the console from the main menu, "Load Start" loads the Start
-	// map; a map name that no world holds is reported and loads nothing.
+	// Job J (console Load): typed in the console from the main menu, "Load combat" loads the Combat
+	// map, matched in any case, under the world's own name and with its level objects (the thug);
+	// a map name that no world holds is reported and loads nothing.
 	[Fact]
 	public void ConsoleLoadStartsTheNamedMap()
 	{
@@ -17,8 +18,11 @@ public class ScriptLoadTests
 			Assert.Null(FApp.World);
 			Assert.Same(FApp.HUD.PageMainMenu, FApp.HUD.TopPage);
 
-			ScriptTestUtil.LoadMap("Start");
-			Assert.Equal(new FPoint2(3, 2), WorldTestHelpers.PlayerUnit().TilePosition);
+			ScriptTestUtil.TypeInConsole("Load combat");
+			WorldTestHelpers.WaitForWorld();
+			Assert.Equal("Combat", FApp.World.WorldName);
+			Assert.NotNull(FApp.World.GetUnitByUniqueName("Thug1"));
+			Assert.Equal(new FPoint2(2, 2), WorldTestHelpers.PlayerUnit().TilePosition);
 		}
 		finally
 		{
