@@ -58,12 +58,10 @@ public class PartyNewGamePlusTests
 			Assert.True(EngineLoop.RunUntil(() => FApp.World == null && FApp.HUD.TopPage == FApp.HUD.PageMainMenu, 1200), "did not quit to the main menu");
 			EngineLoop.Step(30);
 
-			// An NG+ save exists (saves are written on their own threads, so the main menu may have
-			// checked the slots before it was there: the check is made again): Continue asks which
-			// slot to play.
+			// An NG+ save exists (saves are written on their own threads: the slots are read once
+			// the writing is done): Continue asks which slot to play.
 			Assert.True(MenusTestUtil.WaitReal(() => FFateSaveGameManager.mSaveFiles.Values.All(f => !f.SaveInProgess) && FFateSaveGameManager.CurrentGameExists(true)), "no NG+ save");
 			FFateSaveGameManager.RefreshSaveDataState();
-			FApp.HUD.PageMainMenu.CheckPlayButtonState();
 			WorldTestHelpers.Click(MenuButton("mContinueButton"));
 			FPageSaveSlotChooser slots = FApp.HUD.PageSaveSlotChooser;
 			Assert.True(EngineLoop.RunUntil(() => slots.OnStage, 120), "no save slot chooser");
