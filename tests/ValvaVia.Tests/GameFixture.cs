@@ -130,6 +130,15 @@ public class GameFixture : IDisposable
 		FApp.PlayerData.PreLoad();
 		FApp.PlayerMeta = new FPlayerMeta();
 		Set("mInitPercentage", 10f);
+		if (FConfig.LogFileOn)
+		{
+			FLog.Init("Fate.txt", 3);
+			FLog.FinalLog("//===================================");
+			FLog.FinalLog("//  " + DateTime.Now);
+			FLog.FinalLog("//  Version: " + FVersionInfo.GetVersionString());
+			FLog.FinalLog("//  SName: " + FConfig.MetaServerName);
+			FLog.FinalLog("//===================================");
+		}
 		QualitySettings.GetQualityLevel();
 		FPerformanceManager.SafetyUpadeMipLevel();
 		FUtil.GetClipCursor(ref FApp.OriginalCursorLimits);

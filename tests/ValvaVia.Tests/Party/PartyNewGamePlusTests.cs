@@ -54,13 +54,17 @@ public class PartyNewGamePlusTests
 			EngineLoop.Step(200);
 			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(gameOver, "mQuitButton"));
 			Assert.True(EngineLoop.RunUntil(() => FApp.HUD.TopPage is FPageOkDialog, 120), "no quit question");
-			WorldTestHelpers.AnswerTopDialog(true);
+			EngineLoop.Step(30);
+			WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(FApp.HUD.TopPage, "mButton0"));
+			// Yes saves the NG+ game on its own thread, then quits. The game's frames take wall-clock
+			// time, so the save is done before the quit's load screen ends; the stand-in's frames
+			// take none, so no frame runs until the save threads are done.
+			WorldTestHelpers.WaitForSaveThreads();
 			Assert.True(EngineLoop.RunUntil(() => FApp.World == null && FApp.HUD.TopPage == FApp.HUD.PageMainMenu, 1200), "did not quit to the main menu");
 			EngineLoop.Step(30);
 
-			// An NG+ save exists (saves are written on their own threads: the slots are read once
-			// the writing is done): Continue asks which slot to play.
-			Assert.True(MenusTestUtil.WaitReal(() => FFateSaveGameManager.mSaveFiles.Values.All(f => !f.SaveInProgess) && FFateSaveGameManager.CurrentGameExists(true)), "no NG+ save");
+			// An NG+ save exists: Continue asks which slot to play.
+			Assert.True(FFateSaveGameManager.CurrentGameExists(true), "no NG+ save");
 			FFateSaveGameManager.RefreshSaveDataState();
 			WorldTestHelpers.Click(MenuButton("mContinueButton"));
 			FPageSaveSlotChooser slots = FApp.HUD.PageSaveSlotChooser;

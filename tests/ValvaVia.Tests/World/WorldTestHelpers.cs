@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -57,6 +58,20 @@ public static class WorldTestHelpers
 		EngineLoop.Step(30);
 		Click(Field<FUIButton>(dialog, yes ? "mButton0" : "mButton1"));
 		Assert.True(EngineLoop.RunUntil(() => !dialog.OnStage, 120), "the dialog did not close");
+	}
+
+	/// <summary>
+	/// Waits, running no frame, until no save written on its own thread is in progress
+	/// (FFateSaveGameManager.mSaveFiles, as FApp waits on them).
+	/// </summary>
+	public static void WaitForSaveThreads()
+	{
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		while (FFateSaveGameManager.mSaveFiles.Values.Any(f => f.SaveInProgess))
+		{
+			Assert.True(watch.Elapsed.TotalSeconds < 20, "the save threads did not end");
+			System.Threading.Thread.Sleep(1);
+		}
 	}
 
 	/// <summary>
@@ -128,6 +143,8 @@ public static class WorldTestHelpers
 		// FApp.QuitGame ignores a second quit within 3 s of game time of the last one.
 		float debounce = (float)typeof(FApp).GetField("mQuitGameDebounce", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		Assert.True(EngineLoop.RunUntil(() => Time.time > debounce, 600));
+		// A save begun on a thread before the quit (a new game's first save, an autosave) ends first.
+		WaitForSaveThreads();
 		Click(Field<FUIButton>(FApp.HUD.PagePause, "mMainMenuButton"));
 		Assert.True(EngineLoop.RunUntil(() => FApp.HUD.TopPage is FPageOkDialog, 120), "the quit dialog did not open");
 		AnswerTopDialog(true);
