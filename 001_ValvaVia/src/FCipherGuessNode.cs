@@ -87,12 +87,14 @@ public class FCipherGuessNode : FNode
     {
         base.HandleAddedToStage();
         Futile.Instance.AddSignalUpdate(this.HandleUpdate);
+        FInputManager.AddOnInputModeChanged(this.OnInputModeChanged);
     }
 
     public override void HandleRemovedFromStage()
     {
         base.HandleRemovedFromStage();
         Futile.Instance.RemoveSignalUpdate(this.HandleUpdate);
+        FInputManager.RemoveOnInputModeChanged(this.OnInputModeChanged);
     }
 
     protected override void HandleUpdate()

@@ -2,7 +2,8 @@
 // table. Each row: map category | action name | keys for the button or the positive side |
 // keys for the negative side (axes only). Key names are UnityEngine.KeyCode names; Mouse0..Mouse6
 // are mouse buttons. Escape is never bound: the game reads it itself as its back and pause key
-// (binding it too would toggle the pause menu twice).
+// (binding it too would toggle the pause menu twice). Nor is Return in the world: the dialogs that
+// Interact opens read it themselves as Yes, and would take the same key-down.
 namespace Rewired
 {
 	internal static class DefaultKeyboardMap
@@ -12,7 +13,7 @@ namespace Rewired
 			// In the world: move, act, spells, menus.
 			"PageWorld|WalkHoriz|D RightArrow|A LeftArrow",
 			"PageWorld|WalkVert|W UpArrow|S DownArrow",
-			"PageWorld|Interact|E Return",
+			"PageWorld|Interact|E",
 			"PageWorld|Special|Q",
 			"PageWorld|Block|Space",
 			"PageWorld|Spell1|Alpha1",

@@ -33,10 +33,30 @@ public class LogicMinigameTests
 		EngineLoop.Step(5);
 	}
 
+	/// <summary>
+	/// Enters a guess into the cipher's current row with the mouse: clicks each blank's up arrow
+	/// until it shows its symbol, then clicks Submit.
+	/// </summary>
+	static void ClickCipherGuess(FCipherGuessNode row, List<int> blanks, List<char> symbols)
+	{
+		List<FCipherGuessInput> inputs = WorldTestHelpers.Field<List<FCipherGuessInput>>(row, "mGuesses");
+		foreach (int b in blanks)
+		{
+			for (int k = 0; k <= FPanelCipherMinigame.cSymbols.Length && inputs[b].CurrentGuess != symbols[b]; k++)
+			{
+				WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(inputs[b], "mUpArrow"));
+			}
+			Assert.Equal(symbols[b], inputs[b].CurrentGuess);
+		}
+		WorldTestHelpers.Click(WorldTestHelpers.Field<FUIButton>(row, "mSubmitButton"));
+		EngineLoop.Step(5);
+	}
+
 	// Job 47: the cipher door's prompt (FPromptBoolCipher) opens the cipher minigame
 	// (FPageWorld.ShowCipherMinigame -> FPanelCipherMinigame). Three wrong guesses fail it: the
 	// panel closes, the door stays shut and can be tried again; the right symbols in the blanks
-	// (FCipherGuessNode / FCipherGuessInput, scored by FCipherGuessResult) open the door.
+	// (FCipherGuessNode / FCipherGuessInput, scored by FCipherGuessResult) open the door. The
+	// second guess is entered with the mouse after the keys entered the first.
 	[Fact]
 	public void CipherOpensTheDoorOnlyWhenSolved()
 	{
@@ -74,7 +94,14 @@ public class LogicMinigameTests
 			List<FCipherGuessNode> rows = WorldTestHelpers.Field<List<FCipherGuessNode>>(panel, "mEntries");
 			for (int i = 0; i < 3; i++)
 			{
-				EnterCipherGuess(panel, wrong);
+				if (i == 1)
+				{
+					ClickCipherGuess(rows[i], blanks, wrong);
+				}
+				else
+				{
+					EnterCipherGuess(panel, wrong);
+				}
 				Assert.Equal("0-0-2", WorldTestHelpers.Field<FLabel>(WorldTestHelpers.Field<FCipherGuessResult>(rows[i], "mGuessResult"), "mTempLabel").Text);
 			}
 			Assert.False(panel.OnStage, "the cipher stayed up after the last guess");
