@@ -13,11 +13,15 @@ public class ChapterTitleAlphaSetter : MonoBehaviour
     public float Alpha { get; set; }
     public float WhiteAlpha { get; set; }
 
-    // Use this for initialization
-    void Start()
+    void Awake()
     {
         Alpha = 1.0f;
         WhiteAlpha = 1.0f;
+    }
+
+    // Use this for initialization
+    void Start()
+    {
         mMaterial = GetComponent<MeshRenderer>().material;
     }
 
