@@ -62,8 +62,9 @@ public static class FAchievementManager
     }
     catch (Exception)
     {
-      // Any exception leaves mInitialized false, so a later Init reloads and may add achievements
-      // that are already loaded.
+      // Any exception leaves mInitialized false and discards the partial load, so a later Init
+      // reloads from an empty set.
+      mAchievements.Clear();
       return;
     }
 
