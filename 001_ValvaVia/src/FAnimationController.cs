@@ -368,12 +368,12 @@ public class FAnimationController : IAnim2DTagResponder, ISaveRef
 	}
 
 	/// <summary>
-	/// Returns early unless section 0 is playing. The queue branch below also needs !IsAnimating(),
-	/// so as written it never runs from here.
+	/// Returns early unless section 0 is playing or an animation is queued. A queued animation
+	/// starts once section 0 has stopped playing.
 	/// </summary>
 	public void Update(float deltaTime)
 	{
-		if (Animators == null || Animators.Length == 0 || !Animators[0].Playing)
+		if (Animators == null || Animators.Length == 0 || (!Animators[0].Playing && mAnimQueue.Count == 0))
 		{
 			return;
 		}
