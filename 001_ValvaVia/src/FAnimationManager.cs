@@ -86,7 +86,7 @@ public static class FAnimationManager
 	/// </summary>
 	public static void ClearLeastUsedUnits()
 	{
-		List<KeyValuePair<string, int>> list = mUnitUsages.OrderBy((KeyValuePair<string, int> u) => u.Value).ToList();
+		List<KeyValuePair<string, int>> list = mAnimations.Keys.Select((string k) => new KeyValuePair<string, int>(k, mUnitUsages.ContainsKey(k) ? mUnitUsages[k] : 0)).OrderBy((KeyValuePair<string, int> u) => u.Value).ToList();
 		while (mAnimations.Count > 20)
 		{
 			string key = list.ElementAt(0).Key;
