@@ -50,8 +50,8 @@ public class FAudioHelper : MonoBehaviour
 
     /// <summary>
     /// After the delay, the source is started only if restarting is requested or it is not already
-    /// playing. Volume then rises from 0 toward targetVolume. The loop ends before t reaches 0, so
-    /// the last frame sets the volume just below the target.
+    /// playing. Volume then rises from 0 toward targetVolume. Once the loop ends, the volume is
+    /// set to the target.
     /// </summary>
     protected IEnumerator DoFadeIn(float targetVolume, float fadeTime, float startDelayTime, bool restartTrackIfPlaying)
     {
@@ -83,6 +83,8 @@ public class FAudioHelper : MonoBehaviour
             fadeTimeRemaining -= Time.deltaTime;
             yield return null;
         }
+
+        GetComponent<AudioSource>().volume = targetVolume;
     }
 
     /// <summary>
