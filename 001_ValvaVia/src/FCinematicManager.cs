@@ -295,7 +295,7 @@ public class FCinematicManager
 
 	protected void CheckCinematicEntries()
 	{
-		if (mCinematicEntries == null || mPendingPlayableAsset == null || mPendingPlayableAsset.Count == 0)
+		if (mCinematicEntries == null || mPendingPlayableAsset == null)
 			return;
 
 		if (!CanEnterCinematicNow())
