@@ -46,13 +46,15 @@ public static class FCircle
             else if (t1 >= 0)
             {
                 intersects[0] = rayStart + d * t1;
+                return 1;
             }
             else if (t2 >= 0)
             {
                 intersects[0] = rayStart + d * t2;
+                return 1;
             }
-            // Also reached when both t are negative, so 1 can be returned with no point written.
-            return 1;
+            // Reached when both t are negative or NaN, so no point is written.
+            return 0;
         }
     }
 
