@@ -51,5 +51,6 @@ public class FColorSetter : MonoBehaviour
 			// The last step can overshoot 1, which Color.Lerp clamps to the target.
 			gameObject.SetColorRecursive(Color.Lerp(startColor, mColor, time / TweenTime));
 		}
+		gameObject.SetColorRecursive(mColor);
 	}
 }
