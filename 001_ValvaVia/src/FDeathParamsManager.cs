@@ -54,11 +54,11 @@ public class FDeathParamsManager
       if (items == null)
         items = new FDeathParams(new_id);
 
-      if (items.LoadXml(item))
+      if (items.LoadXml(item) && items.Name != null && !mDeathParamsByName.ContainsKey(items.Name))
       {
         mDeathParamsByID.Add(items);
-        // Dictionary.Add throws on a duplicate Name. Items with no Name attribute have a null
-        // Name, which would also make Add throw.
+        // Items with a duplicate Name, or with no Name attribute (a null Name), are skipped
+        // before either table is changed.
         mDeathParamsByName.Add(items.Name, items);
       }
     }
