@@ -68,6 +68,10 @@ public class FEffectGrantItem : FEffect<FContext>
         // the recipient to the source, so the two units swap roles.
         if (quantityToGrant < 0 && UseSourceQuantity)
         {
+            if (context.Source == null)
+            {
+                return false;
+            }
             quantityToGrant = context.Source.Quantity;
             target = context.Target;
         }
@@ -78,8 +82,8 @@ public class FEffectGrantItem : FEffect<FContext>
         }
 
         // target can still be null here, because the validation only requires one of Source or
-        // Target. The Inventory check does not cover a null unit.
-        if (target.Inventory == null)
+        // Target. The check below covers a null unit as well as a missing Inventory.
+        if (target == null || target.Inventory == null)
         {
             return false;
         }
