@@ -18,6 +18,11 @@ public class FEffectRevealRoom : FEffect<FContext>
 
     public override bool LoadXml(XmlElement root)
     {
+        if (!base.LoadXml( root ))
+        {
+            return false;
+        }
+
         RoomName = root.GetAttrib( "RoomName", RoomName );
 
         return true;
