@@ -14,6 +14,9 @@ public class FEffectSaveGame : FEffect<FContext>
 
     public override bool LoadXml( XmlElement root )
     {
+        if( !base.LoadXml( root ) )
+            return false;
+
         ShowIcon = root.GetAttrib( "ShowIcon", ShowIcon );
         return true;
     }
