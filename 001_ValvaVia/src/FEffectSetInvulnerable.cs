@@ -44,6 +44,7 @@ public class FEffectSetInvulnerable : FEffect<FContext>
         base.DeepCopyData(effect);
         FEffectSetInvulnerable casted = (FEffectSetInvulnerable)effect;
         casted.Value = Value;
+        casted.Restore = Restore;
     }
 
     public override bool Apply(FContext context)
