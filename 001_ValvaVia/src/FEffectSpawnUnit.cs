@@ -229,8 +229,8 @@ public class FEffectSpawnUnit : FEffect<FContext>
         if (moveTarget == null) { return true; }
         #endregion
 
-        // A null command from DoMove counts as failure.
-        if (unit.DoMove(world.GetAndIncrementNextCommandID(), moveTarget, moveTarget.SimPosition, 0.0f, moveParams) == null) { return false; }
+        // A unit that was not created, or a null command from DoMove, counts as failure.
+        if (unit == null || unit.DoMove(world.GetAndIncrementNextCommandID(), moveTarget, moveTarget.SimPosition, 0.0f, moveParams) == null) { return false; }
 
         return true;
     }
