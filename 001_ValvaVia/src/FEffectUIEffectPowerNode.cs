@@ -52,6 +52,8 @@ public class FEffectUIEffectPowerNode : FEffect<FContext>
         FEffectUIEffectPowerNode castEffect = (FEffectUIEffectPowerNode)effect;
         castEffect.UIEffect = this.UIEffect;
         castEffect.PowerNode = this.PowerNode;
+        castEffect.mEffect = this.mEffect;
+        castEffect.mIndex = this.mIndex;
     }
 
     public override bool Apply(FContext context)
