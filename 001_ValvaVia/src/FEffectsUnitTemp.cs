@@ -893,7 +893,7 @@ public class FEffectEndRandomEncounter : FEffect<FContext>
 		{
 			FApp.HUD.ShowWorldMap(true, FPageWorldMap.eState.Selection);
 		}
-		else
+		else if (FApp.HUD != null)
 		{
 			FApp.HUD.ShowWorldMap(true, FPageWorldMap.eState.TravelAfterEncounter);
 		}
@@ -966,7 +966,7 @@ public class FEffectFloatUnit : FEffectAdjustProperty<float, FUnit>
 
 	public static bool GetValueFromString(string str, out float val)
 	{
-		if (!float.TryParse(str, out val)) { return false; }
+		if (!FParse.TryParseFloat(str, out val, 0.0f)) { return false; }
 		return true;
 	}
 
