@@ -103,10 +103,8 @@ public class FFateSaveGameCampaign : FFateSaveGameSection, ISaveRef
         if (unit == null)
             return;
 
-        // Subtracting the step delta again goes one step further back than PreviousTilePosition.
-        // Example: previous (4,5) and current (5,5) give a delta of (1,0), so (3,5) is stored.
-        FPoint2 delta = unit.TilePosition - unit.PreviousTilePosition;
-        CurrentTilePosition = unit.PreviousTilePosition - delta;
+        // PreviousTilePosition is the penultimate tile, one step back from TilePosition.
+        CurrentTilePosition = unit.PreviousTilePosition;
 
         // Other manager stuff -- separate from World because conceptually its shared between levels
 
@@ -183,8 +181,8 @@ public class FFateSaveGameCampaign : FFateSaveGameSection, ISaveRef
 
     /// <summary>
     /// Worlds and triggers are copied entry by entry, but the conversation and cinematic sets are
-    /// the same instances, so changing one changes the copy too. WorldsToPartiallyReset is not
-    /// copied, so the copy starts with an empty set.
+    /// the same instances, so changing one changes the copy too. WorldsToPartiallyReset is copied
+    /// into a new set.
     /// </summary>
     public FFateSaveGameCampaign DeepCopy()
     {
@@ -195,6 +193,7 @@ public class FFateSaveGameCampaign : FFateSaveGameSection, ISaveRef
         result.CurrentDoorZoneName = this.CurrentDoorZoneName;
         result.CurrentRoomZoneName = this.CurrentRoomZoneName;
         result.CurrentTilePosition = this.CurrentTilePosition;
+        result.WorldsToPartiallyReset = new HashSet<string>(this.WorldsToPartiallyReset);
 
         result.ConversationLineExecutes = this.ConversationLineExecutes;
         result.CinematicScenesPlayed = this.CinematicScenesPlayed;
