@@ -311,8 +311,8 @@ public class FFateSaveGameManager
         DefaultFilename = filename;
 
         CurrentFilename = filename;
-        // The loaded game is not kept in CurrentGame here.
-        if (LoadGame(filename, ngp) != null)
+        // The loaded game is kept in CurrentGame, with its play time restored.
+        if (LoadCurrentGame(-1, ngp))
         {
             if(FApp.PlayerMeta != null)
             {
