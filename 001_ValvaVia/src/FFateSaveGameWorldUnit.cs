@@ -130,12 +130,11 @@ public class FFateSaveGameWorldUnit : FFateSaveGameSection, ISaveRef
             else
             {
                 string legacyAIState = unit.AI.GetState();
-                if (legacyAIState == null)
+                if (legacyAIState != null)
                 {
-                    // Returning here skips copying the unit's triggers as well.
-                    return;
+                    // A null state leaves LegacyAIState unset; the unit's triggers are still copied.
+                    this.LegacyAIState = legacyAIState;
                 }
-                this.LegacyAIState = legacyAIState;
             }
         }
 
