@@ -167,6 +167,8 @@ public class FFontMesh : MonoBehaviour
             };
             Vector3 vector = Vector3.zero;
             gameObject.transform.localPosition = vector;
+            gameObject.transform.localRotation = Quaternion.identity;
+            gameObject.transform.localScale = Vector3.one;
             // Lines take this object's layer so the same cameras render them.
             gameObject.layer = base.gameObject.layer;
             FFontMeshTextLine ffontMeshTextLine = FUtil.GetOrCreateComponent<FFontMeshTextLine>(gameObject);
