@@ -24,8 +24,13 @@ public class FFontMeshTextLine : MonoBehaviour
         }
         this.mMeshFilter.sharedMesh = this.mMesh;
         this.mMesh.Clear();
-        // Each non-empty group overwrites the material and mesh, so with several groups only the
-        // last one remains visible.
+        // Each non-empty group becomes its own submesh with its own material, so every group stays
+        // visible.
+        List<Vector3> allVertices = new List<Vector3>();
+        List<Vector2> allUvs = new List<Vector2>();
+        List<Color> allColors = new List<Color>();
+        List<int[]> allTriangles = new List<int[]>();
+        List<Material> materials = new List<Material>();
         for (int i = 0; i < line.LetterQuadGroups.Count; i++)
         {
             FLetterQuadGroup fletterQuadGroup = line.LetterQuadGroups[i];
@@ -38,7 +43,7 @@ public class FFontMeshTextLine : MonoBehaviour
                 // A new material is created on every rebuild.
                 Material material = new Material(Shader.Find("DordeLin/BXPUnlitAlphaVertexColor"));
                 material.mainTexture = atlas.Texture;
-                this.mMeshRenderer.material = material;
+                materials.Add(material);
                 // Four vertices per letter quad: 3 letters need 12 vertices.
                 int num2 = num * 4;
                 Vector3[] array = new Vector3[num2];
@@ -69,23 +74,33 @@ public class FFontMeshTextLine : MonoBehaviour
                     num6 += 4;
                 }
                 List<int> list = new List<int>();
+                int baseIndex = allVertices.Count;
                 // Two triangles per quad, (0,1,2) and (0,2,3), following the corner order written
                 // above.
                 for (int k = 0; k < num; k++)
                 {
-                    list.Add(k * 4);
-                    list.Add(k * 4 + 1);
-                    list.Add(k * 4 + 2);
-                    list.Add(k * 4);
-                    list.Add(k * 4 + 2);
-                    list.Add(k * 4 + 3);
+                    list.Add(baseIndex + k * 4);
+                    list.Add(baseIndex + k * 4 + 1);
+                    list.Add(baseIndex + k * 4 + 2);
+                    list.Add(baseIndex + k * 4);
+                    list.Add(baseIndex + k * 4 + 2);
+                    list.Add(baseIndex + k * 4 + 3);
                 }
-                // Vertices are assigned before triangles so the indices are in range when set.
-                this.mMesh.vertices = array;
-                this.mMesh.colors = array3;
-                this.mMesh.uv = array2;
-                this.mMesh.SetTriangles(list.ToArray(), 0);
+                allVertices.AddRange(array);
+                allColors.AddRange(array3);
+                allUvs.AddRange(array2);
+                allTriangles.Add(list.ToArray());
             }
         }
+        // Vertices are assigned before triangles so the indices are in range when set.
+        this.mMesh.vertices = allVertices.ToArray();
+        this.mMesh.colors = allColors.ToArray();
+        this.mMesh.uv = allUvs.ToArray();
+        this.mMesh.subMeshCount = allTriangles.Count;
+        for (int s = 0; s < allTriangles.Count; s++)
+        {
+            this.mMesh.SetTriangles(allTriangles[s], s);
+        }
+        this.mMeshRenderer.materials = materials.ToArray();
     }
 }

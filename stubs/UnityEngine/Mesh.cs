@@ -13,6 +13,7 @@ namespace UnityEngine
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public Vector2[] uv2 { get; set; } = new Vector2[0];
 		public Color[] colors { get; set; } = new Color[0];
+		public int subMeshCount { get; set; } = 1;
 
 		public int[] triangles
 		{
