@@ -56,8 +56,7 @@ public partial class FGOTreeManager
 			return;
 		}
 		// If the recipe throws, every exception is swallowed and nothing is merged.
-		// mEnumerationMode then stays true, and later Build calls return null until another
-		// enumeration finishes normally.
+		// mEnumerationMode is then switched off again, so later Build calls still work.
 		try
 		{
 			mEnumeratedPrefabs.Clear();
@@ -76,6 +75,10 @@ public partial class FGOTreeManager
 		}
 		catch (Exception)
 		{
+			mEnumerationMode = false;
+			mEnumeratedPrefabs.Clear();
+			mEnumeratedAnimDefs.Clear();
+			mEnumeratedAnim2DDefs.Clear();
 		}
 	}
 
@@ -225,7 +228,11 @@ public partial class FGOTreeManager
 			mEnumeratedPrefabs.Add(attachmentName);
 			return null;
 		}
-		// attachToMeshName is not used here.
+		if (mAttachmentPhase)
+		{
+			return SkinnedAttachment(attachmentName, attachToMeshName);
+		}
+		// attachToMeshName is not used when replacing the base.
 		return Base(attachmentName, false, null);
 	}
 
@@ -491,6 +498,20 @@ public partial class FGOTreeManager
 		}
 		catch (Exception)
 		{
+			if (mTempTreeInstance != null && mTempTreeInstance.Base != null)
+			{
+				if (Application.isPlaying)
+				{
+					UnityEngine.Object.Destroy(mTempTreeInstance.Base);
+				}
+				else
+				{
+					UnityEngine.Object.DestroyImmediate(mTempTreeInstance.Base);
+				}
+			}
+			mTempReplaceMaterials.Clear();
+			mTempReplaceTextures.Clear();
+			mTempTransformColors.Clear();
 			return null;
 		}
 		// The instance is kept in a local because mTempTreeInstance is set to null before the
