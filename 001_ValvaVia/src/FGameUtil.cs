@@ -110,7 +110,7 @@ public class FGameUtil
             
         // The scope date comes from the same UTC instant as the timestamp, so the two cannot fall
         // on different days.
-        string shortDateNowString = timeNow.ToString("yyyyMMdd");
+        string shortDateNowString = timeNow.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         string credentialScope = shortDateNowString + "/" + awsRegion + "/s3/aws4_request";
 
         string stringToSign = "AWS4-HMAC-SHA256\n" + // must be Unix newlines
@@ -404,7 +404,7 @@ public class FGameUtil
                 {
                     // Time does not advance while the world is paused, and it scales with both the
                     // engine time scale and the game speed.
-                    mTimeRemaining -= Time.deltaTime * Time.timeScale * FApp.World.GameSpeed;
+                    mTimeRemaining -= Time.deltaTime * FApp.World.GameSpeed;
                 }
 
                 return true;
