@@ -55,6 +55,7 @@ public class FGibSpawnEntry
         // still tracked as debris.
         if (go.GetComponent<Rigidbody>() != null)
         {
+            go.GetComponent<Rigidbody>().isKinematic = false;
             go.GetComponent<Rigidbody>().AddExplosionForce(ExplosionForce, ExplosionCenter, ExplosionRadius, ForceUpwardsOffset);
         }
 
