@@ -632,11 +632,14 @@ public class FHUD : MonoBehaviour
     // Wait dialogs wait for a particular operation to complete,
     // and close when the task completes.
     public async Task OpenWaitDialogForAsync( string titleText, string bodyText, Task task ) {
-        // This wait dialog has no cancel button. If the task throws, the await rethrows and Close
-        // is never reached, so the dialog stays open.
+        // This wait dialog has no cancel button. If the task throws, the dialog is still closed
+        // and the await rethrows.
         FPageOkDialog dialog = OpenWaitDialog( titleText, bodyText, null, null, null, FUIPage.TransitionStyles.Fade, false );
-        await task;
-        dialog.Close();
+        try {
+            await task;
+        } finally {
+            dialog.Close();
+        }
     }
     #endregion
 
