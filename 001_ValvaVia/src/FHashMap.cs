@@ -70,7 +70,7 @@ public class GroupFlags
 	public void AddToLastAddedFlag(int flagBit)
 	{
 		if( mFlags.Count <= 0 ) { return; }
-		SetGroupFlag( mFlags.Count - 1, flagBit );
+		AddGroupFlag( mFlags.Count - 1, flagBit );
 	}
 
 	public bool HasAllFlags( int index, int flags )
