@@ -570,6 +570,10 @@ public class FImpactEffect
 			if (item.GOTree != null)
 			{
 				FGOTreeInstance fGOTreeInstance = FGOTreeManager.Build(item.GOTree, null, FRandom.Generic, Vector3.zero);
+				if (fGOTreeInstance == null)
+				{
+					continue;
+				}
 				fGameObjectNode2 = new FGameObjectNode(fGOTreeInstance.Base, false, fGOTreeInstance.BasePrefab);
 				fGameObjectNode2.Anchor = fGOTreeInstance.AnchorOffset;
 				fGameObjectNode2.CanonicalSize = fGOTreeInstance.CanonicalSize;
