@@ -312,7 +312,7 @@ public class FInventory : ISaveRef
 			//Does this item already exist in our inventory?
 			string unitInventoryName = unit.InventoryName; // could be "Vase vase"
 			// Instanced items are unique: any existing entry with this name rejects the add.
-			int existingItemCount = GetQuantity(unitInventoryName);
+			int existingItemCount = GetItemIndex(unitInventoryName) >= 0 ? 1 : 0;
 			if(existingItemCount > 0)
 			{
 				return false; //Can't add instanced unit if it already exists, must be unique
@@ -417,7 +417,7 @@ public class FInventory : ISaveRef
 		else
 		{
 			//Non-instanced unit still exists in the inventory in some form.
-			if(GetQuantity(protoUnit) <= 0)
+			if(GetQuantity(protoUnit) <= 0 || GetQuantity(protoUnit) < quantity)
 			{
 				return false;
 			}
@@ -537,20 +537,28 @@ public class FInventory : ISaveRef
 			{
 				return false;
 			}
-			if(!mItems[itemIndex].RemoveQuantity(quantity))
+			int remaining = quantity;
+			do
 			{
-				return false;
-				//@Shouldn't happen since we checked existance in CanRemoveItem() above.
-			}
-			// Empty stacks are dropped so that name lookups find only stacks that still hold
-			// items.
-			if(mItems[itemIndex].Quantity <= 0)
-			{
-				//Remove stack now that we used all the items.
-				mItems.RemoveAt(itemIndex);
-			}
+				int removeCount = Math.Min(remaining, mItems[itemIndex].Quantity);
+				if(!mItems[itemIndex].RemoveQuantity(removeCount))
+				{
+					return false;
+					//@Shouldn't happen since we checked existance in CanRemoveItem() above.
+				}
+				remaining -= removeCount;
+				// Empty stacks are dropped so that name lookups find only stacks that still hold
+				// items.
+				if(mItems[itemIndex].Quantity <= 0)
+				{
+					//Remove stack now that we used all the items.
+					mItems.RemoveAt(itemIndex);
+				}
+				itemIndex = GetItemIndex(protoUnit.Name);
+			} while(remaining > 0 && itemIndex >= 0);
+			quantity -= remaining;
 		}
-		// Reported as a negative amount even if RemoveQuantity removed less than requested.
+		// Reported as a negative amount of what was actually removed.
 		HandleInventoryChanged(protoUnit, -quantity, false);
 		return true;
 	}
