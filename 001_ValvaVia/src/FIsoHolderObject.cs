@@ -361,7 +361,10 @@ public class FIsoHolderObject : MonoBehaviour, ISerializationCallbackReceiver
 
         int numberTransfered = 0;
 
-        // mUnitHolder must already exist here, because this method does not create it.
+        // This method does not create mUnitHolder; without one there are no units to transfer.
+        if (this.mUnitHolder == null) {
+            return 0;
+        }
         int unitPlacementCount = this.mUnitHolder.transform.childCount;
 
         // stage 1: find all unit placements and group them
