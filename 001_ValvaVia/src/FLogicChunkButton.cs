@@ -149,6 +149,7 @@ public class FLogicChunkButton : FLogicChunk
             {
                 playerID = interact_chunk.Initiator.PlayerID;
             }
+            CurrentAutoResetDelay = 0f;
             State = eState.Released;
             SendOutgoingSignalsAndNotifyAI(FPin.Released, playerID);
         }
