@@ -155,6 +155,10 @@ public class FLogicChunkFacing : FLogicChunk
             return;
         }
         Facing = chkFacing.Facing;
+        NotifyAIDuringInitOrLoad(Facing == eFacing.East ? FPin.FacingEast
+            : Facing == eFacing.South ? FPin.FacingSouth
+            : Facing == eFacing.West ? FPin.FacingWest
+            : FPin.FacingNorth);
     }
 
 
