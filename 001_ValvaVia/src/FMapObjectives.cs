@@ -242,7 +242,7 @@ public class FMapObjectiveState : ISaveRef
         else
         {
             current = CurrentValue;
-            full = EndValue;
+            full = (TargetSource == DisplayTargetSource.Initial) ? InitialValue : EndValue;
         }
 
         Progress = FLoc.Format(mProgressLocString, current, full);
