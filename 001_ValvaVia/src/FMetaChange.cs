@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Linq;
 
 using Newtonsoft.Json;
@@ -190,9 +191,9 @@ public abstract class FMetaChange
             changes = new List<FMetaChange>();
             for(int i=0; i<count; i++)
             {
-                // A failed entry is added as null rather than stopping, so later reads may start
-                // at the wrong stream position.
+                // A failed entry stops the read, since the stream position is no longer known.
                 FMetaChange change = FMetaChange.Read(reader);
+                if (change == null) { break; }
                 changes.Add(change);
             }
         }
@@ -336,8 +337,8 @@ public abstract class FMetaChange
         { 
             if (sTypeMap == null)
             {
-                sTypeMap = new Dictionary<MetaChangeEntity, Type>();
-                sTypeToEntityMap = new Dictionary<Type, MetaChangeEntity>();
+                Dictionary<MetaChangeEntity, Type> typeMap = new Dictionary<MetaChangeEntity, Type>();
+                Dictionary<Type, MetaChangeEntity> typeToEntityMap = new Dictionary<Type, MetaChangeEntity>();
 
                 Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
                 Type metaAttribType = typeof(MetaChangeAttribute);
@@ -358,20 +359,23 @@ public abstract class FMetaChange
                             MetaChangeAttribute thisMetaAnnotation = attribs[0] as MetaChangeAttribute;
                             // For duplicate entities the first class found wins, which depends on
                             // assembly and type enumeration order.
-                            if(sTypeMap.ContainsKey(thisMetaAnnotation.Entity))
+                            if(typeMap.ContainsKey(thisMetaAnnotation.Entity))
                             {
                                 FCoreUtil.Warning("Class {0} has MetaChangeAttribute for entity {1}, but that entity is already registered for class {2}.",
-                                    type.Name, thisMetaAnnotation.Entity, sTypeMap[thisMetaAnnotation.Entity].Name);
+                                    type.Name, thisMetaAnnotation.Entity, typeMap[thisMetaAnnotation.Entity].Name);
                             }
                             else
                             {
-                                sTypeMap.Add(thisMetaAnnotation.Entity, type);
-                                sTypeToEntityMap.Add(type, thisMetaAnnotation.Entity);
+                                typeMap.Add(thisMetaAnnotation.Entity, type);
+                                typeToEntityMap.Add(type, thisMetaAnnotation.Entity);
                             }
                         }
                     }
 
                 }
+                sTypeToEntityMap = typeToEntityMap;
+                Thread.MemoryBarrier();
+                sTypeMap = typeMap;
             }    
         }
     }
@@ -401,9 +405,10 @@ public abstract class FMetaChange
 
         // Find the verb
         sIdx = fIdx + 1;
-        // If there is no second dot, fIdx is -1 and Substring throws outside the try, e.g.
-        // "Player.Add" fails here.
+        // If there is no second dot, the verb runs to the end and the detail is empty, e.g.
+        // "Player.Add".
         fIdx = lootString.IndexOf('.', sIdx);
+        if (fIdx < 0) { fIdx = lootString.Length; }
         try { verb = (MetaChangeVerb)Enum.Parse(typeof(MetaChangeVerb), lootString.Substring(sIdx, fIdx - sIdx)); }
         catch (Exception)
         {
@@ -412,7 +417,7 @@ public abstract class FMetaChange
         }
 
         // Now parse the rest
-        detail = ParseDetailString(lootString.Substring(fIdx + 1, lootString.Length - fIdx - 1));
+        detail = ParseDetailString((fIdx < lootString.Length) ? lootString.Substring(fIdx + 1, lootString.Length - fIdx - 1) : String.Empty);
 
         return true;
     }
