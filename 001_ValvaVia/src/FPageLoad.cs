@@ -124,7 +124,7 @@ public class FPageLoad : FUIPage
         Vector2 backgroundSize = new Vector2(1920.0f, 1080.0f);
         if (FApp.OnVeryWideScreen())
         {
-            backgroundSize = new Vector2(mBackground.TextureRect.x, mBackground.TextureRect.y);
+            backgroundSize = new Vector2(mBackground.TextureRect.width, mBackground.TextureRect.height);
         }
 
         float scalar = Futile.Screen.Height / backgroundSize.y;
