@@ -302,7 +302,6 @@ public class FPageStringPicker : FUIPage {
 			                             false );
 			mEntryList.AddItem( entry );
 			entry.DockInside( mEntryList, FNode.InnerDock.Middle, mEntrySize );
-			mEntryList.AddItem( entry );
 			
 			mEntries.Add( entry );
 		}
