@@ -112,17 +112,17 @@ public partial class FPageWorld : FUIPage
         // or this throws.
         mPlayerPanels[0].DockInside(mHUDContainer, FNode.InnerDock.BottomLeft, playerPanelSize, mXSafeZone + mExtraLeftX, mYSafeZone);
 		
-        // Right-docked panels take a negative X, and the notch width is added to that negative
-        // value rather than subtracted.
-        mPlayerPanels[1].DockInside(mHUDContainer, FNode.InnerDock.BottomRight, playerPanelSize, -mXSafeZone + mExtraRightX, mYSafeZone);
+        // Right-docked panels take a negative X, and the notch width is subtracted from that
+        // negative value.
+        mPlayerPanels[1].DockInside(mHUDContainer, FNode.InnerDock.BottomRight, playerPanelSize, -mXSafeZone - mExtraRightX, mYSafeZone);
 		
-		mPlayerPanels[2].DockInside(mHUDContainer, FNode.InnerDock.BottomRight, playerPanelSize, -mXSafeZone + mExtraRightX, mYSafeZone + 16.0f + playerPanelSize.y);
+		mPlayerPanels[2].DockInside(mHUDContainer, FNode.InnerDock.BottomRight, playerPanelSize, -mXSafeZone - mExtraRightX, mYSafeZone + 16.0f + playerPanelSize.y);
 
 		// Mobile buttons are stacked above the first two player panels using their Size after
 		// Layout, with an 8-unit gap.
 		mPlayerAbilityButton.DockInside(mMobileButtonNode, FNode.InnerDock.BottomLeft, cMenuButtonSize, mXSafeZone + mExtraLeftX + 4.0f, mYSafeZone + mPlayerPanels[0].Size.y + 8.0f);
         mBlockButton .DockOutside(mPlayerAbilityButton, FNode.OuterDock.Left, cMenuButtonSize, 8.0f, 0.0f);
-        mBuddyAbilityButton.DockInside(mMobileButtonNode, FNode.InnerDock.BottomRight, cMenuButtonSize, -mXSafeZone + mExtraRightX - 4.0f, mYSafeZone + mPlayerPanels[1].Size.y + 8.0f);
+        mBuddyAbilityButton.DockInside(mMobileButtonNode, FNode.InnerDock.BottomRight, cMenuButtonSize, -mXSafeZone - mExtraRightX - 4.0f, mYSafeZone + mPlayerPanels[1].Size.y + 8.0f);
 		mBuddyStateButton.DockOutside(mBuddyAbilityButton, FNode.OuterDock.Top, cMenuButtonSize, -8.0f, 0.0f);
 		
 		//========================================================================================================
