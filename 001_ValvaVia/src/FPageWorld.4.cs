@@ -1296,7 +1296,7 @@ public partial class FPageWorld : FUIPage
 
         Ray ray = camera.ScreenPointToRay(screenPoint);
         RaycastHit[] hits = Physics.RaycastAll(ray, 1000f, FPhysicsLayers.GetLayerMask(Layers.Default));
-        if (hits != null)
+        if (hits != null && hits.Length > 0)
         {
             int hitIndex = -1;
             float hitDistance = distanceToTarget;
