@@ -110,8 +110,8 @@ public static class FPaintingLayerManager
             }
         }
 
-        // Built by appending, so a second LoadXml call without Clear re-adds the earlier layers
-        // and lists them twice.
+        // Rebuilt from scratch on each LoadXml call so layers from earlier files are listed once.
+        OrderedPaintingLayers.Clear();
         foreach (int order in FDictionaryExtensions.GetSortedKeys(PaintingLayersByOrder))
         {
             OrderedPaintingLayers.Add(PaintingLayersByOrder[order]);
