@@ -105,7 +105,7 @@ public class FPanelCipherMinigame : FNode
         mBlankIndexes.Sort();
 
         // Add the answer entries.
-        for (var i = 0; i < guesses; i++)
+        for (var i = 0; i < mMaxGuesses; i++)
         {
             var entry = new FCipherGuessNode(Name + ".Entry." + i);
             entry.Layout(cEntrySize);
