@@ -61,9 +61,9 @@ public class FPanelObjectiveEntry : FNode
 		int currentValue = mState.CurrentValue;
 		int endValue = mState.EndValue;
 
-		// The check compares currentValue <= endValue, so it holds whenever the current value has
-		// not passed the end value.
-		if (currentValue <= endValue)
+		// The value counts toward the end value from the initial one, up or down, so the check
+		// holds once the current value has reached the end value from that side.
+		if (mState.InitialValue <= endValue ? currentValue >= endValue : currentValue <= endValue)
 		{
 			mDoneIcon.SetParent(this);
 		}
