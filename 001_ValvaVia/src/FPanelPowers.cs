@@ -32,6 +32,7 @@ public class FPanelPowers : FNode
     protected FLabel mBlockButtonGlyphLabel;
 
     protected List<FNodePower> mPowerNodes = new List<FNodePower>();
+    protected bool mAttackBlockSwapped = false;
     protected List<FUIButton> mButtons = new List<FUIButton>();
 
     public Vector2 Size { get; protected set; } = Vector2.zero;
@@ -220,8 +221,9 @@ public class FPanelPowers : FNode
             FRewiredPlayer player = unit.GetFRewiredPlayer();
             // Layout 1 swaps the attack and block nodes, so they trade docking slots in the
             // gamepad layout. The swap acts on the list itself, so each SetData call flips it
-            // again; with an odd number of calls, slots 0 and 2 hold block and attack, and
-            // AttachUIEffect for Attack then reaches the block node.
+            // again; after the swap, slots 0 and 2 hold block and attack, so AttachUIEffect
+            // maps those two indices across.
+            mAttackBlockSwapped = player != null && player.LayoutID == 1;
             if (player != null && player.LayoutID == 1)
             {
                 FNodePower tempNodePower = mPowerNodes[0];
@@ -323,7 +325,7 @@ public class FPanelPowers : FNode
     {
         Futile.Instance.RemoveSignalUpdate(HandleUpdate);
         FInputManager.RemoveOnInputModeChanged(OnInputModeChanged);
-        FInputManager.RemoveOnControllerChanged(OnPromptArtChanged);
+        FInputManager.RemoveOnPromptArtChanged(OnPromptArtChanged);
         base.HandleRemovedFromStage();
     }
 
@@ -357,7 +359,12 @@ public class FPanelPowers : FNode
     /// </summary>
     public void AttachUIEffect(PowerIndex index, FUIEffect effect)
     {
-        mPowerNodes[(int)index].AttachUIEffect(effect);
+        int slot = (int)index;
+        if (mAttackBlockSwapped && (index == PowerIndex.Attack || index == PowerIndex.Block))
+        {
+            slot = 2 - slot;
+        }
+        mPowerNodes[slot].AttachUIEffect(effect);
     }
 
     public void HandleButtonBlockStart(FUIButton button, Vector2 d)
