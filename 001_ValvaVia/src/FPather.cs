@@ -336,6 +336,11 @@ public class FPather : ISaveRef
             CleanUp();
         }
 
+        if (mTileMap == null)
+        {
+            mTileMap = mWorld.TileMap;
+        }
+
         FPoint2 start = FWorld.SimToTile(startPos);
         FPoint2 goal = FWorld.SimToTile(goalPos);        
 
