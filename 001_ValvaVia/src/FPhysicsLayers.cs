@@ -46,6 +46,7 @@ public class FPhysicsLayers
         {
             mLayerIndices[i] = LayerMask.NameToLayer(arName[i]);
         }
+        mLayerIndices[(int)Layers.IgnoreRaycast] = LayerMask.NameToLayer("Ignore Raycast");
 
         // build collision masks
         mLayerCollisionMasks = new int[cLayerMax];
