@@ -57,8 +57,8 @@ public class FPromptBoltCutter : FPromptBool
             FApp.PageWorld.TurnOffBoltCutterPanel(mPlayerID);
         }
 
-        // FApp.World is dereferenced here before the null check below.
-        FUnit initiator = FApp.World.GetUnit(mInitiatorID);
+        // FApp.World may already be gone here, so it is checked before use.
+        FUnit initiator = FApp.World != null ? FApp.World.GetUnit(mInitiatorID) : null;
         bool killed = false;
         // Damage only applies on Failure, and only when FailDamage is above zero and the initiator
         // is still alive.
