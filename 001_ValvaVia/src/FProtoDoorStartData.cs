@@ -105,5 +105,6 @@ public class FProtoDoorStartData : FProtoUnitStartData
         this.PressurePlate02 = other.PressurePlate02;
         this.PressurePlate03 = other.PressurePlate03;
         this.PressurePlate04 = other.PressurePlate04;
+        this.RevealsRoom = other.RevealsRoom;
     }
 }
