@@ -22,6 +22,8 @@ public class FProtoQuestManager
 
 	public bool LoadXml(XmlElement root)
 	{
+		mDBIDToNameParseMap = new Dictionary<int, string>();
+		mNameToDBIDParseMap = new Dictionary<string, int>();
 		List<string> list = new List<string>();
 		foreach (XmlNode childNode in root.ChildNodes)
 		{
