@@ -40,11 +40,12 @@ public class FProtoRoom : ISaveRef
 	{
 		get
 		{
-			return mAdditiveWorldStartDatas;
+			return mSyncedAdditiveWorldStartDatas ?? mAdditiveWorldStartDatas;
 		}
 		set
 		{
 			mAdditiveWorldStartDatas = value;
+			mSyncedAdditiveWorldStartDatas = null;
 		}
 	}
 
@@ -73,6 +74,8 @@ public class FProtoRoom : ISaveRef
 	protected List<FEntryData> mEntryDatas = new List<FEntryData>();
 
 	protected List<FAdditiveWorldStartData> mAdditiveWorldStartDatas = new List<FAdditiveWorldStartData>();
+
+	private List<FAdditiveWorldStartData> mSyncedAdditiveWorldStartDatas;
 
 	protected List<FAdditiveUnitStartData> mAdditiveUnitStartDatas = new List<FAdditiveUnitStartData>();
 
@@ -246,7 +249,7 @@ public class FProtoRoom : ISaveRef
 		ProtoUnitStartDatas = list;
 		ProtoDoorStartDatas = list2;
 		EntryDatas = list3;
-		AdditiveWorldStartDatas = list4;
+		mSyncedAdditiveWorldStartDatas = list4;
 		AdditiveUnitStartDatas = list5;
 	}
 
@@ -342,6 +345,7 @@ public class FProtoRoom : ISaveRef
 		mEntryDatas = FSaveRef.ReadRefList<FEntryData>(reader, null);
 		EntryDatas = FSaveRef.ReadRefList<FEntryData>(reader, null);
 		mAdditiveWorldStartDatas = FSaveRef.ReadRefList<FAdditiveWorldStartData>(reader, null);
+		mSyncedAdditiveWorldStartDatas = null;
 		mAdditiveUnitStartDatas = FSaveRef.ReadRefList<FAdditiveUnitStartData>(reader, null);
 	}
 }
