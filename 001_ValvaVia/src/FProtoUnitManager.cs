@@ -71,9 +71,14 @@ public class FProtoUnitManager
                     continue;
                 }
 
+                // A duplicate Name is logged and the entry skipped, so the two indexes stay in step.
+                if (FProtoUnitManager.mProtoUnitsByName.ContainsKey(newPu.Name))
+                {
+                    FSim.Error("FProtoUnitManager::LoadXml: Error, duplicate ProtoUnit name '" + newPu.Name + "'.");
+                    continue;
+                }
+
                 FProtoUnitManager.mProtoUnitsByID.Add(newPu);
-                // A duplicate Name makes Add throw after the list already holds the unit, which
-                // leaves the two indexes out of step.
                 FProtoUnitManager.mProtoUnitsByName.Add(newPu.Name, newPu);
             }
         }
