@@ -111,9 +111,9 @@ public class FProtoWorld
 		OtherSide = root.GetAttrib("OtherSide", false);
 		TintColor = root.GetAttribute("TintColor", "");
 		
-		// The default here is true, unlike NoSave and OtherSide, so a world without the attribute
-		// has saving disabled.
-		DebugDisableSave = root.GetAttrib("DebugDisableSave", true);
+		// The default here is false, like NoSave and OtherSide, so a world without the attribute
+		// keeps saving enabled.
+		DebugDisableSave = root.GetAttrib("DebugDisableSave", false);
     	// Passing the current value as the default means a missing attribute keeps whatever was
     	// set before this call.
     	EncounterMap = root.GetAttrib("EncounterMap", EncounterMap);
