@@ -350,7 +350,7 @@ public class FQuestStatusNode : FNode {
 		}
 
 		// don't fade the pinned quest
-		if(this.mIsActiveQuestNode && this.QuestEventData.EventType == QuestEventType.Cancelled) {
+		if(this.mIsActiveQuestNode && this.QuestEventData.EventType != QuestEventType.Cancelled) {
 			if(FApp.PlayerMeta?.PlayerQuestManager?.GetActiveProtoQuest() != this.QuestEventData.Quest) {
 				// Jumps the timer to the button fade start so the notice leaves within 0.25 s once
 				// the quest is no longer the active one.
