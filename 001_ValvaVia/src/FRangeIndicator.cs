@@ -31,7 +31,7 @@ public class FRangeIndicator : MonoBehaviour
 			}
 		}
 
-		if (mLocalMaterial == null)
+		if (mLocalMaterial == null && mProjector.material != null)
 		{
 			// The shared material is copied once per indicator, so setting _Params does not affect
 			// other projectors.
@@ -47,6 +47,10 @@ public class FRangeIndicator : MonoBehaviour
 		// The projector's orthographic size is set to MaxRange, so it covers out to MaxRange
 		// around the object.
 		mProjector.orthographicSize = MaxRange;
+		if (mLocalMaterial == null)
+		{
+			return;
+		}
 		// The shader gets the world x/z centre and the range band in one vector.
 		mLocalMaterial.SetVector("_Params", new Vector4(transform.position.x, transform.position.z, MinRange, MaxRange));
 		mLocalMaterial.SetVector("_Params2", new Vector4(LineWidth, 0, 0, 0));
