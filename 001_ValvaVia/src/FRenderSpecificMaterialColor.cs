@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class FRenderSpecificMaterialColor : MonoBehaviour
 {
     /// <summary>
-    /// If no default is given, DefaultColor stays at the default Color value, which is all zeros.
+    /// If no default is given, DefaultColor is read from the renderer's material when it is added.
     /// </summary>
     protected struct MaterialColor
     {
@@ -102,6 +102,10 @@ public class FRenderSpecificMaterialColor : MonoBehaviour
             if (defaultColor.HasValue)
             {
                 matColor.DefaultColor = defaultColor.Value;
+            }
+            else if (rend.material != null)
+            {
+                matColor.DefaultColor = rend.material.GetColor(colorName);
             }
 
             mColorMapping[rend] = matColor;
