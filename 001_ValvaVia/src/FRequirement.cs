@@ -594,7 +594,7 @@ public class FRequirementGameStateVariable : FRequirementTwoValueIntOperator
     {
         base.LoadInternal(reader);
 
-        Variable = reader.ReadNullableString();
+        Variable = reader.ReadString();
     }
 
     public override string ToString()
