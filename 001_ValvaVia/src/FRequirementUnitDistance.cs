@@ -92,10 +92,13 @@ public class FRequirementUnitDistance : FRequirementTwoValueIntOperator
                 return EvaluateReturnCode.ERROR;
             }
 
-            // Only the first ID of each selection is used, and neither its type nor the unit
-            // lookup result is checked.
+            // Only the first ID of each selection is used, and its type is not checked.
             FUnit u1 = data.World.GetUnit(unitIDs1[0].ID);
             FUnit u2 = data.World.GetUnit(unitIDs2[0].ID);
+            if (u1 == null || u2 == null)
+            {
+                return EvaluateReturnCode.ERROR;
+            }
 
             // The distance is floored, so 4.99 compares as 4.
             quantity = Mathf.FloorToInt(u1.GetDistanceToUnit(u2, false));
