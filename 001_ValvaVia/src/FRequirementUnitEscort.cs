@@ -27,7 +27,7 @@ public class FRequirementUnitEscort : FContextRequirement
         {
             return false;
         }
-        UnitSelector = o.UnitSelector.DeepCopy();
+        UnitSelector = o.UnitSelector != null ? o.UnitSelector.DeepCopy() : null;
         ValidOnAny = o.ValidOnAny;
         return true;
     }
