@@ -17,7 +17,7 @@ public class FRequirementUnitInsideZone : FContextRequirement
     /// </summary>
     protected bool mIsDirty = true;
     /// <summary>
-    /// This is never assigned in the code shown, so a clean pass returns its default value.
+    /// Holds the result of the last computed evaluation; a clean pass returns it.
     /// </summary>
     protected EvaluateReturnCode mCachedResult;
 
@@ -137,7 +137,7 @@ public class FRequirementUnitInsideZone : FContextRequirement
             if (unitIDs.Count <= 0 || zone == null)
             {
                 mUnitsInsideZone.Clear();
-                return EvaluateReturnCode.WARNING;
+                return mCachedResult = EvaluateReturnCode.WARNING;
             }
 
             int matchesFound = 0;
@@ -146,7 +146,7 @@ public class FRequirementUnitInsideZone : FContextRequirement
                 FUnit unit = data.World.GetUnit(unitIDs[i].ID);
                 if (unitIDs[i].IDType != FSimID.IDTypes.Unit || unit == null)
                 {
-                    return EvaluateReturnCode.WARNING;
+                    return mCachedResult = EvaluateReturnCode.WARNING;
                 }
                 if (zone.ContainsUnit(unit))
                 {
@@ -171,15 +171,15 @@ public class FRequirementUnitInsideZone : FContextRequirement
             {
                 if (matchesFound > 0)
                 {
-                    return EvaluateReturnCode.OK;
+                    return mCachedResult = EvaluateReturnCode.OK;
                 }
             }
             else if (matchesFound >= unitIDs.Count)
             {
-                return EvaluateReturnCode.OK;
+                return mCachedResult = EvaluateReturnCode.OK;
             }
 
-            return EvaluateReturnCode.WARNING;
+            return mCachedResult = EvaluateReturnCode.WARNING;
         }
         finally
         {
