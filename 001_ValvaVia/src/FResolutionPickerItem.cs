@@ -64,7 +64,8 @@ public class FResolutionPickerItem : FUIScrollListItem, IButtonSelectionInterfac
     public override void Select(bool v, bool force = false)
     {
         base.Select(v, force);
-        HandleRelease((FUIButton) null);
+        if (v)
+            HandleRelease((FUIButton) null);
     }
 
     public void HandleRelease(FUIButton button)
