@@ -664,6 +664,11 @@ public class FResourceBucketSerializer : JsonConverter
     /// </summary>
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         FResourceBucket bucket = new FResourceBucket();
         bucket.Initialize();
 
