@@ -142,6 +142,12 @@ public class FResourceManager
     #region Serialization
     public bool LoadXml(string filename)
     {
+        XmlElement root = FUtil.LoadXmlAsset(filename, ref mCanonicalXmlHash);
+        if (root == null)
+        {
+            return false;
+        }
+
         // Reloading is skipped when the stored hash matches the canonical one, so repeat calls do
         // not rebuild the type list.
         if(mXmlHash != null)
@@ -153,12 +159,6 @@ public class FResourceManager
         }
 
         mFilename = filename;
-
-        XmlElement root = FUtil.LoadXmlAsset(filename, ref mCanonicalXmlHash);
-        if (root == null)
-        {
-            return false;
-        }
 
         mXmlHash = mCanonicalXmlHash;
 
