@@ -574,8 +574,6 @@ public class FRoom : MonoBehaviour, ISaveRef
 					SetRoomState( RoomStates.Inactive );
 				} else if ( AlarmOn == false ) {
 					SetRoomState( RoomStates.Active );
-				} else if ( isPowered == false ) {
-					SetRoomState( RoomStates.ActiveUnpowered );
 				}
 				break;
 			case RoomStates.Inactive:
