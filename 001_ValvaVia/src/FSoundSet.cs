@@ -40,7 +40,7 @@ public class FSoundSetEntry
     /// </summary>
     private void LoadIfNeeded()
     {
-        if (!FConfigCore.LoadOnDemandSound) return;
+        if (!FConfigCore.LoadOnDemandSound && mLoadOnDemand == "") return;
 
         if (mError) return;
 
