@@ -49,8 +49,8 @@ public struct FSpellEffectResult : ISaveNonRef, IBinReadWrite
         Name = reader.ReadString();
         Result = reader.ReadString();
 
-        // Version 0 saves carry no SimID, so it is reset to Invalid to keep the stream aligned.
-        if (version >= 1)
+        // Saves written by Save carry the SimID, so it is read here to keep the stream aligned.
+        if (version >= 0)
         {
             SimID = FSaveNonRef.Read<FSimID>(reader);
         }
