@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 /// <summary>
 /// One filter word: its type, parsed value, and whether it is negated with a leading '!'.
@@ -65,10 +66,10 @@ public class FTargetTag : ISaveRef, IBinReadWrite
                 break;
             case TagTypes.Float:
                 float f = 0f;
-                // Commas become dots, so "2,5" reads as 2.5; float.TryParse still uses the current
+                // Commas become dots, so "2,5" reads as 2.5; float.TryParse uses the invariant
                 // culture.
                 tag = tag.Replace(",", ".");
-                if (float.TryParse(tag, out f))
+                if (float.TryParse(tag, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                 {
                     Data = f;
                 }
