@@ -14,10 +14,13 @@ public static class FTextMarkupContext
     {
         get
         {
-            FUnit u;
-            // Throws if SetHoverUnit has never been called; returns null once the unit has been
+            FUnit u = null;
+            // Returns null if SetHoverUnit has never been called, or once the unit has been
             // collected.
-            mHoverUnitRef.TryGetTarget(out u);
+            if (mHoverUnitRef != null)
+            {
+                mHoverUnitRef.TryGetTarget(out u);
+            }
             return u;
         }
     }
@@ -62,14 +65,19 @@ public static class FTextMarkupContext
 
         //Returning null indicates failure to parse the tag, returning a string of no length indicates a successful parse
         string text = null;
+        FUnit hoverUnit = HoverUnit;
+        if (hoverUnit == null)
+        {
+            return null;
+        }
         switch (nameAttributeWords[1])
         {
             case "Health":
-                // Assumes a hover unit is set; a null HoverUnit throws here.
-                text = HoverUnit.GetResource("Health").ToString();
+                // A hover unit is known to be set at this point.
+                text = hoverUnit.GetResource("Health").ToString();
                 break;
             case "VisibleName":
-                text = HoverUnit.VisibleName;
+                text = hoverUnit.VisibleName;
                 break;
             default:
                 break;
