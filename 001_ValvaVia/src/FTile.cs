@@ -202,7 +202,7 @@ public class FTile {
 		}
 
 		SpriteRenderer spr = FUtil.GetOrCreateComponent<SpriteRenderer>( mGO );
-		spr.sprite = ProtoTile.Sprite;
+		spr.sprite = ProtoTile != null ? ProtoTile.Sprite : null;
 		spr.sortingLayerName = "Floor";
 		if ( ProtoTile == null || !ProtoTile.Visible ) {
 			spr.enabled = false;
@@ -219,7 +219,7 @@ public class FTile {
 			spr.enabled = false;
 		}
 
-		if ( spr.sortingLayerName == "Floor" ) {
+		if ( spr.sortingLayerName == "Floor" && ProtoTile != null ) {
 			spr.sortingOrder = ProtoTile.PaintingLayer.Order;
 		} else {
 			spr.sortingOrder = FWorld.SortingOrderForPos( spr.transform.position );
