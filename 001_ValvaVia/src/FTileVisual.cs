@@ -154,6 +154,7 @@ public class FTileVisual {
                 FRoom.LightingState sampleState = referenceState;
                 Color sampleColor = Color.white;
                 bool valid = false;
+                bool picked = false;
 
                 foreach (FPoint2 sample in mask.Samples) {
                     FPoint2 samplePos = ParentTile.Position + sample;
@@ -180,7 +181,8 @@ public class FTileVisual {
                         break;
                     }
 
-                    if (currentState < sampleState) {
+                    if (!picked || (currentState < sampleState)) {
+                        picked = true;
                         sampleState = currentState;
                         sampleColor = currentColor;
                     }
