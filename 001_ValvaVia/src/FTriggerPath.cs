@@ -173,12 +173,12 @@ public class FTriggerPath : MonoBehaviour
 
     public Vector3 GetLocalPointAlongByParam(float t)
     {
-        return GetLocalPointAlongByDistance(t);
+        return GetLocalPointAlongByDistance(t * TotalLocalLength);
     }
 
     public Vector3 GetWorldPointAlongByParam(float t)
     {
-        Vector3 localPoint = GetLocalPointAlongByDistance(t);
+        Vector3 localPoint = GetLocalPointAlongByParam(t);
         return transform.TransformPoint(localPoint);
     }
 
@@ -247,6 +247,7 @@ public class FTriggerPath : MonoBehaviour
     public void ClearWaypoints()
     {
         mWaypoints.Clear();
+        WaypointsChanged();
     }
 
     public void RemoveWaypointIndex( int index )
