@@ -19,9 +19,9 @@ public class FUIEffectSpawn {
 		this.Delay = 0;
 		this.FadeOut = 0;
 		this.Lifespan = 1;
-		// Default scale is zero, so a Spawn element without a Scale attribute produces an
-		// invisible object.
-		this.Scale = Vector2.zero;
+		// Default scale is one, so a Spawn element without a Scale attribute keeps the
+		// prefab's size.
+		this.Scale = Vector2.one;
 		this.Offset = Vector2.zero;
 		this.Rotation = 0;
 	}
