@@ -235,6 +235,8 @@ public class FUIPinballText : FLabel
 
     public void Finish()
     {
+        int num = mNumber;
         Stop();
+        SyncNumber(num);
     }
 }
