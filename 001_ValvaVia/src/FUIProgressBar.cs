@@ -179,15 +179,15 @@ public class FUIProgressBar : FNode
 
                 if (mClipForeground)
                 {
-                    // With clipping on, the sprite is kept at the clipper's size and pinned to the
+                    // With clipping on, the sprite is kept at the full inner size and pinned to the
                     // fill's starting edge rather than stretched to fill it.
                     if (mReversed)
                     {
-                        mForeground.DockInside(mForegroundClipper, InnerDock.TopCenter, foregroundSize);
+                        mForeground.DockInside(mForegroundClipper, InnerDock.TopCenter, GetFullForegroundSize());
                     }
                     else
                     {
-                        mForeground.DockInside(mForegroundClipper, InnerDock.BottomCenter, foregroundSize);
+                        mForeground.DockInside(mForegroundClipper, InnerDock.BottomCenter, GetFullForegroundSize());
                     }
                 }
             }
@@ -211,11 +211,11 @@ public class FUIProgressBar : FNode
                 {
                     if (mReversed)
                     {
-                        mForeground.DockInside(mForegroundClipper, InnerDock.MiddleRight, foregroundSize);  // "inside" of the clipper is snapped to its right edge.
+                        mForeground.DockInside(mForegroundClipper, InnerDock.MiddleRight, GetFullForegroundSize());  // "inside" of the clipper is snapped to its right edge.
                     }
                     else
                     {
-                        mForeground.DockInside(mForegroundClipper, InnerDock.MiddleLeft, foregroundSize);   // "inside" of the clipper is snapped to its left edge.
+                        mForeground.DockInside(mForegroundClipper, InnerDock.MiddleLeft, GetFullForegroundSize());   // "inside" of the clipper is snapped to its left edge.
                     }
                 }
             }
