@@ -360,7 +360,7 @@ public class FUIScrollListGrid : FUIScrollList
                             else
                             {
                                 pos.x += nextXMax;
-                                pos.y = 0.0f;
+                                pos.y = pageOffsetY;
                                 nextXMax = 0.0f;
                             }
                         }
