@@ -940,9 +940,10 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
                 TurnOff();
                 // When a blink lifespan exists, destruction waits for the blink to finish. The
                 // unit is turned off in the meantime.
+                GameObject oldGO = GO;
                 blinkLife.CompletionAction += (obj) =>
                 {
-                    UnityEngine.Object.Destroy(GO);
+                    UnityEngine.Object.Destroy(oldGO);
                 };
             }
             else
