@@ -448,6 +448,7 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
                 Camera cameraForPlayer = World.GetCameraForPlayerID(player.ID);
                 if (!visible)
                 {
+                    promptGO.SetActive(false);
                     FRenderSpecificRenderers rsr = cameraForPlayer?.gameObject.GetComponent<FRenderSpecificRenderers>();
                     if (rsr != null)
                     {
