@@ -208,14 +208,14 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 				}
 			}
 			// When any candidate gear is already equipped, unequipped candidates are dropped from
-			// the gathered list. The pick below reads from the top-priority list, so this pruning
-			// does not change which gear is chosen.
+			// the top-priority list. The pick below reads from that list, so equipped gear is
+			// preferred.
 			if (allowGearSwap)
 			{
 				bool flag = false;
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < list2.Count; j++)
 				{
-					if (IsEquipped(list[j].GearUnit))
+					if (IsEquipped(list2[j].GearUnit))
 					{
 						flag = true;
 						break;
@@ -223,13 +223,13 @@ public partial class FUnit : FVisObject, FGOTreeItemInterface, IAnim2DTagRespond
 				}
 				if (flag)
 				{
-					for (int k = 0; k < list.Count; k++)
+					for (int k = 0; k < list2.Count; k++)
 					{
-						if (!IsEquipped(list[k].GearUnit))
+						if (!IsEquipped(list2[k].GearUnit))
 						{
 							// Stepping the index back after RemoveAt keeps the element that
 							// shifted into this slot from being skipped.
-							list.RemoveAt(k);
+							list2.RemoveAt(k);
 							k--;
 						}
 					}
