@@ -93,6 +93,7 @@ public class FUnitAILaser2 : FUnitAI
     {
         Unit.Obstructs = true;
 
+        DestroyLaserBody();
         GenerateLaserBody();
 
         Unit.PlayAnim("Idle", -1, true);
