@@ -87,7 +87,7 @@ public class FUnitAIMob : FUnitAI
 		{
 			if (Unit.SearchAreaGO != null)
 			{
-				if (unitToAttack != null || Unit.Room.AlarmOn)
+				if (unitToAttack != null || (Unit.Room != null && Unit.Room.AlarmOn))
 				{
 					//turning off search unit
 					Unit.SearchAreaGO.SetActive(false);
@@ -371,7 +371,7 @@ public class FUnitAIMob : FUnitAI
 	protected bool CheckThinkSpecials()
 	{
 		// Blocks new specials while a beam or charge is still running, and also blocks the normal
-		// attack logic, because false falls through.
+		// attack logic, because the caller returns on true.
 		if (mSpecialActionID != -1)
 		{
 			FUnitAction action = Unit.GetAction(mSpecialActionID);
@@ -382,7 +382,7 @@ public class FUnitAIMob : FUnitAI
 				{					
 					if (!action.IsComplete)
 					{
-						return false;
+						return true;
 					}
 				}
 			}
