@@ -371,8 +371,9 @@ public class FUnitActionBeam : FUnitAction
 	{
 		if (newHitpoints < oldHitpoints)
 		{
+			float previousDamage = mDamageTaken;
 			mDamageTaken += oldHitpoints - newHitpoints;
-			if (mDamageTaken >= BeamParams.BreakDamage)
+			if (previousDamage < BeamParams.BreakDamage && mDamageTaken >= BeamParams.BreakDamage && !IsSuccess && !IsFail)
 			{
 				SetState(States.BeamBreak);
 			}
@@ -424,7 +425,7 @@ public class FUnitActionBeam : FUnitAction
 			{
 				if (collisionCoord != null && collisionCoord.ProtoTile != null && !collisionCoord.ProtoTile.PassableToProjectiles)
 				{
-					return true;
+					return false;
 				}
 				FUnit fUnit = null;
 				if (dstUnitID != -1)
