@@ -116,14 +116,15 @@ public class FUnitActionBlock : FUnitAction
 		if (mTimer < FUtil.Epsilon)
 		{
 			mTimer = 0f;
-			// When a fail-stun duration is set, the unit is stunned and the state stays Block.
-			// Only a zero stun duration fails the block.
+			// When a fail-stun duration is set, the unit is also stunned.
+			// Either way the block fails.
 			if (Unit.ProtoUnit.BlockFailStunDuration > 0f)
 			{
 				Unit.Player.PlayerController.HackRumbleTest(1);
 				Unit.DoStun(-1, 1f, Unit.ProtoUnit.BlockFailStunDuration, "", "", false, false);
 				Unit.SpawnImpactEffect("BlockBubbleExplode");
 				Unit.PlaySoundSet("BlockFail");
+				SetState(States.Fail);
 			}
 			else
 			{
@@ -164,6 +165,7 @@ public class FUnitActionBlock : FUnitAction
 	/// </summary>
 	public override void QueueForRemoval()
 	{
+		base.QueueForRemoval();
 		Unit.RemoveBuff("BlockStart");
 		if (mBlockBubbleFXObject != null)
 		{
