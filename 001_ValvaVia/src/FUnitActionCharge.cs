@@ -66,7 +66,7 @@ public class FUnitActionCharge : FUnitAction
 	/// <summary>
 	/// Passed to the collision and steering calls for every unit.
 	/// </summary>
-	protected System.Predicate<FUnit> mIgnoreUnitsPredicate = (FUnit u) => true;
+	protected System.Predicate<FUnit> mIgnoreUnitsPredicate = (FUnit u) => false;
 
 	public FUnitActionCharge()
 	{
