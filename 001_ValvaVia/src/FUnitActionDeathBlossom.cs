@@ -179,7 +179,7 @@ public class FUnitActionDeathBlossom : FUnitAction
                         randomUnit = Unit.Player.AttackDummy;
                     }
 
-                    FProtoUnit projectileProtoUnit = FProtoUnitManager.GetProtoUnit(mSpell.ProjectileProtoUnit);
+                    FProtoUnit projectileProtoUnit = mSpell != null ? FProtoUnitManager.GetProtoUnit(mSpell.ProjectileProtoUnit) : null;
                     if (projectileProtoUnit != null)
                     {
                         Unit.World.CreateProjectile(Unit.Player.Name, projectileProtoUnit, mSpell, Unit, randomUnit, null);
