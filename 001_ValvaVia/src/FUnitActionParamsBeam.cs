@@ -129,8 +129,8 @@ public class FUnitActionParamsBeam : FUnitActionParams
 	}
 
 	/// <summary>
-	/// Copies only the beam fields assigned here. The clone keeps constructor defaults for OnStart,
-	/// StickyRange, IsInterruptible and ObstructIgnoreTags.
+	/// Copies the beam fields assigned here, including OnStart, StickyRange, IsInterruptible and
+	/// ObstructIgnoreTags.
 	/// </summary>
 	protected override void DeepCopyData( FUnitActionParams untypedOtherAction )
 	{
@@ -148,6 +148,11 @@ public class FUnitActionParamsBeam : FUnitActionParams
 		otherAction.OnBreak = ( OnBreak == null ? null : OnBreak.DeepCopy() );
 
 		otherAction.BeamPrefab = BeamPrefab;
+
+		otherAction.OnStart = ( OnStart == null ? null : OnStart.DeepCopy() );
+		otherAction.ObstructIgnoreTags = ObstructIgnoreTags.DeepCopy();
+		otherAction.IsInterruptible = IsInterruptible;
+		otherAction.StickyRange = StickyRange;
 	}
 
 	/// <summary>
@@ -158,8 +163,10 @@ public class FUnitActionParamsBeam : FUnitActionParams
 	{
 		base.LoadInternal( reader );
 		// This must read the same string SaveInternal writes, right after the base data.
-		FUnitActionParamsBeam unitActionParams = FUnitActionParamsManager.GetUnitActionParams<FUnitActionParamsBeam>(reader.ReadString(), "Beam");
+		string savedName = reader.ReadString();
+		FUnitActionParamsBeam unitActionParams = FUnitActionParamsManager.GetUnitActionParams<FUnitActionParamsBeam>(savedName, "Beam");
 		unitActionParams.DeepCopyData(this);
+		Name = savedName;
 	}
 
 	public override void SaveInternal( FSavegameWriter writer )
