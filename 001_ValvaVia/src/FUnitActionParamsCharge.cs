@@ -208,8 +208,7 @@ public class FUnitActionParamsCharge : FUnitActionParams
 	}
 
 	/// <summary>
-	/// AngleLimit, MaxFaceTargetTime and the velocity fields are not copied. The clone keeps
-	/// constructor values for them.
+	/// AngleLimit, MaxFaceTargetTime and the velocity fields are copied along with the rest.
 	/// </summary>
 	protected override void DeepCopyData( FUnitActionParams untypedOtherAction )
 	{
@@ -218,6 +217,11 @@ public class FUnitActionParamsCharge : FUnitActionParams
 		otherAction.SecondaryCollision = ( SecondaryCollision == null ? null : SecondaryCollision.DeepCopy() );
 
 		otherAction.CollisionIgnoreTags = CollisionIgnoreTags.DeepCopy();
+
+		otherAction.AngleLimit = AngleLimit;
+		otherAction.MaxFaceTargetTime = MaxFaceTargetTime;
+		otherAction.VelocityFunction = VelocityFunction;
+		otherAction.VelocityTime = VelocityTime;
 
 		otherAction.IgnoreOffscreen = IgnoreOffscreen;
 
@@ -235,8 +239,10 @@ public class FUnitActionParamsCharge : FUnitActionParams
 	public override void LoadInternal( FSavegameReader reader )
 	{
 		base.LoadInternal( reader );
-		FUnitActionParamsCharge unitActionParams = FUnitActionParamsManager.GetUnitActionParams<FUnitActionParamsCharge>(reader.ReadString(), "Charge");
+		string savedName = reader.ReadString();
+		FUnitActionParamsCharge unitActionParams = FUnitActionParamsManager.GetUnitActionParams<FUnitActionParamsCharge>(savedName, "Charge");
 		unitActionParams.DeepCopyData(this);
+		Name = savedName;
 	}
 
 	public override void SaveInternal( FSavegameWriter writer )
