@@ -67,15 +67,14 @@ public class FUnitActionPlayAnimation : FUnitAction
 		{
 			IsFirstUpdate = false;
 
-			// The fail states here are overwritten by the PlayAnim result below. A null Unit would
-			// throw at the PlayAnim call before reaching it.
+			// Fail without playing when there is no unit or no animation name.
 			if( Unit == null )
 				SetState( States.Fail );
 
-			if( String.IsNullOrEmpty( mAnimationName ) )
+			else if( String.IsNullOrEmpty( mAnimationName ) )
 				SetState( States.Fail );
 
-			if( Unit.PlayAnim( mAnimationName, ID, mLoop ) )
+			else if( Unit.PlayAnim( mAnimationName, ID, mLoop ) )
 				SetState( States.Playing );
 			else
 				SetState( States.Fail );
