@@ -270,7 +270,7 @@ public class FUnitActionWhirlwind : FUnitAction
                 }
             }
         }
-        else
+        else if (!mForcedDirection)
         {
             FUnit lastAutoTargetUnit = Unit.World.GetUnit(mLastAutoTargetID);
             if (lastAutoTargetUnit == null || !lastAutoTargetUnit.IsAliveAndWell)
