@@ -138,7 +138,7 @@ public class FUnitPlacement : FSignalEndpoint, FGOTreeItemInterface, ISerializat
 
         LoadRequirements();
 
-        return mSpawnRequirements.Evaluate(FApp.World.CreateContext());
+        return mSpawnRequirements == null || mSpawnRequirements.Evaluate(FApp.World.CreateContext());
     }
 
     public void OnDrawGizmos()
