@@ -159,6 +159,7 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
             XmlElement subElem = subNode as XmlElement;
             if (subNode.Name == VisualSequenceConsts.Sequence) {
                 if (firstSequence) {
+                    firstSequence = false;
                     TotalWeight = 0;
                     Sequences.Clear();
                 }
@@ -219,6 +220,7 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
     public override bool HandleSubElement(XmlElement childElement, IResolveDefines defineResolver) {
         if(childElement.Name == VisualSequenceConsts.Sequence) {
             if (firstSequence) {
+                firstSequence = false;
                 TotalWeight = 0;
                 Sequences.Clear();
             }
@@ -237,7 +239,7 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
                 newSeq = mParentDef.SubSequences[name].DeepCopy2() as FVisSequenceDef;
             }
             newSeq.OuterDef = this;
-            newSeq.mParentDef = this;
+            newSeq.mParentDef = mParentDef != null ? mParentDef.GetSubSequenceDef(name) : null;
             newSeq.LoadXml2(childElement, this);
             this.SubSequences[newSeq.Name] = newSeq;
         }
@@ -252,6 +254,7 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
     /// </summary>
     public override GenericData DeepCopy2() {
         FVisSequenceDef def = base.DeepCopy2() as FVisSequenceDef;
+        def.firstSequence = true;
         def.Sequences = new List<FVisSequence>();
 
         for (int i = 0; i < Sequences.Count; ++i) {
@@ -274,7 +277,8 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
 
     /// <summary>
     /// Example: "pre{Fx}post" looks up "{Fx}" and returns "pre" + value + "post". If another '{'
-    /// follows the first macro, the whole result is resolved again, substituted text included.
+    /// follows the first macro, the whole result is resolved again, substituted text included;
+    /// after a "{$" macro, only the text that follows it is resolved.
     /// </summary>
     public string ResolveDefines(string value) {
         // Brace will encompass the entire { ... } part, including the braces in 
@@ -301,7 +305,11 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
         startBrace = value.IndexOf('{', endBrace);
 
         if (startBrace >= 0) {
-            replacementValue = ResolveDefines(replacementValue);
+            if (macroFullName[1] == '$') {
+                replacementValue = value.Substring(0, endBrace + 1) + ResolveDefines(value.Substring(endBrace + 1));
+            } else {
+                replacementValue = ResolveDefines(replacementValue);
+            }
         }
         return replacementValue;
     }
@@ -329,6 +337,8 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
         FVisSequenceDef def = new FVisSequenceDef();
         def.mName = mName;
         def.mParent = this.mParent;
+        def.mTime = this.mTime;
+        def.TotalWeight = this.TotalWeight;
         // OuterDef is shared, not copied, so the copy still resolves defines through the same
         // enclosing def.
         def.OuterDef = this.OuterDef;
