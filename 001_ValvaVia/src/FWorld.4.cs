@@ -93,12 +93,12 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
             PageVisWorld.EnableWorldInput(enable);
         }
 
-        // Unlike the call above, these two calls run without a null check on PageVisWorld.
-        if (enable)
+        // Like the call above, these two calls run only when PageVisWorld is set.
+        if (enable && PageVisWorld != null)
         {
             PageVisWorld.ExitCinematicMode(null);
         }
-        else if (cinematicMode)
+        else if (cinematicMode && PageVisWorld != null)
         {
             // Cinematic mode is entered only when input is being disabled and the caller asks for
             // it; disabling without cinematicMode leaves the current cinematic state alone.
