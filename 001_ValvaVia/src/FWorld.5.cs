@@ -325,9 +325,11 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
         unit.SetProtoUnit(protoUnit, doPostLoad);
         unit.CreateGO();
         unit.SetFacing(facing, false);
-        // boolean is read here without a null check, even though it is checked against null a few
-        // lines later.
-        unit.UniqueName = boolean.UnitName;
+        // The unique name is taken from boolean only when a signal boolean is given.
+        if (boolean != null)
+        {
+            unit.UniqueName = boolean.UnitName;
+        }
         unit.CreateUnitAI(protoUnit.AIType);
 
         // The signal state is copied only when the AI has a boolean logic chunk.
