@@ -104,15 +104,15 @@ namespace ValvaVia
         }
 
         /// <summary>
-        /// Convert.ToInt32 throws OverflowException when Value plus the category exceeds
-        /// int.MaxValue, which most GDBIDs or string hashes will.
+        /// Folds Value plus the category into an int, so values above int.MaxValue, as most
+        /// GDBIDs or string hashes are, still hash.
         /// </summary>
         public override int GetHashCode()
         {
             // should be close, but there is a possibility of collision.
             // if that actually turns out to be a problem, then move to string
             // based collection tracking, and not value based.
-            return Convert.ToInt32(Value + (byte)Category);
+            return unchecked(Value + (byte)Category).GetHashCode();
         }
 
         public override string ToString()
