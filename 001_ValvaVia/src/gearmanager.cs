@@ -100,7 +100,7 @@ public class FProtoUnitGear
         this.OwnerName = owner;
         this.UseSpell.OwnerName = owner;
         // An unknown or missing Slot value leaves GearSlot unchanged instead of failing the load.
-        string attrib = root.GetAttrib("Slot", "None");
+        string attrib = root.GetAttrib("Slot", this.GearSlot.ToString());
         FGearSlot.Slots value = FGearSlot.Slots.None;
         if (FEnum.TryParse<FGearSlot.Slots>(attrib, ref value))
         {
