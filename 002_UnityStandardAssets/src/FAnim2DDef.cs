@@ -433,7 +433,7 @@ public class FAnim2DSet
 		mFrameEnd = root.GetAttrib("FrameEnd", -1);
 		mFPS = root.GetAttrib("FPS", 15);
 		mLoops = root.GetAttrib("Loops", 1);
-		mLoopInterval = root.GetAttrib("LoopInterval", 0);
+		mLoopInterval = root.GetAttrib("LoopInterval", 0.0f);
 		mReversed = root.GetAttrib("Reversed", false);
 		mRotation = root.GetAttrib("Rotation", 0);
 		mRandomStartFrame = root.GetAttrib("RandomStartFrame", false);
