@@ -378,14 +378,18 @@ public class FAnimDefManager
 	}
 
 	/// <summary>
-	/// This clears the type IDs as well, so the enum names registered in the static constructor are
-	/// dropped and IDs are handed out again from 0 in the order types are next seen.
+	/// This clears the type IDs as well, then registers the AnimTypes enum names again so they keep
+	/// the IDs 0, 1, 2 and so on; other names get IDs in the order they are next seen.
 	/// </summary>
 	protected static void Clear()
 	{
 		mAnimTypeIDs.Clear();
 		mAnimReverseTypeIDs.Clear();
 		mAnimDefs.Clear();
+		foreach(string name in System.Enum.GetNames(typeof(AnimTypes)))
+		{
+			GetOrCreateAnimTypeID(name);
+		}
 	}
 
 	public static void AddAnimDefs(string name)
