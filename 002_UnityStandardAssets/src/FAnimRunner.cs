@@ -281,7 +281,8 @@ public class FAnimRunner : MonoBehaviour
 		{
 			// This animation looped, evaluate the tags for the previous loop
 			AnimEntry.EvaluateTags(mLastUpdateAnimTime, mAnimationState.length, mAnimationState.length, mCurrentAnimActionID, TagResponder);
-			if(mAnimationState.wrapMode == WrapMode.Loop || mAnimationState.wrapMode == WrapMode.Default)
+			if(mAnimationState.wrapMode == WrapMode.Loop || mAnimationState.wrapMode == WrapMode.Default ||
+			   mAnimationState.wrapMode == WrapMode.PingPong)
 			{
 				TagResponder.FireLoopTag(mCurrentAnimActionID);
 				mLastUpdateAnimTime = 0f;
@@ -309,8 +310,8 @@ public class FAnimRunner : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fires whatever tags are left up to the end of the clip and then the end tag once. This reads
-	/// mAnimationState, which only the Animation path sets.
+	/// Fires whatever tags are left up to the end of the clip and then the end tag once. The clip
+	/// length comes from mAnimationState, or from the Animator state on the Animator path.
 	/// </summary>
 	public void RunFinalTags()
 	{
@@ -319,8 +320,19 @@ public class FAnimRunner : MonoBehaviour
 		{
 			if(AnimEntry != null)
 			{
-				AnimEntry.EvaluateTags(mLastUpdateAnimTime, mAnimationState.length, mAnimationState.length, mCurrentAnimActionID, TagResponder);
-				mLastUpdateAnimTime = mAnimationState.length;
+				float animLength = mLastUpdateAnimTime;
+				if(mAnimationState != null) { animLength = mAnimationState.length; }
+				else
+				{
+					Animator animator = gameObject.GetComponentInChildren<Animator>();
+					if(animator != null)
+					{
+						AnimatorStateInfo info = animator.IsInTransition(0) ? animator.GetNextAnimatorStateInfo(0) : animator.GetCurrentAnimatorStateInfo(0);
+						if(info.shortNameHash == AnimEntry.NameHash) { animLength = info.length; }
+					}
+				}
+				AnimEntry.EvaluateTags(mLastUpdateAnimTime, animLength, animLength, mCurrentAnimActionID, TagResponder);
+				mLastUpdateAnimTime = animLength;
 				
 				if(!mFiredEndTag)
 				{
