@@ -150,7 +150,7 @@ public class FAnimTagData : FAnimTag
 		mDataName = root.GetAttrib("Name");
 		if(!FCoreUtil.Valid(mDataName)) { return false; }
 		// DataFloat and DataInt are -1 when their attributes are absent.
-		mDataFloat = root.GetAttrib("DataFloat", -1);
+		mDataFloat = root.GetAttrib("DataFloat", -1f);
 		mDataInt = root.GetAttrib("DataInt", -1);
 		return true;
 	}
