@@ -881,9 +881,9 @@ public class FAssetBundleManager : UnityEngine.MonoBehaviour
 			}
 		}
 		string key = assetPath.ToLowerInvariant();
-		// Resources is tried only when bundles are known and none of them holds this path; with an
-		// empty map, the asset goes straight to the bundle lookup.
-		if (mAssetPathToBundleEntry.Count > 0 && !mAssetPathToBundleEntry.ContainsKey(key))
+		// Resources is tried when no bundles are known or none of them holds this path; otherwise
+		// the asset goes straight to the bundle lookup.
+		if (mAssetPathToBundleEntry.Count == 0 || !mAssetPathToBundleEntry.ContainsKey(key))
 		{
 			fAssetLoadResultUnion.mResourceRequest = UnityEngine.Resources.LoadAsync<T>(assetPath);
 			// A request that finished at once with no asset means Resources does not have it, so
