@@ -122,7 +122,7 @@ public class FQueuedAssetReqest
     /// <summary>
     /// Async mode adopts whatever union the bundle manager returns, possibly one shared with
     /// another request. Sync mode stores the result only when Get returns non-null, and otherwise
-    /// leaves the state unchanged.
+    /// spends one retry.
     /// </summary>
     public void MakeRequest()
     {
@@ -171,6 +171,16 @@ public class FQueuedAssetReqest
                     State = eState.RequestedWaiting;
                     return;
                 }
+
+                if (State == eState.NotRequested)
+                {
+                    Retries--;
+                    if (Retries <= 0)
+                    {
+                        State = eState.Failed;
+                        return;
+                    }
+                }
             }
             else
             {
@@ -192,6 +202,14 @@ public class FQueuedAssetReqest
             {
                 LoadResultUnion.mLoadResult = res;
                 State = eState.Finished;
+            }
+            else
+            {
+                Retries--;
+                if (Retries <= 0)
+                {
+                    State = eState.Failed;
+                }
             }
         }
     }
@@ -313,7 +331,15 @@ public class FQueuedAssetReqest
     private bool Retry()
     {
         LoadResultUnion = new FAssetLoadResultUnion();
-        MakeRequest();
+        if (BundleOnly && BundleEntry != null)
+        {
+            LoadResultUnion.mAssetBundleCreateRequest = BundleEntry.PreLoadBundleFromLocalFileAsync();
+            State = eState.BundleRequestWaiting;
+        }
+        else
+        {
+            MakeRequest();
+        }
         Retries--;
         if (Retries == 0)
         {
