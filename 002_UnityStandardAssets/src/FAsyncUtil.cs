@@ -55,15 +55,28 @@ public class FAsyncUtil
         /// </summary>
         public void Complete(Exception e)
         {
-            mDone = true;
-            mException = e;
-            if (mContinuation != null)
-                FAsyncUtil.RunInUnityContext(mContinuation);
+            Action continuation;
+            lock (this)
+            {
+                mDone = true;
+                mException = e;
+                continuation = mContinuation;
+            }
+            if (continuation != null)
+                FAsyncUtil.RunInUnityContext(continuation);
         }
 
         public void OnCompleted(Action continuation)
         {
-            mContinuation = continuation;
+            bool done;
+            lock (this)
+            {
+                done = mDone;
+                if (!done)
+                    mContinuation = continuation;
+            }
+            if (done)
+                FAsyncUtil.RunInUnityContext(continuation);
         }
 
         public CoroutineAwaiter GetAwaiter()
