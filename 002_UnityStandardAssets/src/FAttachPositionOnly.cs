@@ -81,7 +81,7 @@ public class FAttachPositionOnly : MonoBehaviour
         foreach (FAttachPositionOnly i in sCameraOffsetInstances)
         {
             var mask = (1 << i.gameObject.layer);
-            if ((camera.cullingMask & mask) != 0)
+            if ((camera.cullingMask & mask) != 0 && i.AttachTo)
             {
                 // Pushes the object along the line from the target toward the camera. A negative
                 // offset pushes it away from the camera.
