@@ -45,10 +45,10 @@ public class FBeamRenderer : MonoBehaviour
 
     protected Mesh mMesh;
     /// <summary>
-    /// Static, so every beam shares one total length and the last beam to run OnPointsChanged sets
-    /// it for Stretch UVs and middle effects.
+    /// Per beam, so each beam's own OnPointsChanged sets the total length used for its Stretch UVs
+    /// and middle effects.
     /// </summary>
-    protected static float mTotalLength;
+    protected float mTotalLength;
     protected int mCurrentTextureSheetFrameU;
     protected int mCurrentTextureSheetFrameV;
 
