@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -27,7 +28,7 @@ public class FBucketInfo
                     if (element.Name == "Threshold")
                     {
                         float val;
-                        if (float.TryParse(element.GetAttribute("Value"), out val) == false)
+                        if (float.TryParse(element.GetAttribute("Value"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val) == false)
                         {
                             Debug.LogError("invalid bucket threshold value");
                         }
@@ -42,9 +43,9 @@ public class FBucketInfo
                         float start;
                         float end;
                         float increment;
-                        if (float.TryParse(element.GetAttribute("Start"), out start) &&
-                            float.TryParse(element.GetAttribute("End"), out end) &&
-                            float.TryParse(element.GetAttribute("Increment"), out increment) &&
+                        if (float.TryParse(element.GetAttribute("Start"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out start) &&
+                            float.TryParse(element.GetAttribute("End"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out end) &&
+                            float.TryParse(element.GetAttribute("Increment"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out increment) &&
                             increment > 0f)
                         {
                             float val = start;
