@@ -185,10 +185,10 @@ public class FDownloadRequestManager : MonoBehaviour
 	protected static int BXP_DownloadRequestGetDownloadedBytes(int instanceID)
 	{
 		FUnityDownloadEntry entry = mUnityDownloadEntries.Get(instanceID);
-		// Unknown or already-removed IDs report 0 bytes, which DownloadedBytes treats as a valid
-		// count.
+		// Unknown or already-removed IDs report -1, the same value GetDownloadedBytes returns for
+		// a request without a valid ID.
 		if (entry == null)
-			return 0;
+			return -1;
 			
 		FDownloadHandlerFile fileHandler = entry.WebRequest.downloadHandler as FDownloadHandlerFile;
 		if (fileHandler == null)
