@@ -688,10 +688,10 @@ public class FEntityActionDelay : FEntityAction
 
 	public override float Update(float deltaTime)
 	{
-		// While paused, the full delta is handed back as the remainder, so a parent sequence can
-		// pass it on to the next child in the same frame.
+		// While paused, no time is used and no remainder is handed back, so a parent sequence
+		// waits on this child until the pause ends.
 		if (mCheckIfPaused && sPaused)
-			return deltaTime; // returning deltaTime to make sure nothing is updated
+			return 0f; // returning zero to make sure nothing is updated
 		
 		return base.Update(deltaTime);
 	}
