@@ -44,6 +44,10 @@ public class FFastList<T>
 			{
 				Current = Current.Next;
 			}
+			if (IsEnumerating && Node != null && node == Node)
+			{
+				Node = Node.Next;
+			}
 			mDictionary.Remove(value);
 			mList.Remove(node);
 		}
