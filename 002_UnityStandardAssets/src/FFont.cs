@@ -249,9 +249,9 @@ public class FFont
 		fontName = fontName.Replace("Dynamic_", "");
 		fontName = fontName.Replace("DynamicMax_", "");
 		string maxFontName = "DynamicMax_" + fontName;
-		// The fallback here prefixes DefaultDynamicMax, which already starts with "DynamicMax_".
+		// The fallback here returns DefaultDynamicMax, which already starts with "DynamicMax_".
 		if (!DynamicFonts.ContainsKey(maxFontName)) {
-			return "DynamicMax_" + DefaultDynamicMax;
+			return DefaultDynamicMax;
 		}
 		return maxFontName;
 	}
