@@ -106,9 +106,9 @@ public static class FGameObjectExtensions
 			if (capParticleLifetime >= 0 && capParticleLifetime < trail.time)
 				trail.time = capParticleLifetime;
 		}
-		// childCount is read on every pass, so a child that unparents itself shrinks the count and
-		// the next child shifts into index i and is skipped.
-		for (int i = 0; i < obj.transform.childCount; ++i)
+		// Children are visited from last to first, so a child that unparents itself does not shift
+		// any child still to be visited.
+		for (int i = obj.transform.childCount - 1; i >= 0; --i)
 		{
 			StopParticleSystemsAndTrailsRecursive(obj.transform.GetChild(i).gameObject, capParticleLifetime);
 		}
@@ -601,7 +601,7 @@ public static class FGameObjectExtensions
 				FMaterialCleanupHelper.TrackMaterialForCleanup(obj, mats[i]);
 				// Matches on the texture asset name only; tiling and offset stay on the material,
 				// so they are kept.
-				if (mats[i].mainTexture.name == oldTexture)
+				if (mats[i].mainTexture != null && mats[i].mainTexture.name == oldTexture)
 				{
 					mats[i].mainTexture = newTexture;
 				}
