@@ -100,6 +100,11 @@ public static class FInputExtensions {
 			return false;
 		}
 
+		// Check Modifier Keys
+		if(!keyEvent.ModsMatch(mods)) {
+			return false;
+		}
+
 		// Check the keycodes
 		if(!keyCodes.Contains(keyEvent.KeyCode)) {
 			return false;
