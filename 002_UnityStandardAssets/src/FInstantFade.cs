@@ -3,8 +3,8 @@ using UnityEngine;
 public class FInstantFade : MonoBehaviour
 {
 	/// <summary>
-	/// Does nothing unless InstantFadeLights is set; either branch disables only the Light on this
-	/// object, never one on a child.
+	/// Does nothing unless InstantFadeLights is set; disables the Light on this object, and also
+	/// those on its children when IncludeChildren is set.
 	/// </summary>
 	public void HandleInstantFade()
 	{
@@ -12,12 +12,11 @@ public class FInstantFade : MonoBehaviour
 		{
 			if (this.IncludeChildren)
 			{
-				UnityEngine.Light component = base.GetComponent<UnityEngine.Light>();
-				if (component != null)
+				foreach (UnityEngine.Light component in base.GetComponentsInChildren<UnityEngine.Light>())
 				{
 					component.enabled = false;
-					return;
 				}
+				return;
 			}
 			else
 			{
