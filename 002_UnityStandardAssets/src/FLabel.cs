@@ -1090,9 +1090,8 @@ public class FLabel : FNode
                 }
                 break;
             }
-            // Skipped lines add the non-true quad count, while GetCursorPosition adds the true
-            // count, so the two can disagree on lines where those counts differ.
-            index += quadLine.GetTotalQuadCount(false);
+            // Skipped lines add the true quad count, the same count GetCursorPosition adds.
+            index += quadLine.GetTotalQuadCount(true);
         }
 
         return index;
@@ -1394,6 +1393,7 @@ public class FLabel : FNode
             {
                 Vector3 rootScale = CalcRootScale();
                 float rootRotation = CalcRootRotation();
+                if (rootRotation != 0) { rootRotation = Mathf.Rad2Deg*rootRotation; }
 
                 for (int i = 0; i < mLastRenderLayers.Count; i++)
                 {
@@ -1401,7 +1401,6 @@ public class FLabel : FNode
 
                     layer.SetRootScale(rootScale);
 
-                    if (rootRotation != 0) { rootRotation = Mathf.Rad2Deg*rootRotation; }
                     layer.SetRootRotation(rootRotation);
                 }
 
