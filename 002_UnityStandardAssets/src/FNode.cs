@@ -801,6 +801,9 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		 if (mVisible != value) {
 			mVisible = value;
 			AlphaIsDirty = true;
+			if (!mVisible) {
+				mChangedToInvis = true;
+			}
 		}
 		for (int i = 0; i < mChildNodes.Count; i++) {
 			mChildNodes[i].SetVisibleRecursive(value);
@@ -1433,17 +1436,17 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		
 		// Walks up both parent chains while each level matches by auto ID or by a shared manual
 		// ID. The walk returns false when one chain ends before the other. The first level that
-		// does not match ends the loop and returns true.
+		// does not match ends the loop and returns false.
 		while (one.AutoRecycleID == two.AutoRecycleID || (one.ManualRecycleID != -1 && one.ManualRecycleID == two.ManualRecycleID)) {
 			one = one.Parent;
 			two = two.Parent;
 			
 			if (one == null && two != null) return false;
 			if (one != null && two == null) return false;
-			if (one == null && two == null) break;
+			if (one == null && two == null) return true;
 		}
 		
-		return true;
+		return false;
 	}
 
 	public bool HasSameRecycleSignature (List<int> recycleAddress) {
@@ -1508,6 +1511,7 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		// for the stage check and there is no stage.
 		if(mStage == null & checkForNullStage == true) //wont make 3D until added to stage unless overridden
 		{
+			mMaking3D = false;
 			return null;
 		}
 		
