@@ -116,6 +116,8 @@ public class FSaveFile
 	protected object mLock = new object();
 	protected byte mCyclePosition;
 	protected bool mSaveInProgress;
+	private int mSaveTicket;
+	private int mSaveTurn;
 
 	// An event to detect if a bad data signature is found.
 	public static event Action BadHashEvent;
@@ -332,8 +334,9 @@ public class FSaveFile
 
 			// The worker waits on mLock before it starts, so it runs only after this method leaves
 			// the lock; two quick saves queue up rather than overlap.
-			var thread = new Thread(SaveWorkerXml);
-			thread.Start(root);
+			int ticket = mSaveTicket++;
+			var thread = new Thread(() => RunSaveInTurn(ticket, () => SaveWorkerXml(root)));
+			thread.Start();
 		}
 	}
 
@@ -344,8 +347,9 @@ public class FSaveFile
 		{
 			mSaveInProgress = true;
 
-			var thread = new Thread(SaveWorkerString);
-			thread.Start(str);
+			int ticket = mSaveTicket++;
+			var thread = new Thread(() => RunSaveInTurn(ticket, () => SaveWorkerString(str)));
+			thread.Start();
 		}
 	}
 
@@ -356,8 +360,9 @@ public class FSaveFile
 		{
 			mSaveInProgress = true;
 
-			var thread = new Thread(SaveWorker);
-			thread.Start(stream);
+			int ticket = mSaveTicket++;
+			var thread = new Thread(() => RunSaveInTurn(ticket, () => SaveWorker(stream)));
+			thread.Start();
 		}
 	}
 
@@ -482,6 +487,9 @@ public class FSaveFile
                 catch (Exception e)
                 {
                     FLog.FinalError("FSaveFile.SaveWorker - Caught Exception trying to open and save binary file: " + filename + "!\n" + e.Message + "\n" + e.StackTrace);
+                    UpdateFilenames(mCyclePosition);
+                    mSaveInProgress = false;
+                    return;
                 }
 			}
 
@@ -520,6 +528,26 @@ public class FSaveFile
 		}
 	}
 
+	// Runs a save worker once all earlier saves have finished, in the order Save was called.
+	private void RunSaveInTurn(int ticket, Action work)
+	{
+		lock (mLock)
+		{
+			while (mSaveTurn != ticket)
+				Monitor.Wait(mLock);
+			try
+			{
+				work();
+			}
+			finally
+			{
+				++mSaveTurn;
+				mSaveInProgress = (mSaveTurn != mSaveTicket);
+				Monitor.PulseAll(mLock);
+			}
+		}
+	}
+
 	// Delete this save file (all cycles)
 	public void Delete()
 	{
@@ -546,7 +574,7 @@ public class FSaveFile
 				mPlatformSave.Delete(mName);
 				mPlatformSave.Delete(mName + "_sig");
 			}
-			else
+			if (mUseFile)
 			{
 				try
 				{
