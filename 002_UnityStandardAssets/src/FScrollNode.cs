@@ -854,7 +854,7 @@ public class FScrollNode : FNode
 			Vector2 maxScroll = mNodeToScroll.Position + halfsize;
 			Vector2 minScroll = mNodeToScroll.Position - halfsize;
 			
-			Vector2 newPos = mNodeToScroll.Position;
+			Vector2 newPos = new Vector2(-mNodeToScroll.Position.x, mNodeToScroll.Position.y);
 			
 			if( CanScrollX )
 			{
