@@ -64,7 +64,7 @@ public class FSkeletonRemap
 			remappedBones[i] = bone;
 
 			// Go through the source skeleton children - attach any bits to their remapped equivalent.
-			for (int childIndex = 0; childIndex < sourceBone.childCount; ++childIndex)
+			for (int childIndex = sourceBone.childCount - 1; childIndex >= 0; --childIndex)
 			{
 				GameObject childGameobj = sourceBone.transform.GetChild(childIndex).gameObject;
 				if (childGameobj == null)
