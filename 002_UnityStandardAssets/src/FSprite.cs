@@ -29,6 +29,7 @@ public class FSprite : FFacetNode
     {
         this.mFlipScale.x = x ? -1.0f : 1.0f;
         this.mFlipScale.y = y ? -1.0f : 1.0f;
+        this.MatrixIsDirty = true;
     }
 
     protected override void UpdateLocalMatrix()
