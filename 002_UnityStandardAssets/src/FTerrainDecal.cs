@@ -15,6 +15,7 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
 	protected Mesh mMesh;
 	protected MeshFilter mMeshFilter;
 	protected MeshRenderer mMeshRenderer;
+	private bool mNeedsReferenceRefresh;
 	
 	/// <summary>
 	/// The script runs in edit mode too, so Awake builds the mesh in the editor as well.
@@ -26,6 +27,10 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
 	
 	public void Update ()
 	{
+		if (mNeedsReferenceRefresh) {
+			mNeedsReferenceRefresh = false;
+			RefreshMeshReferences();
+		}
 		// In the editor the mesh is rebuilt every frame, so terrain edits show up without moving
 		// the decal.
 		if (transform.hasChanged || !Application.isPlaying)
@@ -221,10 +226,15 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
 	public void OnBeforeSerialize() { }
 	
 	/// <summary>
-	/// Deserialization can run off the main thread, so only existing components are fetched here
+	/// Deserialization can run off the main thread, so existing components are fetched later in Update
 	/// instead of calling Init.
 	/// </summary>
 	public void OnAfterDeserialize()
+	{
+		mNeedsReferenceRefresh = true;
+	}
+	
+	private void RefreshMeshReferences()
 	{
 		mMeshFilter = gameObject.GetComponent<MeshFilter>();
 		mMeshRenderer = gameObject.GetComponent<MeshRenderer>();
