@@ -581,8 +581,7 @@ public static class FTextBuilder {
             return spans;
         }
         // The default colour stays at the bottom of the stack. A <color> element with neither hex
-        // nor name pushes nothing, yet its closing tag still pops, which can take a colour pushed
-        // by an enclosing <color>.
+        // nor name pushes the current colour again, so its closing tag pops only that copy.
         Stack<Color> colorStack = new Stack<Color>();
         colorStack.Push(defaultColor);
         // List state is flat, so nested lists are not tracked: closing an inner list ends the
@@ -636,6 +635,8 @@ public static class FTextBuilder {
                 colorValue = FXmlElementExtensions.GetAttrib(element, "name");
                 if (colorValue != null) {
                     colorStack.Push(FColorNames.Get(colorValue));
+                } else {
+                    colorStack.Push(colorStack.Peek());
                 }
             } else if (tagName == "image") {
                 string imageName = FXmlElementExtensions.GetAttrib(element, "name");
