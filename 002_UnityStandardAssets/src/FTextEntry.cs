@@ -489,11 +489,11 @@ public class FTextEntry : FDimNode
             //Delete the selection
             mTextString = mTextString.Remove(mSelectionStartIndex, mSelectionLength);
 
-            // The cursor only moves back when it sat at the end of the selection. When it sat at
-            // the start, the index is already correct.
-            if(mCursorIndex == (mSelectionStartIndex + mSelectionLength))
+            // A cursor inside or at the end of the selection moves to its start, and one past it
+            // moves back by the length. When it sat at the start, the index is already correct.
+            if(mCursorIndex > mSelectionStartIndex)
             {
-                mCursorIndex -= mSelectionLength;
+                mCursorIndex = Math.Max(mSelectionStartIndex, mCursorIndex - mSelectionLength);
             }
             return true;
         }
