@@ -46,7 +46,10 @@ public class FBinWriter : IDisposable
 	public static FBinWriter CreateForFile( string filename )
 	{
 		// make sure the output directory exists, just in case.
-		Directory.CreateDirectory( Path.GetDirectoryName( filename ) );
+		string directory = Path.GetDirectoryName( filename );
+		if( !string.IsNullOrEmpty( directory ) ) {
+			Directory.CreateDirectory( directory );
+		}
 
 		return new FBinWriter( new FileStream( filename, FileMode.Create, FileAccess.ReadWrite, FileShare.Read ) );
 	}
