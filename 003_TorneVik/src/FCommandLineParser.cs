@@ -42,6 +42,11 @@ public class FCommandLineParser
 					curKey = null; // clear our key
 				break;
 				case 2:
+					if (splits[0].Length > 0) {
+						// no leading dash, so the whole item is a value
+						splits = new string[] { item };
+						goto case 1;
+					}
 					// found one - 
 					if ( curKey != null ) {
 						Add(results, curKey, defaultValue, lowerParams);
