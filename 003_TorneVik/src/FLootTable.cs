@@ -193,7 +193,6 @@ public class FLootNodeEmpty<ContextType, ResultType> : FLootNode<ContextType, Re
 	
 	protected override void EvaluateOnce(ContextType context, List<ResultType> resultItems, FRandom random)
 	{
-		resultItems.Add(default(ResultType));
 	}
 }
 
