@@ -55,7 +55,7 @@ public class FFadeLifespanGame : MonoBehaviour
             }
 
             float oldTimeLeft = timeLeft;
-            timeLeft -= Time.deltaTime * Time.timeScale * FApp.World.GameSpeed;
+            timeLeft -= Time.deltaTime * FApp.World.GameSpeed;
             if (timeLeft < 0f) {
                 timeLeft = 0f;
             }
