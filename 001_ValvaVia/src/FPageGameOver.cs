@@ -60,7 +60,7 @@ public class FPageGameOver : FUIPage
 		// scales to fit height, e.g. 2160 high gives 2.
 		if (FApp.OnVeryWideScreen())
 		{
-			vector = new Vector2(mBackground.TextureRect.x, mBackground.TextureRect.y);
+			vector = new Vector2(mBackground.TextureRect.width, mBackground.TextureRect.height);
 		}
 		float num = Futile.Screen.Height / vector.y;
 		if (FApp.OnVeryWideScreen())
