@@ -105,6 +105,7 @@ public class FPageGameOver : FUIPage
 	public override void HandleRemovedFromStage()
 	{
 		base.HandleRemovedFromStage();
+		FInputManager.RemoveOnInputModeChanged(new Action<bool>(OnInputModeChanged));
 		Futile.Instance.RemoveSignalUpdate(new Action(HandleUpdate));
 		// Callbacks are dropped on removal so a later showing must set them again; without that it
 		// falls back to default continue and quit.
