@@ -242,6 +242,14 @@ public class FPageOptionsGraphics : FUIPage
 		MarkDirtyRecursive();
 	}
 
+	public override void HandleRemovedFromStage()
+	{
+		base.HandleRemovedFromStage();
+
+		FInputManager.RemoveOnInputModeChanged(OnInputModeChanged);
+		FInputManager.RemoveOnPromptArtChanged(OnPromptArtChanged);
+	}
+
 	protected override void HandleUpdate()
 	{
 		base.HandleUpdate();
