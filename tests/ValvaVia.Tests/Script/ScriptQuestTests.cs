@@ -48,6 +48,11 @@ public class ScriptQuestTests
 			Assert.True(EngineLoop.RunUntil(() => status.OnStage, 30), "no quest notice");
 			Assert.Equal("New quest: Down South", WorldTestHelpers.Field<FLabel>(status, "mQuestName").Text);
 			Assert.Equal(new List<string> { "Down South", "Odd Job *" }, QuestPanelTitles());
+			// The followed errand's notice is pinned: it stays past the 4 s other notices show for.
+			FQuestStatusNode pinned = WorldTestHelpers.Field<FQuestStatusNode>(FApp.PageWorld, "mActiveQuestStatusNode");
+			Assert.True(EngineLoop.RunUntil(() => pinned.OnStage, 30), "no notice for the followed quest");
+			EngineLoop.Step(360);
+			Assert.True(pinned.OnStage, "the followed quest's notice faded");
 
 			WorldTestHelpers.HoldKey(KeyCode.S, 90);
 			Assert.True(EngineLoop.RunUntil(() => quests.CurrentQuests.Count == 0, 60), "the quests did not end");
