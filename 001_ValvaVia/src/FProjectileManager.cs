@@ -229,8 +229,8 @@ public class FProjectile : ISaveRef
     public void LoadInternal(FSavegameReader reader)
     {
         DBID = reader.ReadInt();
-        Name = reader.ReadNullableString();
-        GOTree = reader.ReadNullableString();
+        Name = reader.ReadString();
+        GOTree = reader.ReadString();
         // None is the fallback here, unlike the constructor default of Self.
         TargetType = reader.ReadEnum(FPlayer.Alliances.None);
         UpdateInterval = reader.ReadFloat();
