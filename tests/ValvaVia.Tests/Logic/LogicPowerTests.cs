@@ -62,6 +62,32 @@ public class LogicPowerTests
 		}
 	}
 
+	// Job 43 (alarms): with the lab unpowered and the player inside, the alarm keeps the room in its
+	// alarm state frame after frame rather than flipping to the unpowered state and back.
+	[Fact]
+	public void AlarmInTheUnpoweredLabHoldsTheAlarmState()
+	{
+		LogicTestHelpers.LoadWorld("LogicLab");
+		try
+		{
+			FRoom lab = FApp.World.GetRoomByName("Lab");
+			LogicTestHelpers.StandOn(5, 6);
+			LogicTestHelpers.Interact(10);
+			Assert.True(lab.AlarmOn);
+			Assert.False(lab.IsPowered());
+			LogicTestHelpers.StandOn(12, 4);
+			for (int i = 0; i < 10; i++)
+			{
+				EngineLoop.Step(1);
+				Assert.Equal(FRoom.RoomStates.ActiveAlarm, lab.State);
+			}
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
 	// Job 43 (alarms): the alarm switch signals Rooms.Lab.AlarmOn; the room's alarm turns the alarm
 	// light's chunk on (FLogicChunkAlarmable with RoomAlarmOn, FUnitAIReactToAlarm), wakes the
 	// lockdown trigger (group Rooms.Lab.AlarmOn, FRequirementAnyAlarmsActive) that shuts the lab
