@@ -30,4 +30,22 @@ public class NodeTreeTests : FutileFixture
 		EngineLoop.Step();
 		Assert.Empty(sprite.mRenderLayerTracking);
 	}
+
+	// An update handler that removes the one after it (a panel closing another) leaves that one
+	// out, and the handlers after it still run in the same frame.
+	[Fact]
+	public void SignalUpdateRemovedByAnEarlierHandlerIsSkippedAndTheRestRun()
+	{
+		string calls = "";
+		System.Action b = () => calls += "B";
+		System.Action a = () => { calls += "A"; Futile.Instance.RemoveSignalUpdate(b); };
+		System.Action c = () => calls += "C";
+		Futile.Instance.AddSignalUpdate(a);
+		Futile.Instance.AddSignalUpdate(b);
+		Futile.Instance.AddSignalUpdate(c);
+
+		EngineLoop.Step();
+
+		Assert.Equal("AC", calls);
+	}
 }
