@@ -28,7 +28,6 @@ public class FSavegameWriter : IDisposable
 
         public FSavegameWriter(string filename, string fileTag, FSavegameCompressionMode compressionMode)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(filename));
             mOutputWriter = FBinWriter.CreateForFile(filename);
 
             mDisposeWriter = true;
