@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -52,7 +53,7 @@ public class SaveFileTests : FutileFixture
 	}
 
 	// On a first start there is nothing to read; after several saves (which rotate through the
-	// slot's files) a new FSaveFile reads the newest.
+	// slot's files), the last two in quick succession, a new FSaveFile reads the newest.
 	[Fact]
 	public void NothingSavedLoadsFalseAndNewestSaveIsRead()
 	{
@@ -65,10 +66,19 @@ public class SaveFileTests : FutileFixture
 		SaveAndWait(file, "two");
 		SaveAndWait(file, "three");
 		SaveAndWait(file, "four");
+		// Both workers are started before either can take the file's lock.
+		string longer = new string('x', 1 << 20);
+		lock (typeof(FSaveFile).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(file))
+		{
+			file.Save("five");
+			file.Save(longer);
+			Thread.Sleep(50);
+		}
+		Assert.True(SpinWait.SpinUntil(() => !file.SaveInProgess, 10000));
 
 		FSaveFile loaded = new FSaveFile("Options");
 		Assert.True(loaded.Load());
-		Assert.Equal("four", loaded.DataAsUTF8String);
+		Assert.Equal(longer, loaded.DataAsUTF8String);
 		Assert.Equal(0, mBadHashes);
 	}
 }

@@ -86,8 +86,9 @@ public class MenusBugReportTests
 	}
 
 	// Job 23: typing in the bug report's name field (FTextEntry): keys type and Backspace erases,
-	// the field keeps at most its 32 characters, Return stores the name in the profile, and Escape
-	// puts the stored name back and closes the page.
+	// the field keeps at most its 32 characters, typing over all of it works wherever the cursor
+	// sat, Return stores the name in the profile, and Escape puts the stored name back and closes
+	// the page.
 	[Fact]
 	public void TextEntryTypingInTheNameField()
 	{
@@ -108,6 +109,11 @@ public class MenusBugReportTests
 			EngineLoop.Step(3);
 			Assert.Equal(FPlayerData.cBugReportNameMaxLength, name.Text.Length);
 			Assert.StartsWith("Ana Leexx", name.Text);
+
+			Press(KeyCode.LeftArrow);
+			SelectAllAndType("Bo");
+			Press(KeyCode.Backspace);
+			Assert.Equal("B", name.Text);
 
 			SelectAllAndType("Ana");
 			Press(KeyCode.Return);
