@@ -24,6 +24,7 @@ public class FEffectSaveGame : FEffect<FContext>
     protected override void DeepCopyData( FEffect<FContext> effect )
     {
         base.DeepCopyData( effect );
+        ((FEffectSaveGame)effect).ShowIcon = ShowIcon;
     }
 
     public override bool Apply( FContext context )
