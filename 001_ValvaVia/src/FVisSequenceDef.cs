@@ -206,8 +206,8 @@ public class FVisSequenceDef : GenericData, IResolveDefines {
                 }
                 break;
             case VisualSequenceDefConsts.Time: {
-                    // A failed parse sets mTime to 0, because TryParse writes the default.
-                    float.TryParse(value, out mTime);
+                    // A failed parse sets mTime to 0, because TryParseFloat writes the default.
+                    FParse.TryParseFloat(value, out mTime, 0.0f);
                 }
                 break;
             default: {
