@@ -258,6 +258,7 @@ public class FTriggerPath : MonoBehaviour
         }
 
         mWaypoints.RemoveAt(index);
+        WaypointsChanged();
     }
 
     protected void ModifyTransformRetainingWorldSpacePoints( Action modifyAction )
