@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatAITests
 {
-	// Job 35: the thug's mob AI leaves a player beyond its search distance (3) alone; once the
+	// The thug's mob AI leaves a player beyond its search distance (3) alone; once the
 	// player comes within it, the thug walks up to him and cuts him.
 	[Fact]
 	public void ThugNoticesThePlayerWithinItsSearchDistanceAndAttacks()

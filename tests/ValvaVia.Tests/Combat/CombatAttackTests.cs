@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatAttackTests
 {
-	// Job 33: the Interact key (E) aims at the thug within reach and punches it for the player's
+	// The Interact key (E) aims at the thug within reach and punches it for the player's
 	// base damage; the second punch knocks it out (20 hitpoints) and it leaves the world.
 	[Fact]
 	public void InteractKeyPunchesTheThugOut()
@@ -28,7 +28,7 @@ public class CombatAttackTests
 		}
 	}
 
-	// Job 33: holding the Block key (Space) while the thug closes in puts up a block: its cut does
+	// Holding the Block key (Space) while the thug closes in puts up a block: its cut does
 	// no harm and is answered with a punch (the block spell); once the key is let go, a cut lands
 	// its full damage again (5 and 4 of bleeding at once).
 	[Fact]
@@ -88,7 +88,7 @@ public class CombatAttackTests
 		}
 	}
 
-	// Job 33: the Special key (Q) lands a haymaker of one and a half punches on the thug for one
+	// The Special key (Q) lands a haymaker of one and a half punches on the thug for one
 	// energy; with no energy left a second Q does nothing.
 	[Fact]
 	public void SpecialKeyLandsAHaymakerForOneEnergy()

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatBuddyTests
 {
-	// Job 32: the buddy (Joyce, FUnitAIBuddy) follows the player; after the BuddyStay key (B) she
+	// The buddy (Joyce, FUnitAIBuddy) follows the player; after the BuddyStay key (B) she
 	// stays where she is, after BuddyFollow (N) she catches up again. The BuddySpecial key (V)
 	// sends her to land her haymaker on the nearest mob, for one of her energy, past the player
 	// standing in her way on the row z = 2; BuddySwap (G) trades places with her.

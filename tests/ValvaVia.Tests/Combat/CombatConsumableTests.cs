@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatConsumableTests
 {
-	// Job 37: with the thug's loot in the inventory and the player hurt, the UseMedkit key (H)
+	// With the thug's loot in the inventory and the player hurt, the UseMedkit key (H)
 	// uses a medkit (heals 5) and the UseCoffee key (C) a cup of coffee (one energy). Another
 	// medkit only works once the medkit cooldown of the game's difficulty (Data/GameVariables.xml)
 	// has run out.

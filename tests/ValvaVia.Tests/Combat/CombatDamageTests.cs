@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatDamageTests
 {
-	// Job 34: a cut of the thug's knife takes its damage at once and makes the player bleed: the
+	// A cut of the thug's knife takes its damage at once and makes the player bleed: the
 	// bleed damage (4) comes off again in four ticks of 1 over the next 2 seconds, also after the
 	// thug has been knocked out, and then stops.
 	[Fact]

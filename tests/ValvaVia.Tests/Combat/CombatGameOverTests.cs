@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatGameOverTests
 {
-	// Job 27: the brute in the pit knocks the player out; his death ends in the game over page.
+	// The brute in the pit knocks the player out; his death ends in the game over page.
 	// Continue loads the current game (saved as the player entered the pit) and starts it again,
 	// with the player back on his feet and the brute there once; after the next knock-out, Quit
 	// (and Yes) goes to the main menu.
@@ -39,7 +39,7 @@ public class CombatGameOverTests
 		}
 	}
 
-	// Jobs 27 and 32: a trigger makes Barb the player's escort (FEffectMakeEscort: buddy AI, the
+	// A trigger makes Barb the player's escort (FEffectMakeEscort: buddy AI, the
 	// player's escort unit); when the thug knocks her out, the game is over too, for the friend.
 	[Fact]
 	public void EscortsDeathShowsGameOverForTheFriend()

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class CombatLootTests
 {
-	// Job 36: the knocked-out thug drops its loot table (two medkits and a cup of coffee), which
+	// The knocked-out thug drops its loot table (two medkits and a cup of coffee), which
 	// goes into the inventory of the player who knocked it out.
 	[Fact]
 	public void KnockedOutThugsLootGoesIntoTheInventory()

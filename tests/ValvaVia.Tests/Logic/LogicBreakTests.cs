@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicBreakTests
 {
-	// Job 42: a hit that would be lethal breaks a breakable (FUnitAIBreakable2 +
+	// A hit that would be lethal breaks a breakable (FUnitAIBreakable2 +
 	// FLogicChunkBreakable) instead of killing it: it shows its Broken animation, drops its death
 	// loot once (it is invulnerable, so it never dies) and is no longer attackable, so a second
 	// swing finds nothing to hit.
@@ -32,7 +32,7 @@ public class LogicBreakTests
 		}
 	}
 
-	// Job 42: the boardable window (FUnitAIBoardableWindow) asks for planks and takes the one the
+	// The boardable window (FUnitAIBoardableWindow) asks for planks and takes the one the
 	// player carries; boarded, it cannot be worked again. The broken fuse box (FUnitAIBroken) says
 	// which part it needs; fixed with it, its ReqPassed signal opens the door it feeds.
 	[Fact]

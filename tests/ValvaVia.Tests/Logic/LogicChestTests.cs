@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicChestTests
 {
-	// Job 41: the Interact key opens the chest (FUnitAIChest2), which rolls its loot table once:
+	// The Interact key opens the chest (FUnitAIChest2), which rolls its loot table once:
 	// one coin lands beside it. The chest opens one way, so it cannot be worked again and no more
 	// loot comes out.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicDoorTests
 {
-	// Job 38: a door with an item requirement (FLogicChunkItemRequirement, params on the placement:
+	// A door with an item requirement (FLogicChunkItemRequirement, params on the placement:
 	// ItemType LogicKey, ConsumeItems) stays shut and says what it needs while the player lacks the
 	// key; with the key in the inventory the Interact key opens it and uses the key up. The door
 	// opens one way only, so its interactable is disabled once it is open.
@@ -37,7 +37,7 @@ public class LogicDoorTests
 		}
 	}
 
-	// Job 38 (power gate): a door with a powerable chunk says it has no power and stays shut; the
+	// A door with a powerable chunk says it has no power and stays shut; the
 	// switch across the room sends PowerOn through its signal (Activated -> PowerDoor.PowerOn), and
 	// then the same key press opens the door, and the next one closes it again.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicHintTests
 {
-	// Job 50: walking up to the sign (placement Quip + QuipProximity 1.5) pops its quip bubble
+	// Walking up to the sign (placement Quip + QuipProximity 1.5) pops its quip bubble
 	// (FWorld.UpdateQuips -> FPanelInteractable) once the player is in range, and the bubble closes
 	// by itself. Next to the sign the Interact key casts the hands' Look spell (FEffectShowHint),
 	// which shows the sign's hint in a bubble for the player.
@@ -36,7 +36,7 @@ public class LogicHintTests
 		}
 	}
 
-	// Job 50: an inventory interact node (FPanelInventoryInteractNode, here the inventory's filter)
+	// An inventory interact node (FPanelInventoryInteractNode, here the inventory's filter)
 	// shows the action's glyph and label in gamepad mode and a button once the mouse clicks;
 	// clicking the button runs its action (the inventory switches to the gnomes view).
 	[Fact]

@@ -52,7 +52,7 @@ public class LogicMinigameTests
 		EngineLoop.Step(5);
 	}
 
-	// Job 47: the cipher door's prompt (FPromptBoolCipher) opens the cipher minigame
+	// The cipher door's prompt (FPromptBoolCipher) opens the cipher minigame
 	// (FPageWorld.ShowCipherMinigame -> FPanelCipherMinigame). Three wrong guesses fail it: the
 	// panel closes, the door stays shut and can be tried again; the right symbols in the blanks
 	// (FCipherGuessNode / FCipherGuessInput, scored by FCipherGuessResult) open the door. The
@@ -127,7 +127,7 @@ public class LogicMinigameTests
 		return WorldTestHelpers.Field<List<FPanelMinigameHacking>>(FApp.PageWorld, "mHackPanels");
 	}
 
-	// Job 48: the hack door needs hacking skills, so the Interact key switches control to Joyce
+	// The hack door needs hacking skills, so the Interact key switches control to Joyce
 	// (the character with them), who starts the hacking minigame (FPromptHackingMinigame ->
 	// FPageWorld.TurnOnHackPanel -> FPanelMinigameHacking). Typing the keys each segment shows
 	// (three segments) opens the door and closes the panel.
@@ -164,7 +164,7 @@ public class LogicMinigameTests
 		}
 	}
 
-	// Job 48 (fail and cancel): a hack left to run out of time fails: the hacker takes the
+	// A hack left to run out of time fails: the hacker takes the
 	// prompt's FailDamage (10) and the door stays shut; a hack cancelled (FPageWorld.CancelHack, as
 	// entering a cinematic does) costs nothing; either way the door can be hacked again.
 	[Fact]
@@ -210,7 +210,7 @@ public class LogicMinigameTests
 		return WorldTestHelpers.Field<float>(panel, "mTimer") / WorldTestHelpers.Field<float>(panel, "mTimeLimit");
 	}
 
-	// Job 49: the bolt-cutter gate (FPromptBoltCutter -> FPageWorld.TurnOnBoltCutterPanel ->
+	// The bolt-cutter gate (FPromptBoltCutter -> FPageWorld.TurnOnBoltCutterPanel ->
 	// FPanelBoltCutter) is worked by Joyce, who carries the cutters. A cut outside the marked
 	// window fails and hurts her by the prompt's FailDamage (10); cutting (the Interact key)
 	// inside the window of each of the two phases opens the gate.
@@ -257,7 +257,7 @@ public class LogicMinigameTests
 		}
 	}
 
-	// Job 49 (cancel): the cutter's cancel keys, Backspace (the world's Cancel action) and Escape
+	// The cutter's cancel keys, Backspace (the world's Cancel action) and Escape
 	// (the keymapper's Cancel key, the key the pages cancel with), each call a cut off; the panel
 	// reports it as a fail, so the gate stays shut and Joyce takes the FailDamage.
 	[Fact]
@@ -290,7 +290,7 @@ public class LogicMinigameTests
 		}
 	}
 
-	// Job 49 (quit): Pause → Main Menu → Yes in the middle of a cut ends the world with the
+	// Pause → Main Menu → Yes in the middle of a cut ends the world with the
 	// cutter's panel on it and leaves the main menu on top.
 	[Fact]
 	public void QuittingMidCutLeavesTheMainMenuOnTop()

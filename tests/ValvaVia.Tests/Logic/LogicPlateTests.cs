@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicPlateTests
 {
-	// Job 40: walking onto the pressure plate (FUnitAIPressurePlate2 + FLogicChunkPressurePlate)
+	// Walking onto the pressure plate (FUnitAIPressurePlate2 + FLogicChunkPressurePlate)
 	// presses it, and its Pressed signal opens the door; walking off releases it and the door
 	// closes again.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicPowerTests
 {
-	// Job 43: the breaker's proto signals (Activated -> Rooms.Lab.PowerOn) power the room "Lab";
+	// The breaker's proto signals (Activated -> Rooms.Lab.PowerOn) power the room "Lab";
 	// its room-powered devices follow (FLogicChunkPowerable): the laser (FUnitAILaser2) lays a beam
 	// over the free tiles in front of it, the camera zone (FUnitAISecurityCameraZone2) starts
 	// throwing the player back out with a bubble, the gate in the doorway (a door outside the room,
@@ -62,7 +62,7 @@ public class LogicPowerTests
 		}
 	}
 
-	// Job 43 (alarms): with the lab unpowered and the player inside, the alarm keeps the room in its
+	// With the lab unpowered and the player inside, the alarm keeps the room in its
 	// alarm state frame after frame rather than flipping to the unpowered state and back.
 	[Fact]
 	public void AlarmInTheUnpoweredLabHoldsTheAlarmState()
@@ -88,7 +88,7 @@ public class LogicPowerTests
 		}
 	}
 
-	// Job 43 (alarms): the alarm switch signals Rooms.Lab.AlarmOn; the room's alarm turns the alarm
+	// The alarm switch signals Rooms.Lab.AlarmOn; the room's alarm turns the alarm
 	// light's chunk on (FLogicChunkAlarmable with RoomAlarmOn, FUnitAIReactToAlarm), wakes the
 	// lockdown trigger (group Rooms.Lab.AlarmOn, FRequirementAnyAlarmsActive) that shuts the lab
 	// door, and starts the room's countdown (AlarmDuration 3 s); when it runs out the AlarmExpire

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicPromptTests
 {
-	// Jobs 38 and 46: a door with a prompt chunk (FLogicChunkPrompt with a BoolDialog FProtoPrompt)
+	// A door with a prompt chunk (FLogicChunkPrompt with a BoolDialog FProtoPrompt)
 	// asks first: the Interact key opens the game's yes/no dialog (FHUD.OpenYesNoDialog) with the
 	// prompt's strings. "No" leaves the door shut and the prompt ready again; "Yes" opens it.
 	[Fact]

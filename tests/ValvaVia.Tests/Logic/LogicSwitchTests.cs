@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicSwitchTests
 {
-	// Job 39: the Interact key flips the switch (FUnitAISwitch2 + FLogicChunkSwitch); its
+	// The Interact key flips the switch (FUnitAISwitch2 + FLogicChunkSwitch); its
 	// Activated and Deactivated pins reach the door across the room through signals
 	// (FSignalPlacement -> FSignal), which opens and closes it.
 	[Fact]
@@ -32,7 +32,7 @@ public class LogicSwitchTests
 		}
 	}
 
-	// Job 39: a button (FUnitAIButton2 + FLogicChunkButton, AutoReset after 1 s from its placement
+	// A button (FUnitAIButton2 + FLogicChunkButton, AutoReset after 1 s from its placement
 	// params) opens its door while pressed; it cannot be pressed again meanwhile, and when it
 	// springs back the Released signal closes the door.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicWarpTests
 {
-	// Job 44: only a character that can warp gets through. Hopper at the warp (FUnitAIWarp +
+	// Only a character that can warp gets through. Hopper at the warp (FUnitAIWarp +
 	// FLogicChunkWarp) is told he cannot fit and stays. At a vent the Interact key hands control to
 	// Joyce, who can, and her Crawl spell (FEffectWarp -> FUnitActionWarp) takes her out beside the
 	// other vent (facing Right: the tile east of it). Joyce then uses the warp: the camera pans and

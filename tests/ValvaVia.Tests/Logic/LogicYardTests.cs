@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class LogicYardTests
 {
-	// Job 45: each press of the Interact key turns the statue (FUnitAITurnable + FLogicChunkFacing,
+	// Each press of the Interact key turns the statue (FUnitAITurnable + FLogicChunkFacing,
 	// starting North from its params) a quarter clockwise and turns the unit with it; facing South
 	// its signal opens the door, and facing West the next one closes it.
 	[Fact]
@@ -36,7 +36,7 @@ public class LogicYardTests
 		}
 	}
 
-	// Job 45: the hands' Push spell (FEffectPush -> FUnitActionPush) slides a pushable crate one
+	// The hands' Push spell (FEffectPush -> FUnitActionPush) slides a pushable crate one
 	// tile straight away from the player.
 	[Fact]
 	public void PushingTheCrateSlidesItOneTile()
@@ -57,7 +57,7 @@ public class LogicYardTests
 		}
 	}
 
-	// Job 45: a goo pile (FUnitAIGooPile) roots a player character who walks onto it, bursts three
+	// A goo pile (FUnitAIGooPile) roots a player character who walks onto it, bursts three
 	// seconds later and lets go. A bomb (FUnitAIPlaceableBomb with FLogicChunkSelfDestruct, 3 s
 	// countdown) removes itself when its countdown runs out.
 	[Fact]

@@ -7,7 +7,7 @@ using static MenusTestUtil;
 [Collection("Game")]
 public class MenusAppTests
 {
-	// Job 4: the main menu's Quit button asks first; Escape (the back key) answers no and the game
+	// The main menu's Quit button asks first; Escape (the back key) answers no and the game
 	// goes on, Yes quits the application.
 	[Fact]
 	public void QuitButtonAsksThenQuits()
@@ -39,7 +39,7 @@ public class MenusAppTests
 		}
 	}
 
-	// Job 5: the plugin relay writes the profile in its Update when it is dirty; pausing the app
+	// The plugin relay writes the profile in its Update when it is dirty; pausing the app
 	// writes it at once and notes the time, resuming clears it; focus is tracked; the config
 	// editor's FAppConfigSaved message re-reads UserConfig.txt. Links sent by the native plugin
 	// wait until AppInitComplete; then fate:// links are the game's own (not opened) and other

@@ -9,7 +9,7 @@ using static PlatformTestUtil;
 [Collection("Game")]
 public class MenusBootTests
 {
-	// Job 1: the loading screen's tips. The boot's FTipManager.Init read the shipped Tip.NNNN
+	// The loading screen's tips. The boot's FTipManager.Init read the shipped Tip.NNNN
 	// strings (stopping at the first missing number); the loading screen draws a random one of
 	// them, and every one can come up.
 	[Fact]
@@ -26,7 +26,7 @@ public class MenusBootTests
 		Assert.Equal(new[] { "Tip.0000", "Tip.0001" }, drawn.Select(t => t.Name).Distinct().OrderBy(n => n));
 	}
 
-	// Job 1: the loading screen. While the boot ran behind the licence check, the boot scene's
+	// The loading screen. While the boot ran behind the licence check, the boot scene's
 	// loading screen showed the init percentage rising and a shipped tip. When a listed bundle
 	// fails to download during the boot, it shows the error and Retry, which asks for it again.
 	[Fact]

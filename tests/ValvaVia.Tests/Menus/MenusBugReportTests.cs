@@ -27,7 +27,7 @@ public class MenusBugReportTests
 		EngineLoop.Step(3);
 	}
 
-	// Job 21: the bug report (opened by the bug buttons' FPluginRelay.ReportBug) needs a name and
+	// The bug report (opened by the bug buttons' FPluginRelay.ReportBug) needs a name and
 	// details before Submit does anything; Submit stores the name, zips a screenshot and the
 	// profile export, and (BugButtonOpensForum, the default) opens the forum page instead of
 	// mailing.
@@ -85,7 +85,7 @@ public class MenusBugReportTests
 		}
 	}
 
-	// Job 23: typing in the bug report's name field (FTextEntry): keys type and Backspace erases,
+	// Typing in the bug report's name field (FTextEntry): keys type and Backspace erases,
 	// the field keeps at most its 32 characters, typing over all of it works wherever the cursor
 	// sat, Return stores the name in the profile, and Escape puts the stored name back and closes
 	// the page.

@@ -8,7 +8,7 @@ using static MenusTestUtil;
 [Collection("Game")]
 public class MenusDialogTests
 {
-	// Job 28: the HUD's dialogs: an OK dialog answers Return with its OK action and closes; a yes/no
+	// The HUD's dialogs: an OK dialog answers Return with its OK action and closes; a yes/no
 	// dialog's No button answers false; a wait dialog with no cancel button ignores the keys and
 	// closes when its task completes.
 	[Fact]
@@ -61,7 +61,7 @@ public class MenusDialogTests
 		}
 	}
 
-	// Job 28: the load screen shows its title, body and a loading tip and goes once the work it
+	// The load screen shows its title, body and a loading tip and goes once the work it
 	// waits for is done; the generic error page shows its message and goes after its 2 s; a toast
 	// fades in on the UI stage and removes itself after about 3 s.
 	[Fact]

@@ -24,7 +24,7 @@ public class MenusGraphicsTests
 		return dialog;
 	}
 
-	// Job 17: the full-screen toggle applies at once and asks to keep the mode; left alone, the
+	// The full-screen toggle applies at once and asks to keep the mode; left alone, the
 	// dialog counts down and after 15 s reverts the mode in the screen and the profile. Reverted,
 	// then toggled again and kept, the mode stays past the first countdown, and OK stores it and
 	// closes the page.
@@ -80,7 +80,7 @@ public class MenusGraphicsTests
 		}
 	}
 
-	// Job 18: Change Resolution lists the display's modes, the last one first; picking one sets it
+	// Change Resolution lists the display's modes, the last one first; picking one sets it
 	// in the profile and on the screen, and once kept the graphics page shows it.
 	[Fact]
 	public void ResolutionPickerSetsAndKeepsResolution()

@@ -23,7 +23,7 @@ public class MenusInfoPagesTests
 		AssertMainMenuOnTop();
 	}
 
-	// Job 19: the controls page, in keyboard mode, lists the keyboard layout (action and key) from
+	// The controls page, in keyboard mode, lists the keyboard layout (action and key) from
 	// Data/ControllerLayout.
 	[Fact]
 	public void ControllerLayoutPageListsTheKeyboardLayout()
@@ -48,7 +48,7 @@ public class MenusInfoPagesTests
 		}
 	}
 
-	// Job 20: About lists the About entries of Data/TextNuggets, one item per paragraph with the
+	// About lists the About entries of Data/TextNuggets, one item per paragraph with the
 	// title on the first; Credits lists the Credit entries and the logo.
 	[Fact]
 	public void AboutAndCreditsShowTheTextNuggets()

@@ -6,7 +6,7 @@ using static MenusTestUtil;
 [Collection("Game")]
 public class MenusOptionsTests
 {
-	// Job 14: resetting options (FApp.DoResetOptions, what the options reset handlers call) puts the
+	// Resetting options (FApp.DoResetOptions, what the options reset handlers call) puts the
 	// volumes and options back to their defaults, live in the sound manager and on the options
 	// sliders, and keeps the e-mail address and the player id; resetting progress clears the
 	// chapter progress and keeps the options.
@@ -58,7 +58,7 @@ public class MenusOptionsTests
 		}
 	}
 
-	// Job 15: the pregame options hub, opened from the main menu: its effects and music sliders set
+	// The pregame options hub, opened from the main menu: its effects and music sliders set
 	// the sound manager and the profile, and its Graphics, Controller Layout, About and Credits
 	// buttons open their pages (each closed again with Escape).
 	[Fact]
@@ -108,7 +108,7 @@ public class MenusOptionsTests
 		}
 	}
 
-	// Job 16: the in-game options page, reached in a world from Pause → Options: its music slider
+	// The in-game options page, reached in a world from Pause → Options: its music slider
 	// sets the sound manager and the profile, its Graphics button opens the graphics page, and
 	// closing it saves the profile and goes back to the pause page.
 	[Fact]

@@ -6,7 +6,7 @@ using static MenusTestUtil;
 [Collection("Game")]
 public class MenusProfileTests
 {
-	// Job 3: with no platform (Steam refused, FApp.Platform null) nobody signs in: the main menu
+	// With no platform (Steam refused, FApp.Platform null) nobody signs in: the main menu
 	// offers neither Sign In nor Switch Profile, and the profile is kept by FPlatformSaveNone's
 	// fallback, signed files in the persistent data folder, which the profile reload
 	// (PreLoad + Load, as FUserManager.RegisterSingleUser does) reads back.
@@ -43,7 +43,7 @@ public class MenusProfileTests
 		}
 	}
 
-	// Job 13: a volume changed on the options page is stored in PlayerData_Online.xml when the page
+	// A volume changed on the options page is stored in PlayerData_Online.xml when the page
 	// closes and read back by the boot's load; a key rebinding is stored in PlayerOptions.xml and
 	// read back by FUserOptions.Init, and the keymapper prefers it to the default until cleared.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class PartyCharacterSwitchTests
 {
-	// Job 31: the party world's trigger unlocks Nancy (FEffectUnlockPlayerCharacter); Tab
+	// The party world's trigger unlocks Nancy (FEffectUnlockPlayerCharacter); Tab
 	// (CharacterSwitchNext) switches the player's unit to her, R (CharacterSwitchPrev) back, F
 	// (LastHero) recalls the hero played before; clicking the buddy's portrait swaps the player
 	// and the buddy.

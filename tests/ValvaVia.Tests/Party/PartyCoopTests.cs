@@ -20,7 +20,7 @@ public class PartyCoopTests
 		Assert.True(EngineLoop.RunUntil(() => !FApp.HUD.PagePause.OnStage, 120), "the pause page did not close");
 	}
 
-	// Job 26: the pause page offers player B's join button only to a second controller, and the
+	// The pause page offers player B's join button only to a second controller, and the
 	// input stand-in has one keyboard and no joystick, so in keyboard play there is neither a join
 	// nor a drop-out button. Once both players are joined (FRewiredPlayer.Join, what a second pad's
 	// join does), the game is co-op (FApp.OnJoinStateChanged): player B controls the buddy and the

@@ -20,7 +20,7 @@ public class PartyCraftingTests
 		EngineLoop.Step(3);
 	}
 
-	// Job 62: at the bench (FEffectOpenCrafting at a crafting station) a lucky charm is crafted
+	// At the bench (FEffectOpenCrafting at a crafting station) a lucky charm is crafted
 	// from two of the party's three scrap (Crafting.xml); a second one lacks an ingredient and is
 	// not made. Opened with the crafting tab key (K) away from a station, nothing is crafted.
 	[Fact]

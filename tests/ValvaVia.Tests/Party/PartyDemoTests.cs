@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class PartyDemoTests
 {
-	// Job 10: the demo build is the config value DemoName ("Set DemoName Demo001" in the debug
+	// The demo build is the config value DemoName ("Set DemoName Demo001" in the debug
 	// console). A new game then starts in the demo's world instead of the default one, with just
 	// Hopper and Joyce unlocked, and chapter 0 counts as a valid chapter with the demo's own title.
 	[Fact]

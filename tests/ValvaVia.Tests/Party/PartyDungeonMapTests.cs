@@ -17,7 +17,7 @@ public class PartyDungeonMapTests
 		return null;
 	}
 
-	// Job 64: M shows the dungeon map. The treasure's marker is hidden as the world starts
+	// M shows the dungeon map. The treasure's marker is hidden as the world starts
 	// (FEffectMapMarkerHide) and its vault room is unexplored; walking onto the lookout reveals
 	// the vault (FEffectRevealRoom) and shows the marker (FEffectMapMarkerShow), and the map then
 	// draws the treasure's icon. The map camera and the icon sit at finite places and move with

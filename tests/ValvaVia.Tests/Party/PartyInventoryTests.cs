@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Game")]
 public class PartyInventoryTests
 {
-	// Job 60: I opens the inventory of the player's unit; a bandage is used (consumed) from it and
+	// I opens the inventory of the player's unit; a bandage is used (consumed) from it and
 	// heals, the bat is equipped in the weapon slot, and the filter button switches to the gnomes
 	// view and the filter key (Y, FaceButtonTop) back. A bandage cannot be used while the party is
 	// at full health.

@@ -18,7 +18,7 @@ public class PartyMenuTabsTests
 		Assert.True(FApp.World.Paused, "the open menu does not pause the game");
 	}
 
-	// Job 59: M (ShowMap) opens the dungeon map in the carousel; PageDown (TabNext) steps from
+	// M (ShowMap) opens the dungeon map in the carousel; PageDown (TabNext) steps from
 	// every panel to the next and round, PageUp (TabPrev) back; the keymapper's tab keys (L
 	// quests, M map, I inventory, K crafting, J journal) and a click on a carousel tab switch
 	// between the panels; J closes the carousel and opens it again on the last panel; O opens the

@@ -10,7 +10,7 @@ public class PartyNewGamePlusTests
 		return WorldTestHelpers.Field<FUIButton>(FApp.HUD.PageMainMenu, name);
 	}
 
-	// Job 8: the New Game+ ("Eliminator") button is locked until the story's end (world PartyEnd,
+	// The New Game+ ("Eliminator") button is locked until the story's end (world PartyEnd,
 	// FEffectUnlockNewGamePlus) unlocks it; an NG+ game starts with every character. When Hopper
 	// dies there, the game-over page's Quit locks him for good (per-character permadeath) and
 	// saves with the next character; Continue then offers the save slots (FPageSaveSlotChooser),

@@ -9,7 +9,7 @@ public class PartyStoreTests
 		return FApp.PlayerMeta.SharedInventory.GetQuantity("Money");
 	}
 
-	// Job 61: interacting with the shopkeeper opens his store (FEffectOpenStore) without the menu
+	// Interacting with the shopkeeper opens his store (FEffectOpenStore) without the menu
 	// tabs; a bandage is bought for $1.50 from the party's $2.00; the bat ($5.00) cannot be bought,
 	// neither by its disabled button nor by the confirm key. The fence crate (FEffectOpenFence) buys
 	// a bandage back for $0.50. With $5.00 more the bat is bought: a new bat is made and held.

@@ -25,7 +25,7 @@ public class PartyTrinketTests
 		EngineLoop.Step(10);
 	}
 
-	// Job 63: O opens the party panel; a trinket socket's button opens the trinket picker, whose
+	// O opens the party panel; a trinket socket's button opens the trinket picker, whose
 	// button puts the party's lucky charm into the socket (FInventory.GetActiveTrinkets lists it).
 	// The one charm cannot go into a second socket: the picker stays open and the socket empty.
 	[Fact]

@@ -10,7 +10,7 @@ public class PartyWorldMapTests
 		return page.GetMapItemByName(name);
 	}
 
-	// Job 65: the party world's sign opens the world map (FEffectOpenWorldMap, WorldMap.xml) in
+	// The party world's sign opens the world map (FEffectOpenWorldMap, WorldMap.xml) in
 	// its selection state. Picking the world the party is in only closes the map; picking Start
 	// travels there (Travel state, then StartLocalGame) and the start world loads.
 	[Fact]

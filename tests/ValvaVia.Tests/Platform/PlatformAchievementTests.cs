@@ -6,7 +6,7 @@ using System.Xml;
 using Xunit;
 using static PlatformTestUtil;
 
-// Job 68: achievements.
+// Achievements.
 [Collection("Game")]
 public class PlatformAchievementTests
 {

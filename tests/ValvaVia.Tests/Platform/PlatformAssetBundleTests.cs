@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 using static PlatformTestUtil;
 
-// Job 71: downloading asset bundles.
+// Downloading asset bundles.
 [Collection("Game")]
 public class PlatformAssetBundleTests
 {

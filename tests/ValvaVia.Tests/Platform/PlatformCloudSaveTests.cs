@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 using static PlatformTestUtil;
 
-// Job 67: cloud saves.
+// Cloud saves.
 [Collection("Game")]
 public class PlatformCloudSaveTests
 {

@@ -4,7 +4,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 using static PlatformTestUtil;
 
-// Job 69: in-app purchase of a chapter.
+// In-app purchase of a chapter.
 [Collection("Game")]
 public class PlatformPurchaseTests
 {

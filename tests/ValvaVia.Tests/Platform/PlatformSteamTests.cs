@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static PlatformTestUtil;
 
-// Job 66: the Steam start-up and licence check.
+// The Steam start-up and licence check.
 [Collection("Game")]
 public class PlatformSteamTests
 {

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class ScriptCameraTests
 {
-	// Job 58: the talker's conversation points the camera at the talker while it lasts
+	// The talker's conversation points the camera at the talker while it lasts
 	// (SetCameraTarget in its Begin effects, cleared by the answer); the "look" answer pans the
 	// camera to the talker (PanCameraToUnit) and back once the pan is over.
 	[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Game")]
 public class ScriptChapterTests
 {
-	// Job 53: in the ScriptChapter world (Data/Triggers/ScriptChapterTriggers.xml) the East room
+	// In the ScriptChapter world (Data/Triggers/ScriptChapterTriggers.xml) the East room
 	// moves the story on to chapter 2 (NextChapter) and shows its title (ShowChapterTitle): the
 	// chapter save is written and the chapter recorded as started; the title camera shows the
 	// chapter's title and subtitle for six seconds with the HUD, the world input and pausing off,

@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Game")]
 public class ScriptCinematicTests
 {
-	// Job 55: the cinematic director (the boot scene's "TimelineManager" PlayableDirector) outlives
+	// The cinematic director (the boot scene's "TimelineManager" PlayableDirector) outlives
 	// the world loads; the talker's "scene" answer starts a cinematic (StartCinematic,
 	// Resources/Timelines/ScriptScene) once the conversation has closed. Its make-non-interactive
 	// clip turns the world into cinematic mode (letterbox in, HUD out, no world input) and, when

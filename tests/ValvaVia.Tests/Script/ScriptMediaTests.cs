@@ -13,7 +13,7 @@ public class ScriptMediaTests
 			.Where(s => s.clip != null && s.clip.name == clipName).ToArray();
 	}
 
-	// Job 57: the talker's "music" answer sets the music (SetMusic, Data/SoundSets.xml) and plays a
+	// The talker's "music" answer sets the music (SetMusic, Data/SoundSets.xml) and plays a
 	// sound set (PlaySoundSet): pooled audio helpers (the AudioHelper prefab) play the sets' clips,
 	// the music looping at the music volume, until the main menu plays its own.
 	[Fact]
@@ -49,7 +49,7 @@ public class ScriptMediaTests
 		}
 	}
 
-	// Job 56: the talker's "film" answer plays a video (PlayVideo, Resources/Videos): a VideoPlayer
+	// The talker's "film" answer plays a video (PlayVideo, Resources/Videos): a VideoPlayer
 	// on the world camera plays the clip (given a length of one second here) while the HUD's menu
 	// and character panels are hidden (the film pauses the world, and the conversation's end
 	// resumes it); at the clip's end the HUD comes back. A clip that does not exist gives the game

@@ -25,7 +25,7 @@ public class ScriptQuestTests
 		return titles;
 	}
 
-	// Job 52: the Script world's North room unlocks and starts a story quest and an errand
+	// The Script world's North room unlocks and starts a story quest and an errand
 	// (ProtoQuests.xml) and makes the errand the followed one; the HUD announces the new quest and
 	// the quest panel (L) lists both. In the South room the story quest completes itself (its
 	// Complete requirement), and a trigger requiring it completed abandons the errand.

@@ -7,7 +7,7 @@ public class ScriptTalkTests
 {
 	static readonly List<string> sChoices = new List<string> { "Show me a film.", "Play some music.", "Look at you.", "Roll the scene." };
 
-	// Job 54: Interact (E) next to the Script world's talker (the hands' Talk spell, the unit's
+	// Interact (E) next to the Script world's talker (the hands' Talk spell, the unit's
 	// Conversation) opens the conversation panel (Data/Conversations.xml, speaker from
 	// ConversationSpeakers.xml) and pauses the world; Select (Space) goes on to the four answers; an
 	// answer with End closes the panel and the world goes on. Talking again gives the line that
@@ -50,7 +50,7 @@ public class ScriptTalkTests
 		}
 	}
 
-	// Job 54: in the East room a trigger makes the talker quip (Quip), shows a subtitle for it
+	// In the East room a trigger makes the talker quip (Quip), shows a subtitle for it
 	// (ShowDialog, subtitle style) and opens an OK dialog (OpenOkDialog), answered with its button.
 	// Stepping out into the south row fires a trigger whose Or (north or south row) loads its two
 	// rooms once, and its CloseDialog closes the subtitle before the subtitle's own two seconds.

@@ -12,7 +12,7 @@ public class ScriptTriggerTests
 		return variable.Value;
 	}
 
-	// Job 51: the Script world's triggers (Data/Triggers/ScriptTriggers.xml) create game-state
+	// The Script world's triggers (Data/Triggers/ScriptTriggers.xml) create game-state
 	// variables and a count-down timer shown in the timer panel; when the timer runs out, one
 	// trigger fires once, sets a variable and switches on another, which fires three times half a
 	// second of game time apart and then completes.
@@ -63,7 +63,7 @@ public class ScriptTriggerTests
 		}
 	}
 
-	// Job 51: walking into the North room fires a trigger once (InvokeOnce): it counts the visit and
+	// Walking into the North room fires a trigger once (InvokeOnce): it counts the visit and
 	// takes 10 hit points through a reflected unit property (FloatUnit Hitpoints); it stays off
 	// while the player stays there, and a visit to the South room switches it on again.
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldChapterTests
 {
-	// Job 9: walking into the Chapter1 room fires the map's chapter trigger (a chapter save and
+	// Walking into the Chapter1 room fires the map's chapter trigger (a chapter save and
 	// LastChapterStarted = 1); later, Options → Restart Chapter → Yes starts the game from that
 	// chapter save.
 	[Fact]

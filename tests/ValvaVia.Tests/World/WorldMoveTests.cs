@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldMoveTests
 {
-	// Job 30: the walk key (Rewired WalkHoriz, D) steers the player's unit: right on screen is +x +z
+	// The walk key (Rewired WalkHoriz, D) steers the player's unit: right on screen is +x +z
 	// in the world. A click on a tile walks the unit there, its tile and room following: into the
 	// Chapter1 room on (4, 1), whose trigger starts chapter 1.
 	[Fact]
@@ -36,7 +36,7 @@ public class WorldMoveTests
 		}
 	}
 
-	// Job 30: the click's path leads round what stands in the way: in LogicYard the push crate on
+	// The click's path leads round what stands in the way: in LogicYard the push crate on
 	// (10, 4) blocks the row z = 4 between the player on (7, 4) and the clicked tile (12, 4).
 	[Fact]
 	public void ClickWalksThePlayersUnitRoundTheCrate()

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldNewGameTests
 {
-	// Job 7 (and 29): main menu → Reset and Play → Easy reaches a playable world with the new
+	// Main menu → Reset and Play → Easy reaches a playable world with the new
 	// game's two characters; the chosen difficulty is in the game state variables and picks the
 	// Easy tuning of Data/GameVariables.
 	[Fact]

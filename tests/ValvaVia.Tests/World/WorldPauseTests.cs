@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldPauseTests
 {
-	// Job 24: the menu key (Rewired OptionsMenu) pauses the world under the pause page; Resume goes
+	// The menu key (Rewired OptionsMenu) pauses the world under the pause page; Resume goes
 	// on; Escape toggles the page too.
 	[Fact]
 	public void MenuKeyPausesAndResumeGoesOn()

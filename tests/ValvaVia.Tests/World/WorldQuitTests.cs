@@ -4,7 +4,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldQuitTests
 {
-	// Job 25: Pause → Main Menu asks first; No keeps the game (the closing dialog resumes it), Yes
+	// Pause → Main Menu asks first; No keeps the game (the closing dialog resumes it), Yes
 	// ends the world and shows the main menu.
 	[Fact]
 	public void MainMenuFromPauseAsksThenLeavesTheWorld()

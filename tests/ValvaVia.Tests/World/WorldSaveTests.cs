@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Game")]
 public class WorldSaveTests
 {
-	// Jobs 11, 12 and 6: the autosave (its interval shortened through the config value) writes the
+	// The autosave (its interval shortened through the config value) writes the
 	// game; after quitting, the main menu's Continue loads the slot and puts the player's unit back
 	// where it was saved. Twice over, each unit comes back once: the count of each proto, and of
 	// those held in inventories (the characters' hands and fists), stays as it was.
@@ -44,7 +44,7 @@ public class WorldSaveTests
 		}
 	}
 
-	// Job 11: the autosave clock stands still while the game is paused, so no autosave happens
+	// The autosave clock stands still while the game is paused, so no autosave happens
 	// under the pause page; after Resume it comes.
 	[Fact]
 	public void NoAutosaveWhilePaused()
