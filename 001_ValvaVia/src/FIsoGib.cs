@@ -190,13 +190,13 @@ public class FIsoGib : MonoBehaviour
 			return;
 		}
 
-		bool isLighted = false;
+		bool isHidden = false;
 		Color lightState;
 
-		// Does the tile have a lighted light state?
+		// Is the tile hidden?
 		if (actualTile.LightingState(out lightState) == FRoom.LightingState.Hidden)
 		{
-			isLighted = true;
+			isHidden = true;
 		}
 
 		if (!force)
@@ -209,11 +209,11 @@ public class FIsoGib : MonoBehaviour
 		}
 		mLightingColor = lightState;
 
-		// Renderers are hidden on tiles whose light state is Lighted.
+		// Renderers are hidden on tiles whose light state is Hidden.
 		for (int i = 0; i < SpriteRenderers.Length; i++)
 		{
 			SpriteRenderers[i].color = mLightingColor;
-			SpriteRenderers[i].enabled = !isLighted;
+			SpriteRenderers[i].enabled = !isHidden;
 		}
 	}
 }
