@@ -857,12 +857,12 @@ public class FBinReader: IDisposable
 			decoder.SetDecoderProperties(properties);
 		}
 		
-		long encodedSize = this.ReadLong();
 		long unencodedSize = this.ReadLong();
+		long encodedSize = this.ReadLong();
 
 		if (compressionMode == FSavegameCompressionMode.LZMA)
 		{
-			decoder.Code(this.Stream, uncompressedStream, unencodedSize, encodedSize, null);
+			decoder.Code(this.Stream, uncompressedStream, encodedSize, unencodedSize, null);
 		}
 		else if (compressionMode == FSavegameCompressionMode.LZ4)
 		{
@@ -875,7 +875,7 @@ public class FBinReader: IDisposable
 			{
 				byte[] buff = new byte[1024];
 				int bytesRead;
-				long remaining = encodedSize;
+				long remaining = unencodedSize;
 				do
 				{
 					int readCount;
@@ -891,7 +891,7 @@ public class FBinReader: IDisposable
 		}
 		else if (compressionMode == FSavegameCompressionMode.None)
 		{
-			FCoreUtil.CopyBytesTo(this.Stream, uncompressedStream, (int)encodedSize);
+			FCoreUtil.CopyBytesTo(this.Stream, uncompressedStream, (int)unencodedSize);
 		}
 
 		uncompressedStream.Position = 0;
