@@ -150,16 +150,16 @@ public class FUnitAIWarp : FUnitAI
             // pan the local user's camera to the front of this unit, and
             // give control to the selected unit
             Unit.World.PanCameraToSimPos(destCameraPos, initiator,
-                initiator.PlayerID, 1f, 0f, 0f, 0.5f, () =>   // at start
+                initiator.PlayerID, 1f, 0f, 0f, 0.5f, () =>   // at end
             {
                 // make initiator visible
                 initiator.TurnOnVis();
-            }, () =>     // at end
+            }, () =>     // at start
             {
                 // move selected unit and give control
                 initiator.DoStop();
-                // The initiator is moved only when the pan ends. It is shown when the pan starts
-                // and hidden again after it has been placed.
+                // The initiator is moved and hidden when the pan starts, and shown again when it
+                // ends.
                 initiator.SetSimPosition(destCameraPos);
 
                 // hide unit again
