@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Resources, assets read from the Resources folders on disk.
 // The folders searched, in this order: each folder listed in the environment variable
 // VALVAVIA_RESOURCES (separated by ':'), then AppContext.BaseDirectory/Resources (the build copies
-// 001_ValvaVia/Resources and 002_UnityStandardAssets/Resources there). Paths are given without
+// ValvaVia/Resources and UnityStandardAssets/Resources there). Paths are given without
 // extension and matched without regard to case, as in the engine.
 // - TextAsset: a file .txt .xml .bytes .json .csv .htm .html .yaml .fnt (text and bytes).
 // - GameObject (or a component type): a prefab, the text file <path>.prefab (see PrefabReader);
