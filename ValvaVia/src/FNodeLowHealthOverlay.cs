@@ -27,9 +27,9 @@ public class FNodeLowHealthOverlay : FNode
 		mBorderWidth = borderWidth;
 		mSize = size;
 
-		HealthPercentage = 1f;
-
 		Alpha = 0f;
+
+		HealthPercentage = 1f;
 	}
 
 	public void Layout()

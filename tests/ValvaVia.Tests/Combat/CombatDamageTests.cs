@@ -35,4 +35,13 @@ public class CombatDamageTests
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
+
+	// The low-health overlay starts hidden at full health and stays hidden on its first frames.
+	[Fact]
+	public void LowHealthOverlayStaysHiddenAtFullHealth()
+	{
+		FNodeLowHealthOverlay overlay = new FNodeLowHealthOverlay("LowHealth", new Vector2(100f, 100f));
+		overlay.Update(0.1f);
+		Assert.Equal(0f, overlay.Alpha);
+	}
 }
