@@ -116,8 +116,8 @@ public class FPanelQuestItem : FUIScrollListItem
             return;
 
         FTrigger trigger = null;
-        // Entries are numbered only over visible requirements, so with requirements [visible,
-        // hidden, visible] the entries get indices 0 and 1, not 0 and 2.
+        // Only visible requirements get entries, each with its index among all requirements, so
+        // with requirements [visible, hidden, visible] the entries get indices 0 and 2.
         if (FApp.World.Triggers.TryGetTrigger(ProtoQuest.CompleteTriggerName, out trigger))
         {
             int i = 0;
@@ -129,8 +129,8 @@ public class FPanelQuestItem : FUIScrollListItem
                     // requirement at this index.
                     FPanelQuestItemEntry entry = new FPanelQuestItemEntry(ProtoQuest, "", i, HandleSizeChanged);
                     mEntries.Add(entry);
-                    ++i;
                 }
+                ++i;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -100,6 +101,54 @@ public class ScriptQuestTests
 		}
 		finally
 		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
+	// A hidden requirement before the visible one in a quest's Complete trigger: the quest panel
+	// still shows the visible requirement's line.
+	[Fact]
+	public void QuestPanelShowsVisibleRequirementAfterAHiddenOne()
+	{
+		FTrigger trigger = null;
+		FRequirement<FContext> hidden = null;
+		try
+		{
+			ScriptTestUtil.LoadMap("Script");
+			FPlayerQuestManager quests = FApp.PlayerMeta.PlayerQuestManager;
+			FContext context = FApp.World.Triggers.Context;
+			quests.UnlockManually(context, "ScriptQuest");
+			Assert.True(quests.StartManually(context, "ScriptQuest"));
+			Assert.True(FApp.World.Triggers.TryGetTrigger("ScriptQuest_CompleteTrigger", out trigger));
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<Require Type=\"UnitInsideRoom\" Room=\"North\"><Unit Tags=\"Units.SoloUnit\"/></Require>");
+			hidden = FRequirement<FContext>.CreateFromXml(doc.DocumentElement);
+			Assert.True(hidden.LoadXml(doc.DocumentElement));
+			trigger.Requirements.Insert(0, hidden);
+
+			FPanelQuest panel = WorldTestHelpers.Field<FPanelQuest>(FApp.PageWorld, "mPlayerOneQuest");
+			Input.SimulateKeyPress(KeyCode.L);
+			EngineLoop.Step(20);
+			Assert.True(panel.OnStage, "the quest key did not open the quest panel");
+			List<string> lines = new List<string>();
+			foreach (FUIScrollListItem item in WorldTestHelpers.Field<FPanelQuestSub>(panel, "mQuests").ScrollList.ListItems)
+			{
+				if (item is FPanelQuestItem quest)
+				{
+					foreach (FPanelQuestItemEntry entry in WorldTestHelpers.Field<List<FPanelQuestItemEntry>>(quest, "mEntries"))
+					{
+						lines.Add(WorldTestHelpers.Field<FLabel>(entry, "mText").Text);
+					}
+				}
+			}
+			Input.SimulateKeyPress(KeyCode.L);
+			EngineLoop.Step(20);
+			Assert.False(panel.OnStage, "the quest key did not close the quest panel");
+			Assert.Equal(new List<string> { "Walk to the south row" }, lines);
+		}
+		finally
+		{
+			if (trigger != null) trigger.Requirements.Remove(hidden);
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
