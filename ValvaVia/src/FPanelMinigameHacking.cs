@@ -724,10 +724,16 @@ public class FPanelMinigameHacking : FNode
 	/// <param name="action"></param>
 	protected void HandleSymbolInput(int action)
 	{
+		// The panel stays up until the frame after its result; input meanwhile is ignored.
+		if (Result != Results.None)
+		{
+			return;
+		}
+		
 		FUnit initiatingUnit = World.GetUnit(InitiatingUnitID);
 		
-		// mCurrentExpectedOffset is always below mSymbolsPerSegment here, since it returns to 0 as
-		// soon as it reaches that count.
+		// mCurrentExpectedOffset is always below mSymbolsPerSegment here: it returns to 0 as soon
+		// as it reaches that count, except after the last segment, which sets the result.
 		int currentSymbol = mCurrentPattern[mCurrentExpectedOffset];
 		int mapSymbol = SymbolMap[currentSymbol].Symbol;
 		if (action == mapSymbol)

@@ -164,6 +164,48 @@ public class LogicMinigameTests
 		}
 	}
 
+	// A second symbol key in the same frame as the key that solves the last segment is ignored:
+	// the hack stays a success and the panel closes.
+	[Fact]
+	public void HackingIgnoresAKeyAfterTheLastSegment()
+	{
+		LogicTestHelpers.LoadWorld("Logic");
+		try
+		{
+			LogicTestHelpers.StandOn(23, 6);
+			LogicTestHelpers.Interact();
+			Assert.Single(HackPanels());
+			FPanelMinigameHacking panel = HackPanels()[0];
+			KeyCode key = KeyCode.None;
+			for (int segment = 0; segment < 3; segment++)
+			{
+				foreach (FLabel label in WorldTestHelpers.Field<FLabel[]>(panel, "mCurrentLabels"))
+				{
+					if (key != KeyCode.None)
+					{
+						Input.SimulateKeyPress(key);
+						EngineLoop.Step(2);
+					}
+					key = (KeyCode)System.Enum.Parse(typeof(KeyCode), label.Text);
+				}
+			}
+			using (MenusTestUtil.LogCapture log = new MenusTestUtil.LogCapture())
+			{
+				Input.SimulateKeyPress(key);
+				Input.SimulateKeyPress(key == KeyCode.A ? KeyCode.S : KeyCode.A);
+				EngineLoop.Step(10);
+				Assert.False(log.Has("[Exception]"), string.Join("\n", log.Lines));
+			}
+			Assert.Equal(FPanelMinigameHacking.Results.Success, panel.Result);
+			Assert.Empty(HackPanels());
+			Assert.Equal(FLogicChunkOpenable.eState.Open, LogicTestHelpers.Chunk<FLogicChunkOpenable>("HackDoor").State);
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
 	// A hack left to run out of time fails: the hacker takes the
 	// prompt's FailDamage (10) and the door stays shut; a hack cancelled (FPageWorld.CancelHack, as
 	// entering a cinematic does) costs nothing; either way the door can be hacked again.
