@@ -5,6 +5,7 @@ using UnityEngine;
 /// Warp moves the unit from entrance to exit: open entrance vent, climb in, hide the unit, teleport
 /// beside the exit, pan the camera, open the exit, show the unit.
 /// </summary>
+[SaveVersion(1)]
 public class FUnitActionWarp : FUnitAction
 {
     public enum States
@@ -300,6 +301,10 @@ public class FUnitActionWarp : FUnitAction
         base.SaveInternal(writer);
 		
 		writer.WriteEnum( mState );
+		FSaveRef.WriteRef(writer, mEntrance);
+		FSaveRef.WriteRef(writer, mExit);
+		FSaveRef.WriteRef(writer, mEntranceOpenable);
+		FSaveRef.WriteRef(writer, mExitOpenable);
 	}
 	
 	public override void LoadInternal( FSavegameReader reader )
@@ -307,5 +312,13 @@ public class FUnitActionWarp : FUnitAction
         base.LoadInternal(reader);
 
         mState = reader.ReadEnum(States.None);
+		// Saves before version 1 hold only the state.
+		if (reader.GetVersion(typeof(FUnitActionWarp)) >= 1)
+		{
+			mEntrance = FSaveRef.ReadRef<FUnit>(reader);
+			mExit = FSaveRef.ReadRef<FUnit>(reader);
+			mEntranceOpenable = FSaveRef.ReadRef<FLogicChunkOpenable>(reader);
+			mExitOpenable = FSaveRef.ReadRef<FLogicChunkOpenable>(reader);
+		}
 	} 
 }

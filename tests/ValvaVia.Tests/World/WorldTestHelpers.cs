@@ -75,6 +75,37 @@ public static class WorldTestHelpers
 	}
 
 	/// <summary>
+	/// Writes obj into a savegame in memory and reads it back. The shared objects stand for the
+	/// rest of the saved world: the writer meets them before obj and the reader is given them under
+	/// the same ids, so obj's references to them come back as these same objects.
+	/// </summary>
+	public static T SaveAndLoad<T>(T obj, params object[] shared) where T : class, ISaveRef, new()
+	{
+		byte[] bytes;
+		using (FBinWriter binWriter = new FBinWriter())
+		{
+			using (FSavegameWriter writer = new FSavegameWriter(binWriter, false, "save", FSavegameCompressionMode.None))
+			{
+				bool isNew;
+				foreach (object o in shared)
+				{
+					writer.GetSaveRef(o, out isNew);
+				}
+				writer.WriteRef(obj);
+			}
+			bytes = binWriter.GetBytes();
+		}
+		using (FSavegameReader reader = new FSavegameReader(new FBinReader(bytes), true, "save", 0))
+		{
+			for (int i = 0; i < shared.Length; i++)
+			{
+				reader.AddLoadRef(i, shared[i]);
+			}
+			return reader.ReadRef<T>();
+		}
+	}
+
+	/// <summary>
 	/// The unit that player A (the solo player) controls, or null.
 	/// </summary>
 	public static FUnit PlayerUnit()
