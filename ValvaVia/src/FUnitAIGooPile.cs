@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[SaveVersion(0)]
+[SaveVersion(1)]
 public class FUnitAIGooPile : FUnitAI
 {
 	protected float mRootTimer	= -1;
@@ -307,10 +307,18 @@ public class FUnitAIGooPile : FUnitAI
 	public override void SaveInternal(FSavegameWriter writer)
 	{
 		base.SaveInternal(writer);
+		writer.Write(mRootTimer);
+		writer.Write(mMergingUnitID);
 	}
 
 	public override void LoadInternal(FSavegameReader reader)
 	{
 		base.LoadInternal(reader);
+		// Saves before version 1 hold neither the root timer nor the merge partner.
+		if (reader.GetVersion(typeof(FUnitAIGooPile)) >= 1)
+		{
+			mRootTimer = reader.ReadFloat();
+			mMergingUnitID = reader.ReadInt();
+		}
 	}
 }

@@ -85,4 +85,29 @@ public class LogicYardTests
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
+
+	// A goo pile saved and loaded while it roots the player still bursts on time and lets go.
+	[Fact]
+	public void GooPileSavedAndLoadedWhileRootingStillBursts()
+	{
+		LogicTestHelpers.LoadWorld("LogicYard");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			FUnit goo = LogicTestHelpers.Device("Goo");
+			LogicTestHelpers.StandOn(12, 1);
+			Assert.True(LogicTestHelpers.WalkUntil(() => player.TilePosition == new FPoint2(13, 1), 60, KeyCode.S, KeyCode.D), "did not reach the goo: " + player.TilePosition);
+			EngineLoop.Step(5);
+			Assert.True(player.IsRooted);
+
+			FUnitAI loaded = WorldTestHelpers.SaveAndLoad(goo.AI, goo);
+			typeof(FUnit).GetField("mAI", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(goo, loaded);
+			Assert.True(EngineLoop.RunUntil(() => !player.IsRooted, 400), "the loaded goo did not let go");
+			Assert.Null(FApp.World.GetUnitByUniqueName("Goo"));
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
 }
