@@ -484,8 +484,6 @@ public class FUnitActionBeam : FUnitAction
         mState = reader.ReadEnum(States.None);
         mNextState = reader.ReadEnum(States.None);
         mDamageTaken = reader.ReadInt();
-        FUnitActionParamsBeam unitActionParamsBeam = new FUnitActionParamsBeam();
-        unitActionParamsBeam.LoadInternal(reader);
-        BeamParams = unitActionParamsBeam;
+        BeamParams = FSaveRef.ReadRef<FUnitActionParamsBeam>(reader);
     }
 }

@@ -518,9 +518,7 @@ public class FUnitActionCharge : FUnitAction
         mSpeed = reader.ReadFloat();
         mDistanceTraveled = reader.ReadFloat();
         mVelocityTimer = reader.ReadFloat();
-        FUnitActionParamsCharge fUnitActionParamsCharge = new FUnitActionParamsCharge();
-        fUnitActionParamsCharge.LoadInternal(reader);
-        ChargeParams = fUnitActionParamsCharge;
+        ChargeParams = FSaveRef.ReadRef<FUnitActionParamsCharge>(reader);
     }
 
 	/// <summary>

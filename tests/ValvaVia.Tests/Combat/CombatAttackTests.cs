@@ -113,4 +113,18 @@ public class CombatAttackTests
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
+
+	// A charge or a beam saved and loaded while under way keeps its params, which the save writes
+	// by reference.
+	[Fact]
+	public void ChargeAndBeamSavedAndLoadedKeepTheirParams()
+	{
+		FUnitActionCharge charge = new FUnitActionCharge();
+		typeof(FUnitAction).GetProperty("ActionParams").SetValue(charge, CombatTestUtil.ActionParams<FUnitActionParamsCharge>("Charge"));
+		Assert.Equal("TestCharge", WorldTestHelpers.SaveAndLoad(charge).ChargeParams.Name);
+
+		FUnitActionBeam beam = new FUnitActionBeam();
+		typeof(FUnitAction).GetProperty("ActionParams").SetValue(beam, CombatTestUtil.ActionParams<FUnitActionParamsBeam>("Beam"));
+		Assert.Equal("TestBeam", WorldTestHelpers.SaveAndLoad(beam).BeamParams.Name);
+	}
 }

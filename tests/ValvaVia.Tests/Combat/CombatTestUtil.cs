@@ -34,6 +34,24 @@ public static class CombatTestUtil
 		Assert.Equal(name, FApp.World.WorldName);
 	}
 
+	/// <summary>
+	/// The unit action params of a type ("Charge", "Beam") named "Test" and the type, added to
+	/// FUnitActionParamsManager as a params file adds them (the game's file has none).
+	/// </summary>
+	public static T ActionParams<T>(string type) where T : FUnitActionParams
+	{
+		string name = "Test" + type;
+		if (FUnitActionParamsManager.GetUnitActionParams<T>(name, null) == null)
+		{
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.LoadXml("<UnitActionParams><Params Type=\"" + type + "\" Name=\"" + name + "\"/></UnitActionParams>");
+			Assert.True(FUnitActionParamsManager.LoadXml(doc.DocumentElement));
+		}
+		T parms = FUnitActionParamsManager.GetUnitActionParams<T>(name, null);
+		Assert.NotNull(parms);
+		return parms;
+	}
+
 	public static FUnit Unit(string uniqueName)
 	{
 		FUnit unit = FApp.World.GetUnitByUniqueName(uniqueName);
