@@ -483,7 +483,7 @@ public class FUnitActionBeam : FUnitAction
         base.LoadInternal(reader);
         mState = reader.ReadEnum(States.None);
         mNextState = reader.ReadEnum(States.None);
-        mDamageTaken = reader.ReadInt();
+        mDamageTaken = reader.ReadFloat();
         BeamParams = FSaveRef.ReadRef<FUnitActionParamsBeam>(reader);
     }
 }

@@ -127,4 +127,16 @@ public class CombatAttackTests
 		typeof(FUnitAction).GetProperty("ActionParams").SetValue(beam, CombatTestUtil.ActionParams<FUnitActionParamsBeam>("Beam"));
 		Assert.Equal("TestBeam", WorldTestHelpers.SaveAndLoad(beam).BeamParams.Name);
 	}
+
+	// The damage a beam has taken (a float) comes back from a save as it was, so the loaded beam
+	// breaks at its params' BreakDamage and not before.
+	[Fact]
+	public void BeamSavedAndLoadedKeepsTheDamageItTook()
+	{
+		FUnitActionBeam beam = new FUnitActionBeam();
+		typeof(FUnitAction).GetProperty("ActionParams").SetValue(beam, CombatTestUtil.ActionParams<FUnitActionParamsBeam>("Beam"));
+		typeof(FUnitActionBeam).GetField("mDamageTaken", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(beam, 2.5f);
+		FUnitActionBeam loaded = WorldTestHelpers.SaveAndLoad(beam);
+		Assert.Equal(2.5f, WorldTestHelpers.Field<float>(loaded, "mDamageTaken"));
+	}
 }
