@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Charge that rushes in one direction, applying the spell once to each unit hit, until it hits
 /// terrain, hits a blocking unit, or exceeds MaxDistance.
 /// </summary>
-[SaveVersion(2)]
+[SaveVersion(3)]
 public class FUnitActionCharge : FUnitAction
 {
 	[SaveEnum]
@@ -508,6 +508,10 @@ public class FUnitActionCharge : FUnitAction
         writer.Write(mDistanceTraveled);
         writer.Write(mVelocityTimer);
         FSaveRef.WriteRef(writer, ChargeParams);
+        FSaveRef.WriteRef(writer, mSpell);
+        writer.Write(mChargeUpRemaining);
+        writer.Write(mForcedDirection);
+        writer.Write(mUnitsAffected);
     }
 
     public override void LoadInternal(FSavegameReader reader)
@@ -519,6 +523,14 @@ public class FUnitActionCharge : FUnitAction
         mDistanceTraveled = reader.ReadFloat();
         mVelocityTimer = reader.ReadFloat();
         ChargeParams = FSaveRef.ReadRef<FUnitActionParamsCharge>(reader);
+        // Saves before version 3 hold neither the spell nor the charge-up, aim and hit state.
+        if (reader.GetVersion(typeof(FUnitActionCharge)) >= 3)
+        {
+            mSpell = FSaveRef.ReadRef<FSpell>(reader);
+            mChargeUpRemaining = reader.ReadFloat();
+            mForcedDirection = reader.ReadBool();
+            mUnitsAffected = reader.ReadIntList();
+        }
     }
 
 	/// <summary>

@@ -139,4 +139,24 @@ public class CombatAttackTests
 		FUnitActionBeam loaded = WorldTestHelpers.SaveAndLoad(beam);
 		Assert.Equal(2.5f, WorldTestHelpers.Field<float>(loaded, "mDamageTaken"));
 	}
+
+	// A charge saved and loaded while under way still has its spell (else its charge-up throws
+	// and its hits do nothing), the charge-up time left, its locked aim and the units it has hit.
+	[Fact]
+	public void AChargeSavedAndLoadedKeepsItsSpellAndHits()
+	{
+		FUnitActionCharge charge = new FUnitActionCharge();
+		typeof(FUnitAction).GetProperty("ActionParams").SetValue(charge, CombatTestUtil.ActionParams<FUnitActionParamsCharge>("Charge"));
+		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		typeof(FUnitActionCharge).GetField("mSpell", flags).SetValue(charge, FProtoUnitManager.GetProtoUnit("Fists").Gear.UseSpell.GetSpell("Punch"));
+		typeof(FUnitActionCharge).GetField("mChargeUpRemaining", flags).SetValue(charge, 0.4f);
+		charge.ForceDirection(Vector3.right);
+		WorldTestHelpers.Field<System.Collections.Generic.List<int>>(charge, "mUnitsAffected").Add(7);
+
+		FUnitActionCharge loaded = WorldTestHelpers.SaveAndLoad(charge);
+		Assert.Equal("Punch", WorldTestHelpers.Field<FSpell>(loaded, "mSpell")?.Name);
+		Assert.Equal(0.4f, WorldTestHelpers.Field<float>(loaded, "mChargeUpRemaining"));
+		Assert.True(WorldTestHelpers.Field<bool>(loaded, "mForcedDirection"));
+		Assert.Equal(new[] { 7 }, WorldTestHelpers.Field<System.Collections.Generic.List<int>>(loaded, "mUnitsAffected"));
+	}
 }
