@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Channelled beam on one target. It reapplies the spell once per rate-of-fire interval until it
 /// reaches CastNumber, loses the target, is released, or the caster takes BreakDamage.
 /// </summary>
-[SaveVersion(2)]
+[SaveVersion(3)]
 public class FUnitActionBeam : FUnitAction
 {
 	[SaveEnum]
@@ -476,6 +476,10 @@ public class FUnitActionBeam : FUnitAction
         writer.WriteEnum(mNextState);
         writer.Write(mDamageTaken);
         FSaveRef.WriteRef<FUnitActionParamsBeam>(writer, this.BeamParams);
+        FSaveRef.WriteRef(writer, mSpell);
+        FSaveRef.WriteRef(writer, mTarget);
+        writer.Write(mSpellApplied);
+        writer.Write(mBeamApplied);
     }
 
     public override void LoadInternal(FSavegameReader reader)
@@ -485,5 +489,13 @@ public class FUnitActionBeam : FUnitAction
         mNextState = reader.ReadEnum(States.None);
         mDamageTaken = reader.ReadFloat();
         BeamParams = FSaveRef.ReadRef<FUnitActionParamsBeam>(reader);
+        // Saves before version 3 hold neither the spell, the target nor the hits so far.
+        if (reader.GetVersion(typeof(FUnitActionBeam)) >= 3)
+        {
+            mSpell = FSaveRef.ReadRef<FSpell>(reader);
+            mTarget = FSaveRef.ReadRef<FUnit>(reader);
+            mSpellApplied = reader.ReadInt();
+            mBeamApplied = reader.ReadBool();
+        }
     }
 }

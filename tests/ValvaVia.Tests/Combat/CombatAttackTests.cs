@@ -159,4 +159,33 @@ public class CombatAttackTests
 		Assert.True(WorldTestHelpers.Field<bool>(loaded, "mForcedDirection"));
 		Assert.Equal(new[] { 7 }, WorldTestHelpers.Field<System.Collections.Generic.List<int>>(loaded, "mUnitsAffected"));
 	}
+
+	// A beam saved and loaded while under way still has its spell, its target and its hits so
+	// far; without them the loaded beam fails at once.
+	[Fact]
+	public void ABeamSavedAndLoadedKeepsItsSpellTargetAndHits()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit thug = CombatTestUtil.Unit("Thug1");
+			FUnitActionBeam beam = new FUnitActionBeam();
+			typeof(FUnitAction).GetProperty("ActionParams").SetValue(beam, CombatTestUtil.ActionParams<FUnitActionParamsBeam>("Beam"));
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(FUnitActionBeam).GetField("mSpell", flags).SetValue(beam, FProtoUnitManager.GetProtoUnit("Fists").Gear.UseSpell.GetSpell("Punch"));
+			typeof(FUnitActionBeam).GetField("mTarget", flags).SetValue(beam, thug);
+			typeof(FUnitActionBeam).GetField("mSpellApplied", flags).SetValue(beam, 2);
+			typeof(FUnitActionBeam).GetField("mBeamApplied", flags).SetValue(beam, true);
+
+			FUnitActionBeam loaded = WorldTestHelpers.SaveAndLoad(beam, thug);
+			Assert.Equal("Punch", WorldTestHelpers.Field<FSpell>(loaded, "mSpell")?.Name);
+			Assert.Same(thug, WorldTestHelpers.Field<FUnit>(loaded, "mTarget"));
+			Assert.Equal(2, WorldTestHelpers.Field<int>(loaded, "mSpellApplied"));
+			Assert.True(WorldTestHelpers.Field<bool>(loaded, "mBeamApplied"));
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
 }
