@@ -224,6 +224,7 @@ public class FEffectList : ISaveRef
     ////////////////////////////////
     // TargetGroup
 
+    [SaveVersion(1)]
     protected class TargetGroup : ISaveRef
     {
         public FTargetTags TargetTags = new FTargetTags();
@@ -476,12 +477,16 @@ public class FEffectList : ISaveRef
 
         public void SaveInternal(FSavegameWriter writer)
         {
-            // Only the effects are saved, not TargetTags. A loaded group comes back untagged.
             writer.WriteRefList(mEffects);
+            writer.WriteRef(TargetTags);
         }
 
         public void LoadInternal(FSavegameReader reader) {
             mEffects = reader.ReadRefList <FEffect<FContext>>();
+            // Saves from version 0 hold no TargetTags, so those groups stay untagged.
+            if (reader.GetVersion(typeof(TargetGroup)) >= 1) {
+                TargetTags = reader.ReadRef<FTargetTags>();
+            }
         }
     }
 

@@ -98,6 +98,27 @@ public class ScriptTriggerTests
 		}
 	}
 
+	// An effect list written into a savegame and read back keeps its target tags: its group
+	// tagged for the talker still destroys the talker.
+	[Fact]
+	public void EffectListKeepsItsTargetTagsThroughASavegame()
+	{
+		try
+		{
+			ScriptTestUtil.LoadMap("Script");
+			Assert.NotNull(FApp.World.GetUnitByUniqueName("Talker"));
+			FEffectList effects = WorldTestHelpers.SaveAndLoad(FEffectList.CreateFromXml(Xml(
+				"<Effects><Target Tags='Units.ScriptNPC'><Effect Type='DestroyUnit'/></Target></Effects>")));
+			effects.Apply(FApp.World.CreateContext());
+			EngineLoop.Step(2);
+			Assert.Null(FApp.World.GetUnitByUniqueName("Talker"));
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
 	static XmlElement Xml(string text)
 	{
 		XmlDocument document = new XmlDocument();
