@@ -4,6 +4,7 @@ using System.Xml;
 /// <summary>
 /// Requires that the unit ist inside a specific room
 /// </summary>
+[SaveVersion(1)]
 public class FRequirementUnitInsideRoom : FContextRequirement
 {
     /// <summary>
@@ -106,14 +107,19 @@ public class FRequirementUnitInsideRoom : FContextRequirement
     public override void SaveInternal(FSavegameWriter writer)
     {
         base.SaveInternal(writer);
-        // Room is not saved, so a loaded instance keeps the value it already had.
         writer.WriteRef(UnitSelector);
+        writer.WriteNullableString(Room);
     }
 
     public override void LoadInternal(FSavegameReader reader)
     {
         base.LoadInternal(reader);
         UnitSelector = reader.ReadRef<FUnitSelector>();
+        // Saves from version 0 hold no Room.
+        if (reader.GetVersion(typeof(FRequirementUnitInsideRoom)) >= 1)
+        {
+            Room = reader.ReadNullableString();
+        }
     }
 
 

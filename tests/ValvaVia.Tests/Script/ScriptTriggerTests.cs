@@ -119,6 +119,27 @@ public class ScriptTriggerTests
 		}
 	}
 
+	// A room requirement written into a savegame and read back still looks at its room: with the
+	// player's unit in the North room it holds.
+	[Fact]
+	public void RoomRequirementKeepsItsRoomThroughASavegame()
+	{
+		try
+		{
+			ScriptTestUtil.LoadMap("Script");
+			XmlElement xml = Xml("<Require Type='UnitInsideRoom' Room='North'><Unit Tags='Units.SoloUnit'/></Require>");
+			FRequirement<FContext> inside = FRequirement<FContext>.CreateFromXml(xml);
+			Assert.True(inside.LoadXml(xml));
+			WorldTestHelpers.HoldKey(KeyCode.W, 60);
+			Assert.True(inside.Evaluate(FApp.World.CreateContext()));
+			Assert.True(WorldTestHelpers.SaveAndLoad(inside).Evaluate(FApp.World.CreateContext()));
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
 	static XmlElement Xml(string text)
 	{
 		XmlDocument document = new XmlDocument();
