@@ -5,6 +5,7 @@ using System.Xml;
 /// Requirement whose quantity is the number of units inside the named zone that match Tags,
 /// compared through the two-value int operator of the base class.
 /// </summary>
+[SaveVersion(1)]
 public class FRequirementUnitCountInZone : FRequirementTwoValueIntOperator
 {
     public FTargetTags Tags { get; protected set; }
@@ -90,15 +91,19 @@ public class FRequirementUnitCountInZone : FRequirementTwoValueIntOperator
     public override void SaveInternal(FSavegameWriter writer)
     {
         base.SaveInternal(writer);
-        // Zone is not written here, so after LoadInternal it keeps whatever value the object
-        // already held.
         writer.WriteRef(Tags);
+        writer.WriteNullableString(Zone);
     }
 
     public override void LoadInternal(FSavegameReader reader)
     {
         base.LoadInternal(reader);
         Tags = reader.ReadRef<FTargetTags>();
+        // Saves from version 0 hold no Zone.
+        if (reader.GetVersion(typeof(FRequirementUnitCountInZone)) >= 1)
+        {
+            Zone = reader.ReadNullableString();
+        }
     }
 
 

@@ -140,6 +140,31 @@ public class ScriptTriggerTests
 		}
 	}
 
+	// A zone count requirement written into a savegame and read back still counts in its zone:
+	// no unit stands in the empty zone, so "count = 0" holds.
+	[Fact]
+	public void ZoneCountRequirementKeepsItsZoneThroughASavegame()
+	{
+		GameObject zoneObject = new GameObject("ScriptZone");
+		try
+		{
+			ScriptTestUtil.LoadMap("Script");
+			FZoneInfo info = zoneObject.AddComponent<FZoneInfo>();
+			info.ZoneName = "ScriptZone";
+			WorldTestHelpers.Field<System.Collections.Generic.Dictionary<string, FZone>>(FApp.World, "mZonesByName").Add("ScriptZone", new FZone(info));
+			XmlElement xml = Xml("<Require Type='UnitCountInZone' Zone='ScriptZone' Tags='Units' Op='EQ' Value1='0'/>");
+			FRequirement<FContext> count = FRequirement<FContext>.CreateFromXml(xml);
+			Assert.True(count.LoadXml(xml));
+			Assert.True(count.Evaluate(FApp.World.CreateContext()));
+			Assert.True(WorldTestHelpers.SaveAndLoad(count).Evaluate(FApp.World.CreateContext()));
+		}
+		finally
+		{
+			Object.Destroy(zoneObject);
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
+
 	static XmlElement Xml(string text)
 	{
 		XmlDocument document = new XmlDocument();
