@@ -180,9 +180,8 @@ public class FFateSaveGameCampaign : FFateSaveGameSection, ISaveRef
     }
 
     /// <summary>
-    /// Worlds and triggers are copied entry by entry, but the conversation and cinematic sets are
-    /// the same instances, so changing one changes the copy too. WorldsToPartiallyReset is copied
-    /// into a new set.
+    /// Worlds and triggers are copied entry by entry, and the conversation, cinematic and
+    /// WorldsToPartiallyReset sets are copied into new sets.
     /// </summary>
     public FFateSaveGameCampaign DeepCopy()
     {
@@ -195,8 +194,8 @@ public class FFateSaveGameCampaign : FFateSaveGameSection, ISaveRef
         result.CurrentTilePosition = this.CurrentTilePosition;
         result.WorldsToPartiallyReset = new HashSet<string>(this.WorldsToPartiallyReset);
 
-        result.ConversationLineExecutes = this.ConversationLineExecutes;
-        result.CinematicScenesPlayed = this.CinematicScenesPlayed;
+        result.ConversationLineExecutes = new HashSet<string>(this.ConversationLineExecutes);
+        result.CinematicScenesPlayed = new HashSet<string>(this.CinematicScenesPlayed);
         result.CurrentChapter = this.CurrentChapter;
         result.ChapterTitlePlayed = this.ChapterTitlePlayed;
 

@@ -67,6 +67,20 @@ public class WorldSaveTests
 		}
 	}
 
+	// A copy of the campaign keeps the conversation lines and cinematic scenes it was taken with
+	// while the original's sets are cleared and refilled, as collating a save does.
+	[Fact]
+	public void CampaignCopyKeepsItsConversationAndCinematicProgress()
+	{
+		FFateSaveGameCampaign campaign = new FFateSaveGameCampaign();
+		campaign.ConversationLineExecutes.Add("Line");
+		FFateSaveGameCampaign copy = campaign.DeepCopy();
+		campaign.ConversationLineExecutes.Clear();
+		campaign.CinematicScenesPlayed.Add("Scene");
+		Assert.Contains("Line", copy.ConversationLineExecutes);
+		Assert.False(copy.HasPlayedCinematicScene("Scene"));
+	}
+
 	// Per proto of the world's units: how many there are, and how many of them are held.
 	static string UnitCounts()
 	{
