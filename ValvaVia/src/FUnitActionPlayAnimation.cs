@@ -1,6 +1,6 @@
 using System;
 
-[SaveVersion( 0 )]
+[SaveVersion( 1 )]
 public class FUnitActionPlayAnimation : FUnitAction
 {
 	[SaveEnum]
@@ -140,8 +140,9 @@ public class FUnitActionPlayAnimation : FUnitAction
 	{
 		base.SaveInternal(writer);
 		writer.WriteEnum<States>(mState);
-		// mLoop and IgnoreReactAnims are not saved, so after a load they are false.
 		writer.WriteNullableString(mAnimationName);
+		writer.Write(mLoop);
+		writer.Write(IgnoreReactAnims);
 	}
 
 	public override void LoadInternal(FSavegameReader reader)
@@ -149,5 +150,11 @@ public class FUnitActionPlayAnimation : FUnitAction
 		base.LoadInternal(reader);
 		mState = reader.ReadEnum<States>(States.None);
 		mAnimationName = reader.ReadNullableString();
+		// Saves from version 0 hold neither flag, so both stay false.
+		if( reader.GetVersion(typeof(FUnitActionPlayAnimation)) >= 1 )
+		{
+			mLoop = reader.ReadBool();
+			IgnoreReactAnims = reader.ReadBool();
+		}
 	}
 }

@@ -188,4 +188,25 @@ public class CombatAttackTests
 			WorldTestHelpers.EnsureMainMenu();
 		}
 	}
+
+	// A looping animation action written into a savegame and read back keeps looping: its loop tag
+	// does not end it.
+	[Fact]
+	public void LoopingAnimationKeepsLoopingThroughASavegame()
+	{
+		CombatTestUtil.LoadWorld("Combat");
+		try
+		{
+			FUnit player = WorldTestHelpers.PlayerUnit();
+			Assert.True(player.DoPlayAnimation("Idle", true));
+			EngineLoop.Step(2);
+			FUnitActionPlayAnimation loaded = WorldTestHelpers.SaveAndLoad(player.GetPlayAnimationAction());
+			loaded.HandleLoopTag();
+			Assert.False(loaded.IsComplete);
+		}
+		finally
+		{
+			WorldTestHelpers.EnsureMainMenu();
+		}
+	}
 }
