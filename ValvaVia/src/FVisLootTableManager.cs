@@ -31,8 +31,6 @@ public class FVisLootTableManager : ILootTableManager<FContext, string>, IRequir
 
     public bool LoadXml(XmlElement root) {
         bool ret = true;
-        // Clears every table loaded before, so each call keeps only the tables under this root.
-        mLootTables.Clear();
 
         foreach (XmlNode subNode in root.ChildNodes) {
             if (subNode.NodeType == XmlNodeType.Element) {

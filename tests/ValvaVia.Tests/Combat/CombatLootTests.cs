@@ -1,3 +1,4 @@
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -29,5 +30,18 @@ public class CombatLootTests
 		{
 			WorldTestHelpers.EnsureMainMenu();
 		}
+	}
+
+	// A second loot file adds its tables to those of the first.
+	[Fact]
+	public void ASecondLootFileKeepsTheTablesOfTheFirst()
+	{
+		FVisLootTableManager manager = new FVisLootTableManager();
+		Assert.True(manager.AddLootTables("Data/Loot"));
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<Loot><LootTable Name=\"Extra\"><Result Name=\"LogicCoin\"/></LootTable></Loot>");
+		manager.LoadXml(doc.DocumentElement);
+		Assert.NotNull(manager.GetLootTable("Extra"));
+		Assert.NotNull(manager.GetLootTable("CombatThug"));
 	}
 }
