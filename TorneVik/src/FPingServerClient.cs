@@ -11,6 +11,7 @@ public class FPingServerClient
 	protected Thread mThread;
 	protected volatile bool mStopWorker = false;
 	protected EventWaitHandle mStopHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+	protected volatile TcpClient mTcpClient;
 
 	protected const int cPacketLength = 8;
 
@@ -25,6 +26,7 @@ public class FPingServerClient
 	{
 		mStopWorker = true;
 		mStopHandle.Set();
+		mTcpClient?.Close();
 		mThread.Join();
 	}
 
@@ -40,7 +42,7 @@ public class FPingServerClient
 				FCoreUtil.Log("Connecting to ping server: " + hostname + ":" + port);
 				if(tcpClient != null)
 					tcpClient.Close();
-				tcpClient = new TcpClient(hostname, port);
+				tcpClient = mTcpClient = new TcpClient(hostname, port);
 				DoPing(tcpClient);
 			}
 			catch(Exception exc)

@@ -58,4 +58,27 @@ public class PingServerClientTests
 			latency = double.Parse(logs.Find(m => m.StartsWith("External ping ms: ")).Substring("External ping ms: ".Length));
 		Assert.InRange(latency, cDelayMs, cDelayMs + 1000);
 	}
+
+	[Fact]
+	public void StopsWhileTheServerDoesNotReply()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		FPingServerClient client = new FPingServerClient("127.0.0.1", port);
+		// The server takes the connection and never answers, so the client waits on its reply
+		using (TcpClient accepted = listener.AcceptTcpClient())
+		{
+			try
+			{
+				Thread.Sleep(200);
+				Task stop = Task.Run(() => client.Stop());
+				Assert.True(stop.Wait(2000), "Stop did not return");
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+	}
 }
