@@ -990,9 +990,9 @@ public partial class FWorld : MonoBehaviour, ISaveRef, FRootInputHandlerInterfac
             return FPather.PathResult.Fail;
         }
 
-        // Only the path is cleared here. The navmesh corners are used to pick the result and are
-        // never copied into resultPath.
+        // The navmesh corners, from the start to the path's end, become the waypoints.
         resultPath.Clear();
+        resultPath.AddWaypoints(new List<Vector3>(navPath.corners));
 
         // partial if we didn't make it at the end
         if (distFromDirect > range)
