@@ -130,10 +130,10 @@ public class FProtoUnitGear
                 string attrib2 = xmlElement.GetAttrib("State", "");
                 string attrib3 = xmlElement.GetAttrib("Name", "");
                 // Animations with no State or Name are skipped. A State already in the table,
-                // whether from the parent copy or from an earlier element, makes Add throw.
+                // whether from the parent copy or from an earlier element, is overridden.
                 if (!string.IsNullOrEmpty(attrib2) && !string.IsNullOrEmpty(attrib3))
                 {
-                    this.mAnimations.Add(attrib2, attrib3);
+                    this.mAnimations[attrib2] = attrib3;
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -54,5 +55,19 @@ public class PartyInventoryTests
 		{
 			PartyTestUtil.Cleanup();
 		}
+	}
+
+	// A derived gear template overrides an animation state it copied from its parent.
+	[Fact]
+	public void DerivedGearOverridesItsParentsAnimation()
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<Gears><Gear Slot=\"Weapon\"><Animation State=\"Attack\" Name=\"Swing\"/></Gear><Gear><Animation State=\"Attack\" Name=\"Stab\"/></Gear></Gears>");
+		FProtoUnitGear parent = new FProtoUnitGear();
+		Assert.True(parent.LoadXML((XmlElement)doc.DocumentElement.ChildNodes[0], "Bat"));
+		FProtoUnitGear derived = parent.DeepCopy("Knife");
+		Assert.True(derived.LoadXML((XmlElement)doc.DocumentElement.ChildNodes[1], "Knife"));
+		Assert.Equal("Stab", derived.GetAnimation("Attack"));
+		Assert.Equal("Swing", parent.GetAnimation("Attack"));
 	}
 }
