@@ -64,14 +64,11 @@ public class FAssetBundleEntry
 			return true;
 		}
 		
-		// A pending async preload is used only if it has finished; either way the request is
-		// cleared, and the synchronous load below covers the unfinished case.
+		// A pending async preload is used: reading its bundle waits for it to finish, as the file
+		// cannot be loaded a second time while the request holds it. The request is then cleared.
 		if (mBundleRequest != null)
 		{
-			if (mBundleRequest.isDone)
-			{
-				Bundle = mBundleRequest.assetBundle;
-			}
+			Bundle = mBundleRequest.assetBundle;
 			mBundleRequest = null;
 		}
 		
