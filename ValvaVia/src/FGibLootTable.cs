@@ -61,10 +61,6 @@ public class FGibLootTableManager : ILootTableManager<FPlayer, GameObject>, IReq
     {
         bool success = true;
 
-        // Loading replaces every earlier table, so AddLootTables does not merge the contents of
-        // several files.
-        mLootTables.Clear();
-
         foreach (XmlNode xmlNode in root.ChildNodes)
         {
             if (xmlNode.NodeType != XmlNodeType.Element)

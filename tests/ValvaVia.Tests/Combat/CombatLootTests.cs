@@ -43,5 +43,12 @@ public class CombatLootTests
 		manager.LoadXml(doc.DocumentElement);
 		Assert.NotNull(manager.GetLootTable("Extra"));
 		Assert.NotNull(manager.GetLootTable("CombatThug"));
+
+		FGibLootTableManager gibs = new FGibLootTableManager();
+		doc.LoadXml("<GibLoot><LootTable Name=\"First\"/></GibLoot>");
+		gibs.LoadXml(doc.DocumentElement);
+		doc.LoadXml("<GibLoot><LootTable Name=\"Second\"/></GibLoot>");
+		gibs.LoadXml(doc.DocumentElement);
+		Assert.NotNull(gibs.GetLootTable("First"));
 	}
 }
