@@ -119,14 +119,25 @@ public class FAsyncUtil
     }
 
     /// <summary>
-    /// Awaiting this resumes on a thread-pool thread. ConfigureAwait(false) stops the await from
-    /// returning to the captured Unity context.
+    /// Awaiting this resumes on a thread-pool thread. It never reads as completed, so the await
+    /// always hands its continuation to the pool instead of running on inline.
     /// </summary>
-    public class RunInThreadAwaiter
+    public class RunInThreadAwaiter : INotifyCompletion
     {
-        public ConfiguredTaskAwaitable.ConfiguredTaskAwaiter GetAwaiter()
+        public bool IsCompleted{ get { return false; } }
+
+        public void GetResult()
         {
-            return Task.Run(()=>{}).ConfigureAwait(false).GetAwaiter();
+        }
+
+        public void OnCompleted(Action continuation)
+        {
+            ThreadPool.QueueUserWorkItem((object _)=>continuation());
+        }
+
+        public RunInThreadAwaiter GetAwaiter()
+        {
+            return this;
         }
     }
 
