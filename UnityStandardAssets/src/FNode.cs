@@ -2203,8 +2203,8 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		
 		if (node.mParent != null && node.mParent != this) {
 			node.Unparent();
-			return;
-		} else {
+		}
+		{
 			int index = mChildNodes.IndexOf(node);
 			if (index == -1) {
 				node.HandleAddedToParent(this);
@@ -2249,8 +2249,8 @@ public class FNode : System.IDisposable, IDelayedDispose, IEntity, FInputHandler
 		
 		if (node.mParent != null && node.mParent != this) {
 			node.Unparent();
-			return;
-		} else {
+		}
+		{
 			int index = mChildNodes.IndexOf(node);
 			
 			if(newIndex > mChildNodes.Count)

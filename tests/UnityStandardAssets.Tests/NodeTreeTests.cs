@@ -48,4 +48,27 @@ public class NodeTreeTests : FutileFixture
 
 		Assert.Equal("AC", calls);
 	}
+
+	// A node added to another container leaves its first one and joins the new one, at the end or
+	// at the given place, and stays on stage.
+	[Fact]
+	public void AddingAChildOfAnotherContainerMovesIt()
+	{
+		FContainer first = new FContainer("First");
+		FContainer second = new FContainer("Second");
+		mStage.AddChild(first);
+		mStage.AddChild(second);
+		FNode a = new FNode("A");
+		FNode b = new FNode("B");
+		first.AddChild(a);
+		first.AddChild(b);
+
+		second.AddChild(a);
+		Assert.Same(second, a.Parent);
+		Assert.True(a.OnStage);
+		second.AddChildAtIndex(b, 0);
+		Assert.Same(b, second.GetChildAt(0));
+		Assert.Same(a, second.GetChildAt(1));
+		Assert.Equal(0, first.GetChildCount());
+	}
 }
