@@ -359,8 +359,8 @@ public class FInventory : ISaveRef
 			if (protoUnit.IsTag(FSimTagManager.MoneyUnitTagID))
 			{
 				// Money is clamped to MaxMoney; e.g. with cap 999, holding 990 and adding 20
-				// stores 9. A zero or negative remainder still returns true, leaving any newly
-				// created empty stack in place.
+				// stores 9. A zero or negative remainder still returns true, and a stack created for
+				// this call is removed again.
 				int quantityInInventory = GetQuantity("Money");
 				int quantityToAdd = quantity;
 				if (quantityInInventory + quantityToAdd > FMeta.GameVariables.MaxMoney)
@@ -370,6 +370,10 @@ public class FInventory : ISaveRef
 				}
 				if (quantity <= 0)
 				{
+					if (addedNewItem)
+					{
+						mItems.Remove(invItem);
+					}
 					return true;
 				}
 			}
